@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace DebugMenu
+{
+    public class DEAlwaysInteractable : MonoBehaviour
+    {
+        
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Utils
+{
+    public static class FloatExtensions
+    {
+       public static bool AreEqual(float a, float b, float epsilon = 0.00001f)
+        {
+            return Math.Abs(a - b) < epsilon;
+        } 
+    }
+}

@@ -1,0 +1,6 @@
+namespace Windows.Interactions
+{
+    public class ImageViewerInteractions
+    {
+    }
+}

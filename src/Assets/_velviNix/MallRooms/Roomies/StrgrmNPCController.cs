@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Models.NextRooms;
+using Program.NextRooms.Player;
+using UnityEngine;
+
+namespace Program.NextRooms.Roomies
+{
+    public class StrgrmNPCController : RoomieNPCController
+    {
+        [SerializeField]
+        private string defaultConversationId = "StrgrmDefaultDialogue";
+
+        private Transform player;
+        private Dictionary<DENextRoomsDialogue, Action>
+            dialogueActions = new Dictionary<DENextRoomsDialogue, Action>();
+
+        protected override string InteractableID => "Strgrm";
+
+        protected override void OnAwake()
+        {
+            InteractableDialogues = Files.FileIO.LoadNextRoomsRoomieDialogueList(InteractableID);
+
+            BindDialogueActions();
+
+            var availableConversations = Progress.SaveData.NextRoomsPersistenceRepository.Instance
+                .GetAvailableConversationsByRoomie(DERoomie.Strgrm);
+
+            tagController.SetHasCutscenesIcon(availableConversations.Any());
+        }
+
+        private void Start()
+        {
+            var playerGo = GameObject.FindGameObjectWithTag("MallPlayer");
+            if (!playerGo)
+            {
+                return;
+            }
+
+            player = playerGo.transform;
+            playerMovementController =
+                player.GetComponent<Program.NextRooms.Player.PlayerMovementController>();
+        }
+
+        private void BindDialogueActions()
+        {
+            DENextRoomsDialogue dialogueDismiss = InteractableDialogues.GetDialogueById("Leave");
+            dialogueActions.Add(dialogueDismiss, DismissInteractable);
+        }
+
+        public override void InteractAction()
+        {
+            if (IsInteracting)
+            {
+                return;
+            }
+
+            base.InteractAction();
+            IsInteracting = true;
+            Debug.Log("Interacting with Roomie");
+
+            playerMovementController.DisablePlayerManualMovement();
+
+            // Get available conversations
+            var availableConversations = Progress.SaveData.NextRoomsPersistenceRepository.Instance
+                .GetAvailableConversationsByRoomie(DERoomie.Strgrm);
+            bool isNewConversation = availableConversations.Any();
+            string newConversationId = availableConversations.Any() ? availableConversations.First() : defaultConversationId;
+
+            DENextRoomsDialogue initialConversation = InteractableDialogues.GetDialogueById(newConversationId);
+            initialConversation.isPersistant = isNewConversation;
+            initialConversation.roomie = DERoomie.Strgrm;
+
+            Event.NextRooms.DEMallEvent
+                .Sender.SendConversationEvent(
+                    initialConversation,
+                    wrapUpCallback: FinishRoomieConversation, useDialogueList: true);
+
+            animationController.PlayAnimation(DENextRoomsPlayerAnimation.Talk);
+        }
+
+        public void FinishRoomieConversation()
+        {
+            DismissInteractable();
+            playerMovementController.EnablePlayerManualMovement();
+            IsInteracting = false;
+
+            var availableConversations = Progress.SaveData.NextRoomsPersistenceRepository.Instance
+                .GetAvailableConversationsByRoomie(DERoomie.Strgrm);
+            tagController.SetHasCutscenesIcon(availableConversations.Any());
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Event {
+    public class DENavigationObserver : IDEObserver<DENavigationEvent> {
+        public static DENavigationObserver Instance => instance ?? (instance = new DENavigationObserver());
+        private static DENavigationObserver instance;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Utils
+{
+    public class PostProcessEffect
+    {
+        public PostProcessEffect()
+        {
+        }
+    }
+}

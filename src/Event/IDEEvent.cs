@@ -1,0 +1,4 @@
+namespace Event
+{
+    public class DEEvent {}
+}

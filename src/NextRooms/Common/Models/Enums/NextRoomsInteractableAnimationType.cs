@@ -1,0 +1,9 @@
+namespace Program.NextRooms.Player
+{
+	public enum NextRoomsInteractableAnimationType
+	{
+		Pickup = 0,
+		Interact = 1,
+		NoAnimation = 2,
+	}
+}

@@ -1,0 +1,36 @@
+namespace Program.NextRooms.Scene
+{
+    public enum DENextRoomSection
+    {
+	    None                           = 00,
+	    Fountain                       = 01,
+	    VendingMachineHallWay          = 02,
+	    VendingMachine                 = 03,
+	    VhsStore                       = 04,
+	    MagicStore                     = 05,
+	    TimeMaze                       = 06,
+	    Hallway                        = 07,
+	    MallFirstFloor                 = 08,
+	    PetStore                       = 09,
+	    ArtStore                       = 10,
+	    JanitorCloset                  = 11,
+	    MallSecondFloor                = 24,
+	    MusicStore                     = 25,
+	    Arcade                         = 26,
+	    UnderConstruction              = 27,
+	    PhotoLab                       = 28,
+	    Elevator                       = 29,
+	    TimeMazeArtStoreExit           = 30,
+	    TimeMazeMallFirstFloorExit     = 31,
+	    GuppyMaxRoom                   = 32,
+	    GuppyStoreRoom                 = 33,
+	    MontsRoom                      = 101,
+	    HazelRoom                      = 102,
+	    CJRoom                         = 103,
+	    DJSwabRoom                     = 104,
+	    MaxRoom                        = 105,
+	    FemurRoom                      = 106,
+	    YuggothRoom                    = 107,
+	    StrgrmRoom                     = 108,
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using DE.Utils;
+using Program.NextRooms.Player;
+using Cysharp.Threading.Tasks;
+using OS.ScreenSaver.Maze.Player;
+using OS.ScreenSaver.Maze.Systems;
+using OS.ScreenSaver.Maze.Interactables;
+using UnityEngine;
+using UnityEngine.Serialization;
+using Random = UnityEngine.Random;
+
+namespace OS.ScreenSaver.Maze.Interactables {
+    /// <summary>
+    /// The controller for all Roomie characters in the Maze.
+    /// </summary>
+    public class MazeRoomieController : MonoBehaviour {
+        [Header("Animation Settings")]
+        [SerializeField] private Transform headTransform;
+        [SerializeField] private NextRoomsCharacterAnimationController animationController;
+
+        private void OnEnable() {
+            KeepInteraction();
+        }
+
+        private async void KeepInteraction() {
+            while (true) {
+                await animationController.PlayAnimationAndWait(DENextRoomsPlayerAnimation.Interact);
+            }
+        }
+    }
+}

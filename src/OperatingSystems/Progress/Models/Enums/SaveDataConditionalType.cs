@@ -1,0 +1,8 @@
+namespace Progress
+{
+    public enum SaveDataConditionalType
+    {
+        None = 0,
+        HasntReadDEReadMe = 1,
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using Module.Localization;
+using UnityEngine.Events;
+
+namespace Windows
+{
+    [Serializable]
+    public class ToolbarAction
+    {
+        public ToolbarActionType type;
+        public string title;
+        public ToolbarSpriteStates toolbarSpriteStates;
+        public UnityEvent action;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Program.NextRooms.CameraZones
+{
+    public enum CameraZoneEffectType
+    {
+        None = 0,
+        Fade = 1
+    }
+}

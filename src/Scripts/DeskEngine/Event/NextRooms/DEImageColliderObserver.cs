@@ -1,0 +1,6 @@
+namespace Event {
+    public class DEImageColliderObserver : IDEObserver<DEImageColliderEvent> {
+        public static DEImageColliderObserver Instance => instance ?? (instance = new DEImageColliderObserver());
+        private static DEImageColliderObserver instance;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Program.Pizarro
+{
+    public enum DEPizarroSystemTipPriority
+    {
+        OS = 0,
+        Puzzle = 1
+    }  
+    
+}

@@ -1,0 +1,7 @@
+namespace Models
+{
+    public struct DEGlobalConfig
+    {
+        public string lastUpdateVersion;
+    }
+}

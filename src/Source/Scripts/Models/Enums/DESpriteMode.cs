@@ -1,0 +1,8 @@
+namespace Models
+{
+    public enum DESpriteMode
+    {
+        Single = 0,
+        Multiple = 1,
+    }
+}

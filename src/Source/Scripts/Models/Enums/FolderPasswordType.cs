@@ -1,0 +1,8 @@
+namespace Models
+{
+    public enum FolderPasswordType
+    {
+        Alphanumeric = 0,
+        Number = 1,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Models
+{
+    public enum NotePageFont
+    {
+        liberation = 0,
+        electronic = 1
+    }
+}

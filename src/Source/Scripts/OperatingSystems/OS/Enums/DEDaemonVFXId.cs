@@ -1,0 +1,8 @@
+namespace OS.Daemon
+{
+    public enum DEDaemonVFXId
+    {
+        HorizontalGlitchDistortion,
+        HorizontalBlurDistortion,
+    }
+}

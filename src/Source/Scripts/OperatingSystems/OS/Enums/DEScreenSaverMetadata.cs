@@ -1,0 +1,13 @@
+using System;
+using OS.ScreenSaver;
+using UnityEngine;
+
+namespace OS
+{
+    [Serializable]
+    public struct DEScreenSaverMetadata
+    {
+        public string sceneName;
+        public Sprite previewImage;
+    }
+}

@@ -1,0 +1,8 @@
+namespace OS.ScreenSaver.Text
+{
+    public enum TextRainType
+    {
+        Rain = 0,
+        Stardust = 1,
+    }
+}

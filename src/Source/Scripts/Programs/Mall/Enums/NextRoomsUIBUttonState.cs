@@ -1,0 +1,8 @@
+namespace Program.Mall.UI
+{
+    public enum NextRoomsUIBUttonState
+    {
+        Default = 0,
+        Leave = 1,
+    }
+}

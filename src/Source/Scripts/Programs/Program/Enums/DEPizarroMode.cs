@@ -1,0 +1,10 @@
+namespace Program
+{
+	public enum DEPizarroMode
+	{
+		Default = 0,
+		FastCorrupted = 1,
+		SlowCreepy = 2,
+		None = 3
+	}
+}
