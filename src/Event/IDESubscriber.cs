@@ -1,0 +1,7 @@
+namespace Event
+{
+    public interface IDESubscriber<T> where T : DEEvent
+    {
+        void ReceiveMessage(T message);
+    }
+}

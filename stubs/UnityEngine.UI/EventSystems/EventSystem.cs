@@ -1,0 +1,77 @@
+// Stand-in for UnityEngine.EventSystems' UIBehaviour, BaseRaycaster and EventSystem (selection and raycasts; no input module).
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        // The engine finds these messages by name; being virtual, a subclass's override is the one that runs.
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+
+        public virtual bool IsActive() => isActiveAndEnabled;
+    }
+
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        internal static readonly List<BaseRaycaster> active = new List<BaseRaycaster>();
+
+        public abstract Camera eventCamera { get; }
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+
+        protected override void OnEnable() { base.OnEnable(); if (!active.Contains(this)) active.Add(this); }
+        protected override void OnDisable() { active.Remove(this); base.OnDisable(); }
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        private static readonly List<EventSystem> systems = new List<EventSystem>();
+        private GameObject selected;
+        private bool selecting;
+
+        internal bool alreadySelecting => selecting;
+
+        public static EventSystem current => systems.Count > 0 ? systems[0] : null;
+
+        public GameObject currentSelectedGameObject => selected;
+
+        protected override void OnEnable() { base.OnEnable(); if (!systems.Contains(this)) systems.Add(this); }
+        protected override void OnDisable() { systems.Remove(this); base.OnDisable(); }
+
+        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
+
+        /// <summary>Deselects the current object (IDeselectHandler) and selects the new one (ISelectHandler).</summary>
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (selecting)
+            {
+                Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
+                return;
+            }
+            selecting = true;
+            try
+            {
+                if (selected == this.selected) return;
+                ExecuteEvents.Execute(this.selected, pointer, ExecuteEvents.deselectHandler);
+                this.selected = selected;
+                ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
+            }
+            finally { selecting = false; }
+        }
+
+        /// <summary>Asks every active raycaster and sorts the hits top-most first.</summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            foreach (var module in BaseRaycaster.active.ToArray())
+                if (module != null && module.IsActive()) module.Raycast(eventData, raycastResults);
+            var sorted = raycastResults.OrderByDescending(r => r.sortingOrder).ThenByDescending(r => r.depth).ToList();
+            raycastResults.Clear();
+            raycastResults.AddRange(sorted);
+        }
+    }
+}
