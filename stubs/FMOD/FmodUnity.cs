@@ -33,8 +33,6 @@ namespace FMODUnity
     {
         public static FMOD.Studio.System StudioSystem => default;
 
-        public static bool IsInitialized => true;
-
         public static EventDescription GetEventDescription(EventReference eventReference)
         {
             if (eventReference.IsNull) throw new EventNotFoundException(eventReference.Guid);

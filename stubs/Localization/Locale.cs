@@ -37,7 +37,7 @@ namespace UnityEngine.Localization
         public override string ToString()
         {
             CultureInfo culture = CultureInfo;
-            return culture != null && culture.Name.Length > 0 ? $"{culture.EnglishName}({m_Code})" : m_Code;
+            return culture != null && culture.Name.Length > 0 ? $"{culture.EnglishName} ({m_Code})" : m_Code;
         }
     }
 

@@ -29,6 +29,7 @@ namespace UnityEngine.Localization.Settings
         {
             EngineLoop.Resetting += () =>
             {
+                instance = null;
                 availableLocales = null;
                 selectedLocale = null;
                 stringDatabase.Clear();

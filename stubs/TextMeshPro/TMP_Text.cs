@@ -29,7 +29,6 @@ namespace TMPro
         [SerializeField] private Vector4 m_margin;
         [SerializeField] private int m_pageToDisplay = 1;
         [SerializeField] private int m_maxVisibleCharacters = 99999;
-        [SerializeField] private TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
         private Material m_fontMaterial;
         [NonSerialized] private TMP_TextInfo m_textInfo;
         [NonSerialized] private string m_layoutKey;
@@ -68,7 +67,6 @@ namespace TMPro
         /// <summary>1-based page shown when the text overflows into pages.</summary>
         public int pageToDisplay { get => m_pageToDisplay; set => m_pageToDisplay = value; }
         public int maxVisibleCharacters { get => m_maxVisibleCharacters; set => m_maxVisibleCharacters = value; }
-        public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
 
         /// <summary>Layout of the current text; recomputed when the text, size, wrapping, margins or rect change.</summary>
         public TMP_TextInfo textInfo

@@ -17,6 +17,9 @@ namespace Cysharp.Threading.Tasks
         public static UniTask ToUniTask(this IEnumerator enumerator, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default) =>
             Start(HiddenRunner, enumerator, cancellationToken);
 
+        /// <summary>`await enumerator` runs it like ToUniTask().</summary>
+        public static UniTask.Awaiter GetAwaiter(this IEnumerator enumerator) => enumerator.ToUniTask().GetAwaiter();
+
         private static UniTask Start(MonoBehaviour runner, IEnumerator enumerator, CancellationToken cancellationToken)
         {
             var promise = new Promise();

@@ -1,5 +1,5 @@
-using OS.Event;
-using OS.SODefinitions.Themes;
+using Event;
+using SODefinitions.Themes;
 using UnityEngine;
 using UnityEngine.UI;
 

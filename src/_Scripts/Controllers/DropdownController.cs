@@ -3,8 +3,8 @@ using UnityEngine.UI;
 using TMPro;
 using System;
 using System.Collections.Generic;
-using OS.Event;
-using OS.SODefinitions.Themes;
+using Event;
+using SODefinitions.Themes;
 using UnityEngine.Serialization;
 
 

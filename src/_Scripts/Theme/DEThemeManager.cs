@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using OS.Event;
-using OS.SODefinitions.Themes;
+using Event;
+using SODefinitions.Themes;
 using Settings;
 using UnityEngine;
 using UnityEngine.Serialization;

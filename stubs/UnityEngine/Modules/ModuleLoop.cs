@@ -27,7 +27,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Calls each registered tick once a frame (EngineLoop.EarlyUpdate) until it returns false.</summary>
+    /// <summary>Calls each registered tick once a frame (EngineLoop.EarlyUpdate) until it returns false; EngineLoop.Reset drops them all.</summary>
     internal static class LoopTicker
     {
         static readonly List<(object owner, Func<bool> tick)> ticks = new List<(object, Func<bool>)>();
@@ -36,7 +36,12 @@ namespace UnityEngine
 
         public static void Ensure(object owner, Func<bool> tick)
         {
-            if (!hooked) { EngineLoop.EarlyUpdate += Run; hooked = true; }
+            if (!hooked)
+            {
+                EngineLoop.EarlyUpdate += Run;
+                EngineLoop.Resetting += () => { ticks.Clear(); owners.Clear(); };
+                hooked = true;
+            }
             if (owners.Add(owner)) ticks.Add((owner, tick));
         }
 

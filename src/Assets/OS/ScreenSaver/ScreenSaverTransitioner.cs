@@ -1,11 +1,11 @@
 using Cysharp.Threading.Tasks;
 using System;
-using OS.Audio;
-using OS.Progress;
-using OS.Progress.Puzzles;
-using OS.Progress.SaveData;
-using OS.Progress.SaveData.Tower;
-using OS.Utils;
+using Audio;
+using Progress;
+using Progress.Puzzles;
+using Progress.SaveData;
+using Progress.SaveData.Tower;
+using Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

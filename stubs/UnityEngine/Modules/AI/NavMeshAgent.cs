@@ -26,6 +26,10 @@ namespace UnityEngine.AI
 
         public void ResetPath() => hasTarget = false;
 
+        // Turning the agent off takes it off the navmesh and drops its path; turned on, it starts afresh, not stopped.
+        void OnDisable() => hasTarget = false;
+        void OnEnable() => isStopped = false;
+
         bool Tick()
         {
             if (this == null || !hasTarget) return false;

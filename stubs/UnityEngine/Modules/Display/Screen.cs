@@ -23,6 +23,8 @@ namespace UnityEngine
     {
         const int DisplayWidth = 1920, DisplayHeight = 1080;
 
+        static Screen() => EngineLoop.Resetting += () => SetResolution(DisplayWidth, DisplayHeight, FullScreenMode.FullScreenWindow);
+
         public static int width { get; private set; } = DisplayWidth;
         public static int height { get; private set; } = DisplayHeight;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
@@ -58,6 +60,7 @@ namespace UnityEngine
 
     public static class Cursor
     {
+        static Cursor() => EngineLoop.Resetting += () => { visible = true; lockState = CursorLockMode.None; };
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; } = CursorLockMode.None;
     }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Networking's UnityWebRequest and handlers: real HTTP through System.Net.Http on a background task, observed on the stand-in player loop.
-// The environment variable UNITY_WEB_HOST (e.g. "127.0.0.1:8080") replaces the host[:port] of every request URL;
+// The environment variable UNITY_WEB_HOST (e.g. "127.0.0.1:8080") replaces the host[:port] of every request URL (sent as plain http);
 // without it the machine is offline: a request fails at once (ConnectionError, "Cannot resolve destination host"), sending nothing.
 using System;
 using System.Collections.Generic;
@@ -80,7 +80,8 @@ namespace UnityEngine.Networking
 
         static string Redirect(string url, string host)
         {
-            var builder = new UriBuilder(url);
+            // Plain http: a server on this machine has no certificate for the original host name.
+            var builder = new UriBuilder(url) { Scheme = Uri.UriSchemeHttp };
             string[] parts = host.Split(':');
             builder.Host = parts[0];
             builder.Port = parts.Length > 1 && int.TryParse(parts[1], out int port) ? port : -1;

@@ -1,6 +1,5 @@
 // Stand-in for the PNG codec behind Texture2D.EncodeToPNG/LoadImage: RGBA8 encoding, and decoding of 8-bit non-interlaced PNGs (grey, RGB, palette, grey+alpha, RGBA), with zlib from System.IO.Compression.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;

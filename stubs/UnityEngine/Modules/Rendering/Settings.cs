@@ -43,6 +43,7 @@ namespace UnityEngine
     /// <summary>The clipboard, kept in this process.</summary>
     public static class GUIUtility
     {
+        static GUIUtility() => EngineLoop.Resetting += () => systemCopyBuffer = "";
         public static string systemCopyBuffer { get; set; } = "";
     }
 

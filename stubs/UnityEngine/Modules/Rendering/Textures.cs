@@ -156,6 +156,7 @@ namespace UnityEngine
     {
         public RenderTexture(int width, int height, int depth) { Resize(width, height); this.depth = depth; }
 
+        static RenderTexture() => EngineLoop.Resetting += () => active = null;
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public GraphicsFormat graphicsFormat { get; set; } = GraphicsFormat.R8G8B8A8_UNorm;

@@ -5,7 +5,6 @@ using Files;
 using Newtonsoft.Json.Linq;
 using Progress.Puzzles;
 using Steam;
-using Steam.Games.DesktopExplorer;
 using UnityEngine;
 namespace OS.Daemon
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using Progress.SaveData;
 using Progress.SaveData.Tower;
-using Unity.VisualScripting;
 using UnityEngine;
 using Utils;
 

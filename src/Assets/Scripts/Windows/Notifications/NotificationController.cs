@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using Audio;
-using DEInput.Required;
 using Event;
 using Models;
 using OS;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DEInput;
-using DEInput.Required;
 using Program;
 using Progress;
 using Settings;

@@ -11,7 +11,7 @@ using Models;
 using OS.MusicManagement;
 using Program;
 using Program.Pizarro;
-using Progress.Puzzles.SODefinitions.Puzzle;
+using SODefinitions.Puzzle;
 using Utils;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -7,7 +7,7 @@ using Files;
 using Models;
 using Program;
 using Program.Pizarro;
-using Progress.Puzzles.SODefinitions.Puzzle;
+using SODefinitions.Puzzle;
 using UnityEngine;
 
 namespace Progress.Puzzles

@@ -9,7 +9,7 @@ using Files;
 using Models;
 using Program;
 using Program.Pizarro;
-using Progress.Puzzles.SODefinitions.Puzzle;
+using SODefinitions.Puzzle;
 using UnityEngine;
 using Utils;
 using Progress.SaveData;

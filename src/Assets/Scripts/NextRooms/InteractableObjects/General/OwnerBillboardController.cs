@@ -13,7 +13,6 @@ using Program.NextRooms.Player;
 using Progress;
 using Progress.SaveData;
 using StringConstants;
-using Unity.Mathematics;
 using UnityEngine;
 using Utils;
 using Windows;

@@ -20,7 +20,6 @@ using SODefinitions.Themes;
 using Taskbar;
 using TMPro;
 using UI;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

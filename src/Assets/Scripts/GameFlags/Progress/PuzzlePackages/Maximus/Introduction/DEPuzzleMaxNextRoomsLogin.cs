@@ -6,13 +6,9 @@ using Models;
 using Program;
 using Program.Pizarro;
 using Progress.SaveData;
-using Progress.Trackers;
-using Program.Cavern;
 using System.Collections;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using InputManagement;
-using UI.Pizarro;
 using UnityEngine;
 
 namespace Progress.Puzzles.Maximus.Introduction

@@ -2,19 +2,13 @@ using System.Collections;
 using System.Collections.Generic;
 using Event.NextRooms;
 using Event;
-using Event.Dialog;
-using Event.Inventory;
 using Files;
 using Models;
 using Program;
-using Program.Cavern;
 using Program.NextRooms.Roomies;
 using Program.Pizarro;
 using Progress.Actions.NextRooms;
-using Progress.Entity.Player;
-using Progress.Items.Generated;
 using Progress.SaveData;
-using Progress.Trackers;
 using UnityEngine;
 
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Event;
 using Event.Chronolog;
-using Event.Dialog;
-using Event.Inventory;
 using Event.NextRooms;
 using Files;
 using Models;
@@ -12,7 +10,6 @@ using Program;
 using Program.NextRooms.Roomies;
 using Program.Pizarro;
 using Progress.Actions.NextRooms;
-using Progress.Items.Generated;
 using Progress.SaveData;
 using UnityEngine;
 
