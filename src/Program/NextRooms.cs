@@ -1,7 +1,5 @@
 using System.Collections;
-using OS.Program.NextRooms.Player;
-using OS.Settings;
-using OS.SO;
+using Program.NextRooms.Player;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;

@@ -1,5 +1,5 @@
 using OS.PostProcessing;
-using OS.Settings;
+using Settings;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;

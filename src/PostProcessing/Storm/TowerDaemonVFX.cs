@@ -1,5 +1,5 @@
-using OS.Event;
-using OS.Event.Tower;
+using Event;
+using Event.Tower;
 using OS.PostProcessing;
 using OS.PostProcessing.Ripple;
 using UnityEngine;

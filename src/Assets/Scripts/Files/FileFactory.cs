@@ -1,6 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Managers;
-using Models.EnhancedUtils;
 using Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -14,9 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using SODefinitions;
-using static Utils.SchedulingUtils;
 using Files.Converter;
-using Managers.Addressable;
 using SODefinitions.FileActions;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;

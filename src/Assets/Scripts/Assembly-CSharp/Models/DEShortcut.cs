@@ -13,7 +13,6 @@ using DEInput;
 using Event;
 using FMODUnity;
 using Files;
-using Progress.SaveData.Quests.TriggerActions;
 using OS;
 
 namespace Models

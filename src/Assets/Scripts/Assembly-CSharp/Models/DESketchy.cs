@@ -73,7 +73,7 @@ namespace Models
             try
             {
                 InputController.Instance.SetVirtualCursorImage(DECursor.Loading);
-                DEReadDirectoryResponse listResponse = await FileIO.ReadDirectoryFromIDAsync(file.parentDirectoryID);
+                DEDirectory listResponse = await FileIO.ReadDirectoryFromIDAsync(file.parentDirectoryID);
                 if (listResponse.fileList.Count >= StringConstants.FileSysConstants.MaxFilesInDirectory)
                 {
                     DENotificationEvent.Sender.SendWarning("MaxNumberOfFilesInDirectoryTitle", "MaxNumberOfFilesInDirectoryBody");

@@ -9,11 +9,8 @@ using OS;
 using Progress;
 using SODefinitions;
 using SODefinitions.Puzzle;
-using SODefinitions.Tutorial;
 using Utils;
 using Windows;
-using Cinder.Door;
-using UserAnalysis;
 using UnityEngine.Serialization;
 
 namespace Program.Terminal.CommandListeners

@@ -4,7 +4,6 @@ using Event.NextRooms;
 using Models.NextRooms;
 using Program;
 using Program.Mall;
-using Program.NextRooms.Case;
 using Program.NextRooms.Roomies;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -1,6 +1,5 @@
 using Program;
 using Program.Mall;
-using Program.NextRooms.Case;
 using UnityEngine;
 using UnityEngine.Playables;
 using Windows;

@@ -1,10 +1,9 @@
 using DG.Tweening;
 using Files;
 using Models;
+using Progress;
 using Sirenix.OdinInspector;
 using TMPro;
-using Tutorial;
-using UIExtensions;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;

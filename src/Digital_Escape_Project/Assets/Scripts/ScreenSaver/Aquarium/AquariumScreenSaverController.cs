@@ -1,7 +1,5 @@
 using Audio;
-using OS.DataManagement.Dynamic;
 using OS.MusicManagement;
-using OS.Progress;
 using Program;
 using StringConstants;
 using UnityEngine;

@@ -1,0 +1,12 @@
+using System;
+using SODefinitions.TerminalSO;
+
+namespace SODefinitions.Tower
+{
+    [Serializable]
+    public struct NodeParameterEntry
+    {
+        public string nodeId;
+        public TerminalParameterSO parameter;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Models
+{
+    public class DECrossTypeData
+    {
+        public string fileName;
+        public DEFileType type;
+        public DEFileData data;
+    }
+}
