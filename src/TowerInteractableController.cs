@@ -1,10 +1,8 @@
 using System;
-using UI.Terminal.Arguments;
 using UnityEngine;
 using Cysharp.Threading.Tasks;
 using Event;
 using Event.Tower;
-using MoreMountains.Tools;
 using Progress.SaveData.Tower;
 using SODefinitions.Tower;
 using SODefinitions.TerminalSO;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using ColorAndDebug;
 using Cysharp.Threading.Tasks;
 using DEInput;
 using Program.RenderTextureSoftware;
-using Program.Tower.Interactables.Monitors;
 using SODefinitions.TerminalSO;
 using SODefinitions.Tower;
-using UI.DETerminal;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -4,6 +4,7 @@ using Progress.SaveData.WebSurfer;
 using Program.Tower.Navigation;
 using Sirenix.OdinInspector;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 using UnityEngine;
 
 namespace Progress.SaveData.Tower

@@ -1,5 +1,7 @@
 using UnityEngine;
 using SODefinitions;
+using Puzzle = SODefinitions.Puzzle;
+using TerminalSO = SODefinitions.TerminalSO;
 using Audio;
 using Utils;
 using Cysharp.Threading.Tasks;

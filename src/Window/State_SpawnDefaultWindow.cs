@@ -1,7 +1,6 @@
 namespace Cutscene.File
 {
     using Cysharp.Threading.Tasks;
-    using OS.Program.Mall;
     using Program;
     using UnityEngine;
     using UnityEngine.Playables;

@@ -75,7 +75,7 @@ namespace Windows
 						? await LocalizationUtils.GetLocalizedOSString(item.locKey)
 						: item.title;
 				
-					listMenuRowController.SetupListMenuButton(titleText, item.action, item.isDisabled, onRowChanged: OnRowResizeNeeded);
+					listMenuRowController.SetupListMenuButton(titleText, item.action, item.isDisabled, onResizeNeeded: OnRowResizeNeeded);
 					if (item.submenuActionID != "")
 					{
 						listMenuButtonControllerDictionary.Add(item.submenuActionID, listMenuRowController);

@@ -61,6 +61,7 @@ namespace TMPro
         }
 
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
+        public TextAlignmentOptions alignment { get; set; }
         public bool enableWordWrapping { get => m_enableWordWrapping; set => m_enableWordWrapping = value; }
         /// <summary>Left, top, right, bottom.</summary>
         public Vector4 margin { get => m_margin; set => m_margin = value; }

@@ -8,6 +8,7 @@ using Program;
 using Program.Chronolog;
 using Program.Pizarro;
 using Program.Terminal;
+using Program.Tower.Interactables.ChessRoom;
 using Program.Tower.Interactables.FirstFloor;
 using Program.Tower.Navigation;
 using SODefinitions.TerminalSO;
@@ -48,16 +49,16 @@ namespace Progress.Puzzles.Admin.Tower
         public override List<DEUser> User => new () { DEUser.Admin };
         public override List<DEPizarroTalkToMeDialogue> PizarroTalkToMeDialogues => new ()
         {
-            new DEPizarroTalkToMeDialogue(locId: "ADM_TalkToMe_1", animation: DEPizarroAnimation.Suspicious)
+            new DEPizarroTalkToMeDialogue(dialogueId: "ADM_TalkToMe_1", pizarroAnimation: DEPizarroAnimation.Suspicious)
         };
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipDialogues => new ()
         {
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_TowerTop", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_TowerTop", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
         };
 
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipCompletedDialogues => new ()
         {
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_TowerTop", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_TowerTop", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
         };
 
         public override async void InitializePuzzle()

@@ -8,10 +8,8 @@ using JetBrains.Annotations;
 using Program;
 using Program.Pizarro;
 using Program.Tower.Interactables.FirstFloor;
-using Program.Tower.Interactables.Interfaces;
 using Program.Tower.Interactables.Outside;
 using Program.Tower.Navigation;
-using Program.Tower.Object;
 using Program.Terminal;
 using SODefinitions.TerminalSO;
 using UnityEngine;
@@ -105,19 +103,19 @@ namespace Progress.Puzzles.Admin.Tower
         
         public override List<DEPizarroTalkToMeDialogue> PizarroTalkToMeDialogues => new ()
         {
-            new DEPizarroTalkToMeDialogue(locId: "ADM_TalkToMe_1", animation: DEPizarroAnimation.Suspicious)
+            new DEPizarroTalkToMeDialogue(dialogueId: "ADM_TalkToMe_1", pizarroAnimation: DEPizarroAnimation.Suspicious)
         };
 
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipDialogues => new ()
         {
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_1AOrb", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_General_2", DEPizarroSystemTipPriority.OS, DEPizarroAnimation.None)
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_1AOrb", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_General_2", DEPizarroSystemTipPriority.OS, DEPizarroAnimation.None)
         };
 
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipCompletedDialogues => new ()
         {
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_1AOrb", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_General_2", DEPizarroSystemTipPriority.OS, DEPizarroAnimation.None)
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_1AOrb", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_General_2", DEPizarroSystemTipPriority.OS, DEPizarroAnimation.None)
         };
         
         public override List<DEUser> User => new () { DEUser.Admin };

@@ -22,19 +22,19 @@ namespace Progress.Puzzles.Admin.Tower
         
         public override List<DEPizarroTalkToMeDialogue> PizarroTalkToMeDialogues => new ()
         {
-            new DEPizarroTalkToMeDialogue(locId: "ADM_TalkToMe_1", animation: DEPizarroAnimation.Suspicious)
+            new DEPizarroTalkToMeDialogue(dialogueId: "ADM_TalkToMe_1", pizarroAnimation: DEPizarroAnimation.Suspicious)
         };
 
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipDialogues => new ()
         {
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_0Outside", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_General_1", DEPizarroSystemTipPriority.OS, DEPizarroAnimation.None),
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_0Outside", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_General_1", DEPizarroSystemTipPriority.OS, DEPizarroAnimation.None),
         };
 
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipCompletedDialogues => new ()
         {
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_0Outside", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
-            new DEPizarroSystemTipDialogue(locId: "ADM_Tip_General_1", DEPizarroSystemTipPriority.OS, DEPizarroAnimation.None)
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_0Outside", DEPizarroSystemTipPriority.Puzzle, DEPizarroAnimation.None),
+            new DEPizarroSystemTipDialogue(dialogueId: "ADM_Tip_General_1", DEPizarroSystemTipPriority.OS, DEPizarroAnimation.None)
         };
         
         public override void InitializePuzzle() 

@@ -6,6 +6,7 @@ using Progress.SaveData;
 using Progress.SaveData.Tower;
 using UnityEngine;
 using Utils;
+using WebSurfer = Progress.SaveData.WebSurfer;
 
 #if UNITY_EDITOR
 #endif

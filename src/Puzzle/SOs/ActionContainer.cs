@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Interlude;
 using Progress;
 using Sirenix.OdinInspector;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using OS;
 using Progress;
-using Program.ComputerFile;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Animation;
 using UnityEngine;
 
 namespace Progress {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Characters;
 using Cysharp.Threading.Tasks;
 using Files;
 using Models;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Characters;
 using Cysharp.Threading.Tasks;
 using Files;
 using Models;

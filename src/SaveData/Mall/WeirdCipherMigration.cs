@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Characters;
 using Cysharp.Threading.Tasks;
 using Files;
 using Models;

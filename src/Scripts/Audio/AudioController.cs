@@ -79,7 +79,7 @@ namespace Audio {
 		public override OS.DESceneType[] GetTargetScenes()
 			=> new[]
 			{
-				DESceneType.DontDestroyOnLoad
+				DESceneType.Global
 			};
 		
 		public override UniTask Initialize()

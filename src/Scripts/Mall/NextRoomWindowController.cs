@@ -16,7 +16,7 @@ using Models;
 using Models.NextRooms;
 using OS;
 using OS.MusicManagement;
-using Program.Cutscene;
+using Cutscene;
 using Program.Mall.UI;
 using Program.NextRooms.CameraZones;
 using Program.NextRooms.Cutscene;
@@ -1036,7 +1036,7 @@ namespace Program.Mall
             var filePath = isInstantPhotos ? "inventory/instantPhotos.folder" : "nextRooms/inventory.folder";
             var file = await FileIO.ReadFileFromFilePath(filePath, DEUser.NotSet);
             var recipe = new WindowRecipe(DESoftwareType.FileExplorer, filePath, WindowSpawningType.OSDriven,
-                default, default, TaskbarTabType.User, softwareOrigin: DESoftwareType.Mall);
+                default, default, TaskbarTabType.User, dependantSoftware: DESoftwareType.Mall);
             var windows = await file.data.OpenFileAction(recipe);
             inventoryReference = windows;
         }
@@ -1052,7 +1052,7 @@ namespace Program.Mall
             }
             var file = await FileIO.ReadFileFromFilePath("nextRooms/chatlogs.folder", DEUser.NotSet);
             var recipe = new WindowRecipe(DESoftwareType.FileExplorer, "nextRooms/chatlogs.folder", WindowSpawningType.OSDriven,
-                default, default, TaskbarTabType.User, softwareOrigin: DESoftwareType.Mall);
+                default, default, TaskbarTabType.User, dependantSoftware: DESoftwareType.Mall);
             var windows = await file.data.OpenFileAction(recipe);
             chatLogsReference = windows;
         }
@@ -1596,7 +1596,7 @@ namespace Program.Mall
                     var dialogueOptionAction = currentDialogueBindings[optionDialogue];
                     currentButtonController.SetupNextRoomsButton(
                         isLeaveDialogue
-                            ? NextRoomsUIBUttonState.Exit
+                            ? NextRoomsUIBUttonState.Leave
                             : NextRoomsUIBUttonState.Default,
                         dialogueOptionLabel,
                         () =>

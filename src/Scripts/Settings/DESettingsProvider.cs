@@ -100,28 +100,28 @@ namespace Settings
             {
                 if(AudioController.Instance && !AMBIENT_MUTED.GetValue())
                     AudioController.Instance.SetAudioChannelVolume(AudioChannel.Ambience, value);
-            }, DEUser.NotSet, minVal: 0f, maxVal: 1f);
+            }, DEUser.NotSet, minValue: 0f, maxValue: 1f);
     
         public static FloatDESetting MASTER_VOLUME = new(DESettingKey.MasterVolume, DESettingType.Value, "Master Volume", 1, 0.5f,
             value =>
             {
                 if (AudioController.Instance && !MASTER_MUTED.GetValue())
                     AudioController.Instance.SetAudioChannelVolume(AudioChannel.Master, value);
-            }, DEUser.NotSet, minVal: 0f, maxVal: 1f);
+            }, DEUser.NotSet, minValue: 0f, maxValue: 1f);
     
         public static FloatDESetting SFX_VOLUME = new(DESettingKey.SFXVolume, DESettingType.Value, "SFX Volume", 1, 1f,
             value =>
             {
                 if(AudioController.Instance && !SFX_MUTED.GetValue())
                     AudioController.Instance.SetAudioChannelVolume(AudioChannel.SFX, value);
-            }, DEUser.NotSet, minVal: 0f, maxVal: 1f);
+            }, DEUser.NotSet, minValue: 0f, maxValue: 1f);
         
         public static FloatDESetting MUSIC_VOLUME = new(DESettingKey.MusicVolume, DESettingType.Value, "Music Volume", 1, 1f,
             value =>
             {
                 if(AudioController.Instance && !MUSIC_MUTED.GetValue())
                     AudioController.Instance.SetAudioChannelVolume(AudioChannel.Music, value);
-            }, DEUser.NotSet, minVal: 0f, maxVal: 1f);
+            }, DEUser.NotSet, minValue: 0f, maxValue: 1f);
 
         public static BoolDESetting MASTER_MUTED = new(DESettingKey.MasterMuted, DESettingType.Value, "Master Muted", 1, false,
             isMuted =>

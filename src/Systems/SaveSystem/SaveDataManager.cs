@@ -14,7 +14,6 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Utils;
-using static Desktop.DECharacters;
 using Debug = UnityEngine.Debug;
 
 namespace Progress
@@ -41,7 +40,7 @@ namespace Progress
 
         public override OS.DESceneType[] GetTargetScenes()
         {
-            return new OS.DESceneType[] { OS.DESceneType.All };
+            return new OS.DESceneType[] { OS.DESceneType.Global };
         }
 
         public void Awake()

@@ -179,7 +179,7 @@ namespace OS
 
       var currentUser = DesktopExplorerUtils.GetCurrentUserForActiveScene();
 
-      if (currentUser == DEUser.None || saveManager.GetCurrentUser() != DEUser.None)
+      if (currentUser == DEUser.NotSet || saveManager.GetCurrentUser() != DEUser.NotSet)
       {
         return;
       }

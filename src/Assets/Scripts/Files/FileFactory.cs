@@ -42,7 +42,7 @@ namespace Files
 
         public override DESceneType[] GetTargetScenes()
         {
-            return new DESceneType[] { DESceneType.DEFileSystem };
+            return new DESceneType[] { DESceneType.Global };
         }
 
         public override UniTask Initialize()

@@ -4,7 +4,6 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using DEInput;
 using Desktop;
-using Desktop.Animation;
 using Event;
 using FMOD.Studio;
 using Files;
@@ -22,7 +21,6 @@ using Models;
 using DebugMenu;
 using FMODUnity;
 using Program;
-using SaveData;
 using SODefinitions.Cursor;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
@@ -121,7 +119,7 @@ namespace DEInput
         // ==================== SCENE LIFECYCLE ====================
         public override DESceneType[] GetTargetScenes()
         {
-            return new[] { DESceneType.All };
+            return new[] { DESceneType.Global };
         }
 
         public override Cysharp.Threading.Tasks.UniTask Initialize()

@@ -18,7 +18,7 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using Windows;
 using static Program.FileExplorer.FileRenderer;
-using static StringConstants;
+using StringConstants;
 using static Utils.DesktopExplorerUtils;
 using static Utils.LocalizationUtils;
 using WindowController = Windows.WindowController;
@@ -214,7 +214,7 @@ namespace Program
                 DENotificationEvent.Sender.SendWarningWithDescriptionPlaceholderArgs(
                     "GenericAlertTitle",
                     "WasteBinDeleteNonPlayerCreatedBody",
-                    args: new object[] {currentlySelectedFile.filename});
+                    descriptionArgs: new object[] {currentlySelectedFile.filename});
             }
         }
         

@@ -39,6 +39,7 @@ using UnityEngine.UI;
 using Windows;
 using Cysharp.Threading.Tasks;
 using File = System.IO.File;
+using FileExplorer = Program.FileExplorer;
 
 namespace Utils
 {
@@ -387,7 +388,7 @@ namespace Utils
             }
         }
         
-        public static DEPermissionLevel GetPermissionForUser(DEUser user)
+        public static DEPermissionLevel GetPermissionForUser(this DEUser user)
         {
             switch (user) 
             {
@@ -538,7 +539,7 @@ namespace Utils
         /// <summary>
         /// Get the value of the EnumMember attribute for an enum.
         /// </summary>
-        public static string GetEnumMemberValue<T>(T enumValue) where T : Enum
+        public static string GetEnumMemberValue<T>(this T enumValue) where T : Enum
         {
             var memInfo = typeof(T).GetMember(enumValue.ToString());
             if (memInfo.Length > 0)
@@ -589,7 +590,7 @@ namespace Utils
         public static bool SelectionIsFlattenerCompatible(FileExplorer.DEFileContainerType selectionContainerType)
         {
             return GetSelectedFiles().All(file => file.type is DEFileType.npg or DEFileType.stp or DEFileType.skt or DEFileType.img) && 
-                   (selectionContainerType == FileExplorer.DEFileContainerType.Wastebin || selectionContainerType == FileExplorer.DEFileContainerType.Desktop);
+                   (selectionContainerType == FileExplorer.DEFileContainerType.WasteBin || selectionContainerType == FileExplorer.DEFileContainerType.Desktop);
         }
         
         public static bool SelectionIsSingleFlattenedFile()
@@ -836,7 +837,7 @@ namespace Utils
         {
             if (GuppyPersistenceRepository.Instance.IsGuppyTrashCanFull())
             {
-                DENotificationEvent.Sender.SendWarning("GHalibutCannotRestoreTitle", "GHalibutCannotRestoreBody", WindowSpawningType.Centered, isTitleAndBodyFullyLocalized: true);
+                DENotificationEvent.Sender.SendWarning("GHalibutCannotRestoreTitle", "GHalibutCannotRestoreBody", WindowSpawningType.Centered);
                 return;
             }
             
@@ -984,7 +985,7 @@ namespace Utils
             return sceneName.Contains("Desktop");
         }
 
-        public static bool IsTowerScene(Scene scene)
+        public static bool IsTowerScene(this Scene scene)
         {
             return scene.name.Contains("Tower");
         }
@@ -999,7 +1000,7 @@ namespace Utils
             return scene.name.Contains("Sequence");
         }
 
-        public static DESceneType GetSceneType(Scene scene)
+        public static DESceneType GetSceneType(this Scene scene)
         {
             if (scene.name.Contains("Title"))
             {

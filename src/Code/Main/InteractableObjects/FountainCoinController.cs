@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Event.NextRooms;
 using Models.NextRooms;
-using NextRooms.Util;
 using Program.NextRooms.Player;
 using Progress.SaveData;
 using SODefinitions.Puzzle;

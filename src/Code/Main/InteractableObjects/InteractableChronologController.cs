@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Event.NextRooms;
 using Models.NextRooms;
-using NextRooms.Util;
 using Program.NextRooms.Player;
 using Progress.SaveData;
 using SODefinitions.Puzzle;

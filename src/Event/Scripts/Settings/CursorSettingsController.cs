@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Desktop;
 using Event;
-using Event.Scripts;
 using Progress;
 using Sirenix.OdinInspector;
 using SODefinitions.Cursor;

@@ -1,7 +1,6 @@
 using System;
 using Desktop;
 using Event;
-using Event.Scripts;
 using Sirenix.OdinInspector;
 using SODefinitions.Cursor;
 using SODefinitions.Themes;

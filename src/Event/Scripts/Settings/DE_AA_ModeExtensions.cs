@@ -7,7 +7,7 @@ namespace Settings
     {
         public static async UniTask<string> GetLocalizedName(this DEAntiAliasingMode mode)
         {
-            if (mode == DEAntiAliasingMode.off)
+            if (mode == DEAntiAliasingMode.Off)
             {
                 return await Utils.LocalizationUtils.GetLocalizedOSString("BIOS_Setting_Off");
             }

@@ -1,6 +1,5 @@
 using Audio;
 using Cysharp.Threading.Tasks;
-using DEEvents.Scripts;
 using DEInput;
 using Localization;
 using TMPro;

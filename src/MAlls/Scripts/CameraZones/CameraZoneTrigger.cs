@@ -28,7 +28,7 @@ namespace Program.NextRooms.CameraZones
                         Progress.SaveData.NextRoomsPersistenceRepository.Instance.UpdateNavigationData(navData);
                     }
 
-                    if (section != NextRooms.Scene.DENextRoomSection.Unknown)
+                    if (section != NextRooms.Scene.DENextRoomSection.None)
                     {
                         Progress.SaveData.NextRoomsPersistenceRepository.Instance.AddVisitedSection(section);
                     }

@@ -13,7 +13,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utils;
 using Windows;
-using StringConstants = Utils.StringConstants;
 
 namespace Program.Minigames.SlowSpace
 {
@@ -226,7 +225,7 @@ namespace Program.Minigames.SlowSpace
         
         public void ReceiveMessage(DESlowSpaceEvent slowSpaceEvent)
         {
-            if (slowSpaceEvent.SlowSpaceEventType == DESlowSpaceEvent.EventType.GameOver)
+            if (slowSpaceEvent.SlowSpaceEventType == SlowSpaceEventType.GameOver)
             {
                 UpdateLeaderboards(slowSpaceEvent.LastRoundScore);
                 GameOver(_newHighScore, _newHighScoreIndex);

@@ -23,7 +23,9 @@ namespace Cutscene.EndCredits
         /// </summary>
         Subtitle,
         Spacer,
-        Image
+        Image,
+        Section,
+        Title
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using Controllers;
 
 namespace Event {
     public class DECutsceneEvent : DEEvent {

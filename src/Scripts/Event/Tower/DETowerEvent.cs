@@ -1,5 +1,6 @@
 using Program.Tower.Navigation;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 
 namespace Event.Tower
 {

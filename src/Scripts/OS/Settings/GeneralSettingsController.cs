@@ -240,7 +240,7 @@ namespace Settings
             {
                 var podiumState = Utils.DesktopExplorerUtils.GetTemplePodiumState();
 
-                if (podiumState == Progress.Puzzles.Other.DEPodiumState.Start)
+                if (podiumState == Utils.DesktopExplorerUtils.PodiumState.NoPaths)
                 {
                     filteredWallpaperIds = new List<DEDesktopWallpaper>
                         { DEDesktopWallpaper.TempleCeiling };

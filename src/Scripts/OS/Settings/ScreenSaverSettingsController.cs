@@ -11,7 +11,6 @@ using Sirenix.OdinInspector;
 using System.Linq;
 using Progress;
 using Cysharp.Threading.Tasks;
-using UI.ScreenSaver;
 using Utils;
 using Windows;
 

@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Module.Mail.Runtime;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Event;
 using Event.WebSurfer;
-using Multimedia;
 using Progress;
 using Progress.SaveData;
 using Progress.SaveData.WebSurfer;
@@ -15,8 +14,6 @@ using Audio;
 using Steam;
 using Utils;
 using Windows;
-using Script.Dialog;
-using Script.TabNavigator;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -259,7 +256,7 @@ namespace Program.WebSurfer
         public bool IsValidWebsite(string webpage)
         {
             var addToHistory = webpage != "webSurfer://history";
-            var webUrl =  toolbarAddressBar.SetWebsiteAddressText(webpage, addToHistory, flagNotifications:true);
+            var webUrl =  toolbarAddressBar.SetWebsiteAddressText(webpage, addToHistory, skipSetAddressBarText:true);
             return websiteToAddressDict.GetValueOrDefault(webUrl, noInternetWebPage) != noInternetWebPage;
         }
 
@@ -417,7 +414,7 @@ namespace Program.WebSurfer
         public async void FileNewBrowserAction()
         {
             var newBrowserWindow = await WindowSpawnerController.SpawnWindow(new WindowRecipe(
-                software: DESoftwareType.Browser,
+                softwareType: DESoftwareType.Browser,
                 filepath: "",
                 spawningType: WindowSpawningType.OSDriven
             ));
@@ -484,7 +481,7 @@ namespace Program.WebSurfer
         public bool HasVisitedWebsite(string websiteAddress)
         {
             var addToHistory = websiteAddress != "webSurfer://history";
-            var webUrl =  toolbarAddressBar.SetWebsiteAddressText(websiteAddress, addToHistory, flagNotifications:true);
+            var webUrl =  toolbarAddressBar.SetWebsiteAddressText(websiteAddress, addToHistory, skipSetAddressBarText:true);
             
             var allVisitedWebsites = new HashSet<string>();
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Files;
+using Models;
 using Program;
 
 namespace Progress {

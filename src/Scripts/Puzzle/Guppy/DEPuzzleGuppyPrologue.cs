@@ -17,9 +17,7 @@ using Progress.Puzzles.Guppy;
 using Progress.SaveData.Tower;
 using Settings;
 using SODefinitions.Puzzle;
-using UI;
 using UnityEngine;
-using Puzzle;
 using Windows;
 
 namespace Progress.Puzzles.Guppy
@@ -202,7 +200,7 @@ namespace Progress.Puzzles.Guppy
                     }
                     
                     // Prevent user from exiting until they write chronolog entry
-                    DEPizarroEvent.Sender.SendBlockingMessageEvent(PizarroPrologueIntro1Id);
+                    DEPizarroEvent.Sender.SendBlockingMessageEvent(PizarroPrologueIntro1Id, DEPizarroAnimation.None);
                     persistentNotificationId = DESysNotificationEvent.Sender.SendPersistentSystemNotificationEvent(
                         DESystemNotificationType.NewChronologEntry,
                         "SysNotifWriteChronologEntryBody");
@@ -244,7 +242,7 @@ namespace Progress.Puzzles.Guppy
         private async UniTask SwitchWallpaper()
         {
             var selectedWallpaper = DESettingsProvider.MAX_WALLPAPER.GetValue();
-            ControlPanelController.Instance.SetBackgroundImage(eyeBgSprite, Color.white, updateCache: false);
+            ControlPanelController.Instance.SetBackgroundImage(eyeBgSprite, Color.white, isCustom: false);
 
             // Little glitch
             AudioController.PlayOneShot(FMODEvents.Instance.shortGlitchSound, .1f);

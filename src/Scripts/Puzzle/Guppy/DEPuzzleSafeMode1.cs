@@ -17,7 +17,6 @@ using Settings;
 using SODefinitions.Puzzle;
 using UnityEngine;
 using UnityEngine.UI;
-using Puzzle;
 using StringConstants;
 using Windows;
 

@@ -10,7 +10,6 @@ using Program;
 using Program.Pizarro;
 using Progress.SaveData;
 using SODefinitions.Puzzle;
-using Utils.Extensions;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Event;
-using Interactable;
 using SODefinitions.Themes;
 using TMPro;
 using UnityEngine;

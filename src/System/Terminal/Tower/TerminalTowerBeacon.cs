@@ -192,7 +192,7 @@ namespace Program.Terminal.Tower
 			await towerTerminalController.SubmitInput(input, (interactableController
 				                                                  && interactableController.IsNavigationInteractable()
 				                                                  && command.commandType == Go) ?
-			                                                 TerminalCommandSource.NAVIGATION_BUTTON : TerminalCommandSource.DEFAULT);
+			                                                 TerminalCommandSource.TowerNavigation : TerminalCommandSource.PromptInput);
 
 			if (interactableController)
 			{

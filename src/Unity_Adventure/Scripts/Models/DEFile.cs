@@ -246,7 +246,7 @@ namespace Models
 
             Enum.TryParse(fileAuthor, true, out DEPermissionLevel fileAuthorPermission);
 
-            if (fileAuthorPermission == DEPermissionLevel.NotSet)
+            if (fileAuthorPermission == DEPermissionLevel.None)
             {
                 return false;
             }

@@ -91,8 +91,8 @@ namespace Models
                 //Open popup for password
                 switch (passwordType)
                 {
-                    case FolderPasswordType.General:
-                    case FolderPasswordType.SecurityQuestion:
+                    case FolderPasswordType.Alphanumeric:
+                    case FolderPasswordType.Number:
                     {
                         var newWindow = await WindowSpawnerController.SpawnWindow(
                             new WindowRecipe(DESoftwareType.InputDialog, "soft_InputDialog",

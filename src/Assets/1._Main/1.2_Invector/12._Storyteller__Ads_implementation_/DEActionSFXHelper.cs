@@ -5,7 +5,7 @@ namespace Audio
 {
     public static class DEActionSFXHelper
     {
-        public static EventReference GetEventByActionSFX(DEActionSFX actionSfx)
+        public static EventReference GetEventByActionSFX(this DEActionSFX actionSfx)
         {
             EventReference eventRef;
             switch (actionSfx)

@@ -6,6 +6,7 @@ using Audio;
 using Event;
 using Event.MiniGames;
 using Progress;
+using Puzzles = Progress.Puzzles;
 using Progress.SaveData;
 using Progress.SaveData.NextRooms;
 using Sirenix.Utilities;

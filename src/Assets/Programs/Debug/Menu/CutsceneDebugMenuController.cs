@@ -88,7 +88,7 @@ namespace DebugMenu
             }
             
             var cutsceneController = nextRoomWindowController.NextRoomsCutsceneController;
-            _ = cutsceneController.PlayCutscene(cutsceneToPlay, false);
+            cutsceneController.PlayCutscene(cutsceneToPlay, false);
         }
 
         private void OnStartCutsceneButtonPressed()

@@ -260,7 +260,7 @@ namespace Windows
             try
             {
                 DEInput.InputController.Instance.SetVirtualCursorImage(DECursor.Loading);
-                await FileIO.WriteOnDirectoryAsync(CurrentDirectory, fileOperationType: fileOperationType);
+                await FileIO.WriteOnDirectoryAsync(CurrentDirectory, operationType: fileOperationType);
             }
             catch (Exception e)
             {
@@ -573,7 +573,7 @@ namespace Windows
             {
                 var dependentSoftwareType = DEWindowManager.Instance.IsCurrentWindowDependant(WindowController);
                 var window = await file.data.OpenFileAction(new WindowRecipe(file.type.GetSoftwareType(), file.GetFilepath(),
-                    WindowSpawningType.OSDriven, dependentSoftwareType: dependentSoftwareType));
+                    WindowSpawningType.OSDriven, dependantSoftware: dependentSoftwareType));
                 if (dependentSoftwareType != DESoftwareType.Unknown)
                 {
                     WindowController.AddDependantWindow(window);

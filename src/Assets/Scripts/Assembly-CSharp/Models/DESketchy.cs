@@ -16,7 +16,6 @@ using Sirenix.Utilities;
 using UnityEngine;
 using Utils;
 using Windows;
-using Progress.SaveData.Quests.TriggerActions;
 
 namespace Models
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Utils;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 using Windows;
 
 namespace Program.Terminal.CommandListeners

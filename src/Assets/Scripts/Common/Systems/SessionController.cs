@@ -8,6 +8,7 @@ using Desktop;
 using Files;
 using Models;
 using Program.WebSurfer;
+using Progress;
 using UnityEngine;
 using Event;
 using Windows;

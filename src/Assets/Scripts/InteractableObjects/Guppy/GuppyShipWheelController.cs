@@ -1,6 +1,5 @@
 using System;
 using Cysharp.Threading.Tasks;
-using DE.Editor;
 using DG.Tweening;
 using OS.Daemon;
 using Event;

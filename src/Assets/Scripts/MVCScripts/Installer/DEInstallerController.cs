@@ -390,7 +390,7 @@ namespace Program.Installer {
             switch(installerFile.softwareInstallType)
             {
                 case DESoftwareType.ColorLens:
-                    DEPizarroEvent.Sender.SendSimpleMessageEvent(PizarroConstants.ColorlensInstalledMessage, disableInputs: false);
+                    DEPizarroEvent.Sender.SendSimpleMessageEvent(PizarroConstants.ColorlensInstalledMessage, DEPizarroAnimation.Surprised, false);
                 break;
                 
                 case DESoftwareType.SketchyAddOn:
@@ -402,7 +402,7 @@ namespace Program.Installer {
                 break;
 
                 case DESoftwareType.DEPRECATED_PAXDEInstaller:
-                    DEPizarroEvent.Sender.SendSimpleMessageEvent("Generic_DEInstalledPizarroPopup");
+                    DEPizarroEvent.Sender.SendSimpleMessageEvent("Generic_DEInstalledPizarroPopup", DEPizarroAnimation.Surprised);
                 break;
             }
         }

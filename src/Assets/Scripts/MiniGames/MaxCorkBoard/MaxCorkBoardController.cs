@@ -531,7 +531,7 @@ namespace Program.NextRooms.InteractableObjects.General
                 {
                     Audio.AudioController.PlayNextRooms3DOneshot(Audio.FMODEvents.Instance.nr_roomieAdded, transform);
 
-                    DEMallEvent.Sender.SendEndConversationEvent(persistConversation: false, clearDialogueUI: true);
+                    DEMallEvent.Sender.SendEndConversationEvent(reEnableMovement: false, setNavigationButtonVisibility: true);
                     DEMallEvent.Sender.SendConversationEvent(
                         InteractableDialogues.GetDialogueById(correctOrderDialogueId),
                         dialogueActions);
@@ -557,7 +557,7 @@ namespace Program.NextRooms.InteractableObjects.General
                 nextRoomWindow?.GetComponent<NextRoomWindowController>();
 
             if (nextRoomWindowController)
-                nextRoomWindowController.SetNextRoomCutsceneMode(isActive: true);
+                nextRoomWindowController.SetNextRoomCutsceneMode(enableCutsceneMode: true);
 
             DEInput.InputController.Instance.SetCutsceneInput(true);
 
@@ -568,14 +568,14 @@ namespace Program.NextRooms.InteractableObjects.General
             WindowController fileExplorer = nextRoomWindowController?.GetInventoryInstance();
             if (fileExplorer)
             {
-                fileExplorer.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation, instantCloseAnimation: true, removeWindowMapping: false);
+                fileExplorer.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation);
             }
 
             taskbarController
                 .GetAllOpenWindows()
                 .Except(new List<WindowController> { nextRoomWindow })
                 .ToList()
-                .ForEach(window => window.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation, instantCloseAnimation: false, removeWindowMapping: false));
+                .ForEach(window => window.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation));
 
             if (CameraZoneManager.Instance.GetActiveCameraId() != interactiveCameraId)
             {
@@ -691,7 +691,7 @@ namespace Program.NextRooms.InteractableObjects.General
         public void TestFullScreenSequence()
         {
             // Clear any existing conversation state
-            DEMallEvent.Sender.SendEndConversationEvent(persistConversation: true, clearDialogueUI: true);
+            DEMallEvent.Sender.SendEndConversationEvent(reEnableMovement: true, setNavigationButtonVisibility: true);
             // Start the correct order conversation
             DEMallEvent.Sender.SendConversationEvent(
                 InteractableDialogues.GetDialogueById(correctOrderDialogueId),
@@ -709,7 +709,7 @@ namespace Program.NextRooms.InteractableObjects.General
             var windowController = default(WindowController);
             yield return WindowSpawnerController.SpawnWindow(new WindowRecipe(
                 DESoftwareType.WarningDialog, string.Empty, spawningType, offset, default,
-                TaskbarTabType.Buffer, doBlockAction: true))
+                TaskbarTabType.Buffer, isBlocking: true))
                 .ContinueWith(result => windowController = result)
                 .ToCoroutine();
 

@@ -19,6 +19,7 @@ using UnityEngine.UI;
 using Utils;
 using Windows;
 using TMPro;
+using StringExtensions = Sirenix.Utilities.StringExtensions;
 
 namespace Program.Notepage
 {
@@ -288,11 +289,11 @@ namespace Program.Notepage
             var completionSource = new UniTaskCompletionSource<bool>();
 
             DENotificationEvent.Sender.SendConfirmAction(
-                alertTitleLocKey: "UnsavedChangesTitle",
-                alertBodyLocKey: "UnsavedChangesBody",
-                alertImage: AlertSprite.Warning,
-                confirmAction: new NotificationAction(() => completionSource.TrySetResult(true)),
-                cancelAction: new NotificationAction(() => completionSource.TrySetResult(false)));
+                alertTitleId: "UnsavedChangesTitle",
+                alertDescriptionId: "UnsavedChangesBody",
+                alertSprite: AlertSprite.Warning,
+                confirmCallback: new NotificationAction(() => completionSource.TrySetResult(true)),
+                declineCallback: new NotificationAction(() => completionSource.TrySetResult(false)));
 
             return await completionSource.Task;
         }

@@ -7,7 +7,7 @@ namespace Utils
 {
     public static class DEColorExtensions
     {
-        public static Color HexToColor(string hex)
+        public static Color HexToColor(this string hex)
         {
             if (hex.StartsWith("#"))
                 hex = hex.Substring(1);
@@ -19,7 +19,7 @@ namespace Utils
             return new Color32(r, g, b, 255);
         }
 
-        public static string ColorToHex(Color color)
+        public static string ColorToHex(this Color color)
         {
             var color32 = (Color32)color;
             return $"#{color32.r:X2}{color32.g:X2}{color32.b:X2}{color32.a:X2}";
@@ -33,11 +33,11 @@ namespace Utils
                 Mathf.Pow(color1.b - color2.b, 2)
                 ) <= tolerance;
         }
-        public static bool AreColorCloseManhattan(Color color1, Color color2, float tolerance)
+        public static bool AreColorCloseManhattan(this Color color1, Color color2, float tolerance)
         {
             return Mathf.Abs(color1.r - color2.r) + Mathf.Abs(color1.g - color2.g) + Mathf.Abs(color1.b - color2.b) <= tolerance;
         }
-        public static bool AreColorClose(IEnumerable<Color> validColors, Color selectedColor, float tolerance)
+        public static bool AreColorClose(this IEnumerable<Color> validColors, Color selectedColor, float tolerance)
         {
             foreach (var color in validColors)
             {
@@ -53,7 +53,7 @@ namespace Utils
             return false;
         }
 
-        public static Color GetPixelColorAtPoint(Image image, RectTransform rectTransform,
+        public static Color GetPixelColorAtPoint(this Image image, RectTransform rectTransform,
             Vector2 mousePosition)
         {
             // Convert the mouse position to local pixel coordinates in the UI image's rect transform

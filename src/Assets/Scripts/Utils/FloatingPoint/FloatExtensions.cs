@@ -4,7 +4,7 @@ namespace Utils
 {
     public static class FloatExtensions
     {
-       public static bool AreEqual(float a, float b, float epsilon = 0.00001f)
+       public static bool AreEqual(this float a, float b, float epsilon = 0.00001f)
         {
             return Math.Abs(a - b) < epsilon;
         } 

@@ -19,14 +19,14 @@ namespace Utils
             return input;
         }
 
-        public static string FormatCommandAliases(string aliases)
+        public static string FormatCommandAliases(this string aliases)
         {
             return string.Join(", ", aliases
                 .Split(',')
                 .Select(cmd => $"<cmd>{cmd.Trim()}</cmd>"));
         }
 
-        public static string StripSurroundingBraces(string word)
+        public static string StripSurroundingBraces(this string word)
         {
             var match = SurroundingBracesRegex.Match(word);
             return match.Success ? match.Groups[1].Value : word;

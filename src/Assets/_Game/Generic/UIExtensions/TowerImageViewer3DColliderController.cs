@@ -9,11 +9,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Camera = UnityEngine.Camera;
 using Object = System.Object;
-using Program.DailyRooms;
 using Event.NextRooms;
 using Program.Mall;
-using Program.XRay;
-using Program.NextRooms.Lighting;
 
 namespace Windows
 {

@@ -10,7 +10,6 @@ using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using Audio;
 using Event.NextRooms;
-using Program.Mall.Game;
 using Program.NextRooms.Roomies;
 using Program.NextRooms.Scene;
 using Program.NextRooms.Utils;
@@ -649,7 +648,7 @@ namespace Program.Mall.UI
                 }
                 IsShowingOptions = true;
             }
-            if (buttonType is DENextRoomUIMenuButtonType.Folder or DENextRoomUIMenuButtonType.Chatlogs)
+            if (buttonType is DENextRoomUIMenuButtonType.Inventory or DENextRoomUIMenuButtonType.Chatlogs)
             {
                 simpleButtonBackgroundImage.color = Color.clear;
                 fullButtonImage.color = Color.clear;

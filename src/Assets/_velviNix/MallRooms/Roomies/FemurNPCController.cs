@@ -88,8 +88,8 @@ namespace Program.NextRooms.Roomies
             Event.NextRooms.DEMallEvent
                 .Sender.SendConversationEvent(
                     initialConversation,
-                    wrapUpCallback: FinishRoomieConversation,
-                    headerLocParams:headerParams);
+                    endConversationCallback: FinishRoomieConversation,
+                    replacements:headerParams);
             
             
             tagController.gameObject.SetActive(false);

@@ -94,8 +94,8 @@ namespace Program.NextRooms.Roomies
                 .Sender.SendConversationEvent(
                     initialConversation,
                     null,
-                    wrapUpCallback: FinishRoomieConversation,
-                    headerLocParams:headerParams
+                    endConversationCallback: FinishRoomieConversation,
+                    replacements:headerParams
                 );
             
             tagController.gameObject.SetActive(false);

@@ -73,7 +73,7 @@ namespace Program.NextRooms.Roomies
             Event.NextRooms.DEMallEvent
                 .Sender.SendConversationEvent(
                     initialConversation,
-                    wrapUpCallback: FinishRoomieConversation, useDialogueList: true);
+                    endConversationCallback: FinishRoomieConversation, isNotification: true);
 
             animationController.PlayAnimation(DENextRoomsPlayerAnimation.Talk);
         }

@@ -10,7 +10,7 @@ using Progress.Puzzles;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Utils;
-using static SODefinitions.TerminalSO;
+using SODefinitions.TerminalSO;
 
 namespace Program.Terminal.CommandListeners
 {

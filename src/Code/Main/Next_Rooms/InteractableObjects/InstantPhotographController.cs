@@ -1,5 +1,4 @@
 using Event.NextRooms;
-using NextRooms.Util;
 using Program.NextRooms.Player;
 using SODefinitions.Puzzle;
 using UnityEngine;

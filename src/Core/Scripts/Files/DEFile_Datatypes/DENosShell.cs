@@ -27,7 +27,7 @@ namespace Models {
             await UniTask.Delay(TimeSpan.FromSeconds(0.8f));
 
             var windowController = await WindowSpawnerController.SpawnWindow(windowRecipe);
-            windowController.SetUniqueInstance();
+            windowController.SetUniqueInstance(true);
 
             InputController.Instance.SetVirtualCursorImage(DECursor.Default);
 

@@ -3,7 +3,7 @@ namespace Utils
     public static class DEArrayExtensions
     {
         
-          public static string[] ShiftArray(string[] array, int shift)
+          public static string[] ShiftArray(this string[] array, int shift)
         {
             if (array == null || array.Length == 0)
                 return array;

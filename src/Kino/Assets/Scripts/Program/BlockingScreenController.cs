@@ -1,9 +1,7 @@
 using Audio;
-using Events;
 using UnityEngine;
 using UnityEngine.UI;
 using Windows;
-using 	EventBus=Events.EventBus;
 using DG.Tweening;
 
 namespace Program

@@ -31,7 +31,7 @@ namespace Program.NextRooms.CameraZones.ZoneTrigger
                         Progress.SaveData.NextRoomsPersistenceRepository.Instance.UpdateNavigationData(navData);
                     }
 
-                    if (section != NextRooms.Scene.DENextRoomSection.Unknown)
+                    if (section != NextRooms.Scene.DENextRoomSection.None)
                     {
                         Progress.SaveData.NextRoomsPersistenceRepository.Instance.AddVisitedSection(section);
                     }

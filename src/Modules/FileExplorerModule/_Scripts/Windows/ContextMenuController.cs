@@ -98,7 +98,7 @@ namespace OS {
 					switch (submenuActionType) {
 						case SubmenuActionType.Rename:
 						case SubmenuActionType.Duplicate:
-							if (fileContainerType != FileExplorer.DEFileContainerType.Folder && fileContainerType != FileExplorer.DEFileContainerType.Desktop)
+							if (fileContainerType != FileExplorer.DEFileContainerType.Explorer && fileContainerType != FileExplorer.DEFileContainerType.Desktop)
 								continue;
 
 							Windows.SubmenuAction renameDuplicateAction = action;
@@ -108,7 +108,7 @@ namespace OS {
 							submenuActionsAvailable.Add(renameDuplicateAction);
 							continue;
 						case SubmenuActionType.Delete:
-							if (fileContainerType != FileExplorer.DEFileContainerType.Folder && fileContainerType != FileExplorer.DEFileContainerType.Desktop)
+							if (fileContainerType != FileExplorer.DEFileContainerType.Explorer && fileContainerType != FileExplorer.DEFileContainerType.Desktop)
 								continue;
 
 							Windows.SubmenuAction deleteAction = action;

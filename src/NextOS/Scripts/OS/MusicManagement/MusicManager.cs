@@ -8,6 +8,7 @@ using Utils;
 using Cysharp.Threading.Tasks;
 using Program;
 using Progress;
+using Puzzles = Progress.Puzzles;
 
 namespace OS.MusicManagement
 {

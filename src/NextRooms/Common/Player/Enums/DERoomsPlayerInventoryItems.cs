@@ -8,5 +8,7 @@ namespace Program.NextRooms.Player
 		Folder = 3,
 		RES = 4,
 		Installer = 5,
+		FolderCreated = 6,
+		SmallTickets = 7,
 	}
 }

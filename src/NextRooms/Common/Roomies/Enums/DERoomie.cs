@@ -11,5 +11,7 @@ namespace Program.NextRooms.Roomies
         Yuggoth = 6,
         Strgrm = 7,
         Femur = 8,
+        Nicole = 9,
+        ThisButNotLore = 10,
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Event;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 using UnityEngine;
 
 namespace Progress.SaveData.ShowcaseDemo

@@ -49,13 +49,13 @@ namespace Program.Tower.Navigation
 
         public DETowerDirection GetLeftDirection()
         {
-            int degrees = leftTurnType == DETowerTurnType.Degree90 ? -90 : -180;
+            int degrees = leftTurnType == DETowerTurnType.Turn90 ? -90 : -180;
             return RotateDirection(facingDirection, degrees);
         }
 
         public DETowerDirection GetRightDirection()
         {
-            int degrees = rightTurnType == DETowerTurnType.Degree90 ? 90 : 180;
+            int degrees = rightTurnType == DETowerTurnType.Turn90 ? 90 : 180;
             return RotateDirection(facingDirection, degrees);
         }
 

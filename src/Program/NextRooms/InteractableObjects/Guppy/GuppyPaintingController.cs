@@ -9,8 +9,7 @@ using Event.NextRooms;
 using Files;
 using Models;
 using Models.NextRooms;
-using Programs.Storyteller;
-using Programs.Storyteller.Tags;
+using Program.NextRooms.Player;
 using Progress;
 using Progress.SaveData.Tower;
 using Sirenix.Utilities;
@@ -108,7 +107,7 @@ namespace Program.NextRooms.InteractableObjects.Guppy
         {
             DEFile fileToOpen = await FileIO.ReadFileFromFilePath(storytellerFilepath, DEUser.NotSet);
             await fileToOpen.data.OpenFileAction(new WindowRecipe(fileToOpen.type.GetSoftwareType(), fileToOpen.GetFilepath(), WindowSpawningType.Default, Vector2.zero, Vector2.zero, TaskbarTabType.Buffer, false,
-                callerSoftwareType: DESoftwareType.Mall, DismissInteractable));
+                dependantSoftware: DESoftwareType.Mall, DismissInteractable));
 
             DENextRoomsDialogue interactingDialogue = InteractableDialogues.GetDialogueById(interactingDialogueId);
 

@@ -42,7 +42,7 @@ namespace Progress
             }
             if (changeActionID) { directory.actionID = actionID; }
 
-            yield return FileIO.WriteOnDirectoryAsync(directory, fileOperationType: Event.DEOSFileOperationType.FileUpdated).ToCoroutine();
+            yield return FileIO.WriteOnDirectoryAsync(directory, operationType: Event.DEOSFileOperationType.FileUpdated).ToCoroutine();
             yield return new WaitForEndOfFrame();
         }
 

@@ -1,4 +1,3 @@
-using Controllers;
 
 namespace Event {
     public class DECutsceneObserver : IDEObserver<DECutsceneEvent> {

@@ -118,7 +118,7 @@ namespace Program.NextRooms.Player
                         var objectInteractableType = interactable.GetInteractableType();
                         switch (objectInteractableType)
                         {
-                            case NextRoomsInteractableType.Frontal:
+                            case NextRoomsInteractableType.Directional:
                                 isValidCollision = IsFacingTarget(interactionOrigin, hitCollider.transform);
                                 break;
                             case NextRoomsInteractableType.Omnidirectional:

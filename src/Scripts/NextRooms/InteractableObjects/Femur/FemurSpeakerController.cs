@@ -7,6 +7,7 @@ using DG.Tweening;
 using Event.NextRooms;
 using FMOD.Studio;
 using Models;
+using Models.NextRooms;
 using Program.Mall;
 using Program.NextRooms.Player;
 using Program.NextRooms.Roomies;

@@ -130,7 +130,7 @@ namespace Program.NextRooms.InteractableObjects.General
             window.SetCanMinimizeWindow(false);
             window.SetCanCloseWindow(false);
             DEInput.InputController.Instance.SetVirtualCursorImage(Desktop.DECursor.Loading);
-            DEMallEvent.Sender.SendEndConversationEvent(instantly: false, blockPlayerMovement: true);
+            DEMallEvent.Sender.SendEndConversationEvent(reEnableMovement: false, setNavigationButtonVisibility: true);
 
             DEMallEvent.Sender.SendSetNavigationButtonVisibilityEvent(false);
 

@@ -9,7 +9,6 @@ using UnityEngine.InputSystem;
 using Cinemachine;
 using Event.NextRooms;
 using Event;
-using Program.NextRooms.InteractPoint;
 
 namespace Program.NextRooms.CameraZones
 {

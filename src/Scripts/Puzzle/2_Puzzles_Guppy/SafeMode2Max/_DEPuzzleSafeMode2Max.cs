@@ -11,7 +11,6 @@ using OS.Daemon;
 using OS.MusicManagement;
 using Program;
 using Program.Chronolog;
-using Puzzle;
 using SODefinitions.Puzzle;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -96,7 +95,7 @@ namespace Progress.Puzzles.Guppy
                                 Progress.SaveData.Tower.GuppyPersistenceRepository.Instance.SetSM_HasReadMaxNote(true);
                             }
 
-                            DEOSEvent.Sender.SendFileSystemReloadWithOperationType(DEOSFileOperationType.FileWritten); // Forces re-render of cut scene
+                            DEOSEvent.Sender.SendFileSystemReloadWithOperationType(DEOSFileOperationType.FileWritten, null, false); // Forces re-render of cut scene
                             break;
                     }
                     break;

@@ -12,7 +12,6 @@ using OS.Daemon;
 using OS.MusicManagement;
 using Program;
 using Program.Chronolog;
-using Puzzle;
 using SODefinitions.Puzzle;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Event;
-using Program.Files.Managers;
-using Utils.Extensions;
 using UnityEngine;
 using Windows;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Event;
 using Audio;
+using Program;
 using Program.Pizarro;
 using Progress.SaveData;
 using UnityEngine;

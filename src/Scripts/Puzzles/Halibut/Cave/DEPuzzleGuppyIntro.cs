@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using Cutscene;
 using Event;
 using Event.Chronolog;
+using Program;
 using Program.Chronolog;
 using Program.Pizarro;
 using Progress.SaveData;
 using Sirenix.Utilities;
 using UnityEngine;
-using Utils.Extensions;
 using LocalizationUtils = Utils.LocalizationUtils;
 using Windows;
 

@@ -1,6 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Program.ComputerFile;
-using Program.ComputerFile.Models;
 using Program.Terminal;
 using Program.Terminal.CommandListeners;
 using SODefinitions.Puzzle;

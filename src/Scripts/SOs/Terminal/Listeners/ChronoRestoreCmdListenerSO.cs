@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Interlude;
 using OS;
 using Progress;
-using Program.ComputerFile;
 using Program.Terminal;
 using Program.Terminal.CommandListeners;
 using SODefinitions.Puzzle;

@@ -1,8 +1,5 @@
-using Interlude;
 using OS;
 using Progress;
-using Program.ComputerFile;
-using Program.ComputerFile.Models;
 using Program.Terminal;
 using Program.Terminal.CommandListeners;
 using SODefinitions.Puzzle;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Progress;
-using Program.ComputerFile;
 using Sirenix.OdinInspector;
 using SODefinitions.Puzzle;
 using UnityEngine;

@@ -273,10 +273,10 @@ namespace DEDevConsole
                 .Where(x => x.softwareType == DESoftwareType.FileExplorer)
                 .Select(x => x.GetComponent<FileExplorerController>()).First().GetComponent<NavigationController>().GetNavStack();
 
-            var backNavArray = navStack.backStack.ToArray();
+            var backNavArray = navStack.backNavStack.ToArray();
             string backJoinedStr = "[" + string.Join(", ", backNavArray ) + "]";
 
-            var forwardNavArray = navStack.forwardStack.ToArray();
+            var forwardNavArray = navStack.forwardNavStack.ToArray();
             string forwardJoinedStr = "[" + string.Join(", ", forwardNavArray ) + "]";
 
             DevConsole.Log($"Back nav stack: {backJoinedStr}");
@@ -351,7 +351,7 @@ namespace DEDevConsole
         private static void PrintDaemonSysMetricOutput(string metric)
         {
             Enum.TryParse(metric, true, out DEDaemonMetric enumMetric);
-            DevConsole.Log(DaemonSystemDataController.GetStringifyDaemonSysMetric(enumMetric, useFakeData: true));
+            DevConsole.Log(DaemonSystemDataController.GetStringifyDaemonSysMetric(enumMetric, enabledErrors: true));
         }
 
         [DevConsoleCommand("unlock-desktops", "guppydesktop", "sets hasUnlockedDesktopTraversal to true")]

@@ -3,6 +3,7 @@ using Event;
 using Progress;
 using Progress.Actions;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 using UnityEngine;
 
 namespace Program.Terminal.CommandActions.NotifySentCommand

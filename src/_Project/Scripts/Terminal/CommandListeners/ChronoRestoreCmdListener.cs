@@ -4,6 +4,8 @@ using Cysharp.Threading.Tasks;
 using Files;
 using Progress;
 using SODefinitions;
+using Puzzle = SODefinitions.Puzzle;
+using TerminalSO = SODefinitions.TerminalSO;
 using UnityEngine;
 using Utils;
 
@@ -111,7 +113,7 @@ namespace Program.Terminal.CommandListeners
                     string chronoFoundMsg = await LocalizationUtils.GetLocalizedTerminalString(
                         TerminalSO.TerminalCommandType.Chrono,
                         successOutputID,
-                        input);
+                        new List<object> { input });
 
                     await TerminalController.PrintOutput(chronoFoundMsg);
                 }
@@ -141,7 +143,7 @@ namespace Program.Terminal.CommandListeners
                 string chronoNotFoundMsg = await LocalizationUtils.GetLocalizedTerminalString(
                     TerminalSO.TerminalCommandType.Chrono,
                     noChronoFoundLocID,
-                    input);
+                    new List<object> { input });
 
                 await TerminalController.PrintOutput(chronoNotFoundMsg);
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using OS.FullScreenSequence.Event;
-using OS.FullScreenSequence.Event.FullScreenSequence;
+using Event;
+using Event.FullScreenSequence;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -99,7 +99,7 @@ namespace Progress.Puzzles
                         if (!puzzleA2.fileList.Exists(x => x.requiredFileId == followingAVoiceReqFileId))
                         {
                             await FileIO.RegenerateFileFromFileName(followingAVoiceReqFileId, "puzzleA2");
-                            DEOSEvent.Sender.SendFileSystemReloadWithOperationType();
+                            DEOSEvent.Sender.SendFileSystemReloadWithOperationType(DEOSFileOperationType.FileRegenerated, null, false);
                         }
                     }
 

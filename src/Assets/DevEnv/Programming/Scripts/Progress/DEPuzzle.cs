@@ -14,6 +14,7 @@ using Progress.Puzzles;
 using Progress.SaveData;
 using Progress.SaveData.Tower;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Progress
 {

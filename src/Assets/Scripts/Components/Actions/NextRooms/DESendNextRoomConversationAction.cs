@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using OS;
-using Progress.Event.NextRooms;
-using Progress.Models.NextRooms;
+using Event.NextRooms;
+using Models.NextRooms;
 using UnityEngine;
 using UnityEngine.Serialization;
 

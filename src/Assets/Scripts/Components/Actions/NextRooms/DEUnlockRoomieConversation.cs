@@ -1,6 +1,6 @@
 using System.Collections;
 using OS;
-using Progress.Event.NextRooms;
+using Event.NextRooms;
 using Progress.SaveData;
 using UnityEngine;
 using UnityEngine.Serialization;

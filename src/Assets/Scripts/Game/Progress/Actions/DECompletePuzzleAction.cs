@@ -14,7 +14,7 @@ namespace Progress.Actions
             DEPuzzle puzzle = ProgressController.Instance.GetPuzzle(puzzleId);
             if (!SaveDataManager.Instance.IsPuzzleCleared(puzzleId))
             {
-                yield return ProgressController.Instance.CompletePuzzle(puzzle, puzzle.ParentPuzzleId != DEPuzzleId.None, true);
+                yield return ProgressController.Instance.CompletePuzzle(puzzle, puzzle.ParentPuzzleId != DEParentPuzzleId.None, true);
             }
             yield return null;
         }

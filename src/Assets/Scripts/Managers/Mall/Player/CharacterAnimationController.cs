@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Utils;
 using Sirenix.OdinInspector;
-using Program.NextRooms.Audio;
+using Audio;
 using DG.Tweening;
 
 

@@ -1,8 +1,8 @@
 using FMODUnity;
 using Models.NextRooms;
-using Program.NextRooms.Audio;
+using Audio;
 using Program.NextRooms.CameraZones;
-using Program.NextRooms.Files;
+using Files;
 using System.Collections.Generic;
 using UnityEngine;
 using Sirenix.OdinInspector;

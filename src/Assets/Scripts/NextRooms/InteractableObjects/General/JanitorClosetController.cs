@@ -164,7 +164,7 @@ namespace Program.NextRooms.InteractableObjects.General
             await UniTask.Delay(TimeSpan.FromSeconds(1.5), DelayType.DeltaTime, PlayerLoopTiming.Update);
 
             DEInput.InputController.Instance.SetCutsceneInput(false);
-            CameraZoneManager.Instance.GoToPreviousCamera(fromCurrentView: false);
+            CameraZoneManager.Instance.GoToPreviousCamera(usePreviousCameraBlending: false);
             
             var getItemDialogue = InteractableDialogues.GetDialogueById(getItemDialogueId);
             var gottenItem = await LocalizationUtils.GetLocalizedFileNamesString(arcadeCardNameLocKey) + ".img";

@@ -186,7 +186,7 @@ namespace Program.NextRooms.InteractableObjects.General
             
             //Open a storyteller for this progression.
             await fileData.OpenFileAction(new WindowRecipe(fileToOpen.type.GetSoftwareType(), fileToOpen.GetFilepath(),
-                taskbarTab: TaskbarTabType.Buffer, dependantSoftware: DESoftwareType.Mall, workplaceCallback: AttemptToGivePolaroid));
+                taskbarTabType: TaskbarTabType.Buffer, dependantSoftware: DESoftwareType.Mall, closeWindowCallback: AttemptToGivePolaroid));
             
             var fileName = await LocalizationUtils.GetLocalizedFileNamesString(fileToOpen.fileNameLocKey);
             

@@ -17,10 +17,10 @@ namespace Progress.Actions.Tower
             Event.DETowerObserver.Instance.SendMessage(
                 new Event.Tower.DETowerEvent(
                     type: towerEventType, 
-                    id: interactableId, 
-                    terminalCommandType: terminalCommandType, 
+                    interactableID: interactableId, 
+                    command: terminalCommandType, 
                     cameraId:cameraId,
-                    sendAsWarp: false, 
+                    rippleEnabled: false, 
                     Program.Tower.Navigation.DETowerDirection.North, 
                     ""
                     )

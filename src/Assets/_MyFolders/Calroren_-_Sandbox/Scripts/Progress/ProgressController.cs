@@ -2,7 +2,7 @@ using Cysharp.Threading.Tasks;
 using Event;
 using Event.Progress;
 using Event.Tower;
-using Event.User;
+using Event.NextRooms;
 using OS;
 using Progress.Puzzles;
 using System;
@@ -374,7 +374,7 @@ namespace Progress
 			
 			// step puzzles 
 			//(will not trigger if this puzzle has no parent)
-			if (puzzle.ShouldClearPreviousChildPuzzles && puzzle.ParentPuzzleId != DEPuzzleId.None)
+			if (puzzle.ShouldClearPreviousChildPuzzles && puzzle.ParentPuzzleId != DEParentPuzzleId.None)
 				await CheckForChildStepPuzzles(puzzle);
 			
 			DEProgressEvent.Sender.SendPuzzleCompletedEvent(puzzle.puzzleId);

@@ -170,7 +170,7 @@ namespace OS.FullScreenSequence.Main
         {
             SetPlayerControllable(false, false);
 
-            if (step.cutsceneId == DECutsceneId.None)
+            if (step.cutsceneId == DEFSSCutscene.None)
             {
                 Debug.LogWarning($"[FullScreenSequenceManager] Step '{step.stepName}' has no cutscene assigned!");
                 return;

@@ -87,7 +87,7 @@ namespace OS
                 workingDirectoryData.fileList.Add(newFile);
 
                 // write all files
-                await FileIO.WriteOnDirectoryAsync(workingDirectoryData, payload:newFile.data, operationType: DEOSFileOperationType.FileCompressed);
+                await FileIO.WriteOnDirectoryAsync(workingDirectoryData, fileDataWritten:newFile.data, operationType: DEOSFileOperationType.FileCompressed);
 
                 // notify
                 var compressedFiles = fileList.Select(deFile => deFile.data).ToList();
@@ -151,7 +151,7 @@ namespace OS
                 
                 // reload directory and only open the last extracted file
                 var lastExtractedFileData = extractedFiles.fileList.Last().data;
-                DEOSEvent.Sender.SendFileSystemReloadWithOperationType(DEOSFileOperationType.FileWritten, lastExtractedFileData);
+                DEOSEvent.Sender.SendFileSystemReloadWithOperationType(DEOSFileOperationType.FileWritten, lastExtractedFileData, false);
 
                 // notify
                 var decompressedFiles = extractedFiles.fileList.Select(file => file.data).ToList();

@@ -66,7 +66,7 @@ namespace Program.FileExplorer
         {
             DEOSObserver.Instance.AddSubscriber(this, true);
             await TriggerLoadDesktop();
-            AudioController.Instance.PrepareGlobalSnapshots();
+            AudioController.Instance.PrepareGlobalSnapshots(true);
             AudioController.Instance.ToggleGlitchParameter(0);
             await SetupDesktopGlitch();
         }

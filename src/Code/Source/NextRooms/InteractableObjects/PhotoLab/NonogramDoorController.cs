@@ -13,15 +13,12 @@ using Files;
 using Windows;
 using UnityEngine;
 using DG.Tweening;
-using Progress.SaveData.Ink;
 using Sirenix.Utilities;
-using TaskbarTab;
 using Utils;
 using Cysharp.Threading.Tasks;
 using Models.NextRooms;
 using Program.Mall;
 using Program.NextRooms.Roomies;
-using Program.PiZaRRoo;
 
 namespace Program.NextRooms.InteractableObjects.PhotoLab
 {

@@ -13,6 +13,7 @@ using UnityEngine.Localization.SmartFormat.Core.Parsing;
 using UnityEngine.Localization.SmartFormat.PersistentVariables;
 using UnityEngine.Localization.Tables;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 using Sirenix.Serialization;
 using Sirenix.Utilities;
 using UnityEngine.Localization.Settings;
@@ -65,14 +66,14 @@ namespace Utils
             return await GetLocalizedStringNoArgs(CreditsTableReference, id);
         }
 
-        public static async UniTask<string> GetLocalizedWebSurferString(string id, IList<object> args = null)
+        public static async UniTask<string> GetLocalizedWebSurferString(this string id, IList<object> args = null)
         {
             if (args == null) return await GetLocalizedStringNoArgs(WebSurferTableReference, id);
 
             return await GetLocalizedStringWithArgs(WebSurferTableReference, id, args);
         }
         
-        public static async UniTask<string> GetLocalizedSoftwareString(string id, IList<object> args = null)
+        public static async UniTask<string> GetLocalizedSoftwareString(this string id, IList<object> args = null)
         {
             if (args == null) return await GetLocalizedStringNoArgs(SoftwareTableReference, id);
 
@@ -385,9 +386,9 @@ namespace Utils
                                    "unable to find a tower section on lookupfor outputID " + outputId);
                     return "";
                 case Program.Tower.DETowerSection.Outside:
-                case Program.Tower.DETowerSection.DatastoreTower1F:
-                case Program.Tower.DETowerSection.DatastoreTower2F:
-                case Program.Tower.DETowerSection.DatastoreTower3F:
+                case Program.Tower.DETowerSection.FirstFloor:
+                case Program.Tower.DETowerSection.SeventhFloor:
+                case Program.Tower.DETowerSection.TowerGuppy:
                     return TowerInteractablesTableReference;
                 default:
                     throw new ArgumentOutOfRangeException();

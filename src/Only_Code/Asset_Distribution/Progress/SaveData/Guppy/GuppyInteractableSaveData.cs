@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 
 namespace Progress.SaveData.Tower
 {

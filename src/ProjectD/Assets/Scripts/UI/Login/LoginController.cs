@@ -24,7 +24,6 @@ using UnityEngine.UI;
 using Utils;
 using Windows;
 using Debug = UnityEngine.Debug;
-using EventM = Event.Event;
 
 namespace Login
 {

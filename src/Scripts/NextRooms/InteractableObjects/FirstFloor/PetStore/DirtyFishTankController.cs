@@ -183,8 +183,8 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.PetStore
                     default,
                     default, 
                     TaskbarTabType.Buffer,
-                    attachedSoftware: DESoftwareType.Mall,
-                    onWindowCloseCallback: DismissDirtyFishTank));
+                    dependantSoftware: DESoftwareType.Mall,
+                    closeWindowCallback: DismissDirtyFishTank));
 
                 var formattedFileName = await LocalizationUtils.GetLocalizedFileNamesString(fileToOpen.fileNameLocKey);
                 var secondaryDialogueValues = new List<(string, IList<object>)>

@@ -53,6 +53,7 @@ namespace OS
         SafeModeFullScreenSequence = 57,
         Credits = 58,
         LanguagePicker = 59,
-        SafeModeEyePSOD = 60
+        SafeModeEyePSOD = 60,
+        BlueScreen = 61
     }
 }

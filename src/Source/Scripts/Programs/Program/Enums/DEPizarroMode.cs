@@ -5,6 +5,7 @@ namespace Program
 		Default = 0,
 		FastCorrupted = 1,
 		SlowCreepy = 2,
-		None = 3
+		None = 3,
+		RMCutsceneMode = 4
 	}
 }

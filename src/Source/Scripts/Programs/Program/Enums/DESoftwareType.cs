@@ -51,6 +51,9 @@ namespace Program
         SafeModeFSS = 46,
         AquariumScreenSaver = 47,
         SpamWarningDialog = 48,
+        WarningDialogSingleton = 49,
+        BlockingWarningDialog = 50,
+        CrashJumpscare = 51,
 	}
 
 }

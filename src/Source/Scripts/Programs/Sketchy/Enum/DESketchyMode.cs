@@ -8,5 +8,6 @@ namespace Program.Sketchy
         DirtyWindow = 3,
         Nonogram = 4,
         Mannequin = 5,
+        NoteOnComputer = 6,
     }
 }

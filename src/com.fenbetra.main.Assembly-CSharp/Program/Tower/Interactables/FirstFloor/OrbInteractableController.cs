@@ -2,6 +2,7 @@ using Audio;
 using Event.Tower;
 using Progress.SaveData.Tower;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 
 namespace Program.Tower.Interactables.FirstFloor
 {

@@ -4,6 +4,7 @@ using Cysharp.Threading.Tasks;
 using Event.Tower;
 using Progress.SaveData.Tower;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 using UnityEngine;
 
 namespace Program.Tower.Interactables.Outside

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Program.Puzzles;
-using Programs.PrizeVerifier;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System.Collections;
 using OS;
-using Progress.Event.Tower;
+using Event.Tower;
 using Progress.SaveData.Tower;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -74,14 +74,14 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.PhotoLab
             WindowController existingWindow = DEWindowManager.Instance.GetWindow(investigatorFileFilePath);
             if(existingWindow)
             {
-                existingWindow.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation, canCancelDismissForSave:false);
+                existingWindow.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation);
             }
         }
         
         async void InspectInvestigatorFile()
         {
             DEFile fileToOpen = await Files.FileIO.ReadFileFromFilePath(investigatorFileFilePath);
-            await fileToOpen.data.OpenFileAction(new WindowRecipe(fileToOpen.type.GetSoftwareType(), fileToOpen.GetFilepath(), onWindowClose:DismissInteractable));
+            await fileToOpen.data.OpenFileAction(new WindowRecipe(fileToOpen.type.GetSoftwareType(), fileToOpen.GetFilepath(), closeWindowCallback:DismissInteractable));
             DENextRoomsDialogue interactingDialogue = InteractableDialogues.GetDialogueById(interactingDialogueId);
             string fileName = await LocalizationUtils.GetLocalizedFileNamesString(fileToOpen.fileNameLocKey);
             List<(string dialogueId, IList<object> args)> placeholderDialogueIds = new List<(string dialogueId, IList<object> args)>()

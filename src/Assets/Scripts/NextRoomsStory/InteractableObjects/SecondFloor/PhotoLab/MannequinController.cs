@@ -198,7 +198,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.PhotoLab
             WindowController existingWindow = DEWindowManager.Instance.GetWindow(mannequinShirtFilePath);
             if (existingWindow)
             {
-                existingWindow.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation, canCancelDismissForSave: false);
+                existingWindow.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation);
             }
 
             DismissInteractable();
@@ -211,7 +211,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.PhotoLab
             WindowController existingWindow = DEWindowManager.Instance.GetWindow(mannequinShirtFilePath);
             if (existingWindow)
             {
-                existingWindow.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation, canCancelDismissForSave: false);
+                existingWindow.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation);
             }
         }
 
@@ -288,7 +288,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.PhotoLab
         {
             DEFile fileToOpen = await FileIO.ReadFileFromFilePath(mannequinShirtFilePath);
             await fileToOpen.data.OpenFileAction(new WindowRecipe(fileToOpen.type.GetSoftwareType(),
-                fileToOpen.GetFilepath(), onWindowClose: DismissInteractable));
+                fileToOpen.GetFilepath(), closeWindowCallback: DismissInteractable));
             string fileName = await LocalizationUtils.GetLocalizedFileNamesString(fileToOpen.fileNameLocKey);
             List<(string dialogueId, IList<object> args)> placeholderDialogueIds = new List<(string dialogueId, IList<object> args)>()
             {

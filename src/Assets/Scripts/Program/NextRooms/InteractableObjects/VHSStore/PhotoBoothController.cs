@@ -211,7 +211,7 @@ namespace Program.NextRooms.InteractableObjects.VHSStore
             var currentMovieQuizIndex = NextRoomsPersistenceRepository.Instance.GetMovieQuizIndex();
             if (movieQuizAnswerLocKeys.Count - 1 == currentMovieQuizIndex)
             {
-                DismissInteractable(endConversation: false);
+                DismissInteractable(reEnableMovement: false);
                 var getItemDialogue = InteractableDialogues.GetDialogueById(getItemDialogueId);
                 var polaroidFileName = await LocalizationUtils.GetLocalizedFileNamesString(polaroidLocKey);
 

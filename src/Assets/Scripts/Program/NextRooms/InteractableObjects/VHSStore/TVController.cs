@@ -11,6 +11,7 @@ using Models.NextRooms;
 using Program.Mall;
 using Program.NextRooms.Player;
 using Progress;
+using Progress.Puzzles;
 using UnityEngine;
 using Utils;
 using Event.NextRooms;

@@ -59,7 +59,7 @@ namespace Progress.Puzzles.Maximus.Mall
                 {
                     window.CloseWindow();
                 }
-                DEPizarroEvent.Sender.SendSimpleMessageEvent(PizarroBeatCircuitsMsg);
+                DEPizarroEvent.Sender.SendSimpleMessageEvent(PizarroBeatCircuitsMsg, DEPizarroAnimation.None);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Progress.Puzzles.Maximus.Mall
             {
                 return;
             }
-            DEPizarroEvent.Sender.SendSimpleMessageEvent(PizarroReminderDialogueId);
+            DEPizarroEvent.Sender.SendSimpleMessageEvent(PizarroReminderDialogueId, DEPizarroAnimation.None);
         }
     }
 }

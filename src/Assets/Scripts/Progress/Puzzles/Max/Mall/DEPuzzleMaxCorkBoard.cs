@@ -41,7 +41,7 @@ namespace Progress.Puzzles.Maximus.Mall
         {
             base.InitializePuzzle();
             DEWindowObserver.Instance.AddSubscriber(this);
-            DEPizarroEvent.Sender.SendBlockingMessageEvent(PizarroReminderDialogueId);
+            DEPizarroEvent.Sender.SendBlockingMessageEvent(PizarroReminderDialogueId, DEPizarroAnimation.None);
         }
 
         public override void OnDestroy()

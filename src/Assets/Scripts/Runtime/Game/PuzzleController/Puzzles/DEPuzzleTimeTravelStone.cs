@@ -4,7 +4,6 @@ using UnityEngine;
 using Event;
 using Pizarro = Program.Pizarro;
 using Program;
-using Program.OS;
 using AudioController = Audio.AudioController;
 using FMODEvents = Audio.FMODEvents;
 

@@ -118,7 +118,7 @@ namespace Windows
 
             if (!string.IsNullOrEmpty(imageFile.localizedKey))
             {
-                if (imageFile.spriteMode == SpriteMode.Single)
+                if (imageFile.spriteMode == DESpriteMode.Single)
                     newSprite = await LocalizationUtils.LoadLocalizedSpriteAsync(localizeId);
                 else
                 {
@@ -130,7 +130,7 @@ namespace Windows
             {
                 var sprites = Resources.LoadAll<Sprite>("ImgViewer/" + imageFile.imagePath);
                 if (sprites.Length > 0)
-                    newSprite = imageFile.spriteMode == SpriteMode.Single ? sprites[0] : sprites[imageFile.spriteModeIndex];
+                    newSprite = imageFile.spriteMode == DESpriteMode.Single ? sprites[0] : sprites[imageFile.spriteModeIndex];
             }
 
             if (!newSprite)

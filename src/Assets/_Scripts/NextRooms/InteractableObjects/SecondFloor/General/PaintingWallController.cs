@@ -11,7 +11,7 @@ using Models.NextRooms;
 using Progress;
 using Program.NextRooms.Player;
 using Program.NextRooms.Roomies;
-using Program.Windows;
+using Windows;
 using Program.Sketchy;
 using Sirenix.Utilities;
 using Steam;

@@ -9,7 +9,7 @@ using Program.Mall;
 using Program.NextRooms.CameraZones;
 using Program.NextRooms.Player;
 using Program.NextRooms.Roomies;
-using Program.Windows;
+using Windows;
 using Progress;
 using Progress.Puzzles;
 using Progress.SaveData;
@@ -257,7 +257,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.PhotoLab
 
             await UniTask.Delay(TimeSpan.FromSeconds(0.5f));
             
-            shirtController?.CloseWindow(animation: DEWindowCloseAnimation.CloseButtonAnimation, playSound: false);
+            shirtController?.CloseWindow(closeAnimation: DEWindowCloseAnimation.CloseButtonAnimation);
             
             CameraZoneManager.Instance.GoToPreviousCamera(false);
             CameraZoneManager.Instance.GoToPreviousCamera(false);

@@ -8,7 +8,7 @@ using Models;
 using Progress;
 using Program.NextRooms.Player;
 using Program.NextRooms.Roomies;
-using Program.Windows;
+using Windows;
 using Sirenix.Utilities;
 using UnityEngine;
 using Utils;

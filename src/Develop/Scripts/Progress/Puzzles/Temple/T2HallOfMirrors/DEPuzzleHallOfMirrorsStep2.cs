@@ -123,7 +123,7 @@ namespace Progress.Puzzles
                     EventSystem.current.RaycastAll(eventData, results);
                     Image image = DEPuzzleHallOfMirrorsStep1.GetCurrentSelectedImageController(results).GetImage();
                     Color pixelColor = image.GetPixelColorAtPoint(image.rectTransform, eventData.position);
-                    if (finishLaneColors.AreColorClose(pixelColor))
+                    if (finishLaneColors.AreColorClose(pixelColor, 0.1f))
                     {
                         hasMazeFinished = true;
                         AudioController.Instance.ToggleHighPassParameter(0f);
@@ -163,7 +163,7 @@ namespace Progress.Puzzles
 
                         Image image = mazeImageController.GetImage();
                         Color pixelColor = image.GetPixelColorAtPoint(image.rectTransform, eventData.position);
-                        if (validMazeColors.AreColorClose(pixelColor))
+                        if (validMazeColors.AreColorClose(pixelColor, 0.1f))
                         {
                             isOnStartZone = false;
                             hasMazeStarted = true;
@@ -217,7 +217,7 @@ namespace Progress.Puzzles
             if (spiralPuzzleWindowController)
             {
                 spiralPuzzleWindowController.CloseWindow(closeAnimation: DEWindowCloseAnimation.CloseButtonAnimation,
-                    shouldShake: false, isManualClose:false);
+                    skipWindowCallback: false, silentNoEventClose:false);
             }
 
             return base.CompletePuzzle(isDebug);
@@ -247,7 +247,7 @@ namespace Progress.Puzzles
 
                 Image image = mazeImageController.GetImage();
                 Color pixelColor = image.GetPixelColorAtPoint(image.rectTransform, eventData.position);
-                if (validMazeColors.AreColorClose(pixelColor) && IsMouseOnImageBody(results))
+                if (validMazeColors.AreColorClose(pixelColor, 0.1f) && IsMouseOnImageBody(results))
                 {
                     InputController.Instance.SetVirtualCursorImage(DECursor.StepsIdle);
                     AudioController.PlayOneShot(FMODEvents.Instance.hallOfMirrorsStartMaze);
@@ -276,7 +276,7 @@ namespace Progress.Puzzles
                     Image gradientImage = imageMazeImageController.GetImage();
                     Color gradientImageColor = gradientImage.GetPixelColorAtPoint(gradientImage.rectTransform,
                         afterImageEventData.position);
-                    if (validMazeColors.AreColorClose(gradientImageColor))
+                    if (validMazeColors.AreColorClose(gradientImageColor, 0.1f))
                     {
                         return;
                     }
@@ -304,7 +304,7 @@ namespace Progress.Puzzles
 
                     Image image = mazeImageController.GetImage();
                     Color pixelColor = image.GetPixelColorAtPoint(image.rectTransform, eventData.position);
-                    if (!validMazeColors.AreColorClose(pixelColor) && IsMouseOnImageBody(results) && !hasMazeFinished)
+                    if (!validMazeColors.AreColorClose(pixelColor, 0.1f) && IsMouseOnImageBody(results) && !hasMazeFinished)
                     {
                         if (mazeImageController)
                         {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Audio;
-using Building;
 using Cysharp.Threading.Tasks;
 using DEInput;
 using Desktop;
-using Desktop.Applications;
 using Event;
 using Files;
 using Models;
@@ -13,7 +11,6 @@ using Program.Pizarro;
 using Progress.SaveData;
 using Program;
 using SODefinitions.Puzzle;
-using Threads;
 using UnityEngine;
 using Utils;
 using Windows;
@@ -69,7 +66,7 @@ namespace Progress.Puzzles
             await ChangeHourglassHour(computerDateTime.Hour, false);
             
             DETimeSettingsEvent.Sender.SendTimeSettingsEvent(DETimeSettingsType.HighlightTime, new DateTime(),
-                isDebug:false);
+                animated:false);
         }
         
         public override System.Collections.IEnumerator CompletePuzzle(bool isDebug = false)

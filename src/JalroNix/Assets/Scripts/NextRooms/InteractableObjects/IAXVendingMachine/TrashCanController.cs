@@ -74,7 +74,7 @@ namespace Program.NextRooms.InteractableObjects
             DESoftwareType softwareType = fileToOpen.type.GetSoftwareType();
             string filepath = fileToOpen.GetFilepath();
             await fileData.OpenFileAction(new WindowRecipe(softwareType, filepath,
-                spawnAction: () => DismissInteractable()));
+                closeWindowCallback: () => DismissInteractable()));
 
             string fileName = await global::Utils.LocalizationUtils.GetLocalizedFileNamesString(fileToOpen.fileNameLocKey);
             

@@ -109,7 +109,7 @@ namespace OS._3D.Player
                 MusicManager.Instance.ClearDesktopTrack();
                 Audio.AudioController.Instance.ToggleWhiteNoiseAmbience(false);
                 var musicTrack = Audio.FMODEvents.Instance.GetTrackIdByMusicFilename(StringConstants.BGMTrackConstants.nr_mazeBgm);
-                MusicManager.Instance.PlaySoftwareMusicTrack(OS.Program.DESoftwareType.AquariumScreenSaver, musicTrack, StringConstants.BGMTrackConstants.nr_mazeBgm);
+                MusicManager.Instance.PlaySoftwareMusicTrack(Program.DESoftwareType.AquariumScreenSaver, musicTrack, StringConstants.BGMTrackConstants.nr_mazeBgm);
             }
 
 
@@ -117,7 +117,7 @@ namespace OS._3D.Player
 
         public override void DeactivateScreenSaver()
         {
-            MusicManager.Instance.StopSoftwareTrack(OS.Program.DESoftwareType.MazeScreenSaver);
+            MusicManager.Instance.StopSoftwareTrack(Program.DESoftwareType.MazeScreenSaver);
 
             if (_moveInCirclesCoroutineRef != null)
             {

@@ -1,9 +1,7 @@
 using System;
-using DE.Utils;
 using Program.NextRooms.Player;
 using Cysharp.Threading.Tasks;
 using OS.ScreenSaver.Maze.Player;
-using OS.ScreenSaver.Maze.Systems;
 using OS.ScreenSaver.Maze.Interactables;
 using UnityEngine;
 using UnityEngine.Serialization;

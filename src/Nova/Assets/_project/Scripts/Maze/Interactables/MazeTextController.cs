@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Program.NextRooms.Puzzle1;
 using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
-using Utils.Extensions;
 using Utils;
-using OS.ScreenSaver.Maze.Systems;
 
 namespace OS.ScreenSaver.Maze.Interactables {
     /// <summary>

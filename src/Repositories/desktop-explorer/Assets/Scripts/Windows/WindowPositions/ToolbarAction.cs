@@ -1,5 +1,4 @@
 using System;
-using Module.Localization;
 using UnityEngine.Events;
 
 namespace Windows

@@ -81,8 +81,8 @@ namespace Program.NextRooms.InteractableObjects.TimeMaze
             var fileToOpen = await FileIO.ReadFileFromFilePath(storyTellerFilePath);
 
             await fileToOpen.data.OpenFileAction(new WindowRecipe(fileToOpen.type.GetSoftwareType(),
-                path: fileToOpen.GetFilepath(),
-                onWindowDestroyed: DismissInteractable));
+                filepath: fileToOpen.GetFilepath(),
+                closeWindowCallback: DismissInteractable));
 
             if (NextRoomsPersistenceRepository.Instance.HasSeenPizarroTimeMazeStp() == false)
             {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DefaultNamespace.Event;
 using Event;
 using Event.NextRooms;
 using Models;
@@ -159,7 +158,7 @@ namespace Program.NextRooms.InteractableObjects.General
                 DEFile fileToOpen = await FileIO.ReadFileFromFilePath(filePath, DEUser.NotSet);
                 await fileToOpen.data.OpenFileAction(
                     new Windows.WindowRecipe(DEFileTypeExtensions.GetSoftwareType(fileToOpen.type), fileToOpen.GetFilepath(),
-                        default(Windows.WindowSpawningType), default(Vector2), default(Vector2), TaskbarTabType.Buffer,
+                        default(Windows.WindowSpawningType), default(Vector2), default(Vector2), Windows.TaskbarTabType.Buffer,
                         false, DESoftwareType.Mall, DismissInteractable, false)
                 );
 

@@ -7,22 +7,17 @@ using Cysharp.Threading.Tasks;
 using Event;
 using Files;
 using Program.Notepage;
-using Files.DEExplorer;
-using Systems.SaveSystem;
 using TMPro;
 using Utils;
-using UX;
 using Febucci.UI;
 using Febucci.UI.Core.Parsing;
 using Models;
 using Program;
 using Sirenix.Serialization;
 using Sirenix.Utilities;
-using Software;
 using UnityEngine;
 using UnityEngine.UI;
 using Windows;
-using SimpleFileBrowser = Files.DEExplorer.SimpleFileBrowser;
 namespace Program.StoryTellerPlus
 {
     public class StoryReaderController : SoftwareController,IDESubscriber<DEWindowEvent>

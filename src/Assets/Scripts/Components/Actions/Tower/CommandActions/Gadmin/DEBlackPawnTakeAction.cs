@@ -5,7 +5,7 @@ using Progress.Actions.Tower.CommandActions;
 using SODefinitions.Puzzle;
 using UnityEngine;
 using UnityEngine.Serialization;
-using DEActionId = OS.DEActionId;
+using DEActionId = Progress.Actions.DEActionId;
 
 namespace Progress.Actions.Tower.CommandActions.Gadmin
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Cysharp.Threading.Tasks;
 using OS;
-using Progress.Event.Tower;
 using UnityEngine;
 
 namespace Progress.Actions.Tower.CommandActions.RoomNavigation

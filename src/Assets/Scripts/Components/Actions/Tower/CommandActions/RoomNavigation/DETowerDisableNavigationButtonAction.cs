@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using OS;
-using Progress.Event.Tower;
+using Event.Tower;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using OS;
-using Progress.Event;
+using Event;
 
 namespace Progress.Actions.Tower.CommandActions.SafeMode
 {

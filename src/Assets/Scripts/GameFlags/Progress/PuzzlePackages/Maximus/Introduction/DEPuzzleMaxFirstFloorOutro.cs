@@ -84,7 +84,7 @@ namespace Progress.Puzzles.Maximus.Introduction
             if (!persistentNotificationId.IsNullOrWhitespace()) return;
 
             persistentNotificationId = DESysNotificationEvent.Sender.SendPersistentSystemNotificationEvent(DESystemNotificationType.NewChronologEntry, "SysNotifWriteChronologEntryBody");
-            DEPizarroEvent.Sender.SendSimpleMessageEvent(pizarroGatekeep1DialogueId, DEPizarroAnimation.Sassy, asSystemTip: false);
+            DEPizarroEvent.Sender.SendSimpleMessageEvent(pizarroGatekeep1DialogueId, DEPizarroAnimation.Sassy, isSystemTip: false);
         }
 
         public override void OnDestroy()
@@ -187,7 +187,7 @@ namespace Progress.Puzzles.Maximus.Introduction
                         ? pizarroGateKeepLocKeys[pizarroGateKeepLocKeys.Count-1] 
                         : pizarroGateKeepLocKeys[gatekeepAttemptIndex];
                     gatekeepAttemptIndex++;
-                    DEPizarroEvent.Sender.SendSimpleMessageEvent(locKey, DEPizarroAnimation.Sassy, asSystemTip: false);
+                    DEPizarroEvent.Sender.SendSimpleMessageEvent(locKey, DEPizarroAnimation.Sassy, isSystemTip: false);
                     break;
             }
         }

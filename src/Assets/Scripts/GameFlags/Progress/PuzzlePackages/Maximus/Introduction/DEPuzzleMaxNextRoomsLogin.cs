@@ -96,7 +96,7 @@ namespace Progress.Puzzles.Maximus.Introduction
                     if (windowEvent.SoftwareType != DESoftwareType.Mall) return;
                     if (SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.M_MazeScreenSaver))
                     {
-                        DEPizarroEvent.Sender.SendSimpleMessageEvent(PizarroReminderDialogueId, asSystemTip: false);
+                        DEPizarroEvent.Sender.SendSimpleMessageEvent(PizarroReminderDialogueId, DEPizarroAnimation.None, isSystemTip: false);
                     }
 
                     break;
@@ -111,7 +111,7 @@ namespace Progress.Puzzles.Maximus.Introduction
             if (!SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.M_MazeScreenSaver))
             {
                 AudioController.PlayOneShot(FMODEvents.Instance.glitch1, 0.1f);
-                DEPizarroEvent.Sender.SendBlockingMessageEvent(PizarroSequenceBreakDialogueId, DEPizarroAnimation.IdleGlitched, asSystemTip: false);
+                DEPizarroEvent.Sender.SendBlockingMessageEvent(PizarroSequenceBreakDialogueId, DEPizarroAnimation.IdleGlitched);
                 yield return sequenceBreakActionContainer.RunActionsAsCoroutine();
             }
         }

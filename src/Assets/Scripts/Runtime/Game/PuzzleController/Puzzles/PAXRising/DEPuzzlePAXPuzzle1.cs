@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Audio;
 using Event;
 using Models;
-using OS.Utility;
 using UnityEngine;
 
 namespace Progress.Puzzles.PAXRising

@@ -11,6 +11,7 @@ using OS.Daemon;
 using Program;
 using Progress.SaveData.ShowcaseDemo;
 using SODefinitions;
+using TerminalSO = SODefinitions.TerminalSO;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using System.Linq;
 using Utils;
 using Cutscene;
 using Windows;
-using DEFile;
 using UnityEngine;
 
 namespace Progress.Puzzles.PAXRising

@@ -5,9 +5,8 @@ using Files;
 using Models;
 using Models.NextRooms;
 using Program.NextRooms.Player;
-using Program.Progress;
-using Program.Progress.SaveData;
-using Program.Roomies;
+using Progress;
+using Progress.SaveData;
 using SODefinitions.Puzzle;
 using StringConstants;
 using System;
@@ -149,7 +148,6 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.ArtStore
             try
             {
                 pwdInstance = await WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.InputDialog,
-                                         canMove: false,
                                          taskbarTabType: TaskbarTabType.User));
                 InputDialogController inputDialogController = pwdInstance.GetComponent<InputDialogController>();
                 pwdInstance.SetupAndFocusWindow("", DESoftwareType.InputDialog, null, inputDialogController);

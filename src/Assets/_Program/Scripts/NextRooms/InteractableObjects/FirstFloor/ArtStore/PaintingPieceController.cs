@@ -1,13 +1,12 @@
 using Models.NextRooms;
 using Program.NextRooms.Player;
-using Program.Progress.SaveData;
+using Progress.SaveData;
 using SODefinitions.Puzzle;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Event.NextRooms;
 using Cysharp.Threading.Tasks;
-using Program.Progress;
 using Utils;
 
 namespace Program.NextRooms.InteractableObjects.FirstFloor.ArtStore

@@ -74,7 +74,7 @@ namespace Progress
 
             yield return fileToOpen.data.OpenFileAction(
                 new WindowRecipe(fileToOpen.type.GetSoftwareType(), fileToOpen.GetFilepath(),
-                    withCustomSpawnType ? customSpawningType : WindowSpawningType.Default, DependantSoftware: dependantSoftware, Size:customSize));
+                    withCustomSpawnType ? customSpawningType : WindowSpawningType.Default, dependantSoftware: dependantSoftware, customSize:customSize));
             
             yield return null;
         }

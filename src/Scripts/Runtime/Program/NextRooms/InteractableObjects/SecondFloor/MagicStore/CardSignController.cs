@@ -90,7 +90,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.MagicStore
             interactionActionContainer.RunActions();
             
             NextRoomsPersistenceRepository.Instance.SetInteractableState(InteractableID, $"{InteractableID}_picked");
-            DEMallEvent.Sender.SendEndConversationEvent(isCloseMall: true);
+            DEMallEvent.Sender.SendEndConversationEvent(reEnableMovement: true);
             
             OnInteractionDismissed();
             cardRef.SetActive(false);

@@ -11,17 +11,14 @@ using Models;
 using Models.NextRooms;
 using OS.Daemon;
 using Program.Mall;
-using Program.NextRooms.Visibility;
 using Program.NextRooms.Player;
 using Program.NextRooms.Roomies;
 using Program.NextRooms.Cutscene;
-using Program.Windows.Controller;
 using Progress;
 using Progress.Actions.NextRooms;
 using Progress.Puzzles;
 using Progress.SaveData;
 using SODefinitions.Puzzle;
-using Sticker;
 using UnityEngine;
 using Utils;
 using Audio;
@@ -148,7 +145,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.MagicStore
 
                 var inputDialogController = pwdInstance.GetComponent<InputDialogController>();
 
-                pwdInstance.SetupAndFocusWindow("", DESoftwareType.InputDialog, parent: null, controller: inputDialogController);
+                pwdInstance.SetupAndFocusWindow("", DESoftwareType.InputDialog, filepath: null, softController: inputDialogController);
 
                 string body = await LocalizationUtils.GetLocalizedOSString("OS_InputDialog_PasswordBody");
 
@@ -283,7 +280,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.MagicStore
 
             await cleanup.Execute();
 
-            DEMallEvent.Sender.SendEndConversationEvent(isCloseMall: true);
+            DEMallEvent.Sender.SendEndConversationEvent(reEnableMovement: true);
             OnInteractionDismissed();
         }
 

@@ -72,7 +72,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.MagicStore
             interactionActionContainer.RunActions();
             
             NextRoomsPersistenceRepository.Instance.SetInteractableState(InteractableID, $"{InteractableID}_picked");
-            DEMallEvent.Sender.SendEndConversationEvent(isCloseMall: true);
+            DEMallEvent.Sender.SendEndConversationEvent(reEnableMovement: true);
             
             OnInteractionDismissed();
         }

@@ -85,7 +85,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.MagicStore
             await interactionActionContainer.RunActionsAsUniTask();
 
             NextRoomsPersistenceRepository.Instance.SetInteractableState(InteractableID, $"{InteractableID}_picked");
-            DEMallEvent.Sender.SendEndConversationEvent(isCloseMall: true);
+            DEMallEvent.Sender.SendEndConversationEvent(reEnableMovement: true);
             
             OnInteractionDismissed();
             Destroy(gameObject);

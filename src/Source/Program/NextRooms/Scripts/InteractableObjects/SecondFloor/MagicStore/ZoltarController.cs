@@ -1,4 +1,3 @@
-using DefaultNamespace.Event;
 using Event.NextRooms;
 using Models;
 using Program.NextRooms.Cutscene;
@@ -16,7 +15,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.MagicStore
     using Models.NextRooms;
     using Progress.SaveData;
     using Program.Mall;
-    using Utils;
+    using global::Utils;
     public class ZoltarController : NextRoomsInteractable, INextRoomsAudioEmmiter
     {
         [SerializeField] private string initialDialogueId = "ZoltarSign_InitialDialogue";

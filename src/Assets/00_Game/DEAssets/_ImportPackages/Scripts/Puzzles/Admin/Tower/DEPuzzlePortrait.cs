@@ -4,7 +4,6 @@ using Event;
 using Event.Tower;
 using Files;
 using Models;
-using Program.DEApp;
 using Program.Pizarro;
 using Program.Terminal;
 using Program.Tower;

@@ -112,15 +112,15 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.PhotoLab
             shirtController?.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation, false, false);
 
             //Cams
-            CameraZoneManager.Instance.GoToPreviousCamera(stackable: false);
-            CameraZoneManager.Instance.GoToPreviousCamera(stackable: false);
+            CameraZoneManager.Instance.GoToPreviousCamera(usePreviousCameraBlending: false);
+            CameraZoneManager.Instance.GoToPreviousCamera(usePreviousCameraBlending: false);
 
             darkRoomCollider.enabled = false;
             NextRoomsPersistenceRepository.Instance.SetHasUnlockedPhotoLabDoor(true);
 
             nextRoomWindowController.SetNextRoomCutsceneMode(false);
             playerAnimationController.PlayAnimation(Player.DENextRoomsPlayerAnimation.FinishInteract);
-            DEMallEvent.Sender.SendEndConversationEvent(dismissInteractable: true, setPlayerIdle: true);
+            DEMallEvent.Sender.SendEndConversationEvent(reEnableMovement: true, setNavigationButtonVisibility: true);
             playerInteractionController?.ActivateCheckForInteractions();
         }
         #endregion INTERACTION METHODS

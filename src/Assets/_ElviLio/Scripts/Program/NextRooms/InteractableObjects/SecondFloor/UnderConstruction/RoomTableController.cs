@@ -68,7 +68,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.UnderConstruction
 
             ColorLensFilter filterRemoved = colorLensEvent.FilterColor;
 
-            if (filterRemoved == ColorLensFilter.Red || filterRemoved == ColorLensFilter.NA) {
+            if (filterRemoved == ColorLensFilter.Red || filterRemoved == ColorLensFilter.None) {
                 thirdTableWithoutFilterAfterGlitching.layer = LayerMask.NameToLayer("3DObject");
             }
             else if (colorLensEvent.FilterColor == ColorLensFilter.Blue) {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Event.NextRooms;
 using Files;
+using Models;
 using Program.NextRooms.Player;
 using Program.NextRooms.Roomies;
 using Progress;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using DEData;
 using DEInput;
 using Event;
 using Files;
@@ -17,7 +16,6 @@ using UnityEngine.Scripting.APIUpdating;
 using UnityEngine.UI;
 using Windows;
 using Audio;
-using SODefinitions.Windows;
 using Utils;
 
 namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
@@ -63,32 +61,32 @@ namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
         public override List<DEPizarroTalkToMeDialogue> PizarroTalkToMeDialogues => new ()
         {
             new DEPizarroTalkToMeDialogue(
-                dialogueLocKey: "HAL_TalkToMe_Puzzle9",
-                defaultAnimation: DEPizarroAnimation.None)
+                dialogueId: "HAL_TalkToMe_Puzzle9",
+                pizarroAnimation: DEPizarroAnimation.None)
         };
 
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipDialogues => new()
         {
             new DEPizarroSystemTipDialogue(
-                dialogueLocKey: "HAL_Tip_Puzzle9_1",
+                dialogueId: "HAL_Tip_Puzzle9_1",
                 priority: DEPizarroSystemTipPriority.Puzzle,
-                defaultAnimation: DEPizarroAnimation.None),
+                pizarroAnimation: DEPizarroAnimation.None),
             new DEPizarroSystemTipDialogue(
-                dialogueLocKey: "HAL_Tip_General_9",
+                dialogueId: "HAL_Tip_General_9",
                 priority: DEPizarroSystemTipPriority.OS,
-                defaultAnimation: DEPizarroAnimation.None),
+                pizarroAnimation: DEPizarroAnimation.None),
             new DEPizarroSystemTipDialogue(
-                dialogueLocKey: "HAL_Tip_General_10",
+                dialogueId: "HAL_Tip_General_10",
                 priority: DEPizarroSystemTipPriority.OS,
-                defaultAnimation: DEPizarroAnimation.None)
+                pizarroAnimation: DEPizarroAnimation.None)
         };
         
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipCompletedDialogues => new()
         {
             new DEPizarroSystemTipDialogue(
-                dialogueLocKey: "HAL_Tip_Puzzle9_1",
+                dialogueId: "HAL_Tip_Puzzle9_1",
                 priority: DEPizarroSystemTipPriority.Puzzle,
-                defaultAnimation: DEPizarroAnimation.None)
+                pizarroAnimation: DEPizarroAnimation.None)
         };
 
         public override void InitializePuzzle()
@@ -486,7 +484,7 @@ namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
                 DeleteStoneFiles();
 
                 InputController.Instance.SetInputInteractable(true);
-                ProgressController.Instance.SelfCompletePuzzle(this, isDebug: true);
+                ProgressController.Instance.SelfCompletePuzzle(this, isPuzzleStep: true);
             }
         }
 
@@ -530,9 +528,9 @@ namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipDialogues => new()
         {
             new DEPizarroSystemTipDialogue(
-                dialogueLocKey: "HAL_Tip_Puzzle9_2",
+                dialogueId: "HAL_Tip_Puzzle9_2",
                 priority: DEPizarroSystemTipPriority.Puzzle,
-                defaultAnimation: DEPizarroAnimation.None)
+                pizarroAnimation: DEPizarroAnimation.None)
         };
         
         public override List<DEPizarroSystemTipDialogue> PizarroSystemTipCompletedDialogues => new();
@@ -544,7 +542,7 @@ namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
             if (osEvent.OSEventType == DEOSEventType.CorrectPasswordSubmitted 
                 && osEvent.FileData.file.GetFilepath() == SecurityQuestionFolderFilepath)
             {
-                ProgressController.Instance.SelfCompletePuzzle(this, isDebug: true);
+                ProgressController.Instance.SelfCompletePuzzle(this, isPuzzleStep: true);
             }
         }
     }
@@ -584,7 +582,7 @@ namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
             if (osEvent.OSEventType == DEOSEventType.CorrectPasswordSubmitted
                 && osEvent.FileData.file.GetFilepath() == SecurityQuestionFolderFilepath)
             {
-                ProgressController.Instance.SelfCompletePuzzle(this, isDebug: true);
+                ProgressController.Instance.SelfCompletePuzzle(this, isPuzzleStep: true);
             }
         }
     }
@@ -625,7 +623,7 @@ namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
             if (osEvent.OSEventType == DEOSEventType.CorrectPasswordSubmitted 
                 && osEvent.FileData.file.GetFilepath() == SecurityQuestionFolderFilepath)
             {
-                ProgressController.Instance.SelfCompletePuzzle(this, isDebug: true);
+                ProgressController.Instance.SelfCompletePuzzle(this, isPuzzleStep: true);
             }
         }
     }

@@ -5,16 +5,12 @@ using Audio;
 using Windows;
 using Cysharp.Threading.Tasks;
 using Event.NextRooms;
-using Models.DesktopHome;
 using Models.NextRooms;
 using Program.Mall;
-using Program.NextRooms.InteractableObjects.Office;
 using Program.NextRooms.Player;
 using Program.NextRooms.Roomies;
-using Program.OS;
 using UnityEngine;
 using Progress.SaveData;
-using OS.ABYSS__CONTROLLER;
 using UnityEngine.Serialization;
 using Utils;
 

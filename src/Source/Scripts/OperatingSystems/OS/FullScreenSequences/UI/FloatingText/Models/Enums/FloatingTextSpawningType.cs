@@ -6,7 +6,8 @@ namespace OS.FullScreenSequence.UI
         TopLeft = 2,
         TopRight = 3,
         BottomRight = 4,
-        BottomLeft = 5
+        BottomLeft = 5,
+        FloatingCharBox = 6
 
     }
 }

@@ -1,12 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using Audio;
-using CameraControls.Maze;
 using DEInput;
 using DG.Tweening;
 using OS._3D.Player;
 using Progress.SaveData;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Rendering;

@@ -1,0 +1,7 @@
+namespace Progress.Migrations
+{
+    public enum DEMigrationId
+    {
+        None,
+    }
+}

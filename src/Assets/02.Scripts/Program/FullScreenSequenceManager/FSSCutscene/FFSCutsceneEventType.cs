@@ -1,0 +1,8 @@
+namespace OS.FullScreenSequence.Cutscene
+{
+    public enum FFSCutsceneEventType
+    {
+        CutsceneStart,
+        CutsceneEnd,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Progress.Puzzles
+{
+    public enum DEParentPuzzleId
+    {
+        None,
+        T1HallOfMirrors,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Program.WebSurfer
+{
+    public enum WebsiteBackgroundType
+    {
+        TiledSprite,
+        SolidColor,
+    }
+}

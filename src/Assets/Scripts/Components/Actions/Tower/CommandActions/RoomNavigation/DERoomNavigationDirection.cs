@@ -1,0 +1,9 @@
+namespace Progress.Actions.Tower.CommandActions.RoomNavigation
+{
+    public enum DERoomNavigationDirection
+    {
+        Forward,
+        Left,
+        Right,
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Localization
+{
+    [Serializable]
+    public struct LocaleSpeedEntry
+    {
+        public string localeCode;
+        public float charDelayMultiplier;
+    }
+}

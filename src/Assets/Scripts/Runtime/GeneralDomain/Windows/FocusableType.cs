@@ -1,0 +1,9 @@
+namespace Windows
+{
+    public enum FocusableType
+    {
+        BlockingScreen,
+        Window,
+        Taskbar,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Desktop
+{
+    public enum AlertSprite
+    {
+        Shutdown,
+        Warning,
+        Info,
+    }
+}

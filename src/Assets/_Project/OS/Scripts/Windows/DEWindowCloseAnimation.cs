@@ -1,0 +1,13 @@
+namespace Windows
+{
+    public enum DEWindowCloseAnimation
+    {
+        None,
+        Default,
+        CloseButtonAnimation,
+        CenterAnimation,
+        SpinCloseAnimation,
+        NoAnimation,
+        Slide,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Windows
+{
+    public enum WindowMode
+    {
+        Normal,
+        Blocking,
+        Cutscene,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Event
+{
+    public enum DEImageColliderEventType
+    {
+        Enter,
+        Stay,
+        Exit,
+        Start,
+    }
+}

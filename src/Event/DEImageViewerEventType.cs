@@ -1,0 +1,8 @@
+namespace Event
+{
+    public enum DEImageViewerEventType
+    {
+        ShakeImageRevealed,
+        MaskedLabelChanges,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Event
+{
+    public enum DEMusicEventType
+    {
+        NewTrack,
+        PausedTrack,
+        ResumedTrack,
+        StoppedTrack,
+    }
+}

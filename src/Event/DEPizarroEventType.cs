@@ -1,0 +1,12 @@
+namespace Event
+{
+    public enum DEPizarroEventType
+    {
+        SimpleMessage,
+        BlockingMessage,
+        DebugMessage,
+        TriggerAvailablePizarroMessage,
+        CutsceneMessage,
+        DebugTriggerAnimation,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Event
+{
+    public enum DESketchyEventType
+    {
+        FinishBrokenCircuits,
+        FinishPicross,
+        DirtyWindowUpdate,
+        FinishDirtyWindowSetup,
+        MannequinUpdate,
+        Complete,
+        FileSaved,
+    }
+}

@@ -1,0 +1,15 @@
+namespace Event
+{
+    public enum DETerminalEventType
+    {
+        PrintOutput,
+        PrintCountdownOutput,
+        PrintLoadingOutput,
+        ClearOutput,
+        DidSendCommand,
+        DEPRECATED_DidUnlockNewCommands,
+        InterpretedValidCommand,
+        DidSelectUninstallHalibutModule,
+        PrintDaemonSysMetricSequence,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Event
+{
+    public enum DETimeSettingsType
+    {
+        DisableTimeInteractions,
+        SetDateTime,
+        RestoreDefaultDateTime,
+        HighlightTime,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Event
+{
+    public enum DETrackEventType
+    {
+        TrackTrigger,
+        ParameterTrigger,
+    }
+}

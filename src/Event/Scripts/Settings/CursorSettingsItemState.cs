@@ -1,0 +1,8 @@
+namespace Settings
+{
+    public enum CursorSettingsItemState
+    {
+        Unlocked,
+        Locked,
+    }
+}

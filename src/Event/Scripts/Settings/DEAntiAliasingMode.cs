@@ -1,0 +1,10 @@
+namespace Settings
+{
+    public enum DEAntiAliasingMode
+    {
+        Off,
+        FXAA,
+        SMAA,
+        TAA,
+    }
+}

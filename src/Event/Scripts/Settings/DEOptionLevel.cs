@@ -1,0 +1,10 @@
+namespace Settings
+{
+    public enum DEOptionLevel
+    {
+        Off,
+        Low,
+        Mid,
+        High,
+    }
+}

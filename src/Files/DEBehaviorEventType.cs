@@ -1,0 +1,9 @@
+namespace Cutscene.File
+{
+    public enum DEBehaviorEventType
+    {
+        OSEvent,
+        NotificationEvent,
+        SystemNotificationEvent,
+    }
+}

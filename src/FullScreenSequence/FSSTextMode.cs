@@ -1,0 +1,8 @@
+namespace Cutscene.FullScreenSequence
+{
+    public enum FSSTextMode
+    {
+        BottomLetterbox,
+        TopLetterbox,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Progress.SaveData.ShowcaseDemo
+{
+    public enum DEShowcaseDemoPersistenceKeys
+    {
+        CustomAvailableCommands,
+    }
+}

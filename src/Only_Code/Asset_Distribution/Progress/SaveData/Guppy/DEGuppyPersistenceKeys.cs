@@ -1,0 +1,31 @@
+namespace Progress.SaveData.Tower
+{
+    public enum DEGuppyPersistenceKeys
+    {
+        GuppyChapterEnabled,
+        HasSeenFirstTimeCorruptedDesktop,
+        HasUnlockedDesktopTraversal,
+        HasPutShipWheel,
+        HasSeenPizarroShortcutIntro,
+        HasTakenPawnFromTower,
+        IsGuppyTrashCanFull,
+        HasSetPaintingOnFire,
+        IsStuckOnMemoryLaneFolder,
+        MemoryLaneCrashImageIndex,
+        HasUnlockedAnkhPawn,
+        HasSeenMaxRedactedCutscene,
+        IsStuckInSafeMode,
+        HasSeenHalibutFinalImg,
+        HasMaxRedactedCutsceneFinished,
+        HasWrittenGuppyEighthEntry,
+        ActivateGuppyEpilogueChronoEntry,
+        HasWrittenGuppyFinalEntry,
+        HasMaxRedactedCutsceneStarted,
+        HasSeenFishingLureNotification,
+        SM_HasSeenMaxNote,
+        HasFinishedGuppyEighthEntryCutscene,
+        SM_HasReadHalStory2,
+        SM_HasReadHalStory3,
+        IsEpilogueChapterActive,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Program.Chronolog
+{
+    public enum ChronologSortingMode
+    {
+        ObtainedDateDescending,
+        CreationDateAscending,
+        CreationDateDescending,
+        ObtainedDateAscending,
+    }
+}

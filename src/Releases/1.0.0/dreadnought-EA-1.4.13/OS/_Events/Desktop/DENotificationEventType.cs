@@ -1,0 +1,15 @@
+namespace Event
+{
+    public enum DENotificationEventType
+    {
+        Warning,
+        Info,
+        BlockingWarning,
+        BlockingInput,
+        ConfirmAction,
+        Notification,
+        NonBlockingInfo,
+        NonBlockingWarning,
+        BlockingInputDialog,
+    }
+}

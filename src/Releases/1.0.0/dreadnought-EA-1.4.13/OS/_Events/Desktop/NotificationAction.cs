@@ -1,0 +1,5 @@
+namespace Event
+{
+    /// <summary> Callback of a notification's confirm or decline button. </summary>
+    public delegate void NotificationAction();
+}

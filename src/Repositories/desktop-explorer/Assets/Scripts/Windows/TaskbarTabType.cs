@@ -1,0 +1,9 @@
+namespace Windows
+{
+    public enum TaskbarTabType
+    {
+        User,
+        Buffer,
+        Background,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Files
+{
+    public enum DESelectableFileState
+    {
+        Normal,
+        Glitching,
+        Regenerating,
+    }
+}

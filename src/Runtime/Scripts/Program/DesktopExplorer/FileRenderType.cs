@@ -1,0 +1,9 @@
+namespace Files
+{
+    public enum FileRenderType
+    {
+        Default,
+        ExplorerFile,
+        DialogFile,
+    }
+}

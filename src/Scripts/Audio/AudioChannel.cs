@@ -1,0 +1,10 @@
+namespace Audio
+{
+    public enum AudioChannel
+    {
+        Master,
+        Music,
+        SFX,
+        Ambience,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Cutscene.CutsceneAssets
+{
+    public enum DECutsceneAsset
+    {
+        Text,
+        Image
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cutscene.CutsceneAssets
+{
+    public enum DeleteCutsceneAsset
+    {
+        All
+    }
+}

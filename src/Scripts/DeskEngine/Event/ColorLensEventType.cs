@@ -1,0 +1,9 @@
+namespace Event
+{
+    public enum ColorLensEventType
+    {
+        ColorChange,
+        UpdatedFilter,
+        ChangeColor,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Event
+{
+    public enum DEColorLensEventType
+    {
+        ColorLensUpdate,
+    }
+}

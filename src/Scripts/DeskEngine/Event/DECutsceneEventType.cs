@@ -1,0 +1,11 @@
+namespace Event
+{
+    public enum DECutsceneEventType
+    {
+        CutsceneStarted,
+        CutsceneFinished,
+        CutsceneCompleted,
+        StopTracking,
+        Stopped,
+    }
+}

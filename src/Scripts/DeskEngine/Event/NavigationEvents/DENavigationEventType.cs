@@ -1,0 +1,9 @@
+namespace Event
+{
+    public enum DENavigationEventType
+    {
+        Up,
+        Back,
+        Forward,
+    }
+}

@@ -1,0 +1,16 @@
+namespace Event
+{
+    public enum DEOSFileOperationType
+    {
+        Unknown,
+        FileDeleted,
+        FileWritten,
+        FileCompressed,
+        FileExtracted,
+        FileFinishRegenerating,
+        FileRegenerated,
+        FileUpdated,
+        FilesSorted,
+        FilesToggleHidden,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Event.Progress
+{
+    public enum DEProgressEventType
+    {
+        PuzzleStarted,
+        PuzzleCompleted,
+        NewUser,
+    }
+}

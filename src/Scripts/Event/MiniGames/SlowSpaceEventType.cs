@@ -1,0 +1,8 @@
+namespace Event.MiniGames
+{
+    public enum SlowSpaceEventType
+    {
+        GameOver,
+        UpdateTickets,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Event.NextRooms
+{
+    public enum DENextRoomCutsceneEventType
+    {
+        EventTrigger,
+    }
+}

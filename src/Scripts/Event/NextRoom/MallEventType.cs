@@ -1,0 +1,20 @@
+namespace Event.NextRooms
+{
+    public enum MallEventType
+    {
+        Interaction,
+        SceneLoaded,
+        UnlockRoomie,
+        NextRoomSectionVisited,
+        StartConversation,
+        CameraSwitch,
+        EndConversation,
+        SetNavigationButtonVisibility,
+        UnlockedFloorNavigation,
+        HasLoggedIn,
+        UnlockConversation,
+        FinishConversation,
+        FinishLoadingScene,
+        Conversation,
+    }
+}

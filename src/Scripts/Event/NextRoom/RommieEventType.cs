@@ -1,0 +1,8 @@
+namespace Event.NextRooms
+{
+    public enum RommieEventType
+    {
+        InRommieRange,
+        OutOfRommieRange,
+    }
+}

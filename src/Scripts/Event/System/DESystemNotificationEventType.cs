@@ -1,0 +1,8 @@
+namespace Event
+{
+    public enum DESystemNotificationEventType
+    {
+        SendNotification,
+        DismissPersistentNotification,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Event
+{
+    public enum DESystemNotificationType
+    {
+        Default,
+        WebsurferCacheUpdated,
+        NewChronologEntry,
+    }
+}

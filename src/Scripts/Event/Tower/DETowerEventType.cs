@@ -1,0 +1,9 @@
+namespace Event.Tower
+{
+    public enum DETowerEventType
+    {
+        Command,
+        DestinationButton,
+        TerminalCommand,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Event.Tower
+{
+    public enum DETowerRoomEventType
+    {
+        Navigation,
+        UpdatedRoomCommands,
+        InteractableStateChanged,
+        InteractableEnabledChanged,
+        ChangedRoomPosition,
+    }
+}

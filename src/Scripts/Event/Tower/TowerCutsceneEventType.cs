@@ -1,0 +1,8 @@
+namespace Event.Tower
+{
+    public enum TowerCutsceneEventType
+    {
+        CutsceneStart,
+        CutsceneEnd,
+    }
+}

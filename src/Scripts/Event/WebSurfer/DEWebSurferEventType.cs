@@ -1,0 +1,10 @@
+namespace Event.WebSurfer
+{
+    public enum DEWebSurferEventType
+    {
+        DidLoadUrl,
+        DidClickOnHyperlink,
+        WebRequestSuccess,
+        DidNavigateToUrl,
+    }
+}

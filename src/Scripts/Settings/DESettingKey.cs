@@ -1,0 +1,34 @@
+namespace Settings
+{
+    public enum DESettingKey
+    {
+        DisplayMode,
+        AntiAliasingMode,
+        FullCRTMode,
+        ChromaticOffset,
+        Scanlines,
+        LensDistortion,
+        FilmGrain,
+        VirtualMouseTrail,
+        CurrentDETheme,
+        ScreenResolution,
+        FirstTimeStartup,
+        HasSelectedLanguage,
+        HasBeatenGame,
+        SelectedLanguage,
+        GameFileLanguage,
+        SelectedCursor,
+        AmbientVolume,
+        MasterVolume,
+        SFXVolume,
+        MusicVolume,
+        MasterMuted,
+        SFXMuted,
+        MusicMuted,
+        AmbientMuted,
+        CurrentScreenSaver,
+        ScreenSaverWaitTime,
+        DesktopWallpaper,
+        NpgWordWrapEnabled,
+    }
+}

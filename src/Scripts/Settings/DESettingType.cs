@@ -1,0 +1,9 @@
+namespace Settings
+{
+    public enum DESettingType
+    {
+        List,
+        Toggle,
+        Value,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Windows
+{
+    public enum NavigationType
+    {
+        Forward,
+        Back,
+        Up,
+    }
+}

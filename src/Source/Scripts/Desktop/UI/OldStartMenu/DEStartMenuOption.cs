@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace ViewModels
+{
+    [Serializable]
+    public struct DEStartMenuOption
+    {
+        public GameObject drawer;
+    }
+}

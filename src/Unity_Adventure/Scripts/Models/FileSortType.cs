@@ -1,0 +1,11 @@
+namespace Models
+{
+    public enum FileSortType
+    {
+        Default,
+        Name,
+        Type,
+        Size,
+        Date,
+    }
+}

@@ -1,0 +1,9 @@
+namespace SODefinitions
+{
+    public enum ColorLensSpriteFilter
+    {
+        Red,
+        Blue,
+        Yellow,
+    }
+}

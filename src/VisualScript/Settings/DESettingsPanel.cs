@@ -1,0 +1,8 @@
+namespace Settings
+{
+    public enum DESettingsPanel
+    {
+        General,
+        Audio,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cutscene
+{
+    public enum DECutsceneState
+    {
+        Stopped,
+        Paused,
+        Playing,
+    }
+}

@@ -1,0 +1,6 @@
+public enum FileDialogType
+{
+    None,
+    Save,
+    Open,
+}

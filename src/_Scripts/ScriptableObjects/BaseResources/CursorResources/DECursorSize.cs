@@ -1,0 +1,13 @@
+namespace SODefinitions.Cursor
+{
+    public enum DECursorSize
+    {
+        DefaultSize,
+        Tower,
+        BIOS,
+        SketchyShapeLarge,
+        SketchyShapeSmall,
+        SketchyShapeMedium,
+        StepsSize,
+    }
+}
