@@ -26,7 +26,7 @@ namespace Program.Tower.Interactables.Outside
         {
             base.ReceiveMessage(deEvent);
 
-            if (deEvent.Type != DETowerEventType.TerminalCommand)
+            if (deEvent.Type != TowerEventType.CommandReceived)
             {
                 return;
             }

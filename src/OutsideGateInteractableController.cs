@@ -53,7 +53,7 @@ namespace Program.Tower.Interactables.Outside
                 return;
             }
             
-            if (deEvent.Type != DETowerEventType.TerminalCommand)
+            if (deEvent.Type != TowerEventType.CommandReceived)
             {
                 return;
             }

@@ -421,7 +421,7 @@ namespace Program.Tower
                     turnButton.SetButtonInteractable(false);
                     turnButton.HijackEnabledButton(true);
                     break;
-                case TowerEventType.Interaction:
+                case TowerEventType.CommandReceived:
                     RefreshStoryHighlight();
                     break;
             }

@@ -21,7 +21,7 @@ namespace Event
         {
             public static void SendFinishBrokenCircuits(string filepath)
             {
-                DESketchyObserver.Instance.SendMessage(new DESketchyEvent(DESketchyEventType.FinishBrokenCircuits, filepath));
+                DESketchyObserver.Instance.SendMessage(new DESketchyEvent(DESketchyEventType.Complete, filepath));
             }
 
             public static void SendFinishPicross(string filepath)

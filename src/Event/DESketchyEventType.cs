@@ -2,12 +2,10 @@ namespace Event
 {
     public enum DESketchyEventType
     {
-        FinishBrokenCircuits,
         FinishPicross,
         DirtyWindowUpdate,
         FinishDirtyWindowSetup,
         MannequinUpdate,
         Complete,
-        FileSaved,
     }
 }

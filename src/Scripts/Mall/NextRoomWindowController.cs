@@ -375,7 +375,7 @@ namespace Program.Mall
                     await OnRoomieUnlocked(mallEvent);
                 }
 
-                if (mallEvent.Type == MallEventType.Conversation)
+                if (mallEvent.Type == MallEventType.StartConversation)
                 {
                     TriggerStartConversation(mallEvent.NextRoomsDialogue, mallEvent.DialogueBindings,
                         mallEvent.Replacements, mallEvent.IsNotification);

@@ -18,6 +18,8 @@ namespace StringConstants
                 { DERoomie.Yuggoth, "RoomieName_Yuggoth" },
                 { DERoomie.Strgrm, "RoomieName_Strgrm" },
                 { DERoomie.Femur, "RoomieName_Femur" },
+                { DERoomie.Nicole, "RoomieName_Nicole" },
+                { DERoomie.ThisButNotLore, "RoomieName_ThisButNotLore" },
             };
         }
     }

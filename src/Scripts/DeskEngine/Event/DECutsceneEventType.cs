@@ -4,8 +4,5 @@ namespace Event
     {
         CutsceneStarted,
         CutsceneFinished,
-        CutsceneCompleted,
-        StopTracking,
-        Stopped,
     }
 }

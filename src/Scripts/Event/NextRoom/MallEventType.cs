@@ -15,6 +15,5 @@ namespace Event.NextRooms
         UnlockConversation,
         FinishConversation,
         FinishLoadingScene,
-        Conversation,
     }
 }

@@ -30,7 +30,7 @@ namespace Event.Tower
         {
             public static void SendInteractionRanEvent(string interactableId, TerminalSO.TerminalCommandType commandRan)
             {
-                DETowerObserver.Instance.SendMessage(new DETowerEvent(TowerEventType.Interaction, interactableId, commandRan, "", false, DETowerDirection.North, ""));
+                DETowerObserver.Instance.SendMessage(new DETowerEvent(TowerEventType.CommandReceived, interactableId, commandRan, "", false, DETowerDirection.North, ""));
             }
 
             public static void SendDisableNavigationButtonEvent(string directionDisabled)

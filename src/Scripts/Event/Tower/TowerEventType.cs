@@ -2,7 +2,6 @@ namespace Event.Tower
 {
     public enum TowerEventType
     {
-        Interaction,
         DisableNavigationButton,
         HijackNavigationButton,
         ActivateTowerRipple,
@@ -11,6 +10,6 @@ namespace Event.Tower
         CommandReceived,
         ChangeToTempCamera,
         ExitTempCamera,
-        InteractableCommand,
+        DestinationButton,
     }
 }

@@ -153,7 +153,7 @@ namespace Progress.Puzzles.Guppy
 
         public void ReceiveMessage(DECutsceneEvent deEvent)
         {
-            if (deEvent.EventType != DECutsceneEventType.Stopped)
+            if (deEvent.EventType != DECutsceneEventType.CutsceneFinished)
             {
                 return;
             }

@@ -182,7 +182,7 @@ namespace Cutscene
 
 		public DECutsceneState GetCutsceneState()
 		{
-			if (!playableDirector)
+			if (!playableDirector || !playableDirector.playableGraph.IsValid())
 			{
 				return DECutsceneState.Stopped;
 			}

@@ -196,7 +196,7 @@ namespace Program.NextRooms.InteractableObjects.General
             switch (mallEvent.Type)
             {
                 case MallEventType.UnlockRoomie:
-                case MallEventType.Conversation:
+                case MallEventType.StartConversation:
                 case MallEventType.FinishConversation:
                     var availableRoomies = Progress.SaveData.NextRoomsPersistenceRepository.Instance.GetAvailableRoomies();
                     isDoorUnlocked = availableRoomies.Contains(roomie);

@@ -73,7 +73,7 @@ namespace Progress.Puzzles.Guppy
         /// <param name="deEvent"></param>
         public void ReceiveMessage(DECutsceneEvent deEvent)
         {
-            if (deEvent.EventType != DECutsceneEventType.CutsceneCompleted ||
+            if (deEvent.EventType != DECutsceneEventType.CutsceneFinished ||
                 deEvent.Cutscene != DECutscene.GuppyEpilogueChrono) return;
 
             if (persistentNotificationId.IsNullOrWhitespace()) return;

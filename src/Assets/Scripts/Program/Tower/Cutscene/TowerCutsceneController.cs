@@ -83,7 +83,7 @@ namespace Program.Tower.Cutscene
 
         public DECutsceneState GetCutsceneState()
         {
-            if (playableDirector == null)
+            if (playableDirector == null || !playableDirector.playableGraph.IsValid())
             {
                 return DECutsceneState.Stopped;
             }

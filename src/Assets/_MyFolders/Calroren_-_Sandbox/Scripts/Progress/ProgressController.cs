@@ -134,7 +134,7 @@ namespace Progress
 			{
 				switch (deTowerEvent.Type)
 				{
-					case DETowerEventType.DestinationButton:
+					case TowerEventType.DestinationButton:
 						await EvaluateCurrentProgress();
 						break;
 					default:

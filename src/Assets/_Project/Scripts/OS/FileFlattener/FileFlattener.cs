@@ -139,8 +139,9 @@ namespace OS
                 }
             
                 // make sure all extracted files have a unique file name
-                foreach (var file in extractedFiles.fileList)
+                foreach (var extractedFile in extractedFiles.fileList)
                 {
+                    var file = extractedFile;
                     file.filename = FileIO.GetUniqueFileName(file.filename, file.type, workingDirectoryData);
                     file.data.file = file;
                     workingDirectoryData.fileList.Add(file);

@@ -73,7 +73,7 @@ namespace Utils
             return await GetLocalizedStringWithArgs(WebSurferTableReference, id, args);
         }
         
-        public static async UniTask<string> GetLocalizedSoftwareString(this string id, IList<object> args = null)
+        public static async UniTask<string> GetLocalizedSoftwareString(string id, IList<object> args = null)
         {
             if (args == null) return await GetLocalizedStringNoArgs(SoftwareTableReference, id);
 

@@ -26,7 +26,7 @@ namespace Program.Tower.Interactables.FirstFloor
         {
             base.ReceiveMessage(deEvent);
 
-            if (deEvent.Type != TowerEventType.InteractableCommand)
+            if (deEvent.Type != TowerEventType.CommandReceived)
             {
                 return;
             }

@@ -39,7 +39,7 @@ namespace Program.Tower.Interactables.Outside
 
         public override async void ReceiveMessage(DETowerEvent deEvent)
         {
-            if (deEvent.Type == TowerEventType.InteractableCommand)
+            if (deEvent.Type == TowerEventType.CommandReceived)
             {
                 if (deEvent.InteractableID == MoonInt && deEvent.Command == TerminalSO.TerminalCommandType.Look)
                 {

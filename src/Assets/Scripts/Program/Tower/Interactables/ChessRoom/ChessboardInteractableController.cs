@@ -155,7 +155,7 @@ namespace Program.Tower.Interactables.ChessRoom
             
             switch (deEvent.Type)
             {
-                case DETowerEventType.Command:
+                case TowerEventType.CommandReceived:
                     string cmd = deEvent.Command;
                     
                     break;

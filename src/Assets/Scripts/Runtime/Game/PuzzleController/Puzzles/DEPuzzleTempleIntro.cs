@@ -153,7 +153,7 @@ namespace Progress.Puzzles
 
         public void ReceiveMessage(DECutsceneEvent deEvent)
         {
-            if (deEvent.EventType != DECutsceneEventType.StopTracking)
+            if (deEvent.EventType != DECutsceneEventType.CutsceneFinished)
             {
                 return;
             }

@@ -1253,7 +1253,7 @@ namespace Program.Chronolog
 
         public async void ReceiveMessage(DECutsceneEvent deEvent)
         {
-            if (deEvent.EventType == CutsceneEventType.OnTutorialJournalEntryWritten)
+            if (deEvent.EventType == DECutsceneEventType.CutsceneFinished)
             {
                 TabButtonController targetTabButton = currentlySelectedTab.TabButton;
 

@@ -200,7 +200,7 @@ namespace Program.NextRooms.InteractableObjects.General
 
         public void ReceiveMessage(DESketchyEvent sketchyEvent)
         {
-            if (sketchyEvent.EventType != DESketchyEventType.FileSaved)
+            if (sketchyEvent.EventType != DESketchyEventType.Complete)
             {
                 return;
             }

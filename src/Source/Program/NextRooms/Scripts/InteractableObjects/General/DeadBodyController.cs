@@ -189,7 +189,7 @@ namespace Program.NextRooms.InteractableObjects.General
                 return;
             }
 
-            if (nextRoomCutsceneEvent.CutsceneEventType != DENextRoomCutsceneEventType.EventTrigger)
+            if (nextRoomCutsceneEvent.CutsceneEventType != NextRoomCutsceneEventType.CutsceneEnd)
             {
                 return;
             }

@@ -152,7 +152,7 @@ namespace Progress.Puzzles.Guppy
 				nextRoomsWindowController.GetComponent<Program.Mall.NextRoomWindowController>();
 			await nextRoomsController.InitializeMall(DEScene.GuppyMaxRoom);
 			await nextRoomsController.SetupMall(DEScene.GuppyMaxRoom);
-			var windowDesc = await "NextRooms_Title".GetLocalizedSoftwareString();
+			var windowDesc = await LocalizationUtils.GetLocalizedSoftwareString("NextRooms_Title");
 			nextRoomsWindowController.SetupAndFocusWindow(windowDesc, DESoftwareType.Mall, "soft_Tower",nextRoomsController);
 			return;
 		}

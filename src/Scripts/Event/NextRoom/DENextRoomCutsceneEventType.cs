@@ -1,7 +1,0 @@
-namespace Event.NextRooms
-{
-    public enum DENextRoomCutsceneEventType
-    {
-        EventTrigger,
-    }
-}

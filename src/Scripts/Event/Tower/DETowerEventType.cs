@@ -1,9 +1,0 @@
-namespace Event.Tower
-{
-    public enum DETowerEventType
-    {
-        Command,
-        DestinationButton,
-        TerminalCommand,
-    }
-}
