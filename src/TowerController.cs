@@ -98,7 +98,6 @@ namespace Program.Tower
             SetTowerInputState(false);
             renderTextureBootstrapper.ReleaseRenderTexture();
             renderTextureBootstrapper.CreateRenderTexture(renderTextureWidth, renderTextureHeight);
-            mainRawImage.texture = renderTextureBootstrapper.RenderTexture;
 
             towerSceneNavigationController.ResetTowerSections();
             towerSceneNavigationController.InitializeNavigation(renderTextureBootstrapper.RenderTexture);
@@ -281,9 +280,14 @@ namespace Program.Tower
             forwardButton.gameObject.SetActive(false);
         }
 
+        private TowerIconButtonController GetStoryButton()
+        {
+            return commandButtons.FirstOrDefault(button => button.command.commandType == TerminalCommandType.Story);
+        }
+
         private void RefreshStoryHighlight()
         {
-            TowerIconButtonController storyButton = commandButtons.FirstOrDefault(button => button.command.commandType == TerminalCommandType.Story);
+            TowerIconButtonController storyButton = GetStoryButton();
             DETowerRoomSO room = RoomNavigation.GetCurrentRoom();
             if (!storyButton || !room)
             {
@@ -421,8 +425,12 @@ namespace Program.Tower
                     turnButton.SetButtonInteractable(false);
                     turnButton.HijackEnabledButton(true);
                     break;
-                case TowerEventType.CommandReceived:
-                    RefreshStoryHighlight();
+                case TowerEventType.CommandReceived when deEvent.Command == TerminalCommandType.Story:
+                    TowerIconButtonController storyButton = GetStoryButton();
+                    if (storyButton)
+                    {
+                        storyButton.StopHighlightStp();
+                    }
                     break;
             }
         }

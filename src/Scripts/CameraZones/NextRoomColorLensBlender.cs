@@ -78,7 +78,7 @@ namespace Program.NextRooms.CameraZones
 
         public void ReceiveMessage(DEColorLensEvent colorLensEvent)
         {
-            if (colorLensEvent.ColorLensEventType != ColorLensEventType.ColorChange)
+            if (colorLensEvent.ColorLensEventType != ColorLensEventType.UpdatedFilter)
                 return;
 
             currentFilter = colorLensEvent.FilterColor;

@@ -247,7 +247,7 @@ namespace Program.Colorlens
 
         public void ReceiveMessage(DEColorLensEvent colorLensEvent)
         {
-            if (colorLensEvent.ColorLensEventType == DEColorLensEventType.ColorLensUpdate)
+            if (colorLensEvent.ColorLensEventType == ColorLensEventType.UpdatedFilter)
             {
                 currentFilter = colorLensEvent.FilterColor;
                 if (showDebugLogs)

@@ -432,7 +432,7 @@ namespace Program.Mall
 
         public void ReceiveMessage(DEColorLensEvent colorLensEvent)
         {
-            if (colorLensEvent.ColorLensEventType != ColorLensEvent.ColorLensEventFilter)
+            if (colorLensEvent.ColorLensEventType != ColorLensEventType.UpdatedFilter)
                 return;
 
             int newLayer;

@@ -310,6 +310,7 @@ namespace Progress
             currentUser = user;
             saveData.lastLoginUser = currentUser;
             SetPermissionLevel(DesktopExplorerUtils.GetPermissionForUser(user));
+            Event.Progress.DEProgressEvent.Sender.SendNewUserEvent();
 
             PersistSaveData();
         }

@@ -206,7 +206,7 @@ namespace Files
                 case DEFileType.shortcut:
                     return JsonConvert.DeserializeObject<DEShortcut>(fileData.ToString(), new DEShortcutConverter());
                 case DEFileType.nosShell:
-                    return JsonConvert.DeserializeObject<DENosShell>(fileData.ToString(), new DEShortcutConverter());
+                    return JsonConvert.DeserializeObject<DENosShell>(fileData.ToString(), new DENosShellConverter());
                 case DEFileType.unknown:
                 default:
                     Debug.LogWarning($"Unable to populate DEFileData with file {fileData} of type {fileType}");

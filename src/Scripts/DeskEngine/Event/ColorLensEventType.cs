@@ -2,8 +2,6 @@ namespace Event
 {
     public enum ColorLensEventType
     {
-        ColorChange,
         UpdatedFilter,
-        ChangeColor,
     }
 }

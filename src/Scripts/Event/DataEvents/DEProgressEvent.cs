@@ -26,6 +26,11 @@ namespace Event.Progress
             {
                 DEProgressObserver.Instance.SendMessage(new DEProgressEvent(DEProgressEventType.PuzzleCompleted, puzzleId));
             }
+
+            public static void SendNewUserEvent()
+            {
+                DEProgressObserver.Instance.SendMessage(new DEProgressEvent(DEProgressEventType.NewUser, DEPuzzleId.PXUnknown));
+            }
         }
     }
 }

@@ -2,9 +2,7 @@ namespace Event.WebSurfer
 {
     public enum DEWebSurferEventType
     {
-        DidLoadUrl,
         DidClickOnHyperlink,
-        WebRequestSuccess,
         DidNavigateToUrl,
     }
 }

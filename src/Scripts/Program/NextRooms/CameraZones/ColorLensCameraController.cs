@@ -72,7 +72,7 @@ namespace Program.NextRooms.CameraZones
         {
             switch (colorLensEvent.ColorLensEventType)
             {
-                case ColorLensEventType.ChangeColor:
+                case ColorLensEventType.UpdatedFilter:
                     switch (colorLensEvent.FilterColor)
                     {
                         case ColorLensFilter.None:

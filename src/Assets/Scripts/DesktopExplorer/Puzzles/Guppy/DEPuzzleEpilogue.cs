@@ -118,7 +118,7 @@ namespace Progress.Puzzles.Guppy
         {
             switch (deEvent.Type)
             {
-                case DEWebSurferEventType.DidLoadUrl:
+                case DEWebSurferEventType.DidNavigateToUrl:
                     if ("http://nextsocial.com/chats/id/m4xl0v3l4c3".Contains(deEvent.Url))
                     {
                         List<WindowController> browserWindows =

@@ -193,7 +193,7 @@ namespace Progress.Puzzles
 
         public void ReceiveMessage(DEWebSurferEvent deEvent)
         {
-            if (deEvent.Type != DEWebSurferEventType.WebRequestSuccess)
+            if (deEvent.Type != DEWebSurferEventType.DidNavigateToUrl)
                 return;
             if (!string.Equals(deEvent.Url, helpUsFindHyperlink, System.StringComparison.OrdinalIgnoreCase))
                 return;

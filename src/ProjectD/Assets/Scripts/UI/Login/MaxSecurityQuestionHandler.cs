@@ -79,7 +79,7 @@ namespace Login
 			}
 
 			var windowController = await WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.InputDialog,
-				"", WindowSpawningType.Centered, Vector2.zero, Vector2.zero, isEphemeral: true));
+				"", WindowSpawningType.Centered, Vector2.zero, Vector2.zero));
 			var inputDialogController = windowController.GetComponent<InputDialogController>();
         
 			var programTitle = await LocalizationUtils.GetLocalizedNotificationString("SecurityQuestion_MaxProfile_Title");

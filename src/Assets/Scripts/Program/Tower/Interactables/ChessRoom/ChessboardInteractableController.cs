@@ -156,7 +156,7 @@ namespace Program.Tower.Interactables.ChessRoom
             switch (deEvent.Type)
             {
                 case TowerEventType.CommandReceived:
-                    string cmd = deEvent.Command;
+                    string cmd = deEvent.Command.ToString();
                     
                     break;
             }

@@ -117,7 +117,7 @@ namespace OS._3D.Player
 
         public override void DeactivateScreenSaver()
         {
-            MusicManager.Instance.StopSoftwareTrack(Program.DESoftwareType.MazeScreenSaver);
+            MusicManager.Instance.StopSoftwareTrack(Program.DESoftwareType.AquariumScreenSaver);
 
             if (_moveInCirclesCoroutineRef != null)
             {

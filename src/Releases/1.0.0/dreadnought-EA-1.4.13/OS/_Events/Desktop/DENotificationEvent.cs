@@ -54,12 +54,12 @@ namespace Event
         {
             public static void SendInfoAlert(string alertTitleId, string alertDescriptionId, WindowSpawningType customSpawningType = WindowSpawningType.Centered, Vector2 customSpawningOffset = new Vector2(), bool isSingleInstance = false)
             {
-                DENotificationObserver.Instance.SendMessage(new DENotificationEvent(DENotificationEventType.NonBlockingInfo, alertTitleId, alertDescriptionId, isSingleInstance: isSingleInstance, customSpawningType: customSpawningType,  customSpawningOffset: customSpawningOffset));
+                DENotificationObserver.Instance.SendMessage(new DENotificationEvent(DENotificationEventType.Info, alertTitleId, alertDescriptionId, isSingleInstance: isSingleInstance, customSpawningType: customSpawningType,  customSpawningOffset: customSpawningOffset));
             }
 
             public static void SendWarning(string alertTitleId, string alertDescriptionId, WindowSpawningType customSpawningType = WindowSpawningType.Centered, Vector2 customSpawningOffset = new Vector2(), bool isSingleInstance = false)
             {
-                DENotificationObserver.Instance.SendMessage(new DENotificationEvent(DENotificationEventType.NonBlockingWarning, alertTitleId, alertDescriptionId, isSingleInstance: isSingleInstance, customSpawningType: customSpawningType, customSpawningOffset: customSpawningOffset));
+                DENotificationObserver.Instance.SendMessage(new DENotificationEvent(DENotificationEventType.Warning, alertTitleId, alertDescriptionId, isSingleInstance: isSingleInstance, customSpawningType: customSpawningType, customSpawningOffset: customSpawningOffset));
             }
 
             public static void SendBlockingWarning(string alertTitleId, string alertDescriptionId, bool isSingleInstance = false)
@@ -69,7 +69,7 @@ namespace Event
 
             public static void SendBlockingInputDialog(string dialogTitleId, string dialogDescriptionId, IDialogListener dialogListener, bool isSingleInstance = false)
             {
-                DENotificationObserver.Instance.SendMessage(new DENotificationEvent(DENotificationEventType.BlockingInputDialog, dialogTitleId, dialogDescriptionId, isSingleInstance: isSingleInstance, dialogListener: dialogListener));
+                DENotificationObserver.Instance.SendMessage(new DENotificationEvent(DENotificationEventType.BlockingInput, dialogTitleId, dialogDescriptionId, isSingleInstance: isSingleInstance, dialogListener: dialogListener));
             }
 
             public static void SendConfirmAction(string alertTitleId, string alertDescriptionId, AlertSprite alertSprite, NotificationAction confirmCallback, NotificationAction declineCallback = null, string confirmButtonStringId = null, string declineButtonStringId = null, bool isSingleInstance = false)
@@ -78,7 +78,7 @@ namespace Event
             }
             public static void SendWarningWithDescriptionPlaceholderArgs(string alertTitleId, string alertDescriptionId, IList<object> descriptionArgs, WindowSpawningType customSpawningType = WindowSpawningType.Centered, Vector2 customSpawningOffset = new Vector2(), bool isSingleInstance = false)
             {
-                DENotificationObserver.Instance.SendMessage(new DENotificationEvent(DENotificationEventType.NonBlockingWarning, alertTitleId, alertDescriptionId, isSingleInstance: isSingleInstance,
+                DENotificationObserver.Instance.SendMessage(new DENotificationEvent(DENotificationEventType.Warning, alertTitleId, alertDescriptionId, isSingleInstance: isSingleInstance,
                     customSpawningType: customSpawningType, customSpawningOffset: customSpawningOffset, alertDescArguments: descriptionArgs)); 
             }
         }

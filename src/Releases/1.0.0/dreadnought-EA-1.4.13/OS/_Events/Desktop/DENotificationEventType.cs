@@ -8,8 +8,5 @@ namespace Event
         BlockingInput,
         ConfirmAction,
         Notification,
-        NonBlockingInfo,
-        NonBlockingWarning,
-        BlockingInputDialog,
     }
 }

@@ -315,8 +315,7 @@ namespace Program.StoryTellerPlus
         public async void FileOpenMenuAction()
         {
             var fileBrowserRecipe =
-                new WindowRecipe(DESoftwareType.FileDialog, "", WindowSpawningType.Centered, default, default,
-                    focusNewWindow: true);
+                new WindowRecipe(DESoftwareType.FileDialog, "", WindowSpawningType.Centered, default, default);
             var fileBrowser =
                 await WindowSpawnerController.SpawnWindow(fileBrowserRecipe);
             fileBrowser.SetupAndFocusWindow("Open File", DESoftwareType.FileDialog);

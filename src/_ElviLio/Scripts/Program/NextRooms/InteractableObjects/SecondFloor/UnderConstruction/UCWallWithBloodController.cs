@@ -86,7 +86,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.UnderConstruction
             DEFileData bloodWallFileData = fileToOpen.data;
             DESoftwareType bloodWallSoftware = fileToOpen.type.GetSoftwareType();
             string bloodWallFilepath = fileToOpen.GetFilepath();
-            await bloodWallFileData.OpenFileAction(new WindowRecipe(bloodWallSoftware, bloodWallFilepath, WindowSpawningType.NextRooms, ignoreExistingInstances: true, dependantSoftware: DESoftwareType.Mall, closeWindowCallback: DismissInteractable, focusWindowOpen: false));
+            await bloodWallFileData.OpenFileAction(new WindowRecipe(bloodWallSoftware, bloodWallFilepath, WindowSpawningType.NextRooms, ignoreExistingInstances: true, dependantSoftware: DESoftwareType.Mall, closeWindowCallback: DismissInteractable));
 
             string localizedFileNamesString = await GetLocalizedFileNamesString(fileToOpen.fileNameLocKey);
             var replacements = new List<(string, IList<object>)> { { (interactingDialogueId, new[] { localizedFileNamesString + ".stp" }) } };

@@ -62,7 +62,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.UnderConstruction
                 return;
             }
 
-            if (colorLensEvent.ColorLensEventType != ColorLensEvent.ColorLensEventSubType.Remove) {
+            if (colorLensEvent.ColorLensEventType != ColorLensEventType.UpdatedFilter) {
                 return;
             }
 

@@ -1,7 +1,0 @@
-namespace Event
-{
-    public enum DEColorLensEventType
-    {
-        ColorLensUpdate,
-    }
-}
