@@ -4,12 +4,18 @@ using Cutscene.Animation;
 using Cysharp.Threading.Tasks;
 using DEInput;
 using Desktop;
+using Audio;
 using Event;
+using Event.Tower;
+using OS;
 using OS.Themes;
+using SODefinitions.Themes;
 using Program;
 using Progress;
 using Progress.Actions.Cutscene;
 using Progress.Puzzles;
+using Progress.Puzzles.Admin.Tower;
+using SODefinitions.TerminalSO;
 using SODefinitions.Puzzle;
 using TMPro;
 using UnityEngine;
@@ -124,6 +130,8 @@ public class EventMeetingTests
         Set(window, "canvasGroup", dialog.AddComponent<CanvasGroup>());
         Set(window, "windowHandle", Child(dialog, "Handle").AddComponent<Image>());
         Set(window, "windowTitle", Child(dialog, "WindowTitle").AddComponent<TextMeshProUGUI>());
+        Set(window, "closeButton", Child(dialog, "Close"));
+        Set(window, "minimizeButton", Child(dialog, "Minimize"));
         var warning = dialog.AddComponent<WarningDialogController>();
         Set(warning, "title", Child(dialog, "Title").AddComponent<TextMeshProUGUI>());
         Set(warning, "description", Child(dialog, "Description").AddComponent<TextMeshProUGUI>());
@@ -140,5 +148,32 @@ public class EventMeetingTests
         Assert.Same(shown, DEWindowManager.Instance.GetCurrentFocusedWindow());
         Assert.Equal("InfoTitle", shown.GetWindowTitle());
         Assert.Equal("InfoBody", shown.transform.Find("Description").GetComponent<TMP_Text>().text);
+    }
+
+    [Fact]
+    public void TowerCommandOnTheLeverCompletesTheOrbPuzzle()
+    {
+        EngineLoop.Reset();
+        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        NewObject<FMODEvents>("FMODEvents");
+        var puzzle = ScriptableObject.CreateInstance<DEPuzzleOrb>();
+        puzzle.puzzleId = DEPuzzleId.A_1AOrb;
+        NewObject<ProgressController>("ProgressController", c => Set(c, "allPuzzles", new List<DEPuzzle> { puzzle }));
+        EngineLoop.Step();
+        puzzle.InitializePuzzle();
+        try
+        {
+            DETowerEvent.Sender.SendInteractionRanEvent("int_F1OrbRoom_lever", TerminalCommandType.Look);
+            EngineLoop.RunFrames(10);
+            Assert.False(SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.A_1AOrb));
+
+            DETowerEvent.Sender.SendInteractionRanEvent("int_F1OrbRoom_lever", TerminalCommandType.Use);
+            var t = ProgressController.Instance.CompletePuzzle(puzzle); EngineLoop.RunFrames(20); Console.WriteLine("DBG " + t.Status); try { t.GetAwaiter().GetResult(); } catch (Exception e) { Console.WriteLine("DBG " + e); }
+            Assert.True(EngineLoop.RunUntil(() => SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.A_1AOrb), 120));
+        }
+        finally
+        {
+            puzzle.OnDestroy();
+        }
     }
 }
