@@ -33,7 +33,7 @@ namespace Host
             {
                 Debug.LogWarning("[Host] The boot did not complete within 3600 frames");
             }
-            Debug.Log($"[Host] Booted at frame {Time.frameCount}; type developer console commands");
+            Debug.Log($"[Host] Ready at frame {Time.frameCount}; type developer console commands");
 
             string line;
             while ((line = Console.ReadLine()) != null)

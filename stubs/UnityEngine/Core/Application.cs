@@ -47,6 +47,7 @@ namespace UnityEngine
 
         internal static void ResetState()
         {
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"))) s_DataPath = null;
             s_Exit = new CancellationTokenSource();
             targetFrameRate = -1;
             quitting = null;

@@ -72,6 +72,7 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.name = "";
+            Cloner.FillSerialized(so, 0);
             EngineLoop.Send(so, "Awake");
             EngineLoop.Send(so, "OnEnable");
             return so;

@@ -18,8 +18,8 @@ namespace Files.Converter
 			if (reader.TokenType == JsonToken.StartObject)
 			{
 				JObject jObject = JObject.Load(reader);
-				string startupCommand = (jObject["startupCommand"] ?? (JToken)"bootcopy").Value<string>();
-				bool noCloseMode = (jObject["noCloseMode"] ?? (JToken)"false").Value<bool>();
+				string startupCommand = (jObject.GetValue("startupCommand", StringComparison.OrdinalIgnoreCase) ?? (JToken)"bootcopy").Value<string>();
+				bool noCloseMode = (jObject.GetValue("noCloseMode", StringComparison.OrdinalIgnoreCase) ?? (JToken)"false").Value<bool>();
 				return new DENosShell(startupCommand, noCloseMode);
 			}
 			return null;

@@ -320,7 +320,7 @@ namespace Files {
 			
 			// --- User Settings ---
 			foreach ( Progress.DEUser user in Enum.GetValues(typeof(Progress.DEUser)) ) {
-				if ( user == Progress.DEUser.GHalibut || user == Progress.DEUser.GMaximus || user == Progress.DEUser.GAdmin ) {
+				if ( user == Progress.DEUser.GHalibut || user == Progress.DEUser.GMaximus || user == Progress.DEUser.GAdmin || user == Progress.DEUser.NotSet ) {
 					continue;
 				}
 				

@@ -13,7 +13,7 @@ namespace UnityEngine
                 Camera first = null;
                 foreach (var camera in FindObjectsOfType<Camera>())
                 {
-                    if (!camera.isActiveAndEnabled) continue;
+                    if (!camera.enabled || !camera.gameObject.activeInHierarchy) continue; // built-in: on before any script's Awake
                     if (camera.CompareTag("MainCamera")) return camera;
                     if (first == null) first = camera;
                 }
