@@ -1,24 +1,43 @@
 using System.Collections;
+using System.Reflection;
+using Audio;
 using Cutscene;
 using Cutscene.Animation;
 using Cysharp.Threading.Tasks;
 using DEInput;
 using Desktop;
-using Audio;
 using Event;
+using Event.NextRooms;
 using Event.Tower;
+using Event.WebSurfer;
+using Files;
+using Models;
+using Models.NextRooms;
 using OS;
+using OS._3D.Player;
+using OS.MusicManagement;
 using OS.Themes;
-using SODefinitions.Themes;
 using Program;
+using Program.Mall;
+using Program.Mall.UI;
+using Program.NextRooms.CameraZones;
+using Program.NextRooms.Cutscene;
+using Program.NextRooms.InteractableObjects.General;
+using Program.NextRooms.InteractableObjects.TimeMaze;
+using Program.NextRooms.Player;
 using Progress;
 using Progress.Actions.Cutscene;
 using Progress.Puzzles;
 using Progress.Puzzles.Admin.Tower;
-using SODefinitions.TerminalSO;
+using Progress.Puzzles.Maximus.Mall;
+using Progress.SaveData;
 using SODefinitions.Puzzle;
+using SODefinitions.TerminalSO;
+using SODefinitions.Themes;
+using StringConstants;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
@@ -58,6 +77,46 @@ public class EventMeetingTests
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
         return go;
+    }
+
+    // Gives each empty serialized reference to a GameObject or an engine component a child object of its own, as the prefab would.
+    private static T Wire<T>(T component) where T : Component
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        for (var type = component.GetType(); type.Assembly != typeof(GameObject).Assembly; type = type.BaseType)
+            foreach (var f in type.GetFields(flags).Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !(f.GetValue(component) as Object)))
+            {
+                var fieldType = f.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : f.FieldType == typeof(LayoutGroup) ? typeof(VerticalLayoutGroup) : f.FieldType;
+                if (fieldType == typeof(GameObject)) f.SetValue(component, Child(component.gameObject, f.Name));
+                else if (typeof(Transform).IsAssignableFrom(fieldType)) f.SetValue(component, Child(component.gameObject, f.Name).transform);
+                else if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && fieldType.Assembly == typeof(GameObject).Assembly)
+                    f.SetValue(component, Child(component.gameObject, f.Name).AddComponent(fieldType));
+            }
+        return component;
+    }
+
+    private static T Wired<T>(GameObject parent, string name) where T : Component => Wire(Child(parent, name).AddComponent<T>());
+
+    // The save data and the progress controller holding one started puzzle, as the desktop has them.
+    private static T StartPuzzle<T>(DEPuzzleId id) where T : DEPuzzle
+    {
+        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        NewObject<FMODEvents>("FMODEvents");
+        NewObject<DEWindowManager>("DEWindowManager");
+        var puzzle = ScriptableObject.CreateInstance<T>();
+        puzzle.puzzleId = id;
+        NewObject<ProgressController>("ProgressController", c => Set(c, "allPuzzles", new List<DEPuzzle> { puzzle }));
+        EngineLoop.Step();
+        puzzle.InitializePuzzle();
+        return puzzle;
+    }
+
+    // A directory of the user's file system on disk, as the game keeps it.
+    private static void WriteDirectory(DEUser user, string id, string files)
+    {
+        var folder = Path.Combine(Application.persistentDataPath, FileSysConstants.GameDataFileSysPath, user.ToString());
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, id + ".json"), $"{{\"id\":\"{id}\",\"parentDirectoryID\":\"root\",\"fileList\":[{files}]}}");
     }
 
     private static void Run(UniTask task) => Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 600));
@@ -154,13 +213,7 @@ public class EventMeetingTests
     public void TowerCommandOnTheLeverCompletesTheOrbPuzzle()
     {
         EngineLoop.Reset();
-        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
-        NewObject<FMODEvents>("FMODEvents");
-        var puzzle = ScriptableObject.CreateInstance<DEPuzzleOrb>();
-        puzzle.puzzleId = DEPuzzleId.A_1AOrb;
-        NewObject<ProgressController>("ProgressController", c => Set(c, "allPuzzles", new List<DEPuzzle> { puzzle }));
-        EngineLoop.Step();
-        puzzle.InitializePuzzle();
+        var puzzle = StartPuzzle<DEPuzzleOrb>(DEPuzzleId.A_1AOrb);
         try
         {
             DETowerEvent.Sender.SendInteractionRanEvent("int_F1OrbRoom_lever", TerminalCommandType.Look);
@@ -168,12 +221,197 @@ public class EventMeetingTests
             Assert.False(SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.A_1AOrb));
 
             DETowerEvent.Sender.SendInteractionRanEvent("int_F1OrbRoom_lever", TerminalCommandType.Use);
-            var t = ProgressController.Instance.CompletePuzzle(puzzle); EngineLoop.RunFrames(20); Console.WriteLine("DBG " + t.Status); try { t.GetAwaiter().GetResult(); } catch (Exception e) { Console.WriteLine("DBG " + e); }
             Assert.True(EngineLoop.RunUntil(() => SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.A_1AOrb), 120));
         }
         finally
         {
             puzzle.OnDestroy();
         }
+    }
+
+    [Fact]
+    public void MallConversationReachesTheWindowsOptions()
+    {
+        EngineLoop.Reset();
+        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
+        NewObject<InputController>("InputController");
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        var button = EngineLoop.MarkAsPrefab(new GameObject("InteractionButton"));
+        var style = ScriptableObject.CreateInstance<NextRoomsUIButtonStyleSheet>();
+        Set(Wire(button.AddComponent<NextRoomsUIButtonController>()), "buttonStyleSheets",
+            new Dictionary<NextRoomsUIBUttonState, NextRoomsUIButtonStyleSheet> { [NextRoomsUIBUttonState.Default] = style, [NextRoomsUIBUttonState.Leave] = style });
+        var window = NewObject<NextRoomWindowController>("NextRoomWindow", c =>
+        {
+            Set(c, "interactionButtonPrefab", button);
+            Set(c, "interactionLabelRef", Wired<NextRoomsUILabelController>(c.gameObject, "InteractionLabel").gameObject);
+            Set(c, "pressToInteract", Wired<NextRoomPressToInteractController>(c.gameObject, "PressToInteract"));
+            Wire(c);
+        });
+        EngineLoop.Step();
+
+        var asked = false;
+        var ask = new DENextRoomsDialogue { dialogueId = "Ask", dialogueLocKeys = new[] { "Test_Ask_Option" } };
+        var leave = new DENextRoomsDialogue { dialogueId = "Leave", dialogueLocKeys = new[] { "Generic_Leave_Option" } };
+        var greeting = new DENextRoomsDialogue { dialogueId = "Greeting", dialogueLocKeys = new[] { "Test_Greeting" }, options = new[] { "Ask", "Leave" } };
+        DEMallEvent.Sender.SendConversationEvent(greeting, new Dictionary<DENextRoomsDialogue, Action> { [ask] = () => asked = true, [leave] = () => { } });
+        EngineLoop.RunFrames(5);
+
+        Assert.True(window.transform.Find("conversationUI").gameObject.activeSelf);
+        var options = window.transform.Find("conversationOptionsContent").GetComponentsInChildren<NextRoomsUIButtonController>();
+        Assert.Equal(new[] { NextRoomsUIBUttonState.Default, NextRoomsUIBUttonState.Leave }, options.Select(o => o.ButtonState));
+        Assert.Equal("Test_Ask_Option", options[0].transform.Find("nextRoomsButtonText").GetComponent<TMP_Text>().text);
+        options[0].OnPointerDown();
+        Assert.True(asked);
+    }
+
+    [Fact]
+    public void FinishingTheBrokenCircuitsInSketchyCompletesTheirPuzzle()
+    {
+        EngineLoop.Reset();
+        var puzzle = StartPuzzle<DEPuzzleBrokenCircuitsA>(DEPuzzleId.BrokenCircuitsA);
+        try
+        {
+            DESketchyEvent.Sender.SendFinishBrokenCircuits("janitorCloset/brokenCircuits_B.skt");
+            EngineLoop.RunFrames(10);
+            Assert.False(SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.BrokenCircuitsA));
+
+            DESketchyEvent.Sender.SendFinishBrokenCircuits("janitorCloset/brokenCircuits_A.skt");
+            Assert.True(EngineLoop.RunUntil(() => SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.BrokenCircuitsA), 120));
+        }
+        finally
+        {
+            puzzle.OnDestroy();
+        }
+    }
+
+    [Fact]
+    public void NavigatingToTheHelpUsFindPageCountsAsVisitingIt()
+    {
+        EngineLoop.Reset();
+        NewObject<FileFactory>("FileFactory");
+        WriteDirectory(DEUser.NotSet, "outside", "{\"filename\":\"01-24-1998\",\"type\":\".res\",\"parentDirectoryID\":\"outside\",\"data\":{}}");
+        var puzzle = StartPuzzle<DEPuzzlePodiumEnd>(DEPuzzleId.PXPodiumEnd);
+        try
+        {
+            DEWebSurferEvent.Sender.SendDidNavigateToUrlEvent("nextsocial.com");
+            Assert.False(CavePersistenceRepository.Instance.GetHasVisitedHelpUsFind());
+
+            DEWebSurferEvent.Sender.SendDidNavigateToUrlEvent("helpusfind.com/021299mfs");
+            Assert.True(CavePersistenceRepository.Instance.GetHasVisitedHelpUsFind());
+        }
+        finally
+        {
+            puzzle.OnDestroy();
+        }
+    }
+
+    [Fact]
+    public void ColorLensFilterUpdateReachesTheLensCamera()
+    {
+        EngineLoop.Reset();
+        var lensCamera = NewObject<ColorLensCameraController>("ColorLensCamera", c => Wire(c));
+        var camera = lensCamera.GetComponentInChildren<Camera>();
+        int red = 1 << LayerMask.NameToLayer("RedMaskImg"), excludeRed = 1 << LayerMask.NameToLayer("ExcludeRedMask");
+
+        DEColorLensEvent.Sender.SendFilterUpdate(ColorLensFilter.Red);
+        Assert.Equal(red, camera.cullingMask & (red | excludeRed));
+
+        DEColorLensEvent.Sender.SendFilterUpdate(ColorLensFilter.None);
+        Assert.Equal(excludeRed, camera.cullingMask & (red | excludeRed));
+    }
+
+    [Fact]
+    public void ANewUserStartsPizarrosSystemTipsFromTheFirst()
+    {
+        EngineLoop.Reset();
+        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        var pizarro = NewObject<PizarroFactory>("PizarroFactory");
+        Set(pizarro, "currentSystemTipIndex", 2);
+
+        SaveDataManager.Instance.SetCurrentUser(DEUser.Maximus);
+
+        Assert.Equal(0, typeof(PizarroFactory).GetField("currentSystemTipIndex", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pizarro));
+    }
+
+    [Fact]
+    public void DirectionalInteractableIsFoundWhenThePlayerFacesIt()
+    {
+        EngineLoop.Reset();
+        var player = NewObject<PlayerInteractionController>("Player", c => Wire(c));
+        var splatter = NewObject<BloodSplatterController>("BloodSplatter", c => Set(c, "hasDialogue", false));
+        splatter.gameObject.AddComponent<BoxCollider>();
+        splatter.transform.position = new Vector3(0, 0, 2);
+        player.ActivateCheckForInteractions();
+        EngineLoop.RunFrames(10);
+        Assert.Same(splatter, player.GetCurrentInteractable());
+
+        player.transform.rotation = Quaternion.Euler(0, 180, 0);
+        EngineLoop.RunFrames(10);
+        Assert.Null(player.GetCurrentInteractable());
+    }
+
+    [Fact]
+    public void NosShellFileIsReadWithItsOwnConverter()
+    {
+        EngineLoop.Reset();
+        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        NewObject<FileFactory>("FileFactory");
+        WriteDirectory(DEUser.Maximus, "shells", "{\"filename\":\"boot\",\"type\":\".nsh\",\"parentDirectoryID\":\"shells\",\"data\":{\"noCloseMode\":true}}");
+
+        DEDirectory shells = null;
+        Run(FileIO.ReadDirectoryFromIDAsync("shells", DEUser.Maximus).ContinueWith(directory => { shells = directory; }));
+
+        var shell = Assert.IsType<DENosShell>(Assert.Single(shells.fileList).data);
+        Assert.Equal("bootcopy", shell.StartupCommand);
+        Assert.True(shell.NoCloseMode);
+    }
+
+    [Fact]
+    public void MazeScreenSaverStopsTheMusicItPlays()
+    {
+        EngineLoop.Reset();
+        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        SaveDataManager.Instance.SetCurrentUser(DEUser.Maximus);
+        NextRoomsPersistenceRepository.Instance.SetPlayerLockedInScreenSaverMaze(true);
+        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
+        NewObject<InputController>("InputController");
+        var music = NewObject<MusicManager>("MusicManager");
+        NewObject<TaskbarController>("Taskbar");
+        var maze = NewObject<MazeScreenSaverController>("MazeScreenSaver", c => Wire(c));
+        EngineLoop.Step();
+
+        maze.ActivateScreenSaver();
+        EngineLoop.RunFrames(5);
+        Assert.Equal(MusicPlayerState.Playing, music.GetSoftwareTrackState(DESoftwareType.AquariumScreenSaver));
+
+        maze.DeactivateScreenSaver();
+        EngineLoop.RunFrames(5);
+        Assert.Equal(MusicPlayerState.Stopped, music.GetSoftwareTrackState(DESoftwareType.AquariumScreenSaver));
+    }
+
+    [Fact]
+    public void DeadBodyCanBeReachedOnceItsNextRoomsCutsceneEnds()
+    {
+        EngineLoop.Reset();
+        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        var body = NewObject<DeadBodyController>("DeadBody", c => Set(Wire(c), "hasDialogue", false));
+        var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+        timeline.CreateTrack<PlayableTrack>().CreateClip<AnimatorBoolClip>().duration = 1;
+        var cutscenes = NewObject<NextRoomsCutsceneController>("NextRoomsCutscenes", c =>
+        {
+            Set(c, "playableDirector", c.gameObject.AddComponent<PlayableDirector>());
+            Set(c, "nextRoomCutsceneTimelines", new Dictionary<DENextRoomCutscene, DENextRoomCutsceneTimeline>
+                { [DENextRoomCutscene.JanitorClosetDeadBody] = new() { playableAsset = timeline, directorWrapMode = DirectorWrapMode.None } });
+        });
+        EngineLoop.Step();
+        var collider = body.GetComponentInChildren<Collider>();
+        Assert.False(collider.enabled);
+
+        cutscenes.PlayCutscene(DENextRoomCutscene.JanitorClosetDeadBody);
+        EngineLoop.RunFrames(30);
+        Assert.False(collider.enabled);
+
+        Assert.True(EngineLoop.RunUntil(() => collider.enabled, 120));
     }
 }

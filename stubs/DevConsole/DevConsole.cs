@@ -99,7 +99,9 @@ namespace DavidFDev.DevConsole
                 foreach (Type type in types)
                 foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    var attribute = method.GetCustomAttribute<DevConsoleCommandAttribute>();
+                    DevConsoleCommandAttribute attribute;
+                    try { attribute = method.GetCustomAttribute<DevConsoleCommandAttribute>(); }
+                    catch (TypeLoadException) { continue; } // another attribute's type does not load (e.g. in a test host's assemblies)
                     if (attribute == null) continue;
                     var command = new Command { Attribute = attribute, Method = method };
                     commands.TryAdd(attribute.Name, command);

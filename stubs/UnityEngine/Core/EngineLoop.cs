@@ -106,6 +106,8 @@ namespace UnityEngine
             Application.ResetState();
             PlayerPrefs.ResetState();
             Raise(Resetting);
+            // The thread that resets the engine is its main thread, with Unity's main-thread context from then on.
+            SynchronizationContext.SetSynchronizationContext(s_Context);
         }
 
         static void Raise(Action hook)

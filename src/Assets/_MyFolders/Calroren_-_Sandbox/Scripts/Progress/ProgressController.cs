@@ -310,7 +310,7 @@ namespace Progress
 
 			// START
 			var startCandidates = currentSessionPuzzles
-				.Where(puzzle => !startedPuzzles.Contains(puzzle)
+				.Where(puzzle => !startedPuzzles.Contains(puzzle) && !pausedPuzzles.Contains(puzzle)
 				                 && !SaveDataManager.Instance.IsPuzzleCleared(puzzle.puzzleId))
 				.ToList();
 

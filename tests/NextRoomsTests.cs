@@ -1,0 +1,943 @@
+using System.Reflection;
+using Audio;
+using Cinemachine;
+using Cutscene;
+using Cysharp.Threading.Tasks;
+using DEInput;
+using Event;
+using Event.NextRooms;
+using Models;
+using Models.NextRooms;
+using OS;
+using OS.MusicManagement;
+using OS.Themes;
+using SODefinitions.Themes;
+using StringConstants;
+using Program;
+using Program.Mall;
+using Program.Mall.UI;
+using Program.NextRooms.CameraZones;
+using Program.NextRooms.InteractableObjects.Arcade;
+using Program.NextRooms.InteractableObjects.General;
+using Program.NextRooms.Cutscene;
+using Program.NextRooms.Section;
+using UnityEngine.Localization.Settings;
+using Cutscene.NextRooms;
+using Files;
+using Newtonsoft.Json;
+using Progress.Puzzles;
+using UnityEngine.Timeline;
+using Program.NextRooms.Player;
+using Program.NextRooms.Roomies;
+using Program.NextRooms.Scene;
+using Program.RenderTextureSoftware;
+using Progress;
+using Progress.SaveData;
+using Progress.SaveData.NextRooms;
+using Taskbar;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Playables;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Utils;
+using Windows;
+using Xunit;
+using static Host.BootScene;
+using Object = UnityEngine.Object;
+
+namespace Tests;
+
+// NextRooms (the 3D mall app): its window as DEMall spawns it, over section scenes built blank (a room camera and a door
+// camera, the player, the spawn points and the scene controller), on Maximus's save data in a fresh folder.
+public class NextRoomsTests : IDisposable
+{
+    private const string DataPathVariable = "UNITY_PERSISTENT_DATA_PATH";
+    private readonly string dataFolder = Directory.CreateTempSubdirectory("nextrooms-tests-").FullName;
+
+    public NextRoomsTests() => Environment.SetEnvironmentVariable(DataPathVariable, dataFolder);
+
+    public void Dispose()
+    {
+        ((IChapterPersistenceRepository)NextRoomsPersistenceRepository.Instance).ClearCache();
+        Environment.SetEnvironmentVariable(DataPathVariable, Directory.CreateTempSubdirectory("nextrooms-spare-").FullName);
+        try { Directory.Delete(dataFolder, true); } catch (IOException) { }
+    }
+
+    // ---- building blocks ----
+
+    private static T NewObject<T>(string name, Action<T> wire = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var component = go.AddComponent<T>();
+        wire?.Invoke(component);
+        go.SetActive(true);
+        return component;
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    private static void Run(UniTask task) => Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 900), "the task did not end");
+
+    private static T Run<T>(Task<T> task)
+    {
+        Assert.True(EngineLoop.RunUntil(() => task.IsCompleted, 900), "the task did not end");
+        return task.GetAwaiter().GetResult();
+    }
+
+    // Gives each empty serialized reference to a GameObject or an engine component a child object of its own, as the prefab would.
+    private static T Wire<T>(T component) where T : Component
+    {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        for (var type = component.GetType(); type.Assembly != typeof(GameObject).Assembly; type = type.BaseType)
+            foreach (var f in type.GetFields(flags).Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !(f.GetValue(component) as Object)))
+            {
+                var fieldType = f.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : f.FieldType == typeof(LayoutGroup) ? typeof(VerticalLayoutGroup)
+                    : f.FieldType == typeof(Selectable) ? typeof(Button) : f.FieldType;
+                if (fieldType == typeof(GameObject)) f.SetValue(component, Child(component.gameObject, f.Name));
+                else if (typeof(Transform).IsAssignableFrom(fieldType)) f.SetValue(component, Child(component.gameObject, f.Name).transform);
+                else if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && fieldType.Assembly == typeof(GameObject).Assembly)
+                    f.SetValue(component, Child(component.gameObject, f.Name).AddComponent(fieldType));
+            }
+        return component;
+    }
+
+    private static T Wired<T>(GameObject parent, string name) where T : Component => Wire(Child(parent, name).AddComponent<T>());
+
+    private static T Get<T>(object obj, string field) => (T)obj.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.GetValue(obj);
+
+    private static T Run<T>(UniTask<T> task)
+    {
+        Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 900), "the task did not end");
+        return task.GetAwaiter().GetResult();
+    }
+
+    private static Sprite NewSprite() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+
+    // The save data manager loaded from the save folder, logged in as Maximus; the mall's repository forgets what an earlier one held.
+    private static void LoadSave()
+    {
+        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        ((IChapterPersistenceRepository)NextRoomsPersistenceRepository.Instance).ClearCache();
+        SaveDataManager.Instance.SetCurrentUser(DEUser.Maximus);
+    }
+
+    // The desktop's services that the mall reaches, on Maximus's save data.
+    private static void StartDesktop()
+    {
+        SceneManager.RegisterScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop), _ => { });
+        SceneManager.LoadScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop));
+        LoadSave();
+        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
+        NewObject<InputController>("InputController");
+        NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<DEThemeId>()
+            .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList()));
+        NewObject<DEWindowManager>("DEWindowManager");
+        var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>();
+        var tab = EngineLoop.MarkAsPrefab(new GameObject("Tab"));
+        Set(tab.AddComponent<TabController>(), "button", tab.AddComponent<Button>());
+        var taskbar = Child(canvas.gameObject, "Taskbar").AddComponent<TaskbarController>();
+        Set(taskbar, "tabPrefab", tab);
+        Set(taskbar, "tabContainer", Child(taskbar.gameObject, "Tabs").transform);
+        NewObject<WindowSpawnerController>("WindowSpawnerController",
+            c => Set(c, "windowPrefabs", new Dictionary<DESoftwareType, GameObject> { [DESoftwareType.Mall] = MallWindowPrefab() }));
+        NewObject<MusicManager>("MusicManager");
+        NewObject<CutsceneController>("CutsceneController", c => Set(c, "playableDirector", c.gameObject.AddComponent<PlayableDirector>()));
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        EngineLoop.RunFrames(10);
+    }
+
+    // ---- the window ----
+
+    private static GameObject InteractionButtonPrefab()
+    {
+        var button = EngineLoop.MarkAsPrefab(new GameObject("InteractionButton"));
+        var style = ScriptableObject.CreateInstance<NextRoomsUIButtonStyleSheet>();
+        Set(Wire(button.AddComponent<NextRoomsUIButtonController>()), "buttonStyleSheets",
+            new Dictionary<NextRoomsUIBUttonState, NextRoomsUIButtonStyleSheet> { [NextRoomsUIBUttonState.Default] = style, [NextRoomsUIBUttonState.Leave] = style });
+        return button;
+    }
+
+    private static NextRoomButtonController NavigationButton(GameObject window, DENextRoomUIMenuButtonType type)
+    {
+        var option = EngineLoop.MarkAsPrefab(new GameObject("Option"));
+        option.AddComponent<HorizontalLayoutGroup>();
+        Wire(option.AddComponent<NextRoomOptionController>());
+        var button = Child(window, type + "Button").AddComponent<NextRoomButtonController>();
+        button.buttonType = type;
+        Set(button, "listController", Child(button.gameObject, "Options").AddComponent<NextRoomOptionListController>());
+        Set(button, "optionButtonPrefab", option);
+        Set(button, "nextRoomsDividerPrefab", EngineLoop.MarkAsPrefab(new GameObject("Divider")));
+        Set(button, "roomieIcons", Enum.GetValues<DERoomie>().ToDictionary(r => r, _ => NewSprite()));
+        return Wire(button);
+    }
+
+    private static GameObject MallWindowPrefab()
+    {
+        var prefab = EngineLoop.MarkAsPrefab(new GameObject("NextRoomsWindow"));
+        var window = prefab.AddComponent<WindowController>();
+        window.hasTaskbarTab = true;
+        Set(window, "windowIcon", Child(prefab, "Icon").AddComponent<Image>());
+        Set(window, "canvasGroup", prefab.AddComponent<CanvasGroup>());
+        Set(window, "localWindowCanvas", prefab.AddComponent<Canvas>());
+        Set(window, "appWindow", Child(prefab, "AppWindow"));
+        Set(window, "windowHandle", Child(prefab, "Handle").AddComponent<Image>());
+        Set(window, "windowTitle", Child(prefab, "WindowTitle").AddComponent<TextMeshProUGUI>());
+        Set(window, "closeButton", Child(prefab, "Close"));
+        Set(window, "minimizeButton", Child(prefab, "Minimize"));
+        var mall = prefab.AddComponent<NextRoomWindowController>();
+        Set(mall, "windowController", prefab.GetComponent<WindowController>());
+        Set(mall, "interactionButtonPrefab", InteractionButtonPrefab());
+        Set(mall, "interactionLabelRef", Wired<NextRoomsUILabelController>(prefab, "InteractionLabel").gameObject);
+        Set(mall, "pressToInteract", Wired<NextRoomPressToInteractController>(prefab, "PressToInteract"));
+        Set(mall, "nextRoomRenderRaycaster", Wired<NextRoomRenderTextureRaycaster>(prefab, "RenderRaycaster"));
+        var loading = Wired<NextRoomLoadingScreenController>(prefab, "LoadingScreen");
+        Set(loading, "tips", new List<string> { "NextRooms_Tip" });
+        loading.gameObject.SetActive(false);
+        Set(mall, "loadingScreenController", loading);
+        Set(mall, "navigationUIButtons", Enum.GetValues<DENextRoomUIMenuButtonType>().Select(t => NavigationButton(prefab, t)).ToList());
+        Wire(mall);
+        return prefab;
+    }
+
+    // ---- the section scenes ----
+
+    private sealed class Section
+    {
+        public NextRoomsSceneController Controller;
+        public GameObject Player;
+        public CameraZoneManager Cameras;
+    }
+
+    private static readonly Dictionary<DEScene, Section> Sections = new();
+
+    /// <summary>A section scene: a room camera (live) and a door camera, the player, the spawn points "RoomEntranceStart",
+    /// "RoomEntranceEnd" and "Door", and the scene controller (wired further by <paramref name="build"/>).</summary>
+    private static void RegisterSection(DEScene scene, DENextRoomSection section, Action<Section, GameObject> build = null)
+    {
+        SceneManager.RegisterScene(DESceneUtils.GetSceneName(scene), _ =>
+        {
+            var root = new GameObject(scene + "Root");
+            var brain = Child(root, "Main Camera");
+            brain.AddComponent<Camera>();
+            Child(root, "ColorlensCamera").AddComponent<Camera>();
+            Child(root, "3DUICamera").AddComponent<Camera>();
+            var roomCamera = Child(root, "RoomCam").AddComponent<CinemachineVirtualCamera>();
+            var doorCamera = Child(root, "DoorCam").AddComponent<CinemachineVirtualCamera>();
+            roomCamera.Priority = 10;
+            doorCamera.Priority = 1;
+            var cameras = root.AddComponent<CameraZoneManager>();
+            Set(cameras, "cinemachineBrain", brain.AddComponent<CinemachineBrain>());
+            Set(cameras, "camerasZones", new List<CameraZoneConfig>
+            {
+                new() { cameraName = "RoomCam", cameraType = CinemachineCameraType.Virtual, cinemachineCamera = roomCamera },
+                new() { cameraName = "DoorCam", cameraType = CinemachineCameraType.Virtual, cinemachineCamera = doorCamera },
+            });
+
+            var player = Child(root, "Player");
+            player.tag = "MallPlayer";
+            var keys = player.AddComponent<PlayerKeyMovementController>();
+            Set(keys, "characterController", player.AddComponent<CharacterController>());
+            Set(keys, "animator", player.AddComponent<Animator>());
+            keys.movementSpeed = 2f;
+            keys.standardControlsRotationSpeed = 10f;
+            var movement = player.AddComponent<PlayerMovementController>();
+            Set(movement, "playerKeyMovementController", keys);
+            Set(player.AddComponent<PlayerInteractionController>(), "interactionOrigin", player.transform);
+            var animation = player.AddComponent<NextRoomsCharacterAnimationController>();
+            Set(animation, "playerAnimator", player.GetComponent<Animator>());
+            Set(animation, "playerKeyMovementController", keys);
+
+            Transform Point(string name, Vector3 position)
+            {
+                var point = Child(root, name).transform;
+                point.position = position;
+                return point;
+            }
+
+            var controller = root.AddComponent<NextRoomsSceneController>();
+            Set(controller, "nextRoomScene", scene);
+            Set(controller, "initialSection", section);
+            Set(controller, "defaultCameraId", "RoomCam");
+            Set(controller, "backgroundTrackName", BGMTrackConstants.nr_secondFloorMusic);
+            Set(controller, "playerRef", player);
+            Set(controller, "playerMovementController", movement);
+            Set(controller, "spawningPoints", new Dictionary<string, Transform>
+            {
+                ["RoomEntranceStart"] = Point("RoomEntranceStart", new Vector3(0, 0, -2)),
+                ["RoomEntranceEnd"] = Point("RoomEntranceEnd", Vector3.zero),
+                ["Door"] = Point("Door", new Vector3(4, 0, 4)),
+                ["LogInSpawnPoint"] = Point("LogInSpawnPoint", new Vector3(-4, 0, 0)),
+            });
+            var built = new Section { Controller = controller, Player = player, Cameras = cameras };
+            Sections[scene] = built;
+            build?.Invoke(built, root);
+        });
+    }
+
+    private static bool IsLoaded(DEScene scene) => DESceneUtils.IsSceneLoaded(scene);
+
+    private static NextRoomsPersistenceRepository Saved => NextRoomsPersistenceRepository.Instance;
+
+    /// <summary>Opens the mall file on the desktop as a double click does and waits for the window to be set up.</summary>
+    private static NextRoomWindowController OpenMall(DEScene startingScene = DEScene.NextRoomHallway)
+    {
+        var mall = new DEMall(startingScene);
+        mall.file = new DEFile { filename = "NextRooms", type = DEFileType.mall, parentDirectoryID = "desktop", data = mall };
+        var open = mall.OpenFileAction(new WindowRecipe(DESoftwareType.Mall));
+        var window = Run(open);
+        Assert.NotNull(window);
+        return window.GetComponent<NextRoomWindowController>();
+    }
+
+    private static NextRoomWindowController OpenMallAt(DEScene scene, string spawnPoint)
+    {
+        Saved.SetIsLoggedInIntoNextRooms(true);
+        Saved.UpdateNavigationData(new DENextRoomsNavigationData(scene, DENextRoomSection.None, "RoomCam", spawnPoint));
+        return OpenMall();
+    }
+
+    private static PlayerControls Controls => InputController.Instance.PlayerControls;
+
+    // The physics stand-in does not simulate: a trigger message is sent as Unity would send it.
+    private static void Message(Component target, string message, Collider other) =>
+        target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(target, new object[] { other });
+
+    private static string Label(NextRoomWindowController mall) => mall.transform.Find("InteractionLabel/labelText").GetComponent<TMP_Text>().text;
+
+    private static NextRoomsUIButtonController[] Options(NextRoomWindowController mall) =>
+        mall.transform.Find("conversationOptionsContent").GetComponentsInChildren<NextRoomsUIButtonController>();
+
+    private static string Text(NextRoomsUIButtonController option) => option.transform.Find("nextRoomsButtonText").GetComponent<TMP_Text>().text;
+
+    /// <summary>Records what an event observer sends while it lives.</summary>
+    private sealed class Recorder<T> : IDESubscriber<T>, IDisposable where T : DEEvent
+    {
+        private readonly IDEObserver<T> observer;
+        public readonly List<T> Received = new();
+
+        public Recorder(IDEObserver<T> observer)
+        {
+            this.observer = observer;
+            observer.AddSubscriber(this);
+        }
+
+        public void ReceiveMessage(T message) => Received.Add(message);
+        public void Dispose() => observer.DeleteSubscriber(this);
+    }
+
+    private static DENextRoomsDialogue Line(string id, params string[] options) => new() { dialogueId = id, dialogueLocKeys = new[] { id }, options = options };
+
+    private static DENextRoomsDialogue Option(string id, string locKey) => new() { dialogueId = id, dialogueLocKeys = new[] { locKey }, actionBinding = id };
+
+    /// <summary>The dialogue file the game ships under Resources/NextRoomsDialogue/(Interactables|Roomies).</summary>
+    private static void ShipDialogues(string folder, string owner, params DENextRoomsDialogue[] dialogues) =>
+        Resources.Register($"{FileSysConstants.NextRoomsDialoguePath}/{folder}/{owner}",
+            new TextAsset(JsonConvert.SerializeObject(new DENextRoomsDialogueList { dialogueList = dialogues.ToList() })) { name = owner });
+
+    // ---- A1 open the app ----
+
+    [Fact]
+    public void OpeningTheMallLoadsTheSavedSectionAndPutsThePlayerAtItsSpawnPoint()
+    {
+        EngineLoop.Reset();
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
+        StartDesktop();
+        Saved.SetIsLoggedInIntoNextRooms(true);
+        Saved.UpdateNavigationData(new DENextRoomsNavigationData(DEScene.NextRoomHallway, DENextRoomSection.Hallway, "DoorCam", "Door"));
+
+        var mall = OpenMall(DEScene.MaxRoom);
+
+        Assert.True(IsLoaded(DEScene.NextRoomHallway));
+        Assert.False(IsLoaded(DEScene.MaxRoom));
+        var hallway = Sections[DEScene.NextRoomHallway];
+        Assert.Same(hallway.Controller, mall.NextRoomsSceneController);
+        Assert.Equal(DEScene.NextRoomHallway, mall.CurrentActiveNextRoomScene);
+        Assert.Equal(new Vector3(4, 0, 4), hallway.Player.transform.position);
+        Assert.Equal("RoomCam", hallway.Cameras.GetActiveCameraId());
+        Assert.True(mall.HasFinishLoadedScene);
+        Assert.Same(mall.GetComponent<WindowController>(), DEWindowManager.Instance.GetWindow(DESoftwareType.Mall));
+        Assert.Equal(MusicPlayerState.Playing, MusicManager.Instance.GetSoftwareTrackState(DESoftwareType.Mall));
+        Assert.True(Saved.HasVisitedSection(DENextRoomSection.Hallway));
+    }
+
+    // ---- A2 login ----
+
+    [Fact]
+    public void LoggingInWithMaxsAccountTakesThePlayerToHisRoomWhereTheTutorialStarts()
+    {
+        EngineLoop.Reset();
+        RegisterSection(DEScene.MaxRoom, DENextRoomSection.MaxRoom);
+        StartDesktop();
+        var mall = OpenMall(DEScene.MaxRoom);
+        var logIn = mall.transform.Find("logInUI").gameObject;
+        Assert.True(logIn.activeSelf);
+        Assert.False(IsLoaded(DEScene.MaxRoom));
+        var username = mall.transform.Find("usernameInputField").GetComponent<TMP_InputField>();
+        var password = mall.transform.Find("passwordInputField").GetComponent<TMP_InputField>();
+
+        using var warnings = new Recorder<DENotificationEvent>(DENotificationObserver.Instance);
+        username.text = "MAX";
+        password.text = "password";
+        password.onSubmit.Invoke(password.text);
+        Assert.Equal("IncorrectCredentialsTitle", Assert.Single(warnings.Received).AlertTitleStringId);
+        Assert.False(Saved.IsLoggedInIntoNextRooms());
+
+        password.text = "password123";
+        password.onSubmit.Invoke(password.text);
+        Assert.True(Saved.IsLoggedInIntoNextRooms());
+        Assert.False(logIn.activeSelf);
+        Assert.True(EngineLoop.RunUntil(() => mall.HasActiveConversation, 900));
+
+        Assert.Same(Sections[DEScene.MaxRoom].Controller, mall.NextRoomsSceneController);
+        Assert.Equal(new Vector3(-4, 0, 0), Sections[DEScene.MaxRoom].Player.transform.position);
+        Assert.Equal("Generic_Tutorial_1", Label(mall));
+        Assert.Equal(new[] { "Generic_Next_Option" }, Options(mall).Select(Text));
+        Assert.True(Saved.GetHasSeenNextRoomsTutorialDialog());
+    }
+
+    // ---- A3 move the avatar ----
+
+    [Fact]
+    public void MovementInputWalksTheAvatarAlongTheLiveCamerasViewUntilReleased()
+    {
+        EngineLoop.Reset();
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway,
+            (section, root) => root.transform.Find("RoomCam").rotation = Quaternion.Euler(0, 90, 0));
+        StartDesktop();
+        OpenMallAt(DEScene.NextRoomHallway, "Door");
+        var player = Sections[DEScene.NextRoomHallway].Player.transform;
+
+        Controls.MallPlayer.PlayerMovement.Press(new Vector2(0, 1));
+        EngineLoop.RunFrames(30);
+        Controls.MallPlayer.PlayerMovement.Release();
+        var walked = player.position - new Vector3(4, 0, 4);
+        Assert.InRange(walked.x, 0.9f, 1.1f);
+        Assert.InRange(Mathf.Abs(walked.z), 0f, 0.01f);
+
+        var stopped = player.position;
+        EngineLoop.RunFrames(10);
+        Assert.Equal(stopped, player.position);
+    }
+
+    // ---- A4 camera zones ----
+
+    [Fact]
+    public void EnteringACameraZoneSwitchesToItsCameraAndLeavingItGoesBack()
+    {
+        EngineLoop.Reset();
+        CameraZoneTrigger zone = null;
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway, (section, root) =>
+        {
+            zone = Child(root, "DoorZone").AddComponent<CameraZoneTrigger>();
+            Set(zone, "cameraZoneName", "DoorCam");
+            Set(zone, "spawningPointName", "Door");
+            Set(zone, "nextRoomsSceneController", section.Controller);
+            Set(zone, "section", DENextRoomSection.Fountain);
+        });
+        StartDesktop();
+        OpenMallAt(DEScene.NextRoomHallway, "Door");
+        var hallway = Sections[DEScene.NextRoomHallway];
+        var doorCamera = hallway.Cameras.transform.Find("DoorCam").GetComponent<CinemachineVirtualCamera>();
+        var roomCamera = hallway.Cameras.transform.Find("RoomCam").GetComponent<CinemachineVirtualCamera>();
+
+        Message(zone, "OnTriggerEnter", new GameObject("Crate").AddComponent<BoxCollider>());
+        Assert.Equal("RoomCam", hallway.Cameras.GetActiveCameraId());
+
+        var player = hallway.Player.GetComponent<CharacterController>();
+        Message(zone, "OnTriggerEnter", player);
+        Assert.Equal("DoorCam", hallway.Cameras.GetActiveCameraId());
+        Assert.Equal((10, 1), (doorCamera.Priority, roomCamera.Priority));
+        var saved = Saved.GetNavigationData();
+        Assert.Equal((DEScene.NextRoomHallway, DENextRoomSection.Fountain, "DoorCam", "Door"),
+            (saved.startingScene, saved.currentSection, saved.cameraId, saved.spawnPointId));
+        Assert.True(Saved.HasVisitedSection(DENextRoomSection.Fountain));
+
+        Message(zone, "OnTriggerExit", player);
+        Assert.Equal("RoomCam", hallway.Cameras.GetActiveCameraId());
+        Assert.Equal((1, 10), (doorCamera.Priority, roomCamera.Priority));
+    }
+
+    // ---- A7 move between scenes ----
+
+    [Fact]
+    public void WalkingIntoADoorVolumeUnloadsTheRoomAndLoadsTheNextAtItsSpawnPoint()
+    {
+        EngineLoop.Reset();
+        NextRoomVolumeSceneLoader door = null;
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway, (section, root) =>
+        {
+            door = Child(root, "ToFirstFloor").AddComponent<NextRoomVolumeSceneLoader>();
+            Set(door, "sceneToGo", DEScene.NextRoomsMallFirstFloor);
+            Set(door, "desiredSpawnPoint", "Door");
+            Set(door, "nextRoomExitPoint", root.transform.Find("RoomEntranceStart"));
+            Set(door, "playerMovementController", section.Player.GetComponent<PlayerMovementController>());
+        });
+        RegisterSection(DEScene.NextRoomsMallFirstFloor, DENextRoomSection.MallFirstFloor);
+        StartDesktop();
+        var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
+
+        Message(door, "OnTriggerEnter", Sections[DEScene.NextRoomHallway].Player.GetComponent<CharacterController>());
+        Assert.True(EngineLoop.RunUntil(() => Saved.GetNavigationData().startingScene == DEScene.NextRoomsMallFirstFloor, 900));
+        EngineLoop.RunFrames(120);
+
+        Assert.False(IsLoaded(DEScene.NextRoomHallway));
+        Assert.True(IsLoaded(DEScene.NextRoomsMallFirstFloor));
+        Assert.Equal(DEScene.NextRoomsMallFirstFloor, mall.CurrentActiveNextRoomScene);
+        Assert.Equal(new Vector3(4, 0, 4), Sections[DEScene.NextRoomsMallFirstFloor].Player.transform.position);
+        Assert.Equal("Door", Saved.GetNavigationData().spawnPointId);
+        // A floor seen for the first time joins the floor menu, with a notice.
+        Assert.Contains(DENextRoomSection.MallFirstFloor, Saved.GetUnlockedUISections());
+        Assert.Contains("Generic_NewNavigation_Section", Label(mall));
+    }
+
+    // ---- A5 interact with an object, its dialogue, an option's action ----
+
+    [Fact]
+    public void InteractingWithAnObjectShowsItsDialogueAndAnOptionRunsItsAction()
+    {
+        EngineLoop.Reset();
+        ShipDialogues(FileSysConstants.InteractableDialoguePath, "XArcade_HazelPlushie", Line("Arcade_HazelDoll", "Inspect", "Leave"),
+            Option("Inspect", "Arcade_HazelDoll_Inspect"), Option("Leave", "Generic_Leave_Option"), Option("JustOk", "Generic_Ok_Option"));
+        HazelPlushieController plushie = null;
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway, (section, root) =>
+        {
+            plushie = Child(root, "HazelPlushie").AddComponent<HazelPlushieController>();
+            plushie.gameObject.AddComponent<BoxCollider>();
+            plushie.transform.position = new Vector3(4, 0, 6);
+            Set(plushie, "playerInteractionController", section.Player.GetComponent<PlayerInteractionController>());
+        });
+        StartDesktop();
+        var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
+        var player = Sections[DEScene.NextRoomHallway].Player;
+        Assert.True(EngineLoop.RunUntil(() => ReferenceEquals(player.GetComponent<PlayerInteractionController>().GetCurrentInteractable(), plushie), 60));
+        Assert.True(mall.transform.Find("PressToInteract").gameObject.activeSelf);
+
+        Controls.MallPlayer.Interact.Trigger();
+        EngineLoop.RunFrames(2);
+        Assert.Contains("Arcade_HazelDoll", Label(mall));
+        Assert.False(player.GetComponent<PlayerMovementController>().IsMovementEnabled());
+        var options = Options(mall);
+        Assert.Equal(new[] { "Arcade_HazelDoll_Inspect", "Generic_Leave_Option" }, options.Select(Text));
+
+        options[0].OnPointerDown();
+        EngineLoop.RunFrames(2);
+        Assert.True(Saved.IsConversationAvailableForRoomie(DERoomie.Hazel, "HazelThirdDialogue"));
+        Assert.Contains("Generic_RoomieConversation_Restored", Label(mall));
+
+        Options(mall).Single().OnPointerDown();
+        EngineLoop.RunFrames(2);
+        Assert.False(mall.HasActiveConversation);
+        Assert.False(mall.transform.Find("conversationUI").gameObject.activeSelf);
+        Assert.True(player.GetComponent<PlayerMovementController>().IsMovementEnabled());
+    }
+
+    // ---- A6 roomie unlocks ----
+
+    private static GameObject InputDialogPrefab()
+    {
+        var prefab = EngineLoop.MarkAsPrefab(new GameObject("InputDialog"));
+        var window = prefab.AddComponent<WindowController>();
+        Set(window, "canvasGroup", prefab.AddComponent<CanvasGroup>());
+        Set(window, "localWindowCanvas", prefab.AddComponent<Canvas>());
+        Set(window, "appWindow", Child(prefab, "AppWindow"));
+        Set(window, "windowHandle", Child(prefab, "Handle").AddComponent<Image>());
+        Set(window, "windowTitle", Child(prefab, "WindowTitle").AddComponent<TextMeshProUGUI>());
+        Set(window, "closeButton", Child(prefab, "Close"));
+        Set(window, "minimizeButton", Child(prefab, "Minimize"));
+        var dialog = prefab.AddComponent<InputDialogController>();
+        Set(dialog, "description", Child(prefab, "Description").AddComponent<TextMeshProUGUI>());
+        Set(dialog, "inputField", Child(prefab, "Input").AddComponent<TMP_InputField>());
+        Set(dialog, "errorLabel", Child(prefab, "Error").AddComponent<TextMeshProUGUI>());
+        return prefab;
+    }
+
+    // The roomie menu's "+ invite" option, then the code typed into the dialog it opens.
+    private static void InviteRoomie(NextRoomWindowController mall, string code)
+    {
+        var roomies = mall.GetNavigationButton(DENextRoomUIMenuButtonType.Roomies).GetComponentInChildren<NextRoomOptionListController>(true);
+        roomies.GetOptions()[0].OnPointerDown();
+        EngineLoop.RunFrames(2);
+        var dialog = Object.FindObjectOfType<InputDialogController>();
+        var input = dialog.transform.Find("Input").GetComponent<TMP_InputField>();
+        input.text = code;
+        input.onSubmit.Invoke(code);
+        EngineLoop.RunFrames(5);
+    }
+
+    [Fact]
+    public void ARoomieCodeFromTheRoomieMenuAddsTheRoomieOnceAndTellsThePlayer()
+    {
+        EngineLoop.Reset();
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
+        StartDesktop();
+        Set(WindowSpawnerController.Instance, "windowPrefabs", new Dictionary<DESoftwareType, GameObject>
+            { [DESoftwareType.Mall] = MallWindowPrefab(), [DESoftwareType.InputDialog] = InputDialogPrefab() });
+        var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
+
+        InviteRoomie(mall, "nicole2297");
+        Assert.Contains(DERoomie.Nicole, Saved.GetAvailableRoomies());
+        Assert.Contains("Generic_RoomieConversation_Restored", Label(mall));
+        Assert.Equal(new[] { "Generic_Ok_Option" }, Options(mall).Select(Text));
+        var roomieMenu = mall.GetNavigationButton(DENextRoomUIMenuButtonType.Roomies).GetComponentInChildren<NextRoomOptionListController>(true);
+        Assert.Equal(2, roomieMenu.GetOptions().Count);
+        Options(mall).Single().OnPointerDown();
+        EngineLoop.RunFrames(2);
+
+        using var warnings = new Recorder<DENotificationEvent>(DENotificationObserver.Instance);
+        InviteRoomie(mall, "nicole2297");
+        Assert.Equal("OS_NextRooms_DuplicatedRoomie", Assert.Single(warnings.Received).AlertDescriptionStringId);
+        Assert.False(mall.HasActiveConversation);
+    }
+
+    // ---- A9 cutscenes ----
+
+    [Fact]
+    public void EnteringTheJanitorClosetAfterTheArtStorePuzzlePlaysTheCorpseCutscene()
+    {
+        EngineLoop.Reset();
+        RegisterSection(DEScene.NextRoomJanitorCloset, DENextRoomSection.JanitorCloset, (section, root) =>
+        {
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            var clip = timeline.CreateTrack<PlayableTrack>().CreateClip<SwitchActiveCameraAsset>();
+            clip.duration = 2;
+            Set(clip.asset, "cameraId", "DoorCam");
+            var cutscenes = root.AddComponent<NextRoomsCutsceneController>();
+            Set(cutscenes, "playableDirector", root.AddComponent<PlayableDirector>());
+            Set(cutscenes, "nextRoomCutsceneTimelines", new Dictionary<DENextRoomCutscene, DENextRoomCutsceneTimeline>
+                { [DENextRoomCutscene.JanitorClosetDeadBody] = new() { playableAsset = timeline, directorWrapMode = DirectorWrapMode.None } });
+            Set(section.Controller, "sceneCutsceneController", cutscenes);
+        });
+        StartDesktop();
+        SaveDataManager.Instance.SetPuzzleCleared(DEPuzzleId.M_XArtStore);
+        using var cutscene = new Recorder<DENextRoomCutsceneEvent>(DENextRoomCutsceneObserver.Instance);
+
+        OpenMallAt(DEScene.NextRoomJanitorCloset, "Door");
+        var closet = Sections[DEScene.NextRoomJanitorCloset];
+        var movement = closet.Player.GetComponent<PlayerMovementController>();
+        Assert.Equal(NextRoomCutsceneEventType.CutsceneStart, Assert.Single(cutscene.Received).CutsceneEventType);
+        EngineLoop.RunFrames(2);
+        Assert.Equal("DoorCam", closet.Cameras.GetActiveCameraId());
+        Assert.False(movement.IsMovementEnabled());
+
+        Assert.True(EngineLoop.RunUntil(() => cutscene.Received.Count == 2, 300));
+        Assert.Equal(NextRoomCutsceneEventType.CutsceneEnd, cutscene.Received[1].CutsceneEventType);
+        Assert.All(cutscene.Received, e => Assert.Equal(DENextRoomCutscene.JanitorClosetDeadBody, e.Cutscene));
+        Assert.True(movement.IsMovementEnabled());
+        Assert.True(Saved.GetHasSeenCorpseCutscene());
+    }
+
+    // ---- A8 roomies ----
+
+    // A directory of Maximus's file system as the save folder holds it.
+    private static void WriteDirectory(string id, string files = "")
+    {
+        var folder = Path.Combine(Application.persistentDataPath, FileSysConstants.GameDataFileSysPath, DEUser.Maximus.ToString());
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, id + ".json"), $"{{\"id\":\"{id}\",\"parentDirectoryID\":\"root\",\"fileList\":[{files}]}}");
+    }
+
+    [Fact]
+    public void TalkingToARoomieWithANewConversationPlaysItAndFilesItsChatLog()
+    {
+        EngineLoop.Reset();
+        ShipDialogues(FileSysConstants.RoomiesDialoguePath, "Hazel", Line("HazelDefaultDialogue"),
+            new DENextRoomsDialogue { dialogueId = "HazelThirdDialogue", dialogueLocKeys = new[] { "Hazel_Third_1", "Hazel_Third_2" }, roomieConversationDate = "05-14-98" });
+        HazelNPCController hazel = null;
+        RegisterSection(DEScene.HazelRoom, DENextRoomSection.HazelRoom, (section, root) =>
+        {
+            hazel = Child(root, "Hazel").AddComponent<HazelNPCController>();
+            hazel.gameObject.AddComponent<BoxCollider>();
+            hazel.transform.position = new Vector3(4, 0, 6);
+            Set(hazel, "roomie", DERoomie.Hazel);
+            var tag = Child(hazel.gameObject, "NameTag").AddComponent<RoomieNameTagController>();
+            Set(tag, "spriteRenderer", tag.gameObject.AddComponent<SpriteRenderer>());
+            Set(tag, "offlineSprite", NewSprite());
+            Set(tag, "newConversationSprite", NewSprite());
+            Set(hazel, "tagController", tag);
+            Set(hazel, "playerInteractionController", section.Player.GetComponent<PlayerInteractionController>());
+            Set(hazel, "conversationTransform", root.transform.Find("RoomEntranceEnd"));
+            Set(hazel, "playerAnimationController", section.Player.GetComponent<NextRoomsCharacterAnimationController>());
+            var talking = hazel.gameObject.AddComponent<NextRoomsCharacterAnimationController>();
+            Set(talking, "playerAnimator", hazel.gameObject.AddComponent<Animator>());
+            Set(hazel, "animationController", talking);
+            Wire(hazel);
+        });
+        StartDesktop();
+        NewObject<FileFactory>("FileFactory");
+        WriteDirectory("chatlogs", "{\"filename\":\"Hazel\",\"type\":\".folder\",\"parentDirectoryID\":\"chatlogs\",\"data\":{}}");
+        WriteDirectory("Hazel");
+        LocalizationSettings.RegisterString(LocalizationSettings.DefaultLocaleCode, "nextrooms_dialogues", "RoomieName_Hazel", "Hazel");
+        Saved.UnlockConversationForRoomie(DERoomie.Hazel, "HazelThirdDialogue");
+        var mall = OpenMallAt(DEScene.HazelRoom, "Door");
+        var room = Sections[DEScene.HazelRoom];
+        var tagSprite = hazel.GetComponentInChildren<SpriteRenderer>();
+        Assert.Same(Get<Sprite>(hazel.GetComponentInChildren<RoomieNameTagController>(), "newConversationSprite"), tagSprite.sprite);
+        Assert.True(EngineLoop.RunUntil(() => ReferenceEquals(room.Player.GetComponent<PlayerInteractionController>().GetCurrentInteractable(), hazel), 60));
+
+        Controls.MallPlayer.Interact.Trigger();
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Hazel_Third_1", Label(mall));
+        Assert.Equal(Vector3.zero, room.Player.transform.position);
+        // Her line: she talks, Max listens.
+        Assert.True(hazel.GetComponent<Animator>().GetBool("Talk"));
+        Assert.True(room.Player.GetComponent<Animator>().GetBool("Listen"));
+        Options(mall).Single().OnPointerDown();
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Hazel_Third_2", Label(mall));
+        Assert.False(Saved.IsRoomieConversationFinished(DERoomie.Hazel, "HazelThirdDialogue"));
+
+        Options(mall).Single().OnPointerDown();
+        Assert.True(EngineLoop.RunUntil(() => Run(FileIO.ReadDirectoryFromIDAsync("Hazel")).fileList.Count == 1, 120));
+        Assert.True(Saved.IsRoomieConversationFinished(DERoomie.Hazel, "HazelThirdDialogue"));
+        Assert.Empty(Saved.GetAvailableConversationsByRoomie(DERoomie.Hazel));
+        var chatLog = Assert.Single(Run(FileIO.ReadDirectoryFromIDAsync("Hazel")).fileList);
+        Assert.Equal("Hazel_Third_1\nHazel_Third_2\n", Assert.IsType<DENotepage>(chatLog.data).text);
+        Assert.False(mall.HasActiveConversation);
+        Assert.Same(Get<Sprite>(hazel.GetComponentInChildren<RoomieNameTagController>(), "offlineSprite"), tagSprite.sprite);
+        Assert.True(room.Player.GetComponent<PlayerMovementController>().IsMovementEnabled());
+    }
+
+    // ---- A10 sections: the time maze ----
+
+    // Which way each of the maze's four doors faces at each hour the clock can show (TimeMazeController.HourShifts).
+    private static readonly Dictionary<int, TimeMazeDirection[]> DoorsAt = new()
+    {
+        [3] = new[] { TimeMazeDirection.West, TimeMazeDirection.South, TimeMazeDirection.East, TimeMazeDirection.North },
+        [9] = new[] { TimeMazeDirection.East, TimeMazeDirection.North, TimeMazeDirection.West, TimeMazeDirection.South },
+        [6] = new[] { TimeMazeDirection.South, TimeMazeDirection.East, TimeMazeDirection.North, TimeMazeDirection.West },
+    };
+
+    private static TimeMazeTriggerZone[] TimeMaze()
+    {
+        var doors = new TimeMazeTriggerZone[4];
+        RegisterSection(DEScene.NextRoomTimeMaze, DENextRoomSection.TimeMaze, (section, root) =>
+        {
+            var movement = section.Player.GetComponent<PlayerMovementController>();
+            var maze = root.AddComponent<TimeMazeController>();
+            var facing = new[] { TimeMazeDirection.North, TimeMazeDirection.West, TimeMazeDirection.South, TimeMazeDirection.East };
+            for (var i = 0; i < 4; i++)
+            {
+                doors[i] = Child(root, facing[i] + "Door").AddComponent<TimeMazeTriggerZone>();
+                Set(doors[i], "initialDirection", facing[i]);
+                Set(doors[i], "timeMazeController", maze);
+                Set(doors[i], "exitPointTransform", root.transform.Find("RoomEntranceStart"));
+                Set(doors[i], "playerMovementController", movement);
+            }
+            Set(maze, "correctPaths", new HashSet<string> { "North-East" });
+            Set(maze, "pathToScene", new Dictionary<string, DEScene> { ["North-East"] = DEScene.NextRoomArtStore });
+            Set(maze, "southEntranceSpawnPoint", root.transform.Find("RoomEntranceStart"));
+            Set(maze, "southEntranceEndWalkingPoint", root.transform.Find("RoomEntranceEnd"));
+            Set(maze, "wrongPathTransform", root.transform.Find("LogInSpawnPoint"));
+            Set(maze, "playerMovementController", movement);
+            Set(maze, "playerAnimationController", section.Player.GetComponent<NextRoomsCharacterAnimationController>());
+            Set(maze, "triggerZones", doors.ToList());
+            Wire(maze);
+        });
+        return doors;
+    }
+
+    private static ClockDisplay TaskbarClock() =>
+        NewObject<ClockDisplay>("Clock", c => Set(c, "clockText", Child(c.gameObject, "Text").AddComponent<TextMeshProUGUI>()));
+
+    private static void WalkThrough(TimeMazeTriggerZone door) =>
+        Message(door, "OnTriggerEnter", Sections[DEScene.NextRoomTimeMaze].Player.GetComponent<CharacterController>());
+
+    [Fact]
+    public void TheTimeMazeTurnsTheClockAndTheDoorFacingTheRightWayLeadsOut()
+    {
+        EngineLoop.Reset();
+        var doors = TimeMaze();
+        RegisterSection(DEScene.NextRoomArtStore, DENextRoomSection.ArtStore);
+        StartDesktop();
+        var clock = TaskbarClock();
+        OpenMallAt(DEScene.NextRoomTimeMaze, "Door");
+        Assert.True(EngineLoop.RunUntil(() => !clock.IsAnimating, 120));
+        Assert.Equal((12, 30), (clock.OverridenDateTime.Hour, clock.OverridenDateTime.Minute));
+        Assert.True(Saved.HasVisitedSection(DENextRoomSection.TimeMaze));
+
+        WalkThrough(doors[0]);
+        Assert.True(EngineLoop.RunUntil(() => clock.OverridenDateTime.Hour != 12 && !clock.IsAnimating, 300));
+        var hour = clock.OverridenDateTime.Hour;
+        Assert.Equal(new Dictionary<int, int> { [3] = 45, [9] = 15, [6] = 0 }[hour], clock.OverridenDateTime.Minute);
+        Assert.True(EngineLoop.RunUntil(() => Sections[DEScene.NextRoomTimeMaze].Player.GetComponent<PlayerMovementController>().IsMovementEnabled(), 600));
+
+        WalkThrough(doors[Array.IndexOf(DoorsAt[hour], TimeMazeDirection.East)]);
+        Assert.True(EngineLoop.RunUntil(() => IsLoaded(DEScene.NextRoomArtStore) && !IsLoaded(DEScene.NextRoomTimeMaze), 600));
+        Assert.False(clock.IsTimeOverriden);
+    }
+
+    // ---- A11 persistence ----
+
+    [Fact]
+    public void TheMallsProgressIsSavedAndComesBackAfterARestart()
+    {
+        EngineLoop.Reset();
+        LoadSave();
+        Saved.AddAvailableRoomie(DERoomie.Hazel);
+        Saved.AddAvailableRoomie(DERoomie.Hazel);
+        Saved.UnlockConversationForRoomie(DERoomie.Hazel, "HazelSecondDialogue");
+        Saved.UnlockConversationForRoomie(DERoomie.Hazel, "HazelThirdDialogue");
+        Saved.FinishConversation(DERoomie.Hazel, "HazelSecondDialogue");
+        Saved.SetInteractableState("XArtStore_MagicKey", "XArtStore_MagicKey_picked");
+        Saved.AddArcadeTickets(30);
+        Saved.AddArcadeTickets(12);
+        Saved.AddNewMineSnifferLeaderboardEntry("MAX", 900);
+        EngineLoop.RunFrames(5);
+
+        EngineLoop.Reset();
+        LoadSave();
+
+        Assert.Equal(new[] { DERoomie.Hazel }, Saved.GetAvailableRoomies());
+        Assert.Equal(new[] { "HazelThirdDialogue" }, Saved.GetAvailableConversationsByRoomie(DERoomie.Hazel));
+        Assert.True(Saved.IsRoomieConversationFinished(DERoomie.Hazel, "HazelSecondDialogue"));
+        Assert.False(Saved.IsRoomieConversationFinished(DERoomie.Hazel, "HazelThirdDialogue"));
+        Assert.Equal("XArtStore_MagicKey_picked", Saved.GetInteractableState("XArtStore_MagicKey"));
+        Assert.Equal("default", Saved.GetInteractableState("XArtStore_Canvas"));
+        Assert.Equal(42, Saved.GetCurrentArcadeTickets());
+        var entry = Assert.Single(Saved.GetMineSnifferLeaderboards());
+        Assert.Equal(("MAX", 900), (entry.gamertag, entry.score));
+    }
+
+    [Fact]
+    public void InGuppysNextRoomsTheSavedPlaceInTheMallStaysPut()
+    {
+        EngineLoop.Reset();
+        LoadSave();
+        Saved.UpdateNavigationData(new DENextRoomsNavigationData(DEScene.NextRoomArcade, DENextRoomSection.Arcade, "RoomCam", "Door"));
+        Saved.SetIsGuppyNextRoomsModeOn(true);
+
+        Saved.UpdateNavigationData(new DENextRoomsNavigationData(DEScene.GuppyMaxRoom, DENextRoomSection.GuppyMaxRoom, "RoomCam", "Door"));
+
+        Assert.Equal(DEScene.NextRoomArcade, Saved.GetNavigationData().startingScene);
+    }
+
+    // ---- rules the jobs rest on ----
+
+    [Fact]
+    public void ASceneAskedForWhileAnotherIsLoadingIsIgnored()
+    {
+        EngineLoop.Reset();
+        NextRoomVolumeSceneLoader door = null;
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway, (section, root) =>
+        {
+            door = Child(root, "ToPetStore").AddComponent<NextRoomVolumeSceneLoader>();
+            Set(door, "sceneToGo", DEScene.NextRoomPetStore);
+            Set(door, "desiredSpawnPoint", "Door");
+            Set(door, "nextRoomExitPoint", root.transform.Find("RoomEntranceStart"));
+            Set(door, "playerMovementController", section.Player.GetComponent<PlayerMovementController>());
+        });
+        RegisterSection(DEScene.NextRoomPetStore, DENextRoomSection.PetStore);
+        RegisterSection(DEScene.NextRoomsMallSecondFloor, DENextRoomSection.MallSecondFloor);
+        StartDesktop();
+        Saved.AddUnlockedUISection(DENextRoomSection.MallSecondFloor);
+        var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
+        var floorMenu = mall.GetNavigationButton(DENextRoomUIMenuButtonType.Floors).GetComponentInChildren<NextRoomOptionListController>(true);
+        var secondFloor = Assert.Single(floorMenu.GetOptions());
+
+        Message(door, "OnTriggerEnter", Sections[DEScene.NextRoomHallway].Player.GetComponent<CharacterController>());
+        secondFloor.OnPointerDown();
+        Assert.True(EngineLoop.RunUntil(() => Saved.GetNavigationData().startingScene == DEScene.NextRoomPetStore, 900));
+        EngineLoop.RunFrames(120);
+        Assert.Equal(DEScene.NextRoomPetStore, mall.CurrentActiveNextRoomScene);
+        Assert.False(IsLoaded(DEScene.NextRoomsMallSecondFloor));
+
+        // Once there, the floor menu takes the player on.
+        floorMenu.GetOptions().Single().OnPointerDown();
+        Assert.True(EngineLoop.RunUntil(() => IsLoaded(DEScene.NextRoomsMallSecondFloor) && !IsLoaded(DEScene.NextRoomPetStore), 900));
+    }
+
+    [Fact]
+    public void EscapeLeavesAConversationByItsLeaveOptionAndInteractWaitsAMomentAfter()
+    {
+        EngineLoop.Reset();
+        ShipDialogues(FileSysConstants.InteractableDialoguePath, "XArcade_HazelPlushie", Line("Arcade_HazelDoll", "Inspect", "Leave"),
+            Option("Inspect", "Arcade_HazelDoll_Inspect"), Option("Leave", "Generic_Leave_Option"), Option("JustOk", "Generic_Ok_Option"));
+        HazelPlushieController plushie = null;
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway, (section, root) =>
+        {
+            plushie = Child(root, "HazelPlushie").AddComponent<HazelPlushieController>();
+            plushie.gameObject.AddComponent<BoxCollider>();
+            plushie.transform.position = new Vector3(4, 0, 6);
+            Set(plushie, "playerInteractionController", section.Player.GetComponent<PlayerInteractionController>());
+        });
+        StartDesktop();
+        var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
+        var player = Sections[DEScene.NextRoomHallway].Player;
+        Assert.True(EngineLoop.RunUntil(() => ReferenceEquals(player.GetComponent<PlayerInteractionController>().GetCurrentInteractable(), plushie), 60));
+        Controls.MallPlayer.Interact.Trigger();
+        EngineLoop.RunFrames(2);
+        Assert.True(mall.HasActiveConversation);
+
+        Controls.Mall.Escape.Trigger();
+        EngineLoop.RunFrames(2);
+        Assert.False(mall.HasActiveConversation);
+        Assert.True(player.GetComponent<PlayerMovementController>().IsMovementEnabled());
+        Assert.Empty(Saved.GetAvailableConversationsByRoomie(DERoomie.Hazel));
+
+        Assert.True(EngineLoop.RunUntil(() => ReferenceEquals(player.GetComponent<PlayerInteractionController>().GetCurrentInteractable(), plushie), 60));
+        Controls.MallPlayer.Interact.Trigger();
+        EngineLoop.RunFrames(2);
+        Assert.False(mall.HasActiveConversation);
+        EngineLoop.RunFrames(20);
+        Controls.MallPlayer.Interact.Trigger();
+        EngineLoop.RunFrames(2);
+        Assert.True(mall.HasActiveConversation);
+    }
+
+    [Fact]
+    public void LosingFocusStopsTheAvatarAndFocusingTheMallAgainGivesControlBack()
+    {
+        EngineLoop.Reset();
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
+        StartDesktop();
+        Set(WindowSpawnerController.Instance, "windowPrefabs", new Dictionary<DESoftwareType, GameObject>
+            { [DESoftwareType.Mall] = MallWindowPrefab(), [DESoftwareType.InputDialog] = InputDialogPrefab() });
+        var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
+        var player = Sections[DEScene.NextRoomHallway].Player.transform;
+
+        Run(WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.InputDialog)));
+        Controls.MallPlayer.PlayerMovement.Press(new Vector2(0, 1));
+        EngineLoop.RunFrames(10);
+        Controls.MallPlayer.PlayerMovement.Release();
+        Assert.Equal(new Vector3(4, 0, 4), player.position);
+
+        mall.GetComponent<WindowController>().FocusWindow();
+        Controls.MallPlayer.PlayerMovement.Press(new Vector2(0, 1));
+        EngineLoop.RunFrames(10);
+        Controls.MallPlayer.PlayerMovement.Release();
+        Assert.True(player.position.z > 4.2f);
+    }
+
+    [Fact]
+    public void AWrongMazeDoorStartsTheMazeOverAndTheSouthDoorFromTheStartLeavesIt()
+    {
+        EngineLoop.Reset();
+        var doors = TimeMaze();
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
+        StartDesktop();
+        var clock = TaskbarClock();
+        OpenMallAt(DEScene.NextRoomTimeMaze, "Door");
+        var maze = Sections[DEScene.NextRoomTimeMaze];
+        var movement = maze.Player.GetComponent<PlayerMovementController>();
+
+        WalkThrough(doors[1]);
+        Assert.True(EngineLoop.RunUntil(() => maze.Player.transform.position == new Vector3(-4, 0, 0), 300));
+        Assert.Equal((12, 30), (clock.OverridenDateTime.Hour, clock.OverridenDateTime.Minute));
+        EngineLoop.RunFrames(30);
+        Assert.False(movement.IsMovementEnabled());
+        Controls.MallPlayer.Interact.Trigger();
+        Assert.True(EngineLoop.RunUntil(movement.IsMovementEnabled, 180));
+
+        WalkThrough(doors[2]);
+        Assert.True(EngineLoop.RunUntil(() => IsLoaded(DEScene.NextRoomHallway) && !IsLoaded(DEScene.NextRoomTimeMaze), 600));
+        Assert.False(clock.IsTimeOverriden);
+    }
+}

@@ -1,0 +1,161 @@
+using DEInput;
+using Event;
+using Models;
+using Newtonsoft.Json;
+using OS;
+using OS.ScreenSaver;
+using OS.Themes;
+using Progress;
+using Settings;
+using SODefinitions.Themes;
+using StringConstants;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Utils;
+using Xunit;
+using static Host.BootScene;
+
+namespace Tests;
+
+public class SettingsTests : IDisposable
+{
+    private readonly List<string> dataFolders = new() { DataKit.NewDataFolder() };
+
+    public void Dispose() => DataKit.DropDataFolders(dataFolders, resetSettings: true);
+
+    private static void UseDataFolder(string dir)
+    {
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+        EngineLoop.Reset();
+    }
+
+    private static EnumDESetting<T> Setting<T>(DESettingKey key, DEUser user) where T : Enum =>
+        (EnumDESetting<T>)DESettingsProvider.GetSettingFromKey<T>(key, user);
+
+    private static Dictionary<string, string> Stored(params string[] path) =>
+        JsonConvert.DeserializeObject<DEUserSettings>(File.ReadAllText(Path.Combine(new[] { Application.persistentDataPath }.Concat(path).ToArray()))).settings;
+
+    [Fact]
+    public void SettingsStartAtTheirDefaultsAndLoadBackWhatWasSaved()
+    {
+        EngineLoop.Reset();
+        DataKit.Run(DESettingsProvider.LoadSettings());
+        var maxTheme = Setting<DEThemeId>(DESettingKey.CurrentDETheme, DEUser.Maximus);
+        Assert.Equal((0.5f, "en-US", DEThemeId.Maximus), (DESettingsProvider.MASTER_VOLUME.GetValue(), DESettingsProvider.SELECTED_LANGUAGE.GetValue(), maxTheme.GetValue()));
+
+        DataKit.Run(DESettingsProvider.MASTER_VOLUME.SetNewValue(0.3f));
+        DataKit.Run(DESettingsProvider.SELECTED_LANGUAGE.SetNewValue("fr-FR"));
+        DataKit.Run(maxTheme.SetNewValue(DEThemeId.Sea));
+        DataKit.Run(DESettingsProvider.MAX_NPGWORDWRAP.SetNewValue(true));
+        Assert.Equal("0.3", Stored(FileSysConstants.DeviceSettingsDataFilepath, FileSysConstants.DeviceSettingsDataFileId + ".json")["MasterVolume_1"]);
+        Assert.Equal("fr-FR", Stored(FileSysConstants.SaveDataPath, FileSysConstants.GeneralSettingsDataFileId + ".json")["SelectedLanguage_1"]);
+        var maxSettings = Stored(FileSysConstants.GameDataFileSysPath, "Maximus", FileSysConstants.UserSettingsFilePath, FileSysConstants.UserSettingsFileID + ".json");
+        Assert.Equal(("Sea", "True"), (maxSettings["CurrentDETheme_1"], maxSettings["NpgWordWrapEnabled_1"]));
+
+        // Another save folder has only defaults; back on this one, the saved values load again.
+        var saved = Application.persistentDataPath;
+        dataFolders.Add(DataKit.NewDataFolder());
+        EngineLoop.Reset();
+        DataKit.Run(DESettingsProvider.LoadSettings());
+        Assert.Equal((0.5f, DEThemeId.Maximus), (DESettingsProvider.MASTER_VOLUME.GetValue(), maxTheme.GetValue()));
+        UseDataFolder(saved);
+        DataKit.Run(DESettingsProvider.LoadSettings());
+        Assert.Equal((0.3f, "fr-FR", DEThemeId.Sea, true),
+            (DESettingsProvider.MASTER_VOLUME.GetValue(), DESettingsProvider.SELECTED_LANGUAGE.GetValue(), maxTheme.GetValue(), DESettingsProvider.MAX_NPGWORDWRAP.GetValue()));
+    }
+
+    [Fact]
+    public void StoredSettingsOutOfRangeOrUnreadableFallBackAndEachUserKeepsItsOwn()
+    {
+        EngineLoop.Reset();
+        var deviceFolder = Path.Combine(Application.persistentDataPath, FileSysConstants.DeviceSettingsDataFilepath);
+        Directory.CreateDirectory(deviceFolder);
+        File.WriteAllText(Path.Combine(deviceFolder, FileSysConstants.DeviceSettingsDataFileId + ".json"), "{\"settings\":{\"MasterVolume_1\":\"7\",\"SFXVolume_1\":\"0.25\"}}");
+        Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, FileSysConstants.SaveDataPath));
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, FileSysConstants.SaveDataPath, FileSysConstants.GeneralSettingsDataFileId + ".json"), "{ not json");
+
+        DataKit.Run(DESettingsProvider.LoadSettings());
+
+        Assert.Equal((1f, 0.25f), (DESettingsProvider.MASTER_VOLUME.GetValue(), DESettingsProvider.SFX_VOLUME.GetValue()));
+        Assert.Equal("1", Stored(FileSysConstants.DeviceSettingsDataFilepath, FileSysConstants.DeviceSettingsDataFileId + ".json")["MasterVolume_1"]);
+        Assert.Equal(("en-US", true), (DESettingsProvider.SELECTED_LANGUAGE.GetValue(), DESettingsProvider.FIRST_TIME_STARTUP.GetValue()));
+
+        DataKit.Run(Setting<DEThemeId>(DESettingKey.CurrentDETheme, DEUser.Maximus).SetNewValue(DEThemeId.Gothic));
+        Assert.Equal(DEThemeId.Halibut, Setting<DEThemeId>(DESettingKey.CurrentDETheme, DEUser.Halibut).GetValue());
+        Assert.Equal(DEThemeId.Halibut, Setting<DEThemeId>(DESettingKey.CurrentDETheme, DEUser.NotSet).GetValue());
+        DataKit.LogIn(DEUser.GMaximus);
+        Assert.Equal(DEThemeId.Gothic, ((EnumDESetting<DEThemeId>)DESettingsProvider.GetSettingForCurrentUserFromKey<DEThemeId>(DESettingKey.CurrentDETheme)).GetValue());
+        Assert.Null(DESettingsProvider.GetSettingFromKey<float>(DESettingKey.CurrentDETheme, DEUser.Maximus));
+    }
+
+    private static string ScreenSaverScene(DEScreenSaver screenSaver) => "Screensaver_" + screenSaver;
+
+    // The Max desktop scene as the control panel finds it, and one scene for each screen saver.
+    private static void EnterMaxDesktop()
+    {
+        var desktop = DESceneUtils.GetSceneName(DEScene.MaxDesktop);
+        SceneManager.RegisterScene(desktop, _ =>
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            new GameObject("WindowCanvas").AddComponent<Canvas>().worldCamera = camera;
+            new GameObject("BackgroundImage").AddComponent<Image>();
+            new GameObject("ScreenSaverTransitioner").AddComponent<ScreenSaverTransitioner>();
+        });
+        foreach (var screenSaver in Enum.GetValues<DEScreenSaver>())
+            SceneManager.RegisterScene(ScreenSaverScene(screenSaver), _ =>
+            {
+                var controller = new GameObject("ScreenSaverController").AddComponent<ScreenSaverController>();
+                Set(controller, "mainScreenSaverGO", DataKit.Child(controller.gameObject, "ScreenSaver"));
+                Set(controller, "screenSaverCamera", DataKit.Child(controller.gameObject, "ScreenSaverCamera").AddComponent<Camera>());
+            });
+        SceneManager.LoadScene(desktop);
+    }
+
+    private static Color WallpaperColor(DEDesktopWallpaper wallpaper) => new((int)wallpaper / 100f, 0.5f, 0.5f);
+
+    [Fact]
+    public void DesktopShowsTheUsersStoredWallpaperThemeAndScreenSaverAndTakesNewOnes()
+    {
+        EngineLoop.Reset();
+        EnterMaxDesktop();
+        DataKit.Run(DESettingsProvider.LoadSettings());
+        DataKit.LogIn(DEUser.Maximus);
+        DataKit.Run(DESettingsProvider.MAX_WALLPAPER.SetNewValue(DEDesktopWallpaper.Fishes));
+        DataKit.Run(DESettingsProvider.MAX_SCREENSAVER.SetNewValue(DEScreenSaver.Pipes));
+        DataKit.Run(DESettingsProvider.MAX_THEME.SetNewValue(DEThemeId.Sea));
+        var themes = Enum.GetValues<DEThemeId>()
+            .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList();
+        DataKit.NewObject<InputController>("InputController");
+        DataKit.NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", themes));
+        var controlPanel = DataKit.NewObject<ControlPanelController>("ControlPanelController", c =>
+        {
+            Set(c, "themes", themes);
+            Set(c, "screenSaverToSceneNameDict", Enum.GetValues<DEScreenSaver>().ToDictionary(s => s, s => new DEScreenSaverMetadata { sceneName = ScreenSaverScene(s) }));
+            Set(c, "wallpaperToScreenNameDict", Enum.GetValues<DEDesktopWallpaper>().ToDictionary(w => w, w => new DEWallpaperMetadata { isSolidColor = true, color = WallpaperColor(w) }));
+        });
+        using var themeEvents = new DataKit.Recorder<DEThemeEvent>(DEThemeObserver.Instance);
+        DETheme Theme(DEThemeId id) => themes.Single(t => t.themeIdId == id).deThemeScriptableObject;
+        var background = GameObject.Find("BackgroundImage").GetComponent<Image>();
+        EngineLoop.Step();
+
+        DataKit.Run(controlPanel.Initialize());
+
+        Assert.Equal(WallpaperColor(DEDesktopWallpaper.Fishes), background.color);
+        Assert.Same(Theme(DEThemeId.Sea), themeEvents.Received.Last().DETheme);
+        Assert.Equal(DEScreenSaver.Pipes, controlPanel.GetCurrentScreenSaver());
+        Assert.True(SceneManager.GetSceneByName(ScreenSaverScene(DEScreenSaver.Pipes)).isLoaded);
+
+        DataKit.Run(controlPanel.SetScreenSaver(DEScreenSaver.Aquarium));
+        controlPanel.SetTheme(DEThemeId.Gothic);
+        DataKit.Run(controlPanel.SetDesktopWallpaper(DEDesktopWallpaper.Shells));
+        EngineLoop.RunFrames(2);
+
+        Assert.False(SceneManager.GetSceneByName(ScreenSaverScene(DEScreenSaver.Pipes)).isLoaded);
+        Assert.True(SceneManager.GetSceneByName(ScreenSaverScene(DEScreenSaver.Aquarium)).isLoaded);
+        Assert.Same(Theme(DEThemeId.Gothic), themeEvents.Received.Last().DETheme);
+        Assert.Equal(WallpaperColor(DEDesktopWallpaper.Shells), background.color);
+        var maxSettings = Stored(FileSysConstants.GameDataFileSysPath, "Maximus", FileSysConstants.UserSettingsFilePath, FileSysConstants.UserSettingsFileID + ".json");
+        Assert.Equal(("Aquarium", "Gothic"), (maxSettings["CurrentScreenSaver_1"], maxSettings["CurrentDETheme_1"]));
+    }
+}

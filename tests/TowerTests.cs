@@ -1,0 +1,440 @@
+using System.Reflection;
+using Audio;
+using Cinemachine;
+using Cysharp.Threading.Tasks;
+using DEInput;
+using Program;
+using Program.RenderTextureSoftware;
+using Program.Terminal;
+using Program.Terminal.InputPrompt;
+using Program.Terminal.Tower;
+using Program.Tower;
+using Program.Tower.Interactables;
+using Program.Tower.Interactables.Outside;
+using Program.Tower.Navigation;
+using Program.Tower.UI;
+using Progress;
+using OS;
+using Progress.Actions.Tower;
+using Progress.Actions.Tower.CommandActions.RoomNavigation;
+using Progress.SaveData;
+using Progress.SaveData.Tower;
+using SODefinitions.Puzzle;
+using SODefinitions.TerminalSO;
+using SODefinitions.Tower;
+using StartBIOS;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Windows;
+using Xunit;
+using static Host.BootScene;
+
+namespace Tests;
+
+// The Tower window as DEInitTowerAction spawns it (window, terminal, beacon, navigation, controller) over a section scene of blank rooms.
+public class TowerTests
+{
+    private const string SectionScene = "TowerF1Section";
+
+    private sealed class Tower
+    {
+        public TowerController Controller;
+        public TMP_InputField Input;
+        public TowerIconButtonController Left, Right, Forward;
+        public Transform CommandButtons;
+        public TerminalTowerBeacon Beacon;
+        public readonly Dictionary<DETowerRoomName, List<TowerInteractableController>> Interactables = new();
+        public readonly Dictionary<DETowerRoomName, TowerNodeTransformRegistry> Registries = new();
+        public CinemachineVirtualCamera Camera;
+    }
+
+    private static T NewObject<T>(string name, Action<T> wire = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var component = go.AddComponent<T>();
+        wire?.Invoke(component);
+        go.SetActive(true);
+        return component;
+    }
+
+    private static T Child<T>(Component parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+
+    private static void Run(UniTask task) => Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 600));
+
+    private static TerminalCommandSO Command(TerminalCommandType type, string word)
+    {
+        var command = ScriptableObject.CreateInstance<TerminalCommandSO>();
+        command.commandType = type;
+        command.cmdStringLocId = word;
+        command.topBarPrefixLocID = word.ToUpper();
+        command.emptyArgumentOutputID = "CMD_" + word + "_empty";
+        command.wrongArgumentOutputID = "CMD_" + word + "_wrong";
+        return command;
+    }
+
+    private static TerminalParameterSO Parameter(string id, Dictionary<TerminalCommandType, string> outputs,
+        Dictionary<TerminalCommandType, ActionContainer> actions = null)
+    {
+        var parameter = ScriptableObject.CreateInstance<TerminalParameterSO>();
+        parameter.parameterID = id;
+        parameter.CommandOutputs = outputs;
+        parameter.CommandActions = actions;
+        return parameter;
+    }
+
+    private static DETowerNodePosition Position(DETowerDirection facing, bool left = false, bool right = false)
+    {
+        var position = new DETowerNodePosition();
+        Set(position, "facingDirection", facing);
+        Set(position, "canTurnLeft", left);
+        Set(position, "leftTurnType", DETowerTurnType.Turn90);
+        Set(position, "canTurnRight", right);
+        Set(position, "rightTurnType", DETowerTurnType.Turn90);
+        return position;
+    }
+
+    private static DETowerNode Node(string id, params DETowerNodePosition[] positions)
+    {
+        var node = new DETowerNode();
+        Set(node, "nodeId", id);
+        Set(node, "positions", positions.ToList());
+        return node;
+    }
+
+    private static DETowerRoomSO Room(DETowerRoomName name, List<TerminalCommandSO> commands, DETowerNode node,
+        List<TowerInteractableSO> interactables = null)
+    {
+        var room = ScriptableObject.CreateInstance<DETowerRoomSO>();
+        Set(room, "roomName", name);
+        Set(room, "section", DETowerSection.FirstFloor);
+        Set(room, "availableCommands", commands);
+        Set(room, "interactables", interactables ?? new List<TowerInteractableSO>());
+        Set(room, "adjacentRooms", new Dictionary<string, DETowerRoomSO>());
+        Set(room, "roomTransitionPositions", new Dictionary<DETowerRoomName, DETowerNavigationState>());
+        Set(room, "navigationNodes", new List<DETowerNode> { node });
+        Set(room, "startingNodeId", node.NodeId);
+        Set(room, "startingDirection", DETowerDirection.North);
+        return room;
+    }
+
+    private static TowerIconButtonController IconButton(string name, Transform parent)
+    {
+        var go = new GameObject(name);
+        if (parent) go.transform.SetParent(parent, false);
+        else EngineLoop.MarkAsPrefab(go);
+        var icon = go.AddComponent<TowerIconButtonController>();
+        Set(icon, "buttonImage", go.AddComponent<Image>());
+        Set(icon, "button", go.AddComponent<Button>());
+        Set(icon, "commandSpriteDictionary", new Dictionary<TerminalCommandType, Sprite>());
+        return icon;
+    }
+
+    private static TerminalOutputController OutputPrefab(string name)
+    {
+        var go = EngineLoop.MarkAsPrefab(new GameObject(name));
+        go.AddComponent<LayoutElement>();
+        var output = go.AddComponent<TerminalOutputController>();
+        Set(output, "outputText", Child<TextMeshProUGUI>(output, "Output"));
+        Set(output, "promptText", Child<TextMeshProUGUI>(output, "Prompt"));
+        Set(output, "verticalLayoutGroup", go.AddComponent<VerticalLayoutGroup>());
+        return output;
+    }
+
+    /// <summary>The globals, the tower window (wired further by <paramref name="wire"/>) and a section scene holding the rooms
+    /// (and what <paramref name="buildScene"/> adds); then SetupTower, which enters the first room.</summary>
+    private static Tower OpenTower(DETowerRoomSO[] rooms, Action<Tower> wire = null, Action<Tower, GameObject> buildScene = null)
+    {
+        var dataPath = Directory.CreateTempSubdirectory("tower-tests-").FullName;
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
+        EngineLoop.Reset();
+        SceneManager.RegisterScene("AdminDesktopScene", _ =>
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>();
+            canvas.worldCamera = camera;
+            Child<RectTransform>(canvas, "VirtualCursor").gameObject.tag = "VirtualCursor";
+        });
+        SceneManager.LoadScene("AdminDesktopScene");
+        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        ((IChapterPersistenceRepository)TowerPersistenceRepository.Instance).ClearCache();
+        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
+        NewObject<InputController>("InputController");
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        NewObject<DEWindowManager>("DEWindowManager");
+
+        var tower = new Tower();
+        var window = new GameObject("TowerWindow");
+        window.SetActive(false);
+        var windowController = window.AddComponent<WindowController>();
+        windowController.softwareType = DESoftwareType.Tower;
+        Set(windowController, "canvasGroup", window.AddComponent<CanvasGroup>());
+
+        var terminal = window.AddComponent<TerminalController>();
+        tower.Input = Child<TMP_InputField>(terminal, "Input");
+        var lines = Child<VerticalLayoutGroup>(Child<RectTransform>(terminal, "Viewport"), "Lines");
+        var prompt = Child<TerminalPromptTextController>(lines, "Prompt");
+        Set(prompt, "promptText", prompt.gameObject.AddComponent<TextMeshProUGUI>());
+        var scrollRect = Child<ScrollRect>(terminal, "Scroll");
+        var scroller = scrollRect.gameObject.AddComponent<TerminalScroller>();
+        Set(scroller, "scrollRect", scrollRect);
+        var interpreter = Child<TerminalInterpreter>(terminal, "Interpreter");
+        Set(interpreter, "terminalController", terminal);
+        Set(terminal, "inputFieldText", tower.Input);
+        Set(terminal, "terminalMainLineLayout", lines);
+        Set(terminal, "terminalPromptText", prompt);
+        Set(terminal, "scroller", scroller);
+        Set(terminal, "terminalScrollRect", scrollRect);
+        Set(terminal, "terminalInterpreter", interpreter);
+        Set(terminal, "terminalOutput", OutputPrefab("TerminalOutput").gameObject);
+        Set(terminal, "terminalSubmittedInput", OutputPrefab("TerminalSubmittedInput").gameObject);
+        Set(terminal, "unknownCommandSO", Command(TerminalCommandType.Unknown, "unknown"));
+        Set(terminal, "helpCommandSO", Command(TerminalCommandType.Help, "help"));
+        Set(terminal, "morehelpCommandSO", Command(TerminalCommandType.Morehelp, "morehelp"));
+        Set(terminal, "currentTerminalCommands", new List<TerminalCommandSO>());
+        Set(terminal, "currentTerminalParameters", new List<TerminalParameterSO>());
+        Set(terminal, "shellCommands", new List<TerminalCommandSO>());
+
+        var roomNavigation = window.AddComponent<TowerRoomNavigationController>();
+        tower.Beacon = window.AddComponent<TerminalTowerBeacon>();
+        Set(tower.Beacon, "defaultParameters", new List<TerminalParameterSO>());
+        Set(tower.Beacon, "towerRoomNavigationController", roomNavigation);
+        Set(tower.Beacon, "leftNavigationParam", Parameter("left", new() { [TerminalCommandType.Turn] = "TURN_left" }));
+        Set(tower.Beacon, "rightNavigationParam", Parameter("right", new() { [TerminalCommandType.Turn] = "TURN_right" }));
+
+        var listener = window.AddComponent<TowerInteractableListener>();
+        var raycaster = window.AddComponent<RenderTextureRaycaster>();
+        Set(listener, "towerCursorController", window.AddComponent<TowerCursorController>());
+        Set(listener, "renderTextureRaycaster", raycaster);
+        Set(raycaster, "uiRaycaster", window.AddComponent<GraphicRaycaster>());
+        Set(listener, "renderAreaRectTra", Child<RawImage>(terminal, "RenderArea").GetComponent<RectTransform>());
+
+        var sceneNavigation = window.AddComponent<TowerSceneNavigationController>();
+        Set(sceneNavigation, "towerRawImage", Child<RawImage>(terminal, "TowerImage"));
+        Set(sceneNavigation, "towerRoomNavigationController", roomNavigation);
+        Set(sceneNavigation, "renderTextureRaycaster", raycaster);
+        Set(sceneNavigation, "AlltowerSections", new List<DETowerScene> { new() { sectionId = DETowerSection.FirstFloor, sceneName = SectionScene } });
+
+        tower.Controller = window.AddComponent<TowerController>();
+        Set(listener, "towerController", tower.Controller);
+        var fade = Child<TitleScreenFadeController>(terminal, "Fade");
+        Set(fade, "canvasGroup", fade.gameObject.AddComponent<CanvasGroup>());
+        Set(fade, "steps", 2);
+        Set(fade, "totalDuration", 0.1f);
+        Set(fade, "manualFadeInTrigger", true);
+        tower.CommandButtons = Child<RectTransform>(terminal, "CommandButtons");
+        tower.Left = IconButton("TurnLeft", window.transform);
+        tower.Right = IconButton("TurnRight", window.transform);
+        tower.Forward = IconButton("Forward", window.transform);
+        Set(tower.Controller, "topBarText", Child<TextMeshProUGUI>(terminal, "TopBar"));
+        Set(tower.Controller, "fadeController", fade);
+        Set(tower.Controller, "commandButtonPrefab", IconButton("CommandButton", null));
+        Set(tower.Controller, "commandButtonContainer", tower.CommandButtons);
+        Set(tower.Controller, "turnLeftButton", tower.Left);
+        Set(tower.Controller, "turnRightButton", tower.Right);
+        Set(tower.Controller, "forwardButton", tower.Forward);
+        Set(tower.Controller, "towerInteractableListener", listener);
+        window.SetActive(true);
+        ((List<DEScreenObject>)typeof(DEWindowManager).GetField("deScreenObjects", BindingFlags.Instance | BindingFlags.NonPublic)
+            .GetValue(DEWindowManager.Instance)).Add(windowController);
+
+        foreach (var room in rooms)
+        {
+            tower.Interactables[room.RoomName] = new List<TowerInteractableController>();
+        }
+        SceneManager.RegisterScene(SectionScene, _ =>
+        {
+            var section = new GameObject("TowerSection");
+            var brain = Child<CinemachineBrain>(section.transform, "RenderCamera");
+            brain.gameObject.AddComponent<Camera>();
+            tower.Camera = Child<CinemachineVirtualCamera>(section.transform, "MainCamera");
+            foreach (var room in rooms)
+            {
+                tower.Registries[room.RoomName] = Child<TowerNodeTransformRegistry>(section.transform, room.RoomName + "Nodes");
+            }
+            var sceneController = section.AddComponent<TowerSceneController>();
+            Set(sceneController, "currentTowerSection", DETowerSection.FirstFloor);
+            Set(sceneController, "cinemachineBrain", brain);
+            Set(sceneController, "rootCameraId", "main");
+            Set(sceneController, "initialTowerRoom", rooms[0]);
+            Set(sceneController, "towerSceneCameras", new Dictionary<string, CinemachineVirtualCamera> { ["main"] = tower.Camera });
+            Set(sceneController, "interactableControllersPerRoom", tower.Interactables);
+            Set(sceneController, "roomNodeRegistryDictionary", tower.Registries);
+            buildScene?.Invoke(tower, section);
+        });
+        wire?.Invoke(tower);
+        EngineLoop.Step();
+
+        Run(tower.Controller.SetupTower(DETowerSection.FirstFloor));
+        EngineLoop.RunFrames(3);
+        return tower;
+    }
+
+    private static TowerInteractableSO Interactable(string id, TerminalParameterSO parameter)
+    {
+        var interactable = ScriptableObject.CreateInstance<TowerInteractableSO>();
+        interactable.interactableID = id;
+        interactable.parameterLocId = parameter.parameterID;
+        interactable.interactableStates = new List<TowerInteractableState> { new() { stateID = "default", stateParameter = parameter } };
+        Set(interactable, "defaultTerminalParameterSO", parameter);
+        return interactable;
+    }
+
+    private static ActionContainer Actions(params DEAction[] actions)
+    {
+        var container = ScriptableObject.CreateInstance<ActionContainer>();
+        container.actions.AddRange(actions);
+        return container;
+    }
+
+    private static T WithField<T>(T obj, string field, object value)
+    {
+        Set(obj, field, value);
+        return obj;
+    }
+
+    private static Button ButtonOf(TowerIconButtonController icon) =>
+        (Button)typeof(TowerIconButtonController).GetField("button", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icon);
+
+    private static TowerInteractableController TurnInteractable(TowerIconButtonController button, TowerInteractableSO interactable)
+    {
+        var controller = Child<TowerInteractableController>(button, interactable.interactableID);
+        Set(controller, "towerInteractableSO", interactable);
+        return controller;
+    }
+
+    private static string LastTerminalOutput(Tower tower) =>
+        tower.Input.transform.parent.GetComponentsInChildren<TerminalOutputController>().LastOrDefault()?
+            .GetComponentsInChildren<TMP_Text>().First().text;
+
+    [Fact]
+    public void TypedGoCommandMovesTheTowerToTheAdjacentRoom()
+    {
+        var go = Command(TerminalCommandType.Go, "go");
+        var north = Parameter("north", new() { [TerminalCommandType.Go] = "GO_north" },
+            new() { [TerminalCommandType.Go] = Actions(WithField(new DETowerNavigateToRoomAction(), "direction", "north")) });
+        var hall = Room(DETowerRoomName.F1MainHall, new List<TerminalCommandSO> { go }, Node("hall", Position(DETowerDirection.North)));
+        var orbRoom = Room(DETowerRoomName.F1OrbRoom, new List<TerminalCommandSO> { go }, Node("orb", Position(DETowerDirection.North)));
+        hall.AdjacentRooms["north"] = orbRoom;
+
+        var tower = OpenTower(new[] { hall, orbRoom }, t => Set(t.Beacon, "defaultParameters", new List<TerminalParameterSO> { north }));
+        Assert.Same(hall, TowerRoomNavigationController.Instance.GetCurrentRoom());
+        Assert.True(tower.Forward.gameObject.activeSelf);
+
+        tower.Input.onSubmit.Invoke("go north");
+        Assert.True(EngineLoop.RunUntil(() => TowerRoomNavigationController.Instance.GetCurrentRoom() == orbRoom, 120));
+        Assert.True(TowerRoomNavigationController.Instance.IsThereAPreviousRoom());
+        Assert.True(TowerPersistenceRepository.Instance.HasVisitedRoom(DETowerRoomName.F1OrbRoom));
+        Assert.Equal("GO_north", LastTerminalOutput(tower));
+    }
+
+    [Fact]
+    public void TurnButtonsTurnTheCameraAndGoBackReturnsToTheRoomsTransitionPosition()
+    {
+        var turn = Command(TerminalCommandType.Turn, "turn");
+        var go = Command(TerminalCommandType.Go, "go");
+        var left = Parameter("left", new() { [TerminalCommandType.Turn] = "TURN_left" },
+            new() { [TerminalCommandType.Turn] = Actions(WithField(new DETowerRoomNavigationAction(), "direction", DERoomNavigationDirection.Left)) });
+        var right = Parameter("right", new() { [TerminalCommandType.Turn] = "TURN_right" },
+            new() { [TerminalCommandType.Turn] = Actions(WithField(new DETowerRoomNavigationAction(), "direction", DERoomNavigationDirection.Right)) });
+        var north = Parameter("north", new() { [TerminalCommandType.Go] = "GO_north" },
+            new() { [TerminalCommandType.Go] = Actions(WithField(new DETowerNavigateToRoomAction(), "direction", "north")) });
+        var back = Parameter("back", new() { [TerminalCommandType.Go] = "GO_back" },
+            new() { [TerminalCommandType.Go] = Actions(WithField(new DETowerNavigateToRoomAction(), "direction", "back")) });
+        var commands = new List<TerminalCommandSO> { turn, go };
+        var hall = Room(DETowerRoomName.F1MainHall, commands, Node("hall",
+            Position(DETowerDirection.North, left: true, right: true), Position(DETowerDirection.West, right: true),
+            Position(DETowerDirection.East, left: true), Position(DETowerDirection.South)));
+        var orbRoom = Room(DETowerRoomName.F1OrbRoom, commands, Node("orb", Position(DETowerDirection.North)));
+        hall.AdjacentRooms["north"] = orbRoom;
+        hall.RoomTransitionPositions[DETowerRoomName.F1OrbRoom] = new DETowerNavigationState("hall", DETowerDirection.South);
+
+        var tower = OpenTower(new[] { hall, orbRoom }, t =>
+        {
+            Set(t.Beacon, "leftNavigationParam", left);
+            Set(t.Beacon, "rightNavigationParam", right);
+            Set(t.Beacon, "defaultParameters", new List<TerminalParameterSO> { north, back });
+            // The turn buttons point at turn interactables, whose parameters are the navigation ones.
+            Set(t.Left, "leftTurn", TurnInteractable(t.Left, Interactable("turn_left", left)));
+            Set(t.Right, "rightTurn", TurnInteractable(t.Right, Interactable("turn_right", right)));
+        }, (t, section) => Set(t.Registries[DETowerRoomName.F1MainHall], "nodeTransforms",
+            new[] { DETowerDirection.North, DETowerDirection.West, DETowerDirection.East }.Select(direction =>
+            {
+                var node = new GameObject("hall_" + direction).transform;
+                node.SetParent(section.transform, false);
+                node.rotation = Quaternion.Euler(0, (int)direction, 0);
+                return new TowerNodeTransform { nodeId = "hall", nodeDirection = direction, transform = node };
+            }).ToList()));
+        var navigation = TowerRoomNavigationController.Instance;
+        Assert.True(ButtonOf(tower.Left).interactable);
+
+        ButtonOf(tower.Left).onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => navigation.GetCurrentNavigationState().currentDirection == DETowerDirection.West && ButtonOf(tower.Right).interactable, 120));
+        Assert.Equal(270f, tower.Camera.transform.eulerAngles.y, 1f);
+        Assert.False(ButtonOf(tower.Left).interactable); // the west position only turns right
+
+        ButtonOf(tower.Right).onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => navigation.GetCurrentNavigationState().currentDirection == DETowerDirection.North && ButtonOf(tower.Left).interactable, 120));
+        Assert.Equal(0f, tower.Camera.transform.eulerAngles.y, 1f);
+
+        tower.Input.onSubmit.Invoke("go north");
+        Assert.True(EngineLoop.RunUntil(() => navigation.GetCurrentRoom() == orbRoom, 120));
+        EngineLoop.RunFrames(5);
+        tower.Input.onSubmit.Invoke("go back");
+        Assert.True(EngineLoop.RunUntil(() => navigation.GetCurrentRoom() == hall, 120));
+        Assert.Equal("hall", navigation.GetCurrentNavigationState().currentNodeId);
+        Assert.Equal(DETowerDirection.South, navigation.GetCurrentNavigationState().currentDirection);
+        Assert.False(navigation.IsThereAPreviousRoom());
+    }
+
+    [Fact]
+    public void ClickingTheLeverLooksAtItThenUsesItInUseMode()
+    {
+        var look = Command(TerminalCommandType.Look, "look");
+        var use = Command(TerminalCommandType.Use, "use");
+        var leverParameter = Parameter("lever", new() { [TerminalCommandType.Look] = "Look_Tower_Lever", [TerminalCommandType.Use] = "Use_Tower_Lever" });
+        var leverSO = Interactable("int_outside_lever", leverParameter);
+        var outside = Room(DETowerRoomName.F1MainHall, new List<TerminalCommandSO> { look, use }, Node("gate", Position(DETowerDirection.North)),
+            new List<TowerInteractableSO> { leverSO });
+        LeverInteractableController lever = null;
+        Animator leverAnimator = null;
+        var tower = OpenTower(new[] { outside }, buildScene: (t, section) =>
+        {
+            lever = Child<LeverInteractableController>(section.transform, "Lever");
+            lever.gameObject.AddComponent<BoxCollider>();
+            leverAnimator = lever.gameObject.AddComponent<Animator>();
+            Set(lever, "leverAnimator", leverAnimator);
+            Set(lever, "towerInteractableSO", leverSO);
+            t.Interactables[DETowerRoomName.F1MainHall].Add(lever);
+        });
+        Assert.False(lever.IsInteractableEnabled); // the lever starts out of reach
+
+        TowerPersistenceRepository.Instance.SetInteractableState(leverSO.interactableID, "active");
+        EngineLoop.RunFrames(2);
+        Assert.True(lever.IsInteractableEnabled);
+        var listener = tower.Controller.GetComponent<TowerInteractableListener>();
+
+        listener.DidClickOnAnObject(lever.gameObject);
+        Assert.True(EngineLoop.RunUntil(() => TowerPersistenceRepository.Instance.HasCommandBeenRunOnInteractable(leverSO.interactableID, TerminalCommandType.Look), 120));
+        EngineLoop.RunFrames(5);
+        Assert.Equal("Look_Tower_Lever", LastTerminalOutput(tower));
+        Assert.False(leverAnimator.GetBool("LeverLower"));
+
+        var useButton = tower.CommandButtons.GetComponentsInChildren<TowerIconButtonController>().Single(b => b.command == use);
+        ButtonOf(useButton).onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        Assert.True(tower.Controller.IsTowerCommandModeOn());
+        listener.DidClickOnAnObject(lever.gameObject);
+        Assert.True(EngineLoop.RunUntil(() => leverAnimator.GetBool("LeverLower"), 120));
+        Assert.True(TowerPersistenceRepository.Instance.HasCommandBeenRunOnInteractable(leverSO.interactableID, TerminalCommandType.Use));
+        Assert.False(tower.Controller.IsTowerCommandModeOn());
+    }
+}
