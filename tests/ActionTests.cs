@@ -48,8 +48,6 @@ public class ActionTests
     // Halibut's save, with a letter kept out of sight that actions can add to the desktop.
     private static void HalibutWithAHiddenLetter()
     {
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("t-progress-").FullName);
-        EngineLoop.Reset();
         NewSaveData(DEUser.Halibut);
         NewObject<FileFactory>("FileFactory");
         WriteDirectory(DEUser.Halibut, "hidden", NoteJson("hidden", "letter", "req_letter"));
@@ -91,6 +89,8 @@ public class ActionTests
     [Fact]
     public void ActionContainerRunsItsActionsOneAfterAnother()
     {
+        FreshDataFolder();
+        EngineLoop.Reset();
         HalibutWithAHiddenLetter();
         var puzzle = Puzzle(DEPuzzleId.P1Inanna);
         NewProgressController(puzzle);
@@ -131,6 +131,8 @@ public class ActionTests
     [Fact]
     public void FileAddGivesACopyAFreeNameUnlessItMustNotDuplicateAndCanAnnounceIt()
     {
+        FreshDataFolder();
+        EngineLoop.Reset();
         HalibutWithAHiddenLetter();
         var notifications = new SysNotificationListener();
         DESystemNotificationObserver.Instance.AddSubscriber(notifications);
@@ -156,6 +158,8 @@ public class ActionTests
     [Fact]
     public void PizarroMessageActionSendsEachCopyAsItsKindAndWaitsOnlyWhenAsked()
     {
+        FreshDataFolder();
+        EngineLoop.Reset();
         HalibutWithAHiddenLetter();
         var pizarro = new PizarroListener();
         DEPizarroObserver.Instance.AddSubscriber(pizarro);
@@ -175,6 +179,8 @@ public class ActionTests
     [Fact]
     public void CompletePuzzleActionSkipsTheDebugIgnorableCompleteActionsAndCompletesOnlyOnce()
     {
+        FreshDataFolder();
+        EngineLoop.Reset();
         HalibutWithAHiddenLetter();
         var completeActions = Actions(Warning("ClearedTitle", "ClearedBody"), SetCaveValue(DECavePersistenceKeys.HasFinishedCave, true));
         var puzzle = Puzzle(DEPuzzleId.P1Inanna, completeActions: completeActions);

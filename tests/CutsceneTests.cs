@@ -2,11 +2,11 @@ using Audio;
 using Cutscene;
 using Cutscene.EndCredits;
 using Cutscene.File;
-using DEInput;
 using DavidFDev.DevConsole;
-using Progress;
+using DEInput;
 using Event;
 using OS;
+using Progress;
 using Settings;
 using SODefinitions;
 using TMPro;
@@ -15,6 +15,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.Timeline;
+using Utils;
 using Windows;
 using Xunit;
 using static Host.BootScene;
@@ -29,13 +30,6 @@ public class CutsceneTests
     {
         public readonly List<(DECutsceneEventType, DECutscene)> Received = new();
         public void ReceiveMessage(DECutsceneEvent message) => Received.Add((message.EventType, message.Cutscene));
-    }
-
-    private static void FreshSave(DEUser user)
-    {
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("t-progress-").FullName);
-        EngineLoop.Reset();
-        NewSaveData(user);
     }
 
     // A one-second timeline whose clip takes the input away, as the game's cutscenes begin.
@@ -67,7 +61,9 @@ public class CutsceneTests
     [Fact]
     public void PlayCutsceneCommandPlaysTheUsersTimelineAndGivesTheInputBackAtItsEnd()
     {
-        FreshSave(DEUser.Maximus);
+        FreshDataFolder();
+        EngineLoop.Reset();
+        NewSaveData(DEUser.Maximus);
         var maxTimeline = InputLockingTimeline();
         var director = CutsceneDesktop(("generalCutsceneTimelines", DECutscene.MaxGuppyIntro, InputLockingTimeline()),
             ("maxCutsceneTimelines", DECutscene.MaxGuppyIntro, maxTimeline));
@@ -98,7 +94,9 @@ public class CutsceneTests
     [Fact]
     public void CutsceneMissingForTheUserPlaysNothingAndAPausedOneHoldsUntilResumedOrStopped()
     {
-        FreshSave(DEUser.Halibut);
+        FreshDataFolder();
+        EngineLoop.Reset();
+        NewSaveData(DEUser.Halibut);
         var director = CutsceneDesktop(("generalCutsceneTimelines", DECutscene.MaxGuppyIntro, InputLockingTimeline()),
             ("halibutCutsceneTimelines", DECutscene.HalibutGuppyIntro, InputLockingTimeline()));
         var events = new CutsceneListener();
@@ -134,7 +132,8 @@ public class CutsceneTests
     }
 
     // The credits scene: its content and viewport, a final image and an escape prompt, and two credit lines.
-    private static EndCreditsController EndCredits(out RectTransform content, out GameObject finalContent)
+    private static void EndCredits(float scrollSpeed, out RectTransform content, out GameObject finalContent, out GameObject escapeLabel,
+        Action<EndCreditsController> wire = null)
     {
         var credits = ScriptableObject.CreateInstance<CreditsSO>();
         var section = new CreditsEntry();
@@ -144,54 +143,84 @@ public class CutsceneTests
         Set(title, "entryType", CreditsEntryType.Title);
         Set(title, "text", "Thanks for playing");
         Set(credits, "entries", new List<CreditsEntry> { section, title });
-        Set(credits, "baseScrollSpeed", 600f);
+        Set(credits, "baseScrollSpeed", scrollSpeed);
         Set(credits, "initialDelay", 0.5f);
         Set(credits, "endDelay", 0.5f);
         var textPrefab = EngineLoop.MarkAsPrefab(new GameObject("CreditText")).AddComponent<TextMeshProUGUI>();
 
         RectTransform contentRoot = null;
-        GameObject final = null;
-        var controller = NewObject<EndCreditsController>("EndCredits", c =>
+        GameObject final = null, escape = null;
+        NewObject<EndCreditsController>("EndCredits", c =>
         {
             contentRoot = (RectTransform)new GameObject("Content").transform;
             contentRoot.sizeDelta = new Vector2(800, 300);
             var viewport = (RectTransform)new GameObject("Viewport").transform;
             viewport.sizeDelta = new Vector2(800, 200);
             final = new GameObject("FinalContent");
+            final.SetActive(false);
             Set(c, "creditsConfig", credits);
             Set(c, "contentRoot", contentRoot);
             Set(c, "viewport", viewport);
             Set(c, "finalContent", final);
             Set(c, "creditsCanvasGroup", c.gameObject.AddComponent<CanvasGroup>());
-            Set(c, "escapeLabel", new GameObject("EscapeLabel"));
+            escape = new GameObject("EscapeLabel");
+            escape.SetActive(false);
+            Set(c, "escapeLabel", escape);
             Set(c, "sectionPrefab", (TMP_Text)textPrefab);
             Set(c, "titlePrefab", (TMP_Text)textPrefab);
+            wire?.Invoke(c);
         });
         content = contentRoot;
         finalContent = final;
-        return controller;
+        escapeLabel = escape;
+    }
+
+    private static Func<bool> Loaded(DEScene scene)
+    {
+        var loaded = false;
+        SceneManager.RegisterScene(DESceneUtils.GetSceneName(scene), _ => loaded = true);
+        return () => loaded;
     }
 
     [Fact]
     public void EndCreditsScrollTheRollThenOnEscapeMarkTheGameBeatenAndReturnToTheTitleScreen()
     {
-        FreshSave(DEUser.NotSet);
+        FreshDataFolder();
+        EngineLoop.Reset();
+        NewSaveData(DEUser.NotSet);
         Run(DESettingsProvider.HAS_BEATEN_GAME.SetNewValue(false));
-        var titleScreen = DESceneUtils.GetSceneName(DEScene.TitleScreen);
-        var titleLoaded = false;
-        SceneManager.RegisterScene(titleScreen, _ => titleLoaded = true);
+        var titleLoaded = Loaded(DEScene.TitleScreen);
         NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
-        EndCredits(out var content, out var finalContent);
+        EndCredits(600, out var content, out var finalContent, out _);
 
         Assert.True(EngineLoop.RunUntil(() => finalContent.activeSelf, 600));
         Assert.Equal(new[] { "Programming", "Thanks for playing" }, content.GetComponentsInChildren<TMP_Text>().Select(t => t.text));
         Assert.True(content.anchoredPosition.y >= 300 + 200);
         EngineLoop.RunFrames(600, 0.1f);
-        Assert.False(titleLoaded);
+        Assert.False(titleLoaded());
 
         Keyboard.current.escapeKey.Press();
-        Assert.True(EngineLoop.RunUntil(() => titleLoaded, 600, 0.1f));
+        Assert.True(EngineLoop.RunUntil(titleLoaded, 600, 0.1f));
         Assert.True(DESettingsProvider.HAS_BEATEN_GAME.GetValue());
-        Assert.Equal(titleScreen, SceneManager.GetActiveScene().name);
+        Assert.Equal(DESceneUtils.GetSceneName(DEScene.TitleScreen), SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void PlayerWhoHasBeatenTheGameCanSkipTheCreditsOnceThePromptShows()
+    {
+        FreshDataFolder();
+        EngineLoop.Reset();
+        NewSaveData(DEUser.NotSet);
+        Run(DESettingsProvider.HAS_BEATEN_GAME.SetNewValue(true));
+        var titleLoaded = Loaded(DEScene.TitleScreen);
+        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
+        var skip = new InputAction("Skip");
+        EndCredits(60, out _, out var finalContent, out var escapeLabel, c => Set(c, "skipAction", InputActionReference.Create(skip)));
+
+        Assert.True(EngineLoop.RunUntil(() => escapeLabel.activeSelf, 600));
+        skip.Trigger();
+        var rolledToTheEnd = false;
+        Assert.True(EngineLoop.RunUntil(() => (rolledToTheEnd |= !titleLoaded() && finalContent.activeSelf) || titleLoaded(), 600));
+        Assert.False(rolledToTheEnd);
     }
 }

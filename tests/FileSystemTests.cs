@@ -86,7 +86,11 @@ internal static class DataKit
         return go;
     }
 
-    public static void Run(UniTask task) => Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 600), "the task did not end");
+    public static void Run(UniTask task)
+    {
+        Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 600), "the task did not end");
+        task.GetAwaiter().GetResult();
+    }
 
     public static T Run<T>(UniTask<T> task)
     {

@@ -776,6 +776,12 @@ public class NextRoomsTests : IDisposable
 
     // ---- A11 persistence ----
 
+    private static string SavedFile()
+    {
+        try { return File.ReadAllText(Path.Combine(Application.persistentDataPath, FileSysConstants.SaveDataPath, FileSysConstants.SaveDataFileID + ".json")); }
+        catch (IOException) { return ""; }
+    }
+
     [Fact]
     public void TheMallsProgressIsSavedAndComesBackAfterARestart()
     {
@@ -790,7 +796,7 @@ public class NextRoomsTests : IDisposable
         Saved.AddArcadeTickets(30);
         Saved.AddArcadeTickets(12);
         Saved.AddNewMineSnifferLeaderboardEntry("MAX", 900);
-        EngineLoop.RunFrames(5);
+        Assert.True(EngineLoop.RunUntil(() => SavedFile().Contains("MineSnifferLeaderboards"), 100000));
 
         EngineLoop.Reset();
         LoadSave();

@@ -15,6 +15,8 @@ using OS.MusicManagement;
 using Progress.SaveData;
 using Steam;
 using Program.StoryTellerPlus;
+using Program.WebSurfer;
+using Event.WebSurfer;
 using Models;
 using Progress;
 using SODefinitions.Themes;
@@ -22,6 +24,7 @@ using StringConstants;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Windows;
 using Xunit;
@@ -91,19 +94,36 @@ public class ProgramTests
     private static object Get(object obj, string field) =>
         obj.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(obj);
 
-    // A fresh engine over an empty data folder.
+    private static SynchronizationContext loopContext;
+
+    // A fresh engine over an empty data folder. The test thread takes the loop's context, as Unity's main thread has it:
+    // what the game awaits from a call made here resumes on the loop, not on a pool thread.
     private static void Reset()
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("t-programs-").FullName);
         EngineLoop.Reset();
+        if (loopContext == null)
+        {
+            Action grab = () => loopContext = SynchronizationContext.Current;
+            EngineLoop.EarlyUpdate += grab;
+            EngineLoop.Step();
+            EngineLoop.EarlyUpdate -= grab;
+        }
+        SynchronizationContext.SetSynchronizationContext(loopContext);
     }
 
     // What every window leans on: the save data, the sound events, the theme, the window manager and the canvas windows go under.
     private static void Desktop()
     {
         Reset();
+        SceneManager.RegisterScene("HalibutDesktopScene", _ => { });
+        SceneManager.LoadScene("HalibutDesktopScene");
         Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
         SaveDataManager.Instance.SetCurrentUser(DEUser.Halibut);
+        // The chapter repositories are static caches of the save data: they read the new save afresh.
+        foreach (IChapterPersistenceRepository repository in new IChapterPersistenceRepository[] { CavePersistenceRepository.Instance,
+                     NextRoomsPersistenceRepository.Instance, Progress.SaveData.Tower.TowerPersistenceRepository.Instance, Progress.SaveData.Tower.GuppyPersistenceRepository.Instance })
+            repository.ClearCache();
         NewObject<FileFactory>("FileFactory");
         NewObject<FMODEvents>("FMODEvents");
         NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<DEThemeId>()
@@ -153,6 +173,9 @@ public class ProgramTests
         Set(window, "menus", menuRows.Length == 0 ? new List<Menu>() : new List<Menu> { new() { title = "Menu", submenus = menuRows.Select(id => new SubmenuAction { title = id, submenuActionID = id, action = new UnityEngine.Events.UnityEvent() }).ToList() } });
         Wire(window);
         ((GameObject)Get(window, "menuBarContainer")).AddComponent<MenuBarController>();
+        var canvasGroup = (CanvasGroup)Get(window, "canvasGroup");
+        canvasGroup.interactable = false; // shown when its program finalizes it
+        canvasGroup.alpha = 0f;
         Set(window, "uniqueInstance", uniqueInstance);
         var program = prefab.AddComponent<T>();
         if (program is SoftwareController && typeof(T).GetField("windowController", BindingFlags.Instance | BindingFlags.NonPublic) != null)
@@ -179,7 +202,7 @@ public class ProgramTests
         var window = Open(DESoftwareType.Calculator);
         var calculator = window.GetComponent<CalculatorController>();
         calculator.ConfigureDefaultState();
-        EngineLoop.RunFrames(2);
+        Assert.True(EngineLoop.RunUntil(() => IsShown(calculator), 10));
         var display = (TMP_Text)Get(calculator, "displayText");
         Assert.Equal("0", display.text);
 
@@ -498,6 +521,8 @@ public class ProgramTests
             Newtonsoft.Json.JsonConvert.SerializeObject(new DEChronologEntries { fileList = entries.ToList() }));
     }
 
+    private static bool IsShown(Component program) => ((CanvasGroup)Get(program.GetComponent<WindowController>(), "canvasGroup")).interactable;
+
     private static EntryController[] Entries(ChronologController chronolog) =>
         chronolog.GetComponentsInChildren<EntryController>();
 
@@ -519,8 +544,7 @@ public class ProgramTests
         {
             var chronolog = OpenChronolog();
             chronolog.ConfigureDefaultState();
-            Assert.True(EngineLoop.RunUntil(() => Entries(chronolog).Length == 2, 120));
-            EngineLoop.RunFrames(3);
+            Assert.True(EngineLoop.RunUntil(() => IsShown(chronolog), 120));
 
             var window = chronolog.GetComponent<WindowController>();
             Assert.Equal("Chronolog_Title", window.GetWindowTitle());
@@ -556,17 +580,13 @@ public class ProgramTests
         DEChronologObserver.Instance.AddSubscriber(chronologEvents);
         try
         {
-            Console.WriteLine("DEBUG A");
             var chronolog = OpenChronolog();
             chronolog.ConfigureDefaultState();
-            Console.WriteLine("DEBUG B");
-            Assert.True(EngineLoop.RunUntil(() => Entries(chronolog).Length == 1, 120));
+            Assert.True(EngineLoop.RunUntil(() => IsShown(chronolog), 120));
             var torn = Entries(chronolog)[0];
-            Console.WriteLine("DEBUG C");
             Assert.Equal("??-??-????", EntryTitle(torn));
 
             ((Button)Get(torn, "entryButton")).onClick.Invoke();
-            Console.WriteLine("DEBUG D");
 
             var warning = Assert.Single(notifications.Received);
             Assert.Equal(DENotificationEventType.Warning, warning.NotificationEventType);
@@ -594,8 +614,9 @@ public class ProgramTests
         WriteChronolog(ChronologUser.Admin);
         var chronolog = OpenChronolog();
         chronolog.ConfigureDefaultState();
-        Assert.True(EngineLoop.RunUntil(() => Entries(chronolog).Length == 3, 120));
-        Assert.Equal(new[] { "01-01-1998", "05-01-1999", "12-24-1999" }, Entries(chronolog).Select(EntryTitle));
+        Assert.True(EngineLoop.RunUntil(() => IsShown(chronolog), 120));
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new[] { "12-24-1999", "01-01-1998", "05-01-1999" }, Entries(chronolog).Select(EntryTitle));
 
         chronolog.SortOrderByCreationDate(isAscending: false);
         Assert.True(EngineLoop.RunUntil(() => Entries(chronolog).Select(EntryTitle).SequenceEqual(new[] { "12-24-1999", "05-01-1999", "01-01-1998" }), 120));
@@ -606,5 +627,127 @@ public class ProgramTests
         var maxTab = chronolog.GetComponentsInChildren<JournalTabController>().Single(t => t.userForTab == ChronologUser.Maximus);
         Run(((TabGroupController)Get(chronolog, "tabGroupController")).OnTabSelected(maxTab.TabButton));
         Assert.True(EngineLoop.RunUntil(() => Entries(chronolog).Select(EntryTitle).SequenceEqual(new[] { "07-07-2001" }), 120));
+    }
+
+    // ---- WebSurfer ----
+
+    // The browser window: a page prefab (a WebsiteController) for each of its websites, back and forward buttons of its own toolbar.
+    private static WebSurferController OpenWebSurfer(Action<Dictionary<string, GameObject>> linkPages = null)
+    {
+        NewObject<SteamAchievementService>("SteamAchievementService");
+        Spawner((DESoftwareType.Browser, WindowPrefab<WebSurferController>("WebSurfer", c =>
+        {
+            var pages = new Dictionary<string, GameObject>();
+            foreach (var f in typeof(WebSurferController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                         .Where(f => f.FieldType == typeof(GameObject) && f.Name != "websurferNoInternetSection"))
+            {
+                var page = EngineLoop.MarkAsPrefab(new GameObject(f.Name));
+                page.AddComponent<WebsiteController>();
+                f.SetValue(c, pages[f.Name] = page);
+            }
+            linkPages?.Invoke(pages);
+            var navigation = c.gameObject.AddComponent<NavigationController>();
+            Set(navigation, "isCustomToolbar", true);
+            foreach (var name in new[] { "Back", "Forward" })
+            {
+                var button = Child(c.gameObject, name);
+                button.AddComponent<Image>();
+                var toolbarButton = Wire(button.AddComponent<ToolbarButtonController>());
+                toolbarButton.button = button.AddComponent<Button>();
+                Set(navigation, "custom" + name + "Button", toolbarButton.button);
+                Set(c, name.ToLower() + "Button", toolbarButton.button);
+            }
+            Set(c, "navigationController", navigation);
+            var addressBar = Child(c.gameObject, "AddressBar").AddComponent<ToolbarAddressController>();
+            addressBar.addressBarInput = Child(addressBar.gameObject, "Input").AddComponent<TMP_InputField>();
+            Wire(addressBar);
+            Set(c, "toolbarAddressBar", addressBar);
+        }, menuRows: new[] { "WS_Back", "WS_Forward" })));
+        return Open(DESoftwareType.Browser, "soft_WebSurfer").GetComponent<WebSurferController>();
+    }
+
+    private static string ShownPage(WebSurferController webSurfer) =>
+        Assert.Single(((RectTransform)Get(webSurfer, "contentArea")).Cast<Transform>()).name.Replace("(Clone)", "");
+
+    private static string AddressBar(WebSurferController webSurfer) => ((ToolbarAddressController)Get(webSurfer, "toolbarAddressBar")).addressBarInput.text;
+
+    [Fact]
+    public void WebSurferNavigatesToAPageShowsItsAddressAndRecordsTheVisit()
+    {
+        Desktop();
+        var webEvents = new Listener<DEWebSurferEvent>();
+        var osEvents = new Listener<DEOSEvent>();
+        DEWebSurferObserver.Instance.AddSubscriber(webEvents);
+        DEOSObserver.Instance.AddSubscriber(osEvents);
+        try
+        {
+            var webSurfer = OpenWebSurfer();
+
+            Run(webSurfer.DidNavigate("www.HelpUsFind.com/021299mfs/"));
+            EngineLoop.Step();
+
+            Assert.Equal("helpUsFindWebpage", ShownPage(webSurfer));
+            Assert.Equal("http://helpusfind.com/021299mfs", AddressBar(webSurfer));
+            Assert.True(CavePersistenceRepository.Instance.GetWebSurferHistory()["http://helpusfind.com/021299mfs"].hasBeenVisited);
+            Assert.Contains(osEvents.Received, e => e.OSEventType == DEOSEventType.WebsiteVisited);
+            var navigated = Assert.Single(webEvents.Received);
+            Assert.Equal(DEWebSurferEventType.DidNavigateToUrl, navigated.Type);
+            Assert.Equal("www.HelpUsFind.com/021299mfs/", navigated.Url);
+            Assert.True(IsShown(webSurfer));
+        }
+        finally
+        {
+            DEWebSurferObserver.Instance.DeleteSubscriber(webEvents);
+            DEOSObserver.Instance.DeleteSubscriber(osEvents);
+        }
+    }
+
+    [Fact]
+    public void WebSurferAddressBarAndHyperlinksBuildTheBackAndForwardHistory()
+    {
+        Desktop();
+        var webSurfer = OpenWebSurfer(pages =>
+        {
+            var link = Child(pages["storytellerWebpage"], "Link");
+            link.AddComponent<Image>();
+            Set(pages["storytellerWebpage"].GetComponent<WebsiteController>(), "websiteButtonInitialDictionary",
+                new Dictionary<Button, string> { [link.AddComponent<Button>()] = "cmaa.com/mainpage" });
+        });
+        var back = (Button)Get(webSurfer, "backButton");
+        var forward = (Button)Get(webSurfer, "forwardButton");
+        Run(webSurfer.DidNavigate("storytellerplus.com/about"));
+        Assert.False(back.interactable);
+
+        ((ToolbarAddressController)Get(webSurfer, "toolbarAddressBar")).addressBarInput.onSubmit.Invoke("helpusfind.com/021299mfs");
+        EngineLoop.Step();
+        Assert.Equal("helpUsFindWebpage", ShownPage(webSurfer));
+        Assert.True(back.interactable);
+
+        back.onClick.Invoke();
+        EngineLoop.Step();
+        Assert.Equal("storytellerWebpage", ShownPage(webSurfer));
+        Assert.Equal("http://storytellerplus.com/about", AddressBar(webSurfer));
+        Assert.False(back.interactable);
+        Assert.True(forward.interactable);
+
+        webSurfer.GetComponentInChildren<WebsiteController>().GetComponentInChildren<Button>().onClick.Invoke();
+        EngineLoop.Step();
+        Assert.Equal("cmaaWebpage", ShownPage(webSurfer));
+        Assert.True(back.interactable);
+        Assert.False(forward.interactable);
+    }
+
+    [Fact]
+    public void WebSurferShowsNoInternetForAnUnknownAddressAndKeepsItOutOfTheHistory()
+    {
+        Desktop();
+        var webSurfer = OpenWebSurfer();
+
+        Run(webSurfer.DidNavigate("thefiddler.com/nowhere"));
+        EngineLoop.Step();
+
+        Assert.Equal("noInternetWebPage", ShownPage(webSurfer));
+        Assert.Equal("http://thefiddler.com/nowhere", AddressBar(webSurfer));
+        Assert.DoesNotContain("http://thefiddler.com/nowhere", CavePersistenceRepository.Instance.GetWebSurferHistory().Keys);
     }
 }

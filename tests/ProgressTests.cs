@@ -31,7 +31,7 @@ public class ProgressTests
     }
 
     // Each test keeps its save data and file system in a folder of its own.
-    private static void FreshDataFolder() =>
+    internal static void FreshDataFolder() =>
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("t-progress-").FullName);
 
     internal static T NewObject<T>(string name, Action<T> wire = null) where T : Component

@@ -11,6 +11,8 @@ using OS.ScreenSaver.Maze.Interactables;
 using OS.ScreenSaver.Maze.Player;
 using Program;
 using Progress;
+using Progress.Puzzles;
+using Progress.Puzzles.Maximus.Introduction;
 using Progress.SaveData;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -127,6 +129,9 @@ public class ScreenSaverTests
         }));
         Parts.Run(ControlPanelController.Instance.SetScreenSaver(DEScreenSaver.Maze));
         NextRoomsPersistenceRepository.Instance.SetPlayerLockedInScreenSaverMaze(true);
+        var mazePuzzle = ScriptableObject.CreateInstance<DEPuzzleMazeScreenSaver>();
+        mazePuzzle.puzzleId = DEPuzzleId.M_MazeScreenSaver;
+        Set(ProgressController.Instance, "allPuzzles", new List<DEPuzzle> { mazePuzzle });
 
         Assert.IsType<MazeScreenSaverController>(ShowScreenSaverAfterIdling());
         EngineLoop.RunFrames(60);
@@ -140,6 +145,9 @@ public class ScreenSaverTests
         Assert.False(NextRoomsPersistenceRepository.Instance.IsPlayerLockedInScreenSaverMaze());
         Assert.Equal(new Vector3(1, 4, 1), player.transform.position);
         Assert.Equal(0f, walls.localPosition.y);
+        Assert.True(EngineLoop.RunUntil(() => SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.M_MazeScreenSaver), 120));
+        Assert.True(SceneManager.GetSceneByName(SceneOf(DEScreenSaver.Maze)).isLoaded); // reloaded for the next time
+        mazePuzzle.OnDestroy();
     }
 
     [Fact]
@@ -147,6 +155,8 @@ public class ScreenSaverTests
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("screensaver-tests-").FullName);
         EngineLoop.Reset();
+        SceneManager.RegisterScene(SceneOf(DEScreenSaver.Maze), null);
+        SceneManager.LoadScene(SceneOf(DEScreenSaver.Maze));
         Parts.Run(new GameObject("SaveDataManager").AddComponent<SaveDataManager>().Initialize());
         var audio = new GameObject("AudioController");
         Parts.GiveEventIds(audio.AddComponent<FMODEvents>());

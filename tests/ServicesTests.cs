@@ -16,7 +16,10 @@ using SODefinitions.Puzzle;
 using Steam;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using TMPro;
+using UnityEngine.UI;
 using Utils;
+using Windows;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -40,6 +43,56 @@ internal static class Front
     /// <summary>Steps the loop until the task is done.</summary>
     public static void Await(Cysharp.Threading.Tasks.UniTask task, int maxFrames = 60) =>
         Assert.True(EngineLoop.RunUntil(() => task.Status != Cysharp.Threading.Tasks.UniTaskStatus.Pending, maxFrames), "the task did not finish");
+
+    /// <summary>Runs the action inside the next frame, as the game's calls run in the player loop (async void work then
+    /// continues on the loop, not on the test's context, which would wait for it).</summary>
+    public static void InFrame(Action action)
+    {
+        Action run = null;
+        run = () =>
+        {
+            EngineLoop.EarlyUpdate -= run;
+            action();
+        };
+        EngineLoop.EarlyUpdate += run;
+        EngineLoop.Step();
+    }
+
+    /// <summary>Registers a scene of the game (its objects made by build) and loads it, as the game's objects live in its scenes.</summary>
+    public static void Scene(DEScene scene, Action build = null)
+    {
+        var name = DESceneUtils.GetSceneName(scene);
+        SceneManager.RegisterScene(name, _ => build?.Invoke());
+        SceneManager.LoadScene(name);
+    }
+
+    public static GameObject Child(GameObject parent, string name, bool active = true)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.SetActive(active);
+        return go;
+    }
+
+    /// <summary>A window prefab of the OS (not yet interactable, as spawned windows start): canvas group, content, handle,
+    /// close and minimize buttons, title and canvas.</summary>
+    public static WindowController WindowPrefab(string name)
+    {
+        var root = EngineLoop.MarkAsPrefab(new GameObject(name));
+        var window = root.AddComponent<WindowController>();
+        var canvasGroup = root.AddComponent<CanvasGroup>();
+        canvasGroup.interactable = false;
+        Host.BootScene.Set(window, "canvasGroup", canvasGroup);
+        Host.BootScene.Set(window, "appWindow", Child(root, "AppWindow"));
+        Host.BootScene.Set(window, "windowHandle", Child(root, "Handle").AddComponent<Image>());
+        Host.BootScene.Set(window, "closeButton", Child(root, "Close"));
+        Host.BootScene.Set(window, "minimizeButton", Child(root, "Minimize"));
+        window.windowTitle = Child(root, "Title").AddComponent<TextMeshProUGUI>();
+        window.localWindowCanvas = root.AddComponent<Canvas>();
+        return window;
+    }
+
+    public static GameObject WindowCanvas() => Make<Canvas>("WindowCanvas").gameObject;
 
     public static T Make<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
 
@@ -96,19 +149,19 @@ public class ServicesTests
     public void KeyboardInputReachesTheOSOnlyInScenesThatBindIt()
     {
         Front.Fresh();
-        foreach (var scene in new[] { DEScene.Login, DEScene.TitleScreen })
-            SceneManager.RegisterScene(DESceneUtils.GetSceneName(scene), _ =>
-            {
-                new GameObject("WindowCanvas").AddComponent<Canvas>();
-                new GameObject("BIOSController");
-            });
+        Front.Scene(DEScene.TitleScreen, () =>
+        {
+            Front.WindowCanvas();
+            new GameObject("BIOSController");
+        });
         Front.Make<AudioController>("AudioController").gameObject.AddComponent<FMODEvents>();
         var input = Front.Make<InputController>("InputController");
+        EngineLoop.Step();
         var events = new OSEvents();
         DEOSObserver.Instance.AddSubscriber(events);
         try
         {
-            SceneManager.LoadScene(DESceneUtils.GetSceneName(DEScene.Login));
+            Front.Scene(DEScene.Login, () => Front.WindowCanvas());
             EngineLoop.Step();
             Assert.True(input.PlayerControls.Gameplay.KeyboardInput.Trigger());
             Assert.Equal(2, events.Received.Count(e => e == DEOSEventType.KeyboardInput)); // pressed and released
@@ -146,6 +199,7 @@ public class ServicesTests
     // that needs P1Inanna cleared and one (GoIn) that needs nothing.
     private static (MusicManager music, AudioController audio) Music()
     {
+        Front.Scene(DEScene.HalibutDesktop);
         Front.Saves(DEUser.Halibut);
         var audio = Front.Make<AudioController>("AudioController");
         var events = audio.gameObject.AddComponent<FMODEvents>();
@@ -169,15 +223,8 @@ public class ServicesTests
         Front.Fresh();
         var (music, audio) = Music();
 
-        Console.WriteLine("DBG send");
-        DETrackTriggerEvent.Sender.SendTrackTriggerEvent();
-        Console.WriteLine("DBG sent");
-        for (int i = 0; i < 2; i++) { EngineLoop.Step(); Console.WriteLine("DBG frame " + i); }
-        Console.WriteLine("DBG frames");
-        Console.WriteLine("DBG " + music.GetPlayingTrackId());
-        Console.WriteLine("DBG " + music.GetState());
-        Console.WriteLine("DBG " + audio.GetIsTrackPlaying(DETrackId.GoIn));
-        Console.WriteLine("DBG " + audio.GetIsTrackPlaying(DETrackId.TitleScreenBootup));
+        Front.InFrame(DETrackTriggerEvent.Sender.SendTrackTriggerEvent);
+        EngineLoop.RunFrames(2);
 
         Assert.Equal(DETrackId.GoIn, music.GetPlayingTrackId());
         Assert.Equal(MusicPlayerState.Playing, music.GetState());
@@ -190,17 +237,17 @@ public class ServicesTests
     {
         Front.Fresh();
         var (music, audio) = Music();
-        DETrackTriggerEvent.Sender.SendTrackTriggerEvent();
+        Front.InFrame(DETrackTriggerEvent.Sender.SendTrackTriggerEvent);
         EngineLoop.RunFrames(2);
 
-        music.PlaySoftwareMusicTrack(Program.DESoftwareType.MusicPlayer, DETrackId.TitleScreenBootup, "title");
+        Front.InFrame(() => music.PlaySoftwareMusicTrack(Program.DESoftwareType.MusicPlayer, DETrackId.TitleScreenBootup, "title"));
         EngineLoop.RunFrames(200); // the 3 s fade out, then the pause
         Assert.Equal(DETrackId.TitleScreenBootup, music.GetPlayingTrackId());
         Assert.True(audio.GetIsTrackPlaying(DETrackId.TitleScreenBootup));
         audio.GetUserEventInstanceByTrackId(DETrackId.GoIn).Value.getPaused(out var paused);
         Assert.True(paused);
 
-        music.StopSoftwareTrack(Program.DESoftwareType.MusicPlayer);
+        Front.InFrame(() => music.StopSoftwareTrack(Program.DESoftwareType.MusicPlayer));
         EngineLoop.RunFrames(2);
         Assert.Equal(DETrackId.GoIn, music.GetPlayingTrackId());
         Assert.Equal(MusicPlayerState.Playing, music.GetState());
@@ -222,6 +269,7 @@ public class ServicesTests
             Front.Await(DESettingsProvider.SFX_MUTED.SetNewValue(true));
 
             var audio = Front.Make<AudioController>("AudioController");
+            audio.gameObject.AddComponent<FMODEvents>();
             Assert.Equal(0.3f, Bus("bus:/Music"));
             Assert.Equal(0f, Bus("bus:/SFX"));
 
@@ -243,6 +291,7 @@ public class ServicesTests
     public void DebugMenuStaysClosedInAReleaseBuild()
     {
         Front.Fresh();
+        Front.Scene(DEScene.TitleScreen, () => Front.WindowCanvas());
         var input = Front.Make<InputController>("InputController");
         var window = EngineLoop.MarkAsPrefab(new GameObject("DebugMenuWindow"));
         var manager = new GameObject("DebugMenuManager");
@@ -250,7 +299,6 @@ public class ServicesTests
         var debugMenu = manager.AddComponent<DebugMenuManager>();
         Host.BootScene.Set(debugMenu, "debugMenuWindow", window);
         Host.BootScene.Set(debugMenu, "virtualCursor", EngineLoop.MarkAsPrefab(new GameObject("VirtualCursor")));
-        new GameObject("WindowCanvas").AddComponent<Canvas>();
         manager.SetActive(true);
 
         Assert.False(DEBuildConfig.IsBuildDevOrQa() || DEBuildConfig.IsDebugBuild() || BuildType.IsShowcase);

@@ -14,7 +14,6 @@ using Program.Tower.Interactables.Outside;
 using Program.Tower.Navigation;
 using Program.Tower.UI;
 using Progress;
-using OS;
 using Progress.Actions.Tower;
 using Progress.Actions.Tower.CommandActions.RoomNavigation;
 using Progress.SaveData;
@@ -177,6 +176,9 @@ public class TowerTests
         var windowController = window.AddComponent<WindowController>();
         windowController.softwareType = DESoftwareType.Tower;
         Set(windowController, "canvasGroup", window.AddComponent<CanvasGroup>());
+        Set(windowController, "windowHandle", Child<Image>(windowController, "Handle"));
+        Set(windowController, "closeButton", Child<Button>(windowController, "Close").gameObject);
+        Set(windowController, "minimizeButton", Child<Button>(windowController, "Minimize").gameObject);
 
         var terminal = window.AddComponent<TerminalController>();
         tower.Input = Child<TMP_InputField>(terminal, "Input");
@@ -328,6 +330,11 @@ public class TowerTests
         var tower = OpenTower(new[] { hall, orbRoom }, t => Set(t.Beacon, "defaultParameters", new List<TerminalParameterSO> { north }));
         Assert.Same(hall, TowerRoomNavigationController.Instance.GetCurrentRoom());
         Assert.True(tower.Forward.gameObject.activeSelf);
+
+        tower.Input.onSubmit.Invoke("go south"); // no such way
+        EngineLoop.RunFrames(10);
+        Assert.Equal("CMD_go_wrong", LastTerminalOutput(tower));
+        Assert.Same(hall, TowerRoomNavigationController.Instance.GetCurrentRoom());
 
         tower.Input.onSubmit.Invoke("go north");
         Assert.True(EngineLoop.RunUntil(() => TowerRoomNavigationController.Instance.GetCurrentRoom() == orbRoom, 120));

@@ -290,12 +290,13 @@ internal static class Desk
     /// <summary>A new empty data folder (save data, file system) for this test; the previous test's one is deleted.</summary>
     public static void FreshDataFolder()
     {
-        if (dataFolder != null && Directory.Exists(dataFolder)) Directory.Delete(dataFolder, true);
+        var previous = dataFolder;
         dataFolder = Directory.CreateTempSubdirectory("desk-tests-").FullName;
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataFolder);
         EngineLoop.Reset();
-        _ = Application.persistentDataPath;
+        Assert.Equal(dataFolder, Application.persistentDataPath);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
+        if (previous != null && Directory.Exists(previous)) Directory.Delete(previous, true);
     }
 
     public static void Run(UniTask task) => Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 600));

@@ -235,7 +235,7 @@ namespace DEDevConsole
         {
             WindowRecipe slidingTileWindow =
                 new WindowRecipe(DESoftwareType.SlidingTile, "", WindowSpawningType.OSDriven);
-            await WindowSpawnerController.SpawnWindow(slidingTileWindow);
+            (await WindowSpawnerController.SpawnWindow(slidingTileWindow)).GetComponent<SoftwareController>().ConfigureDefaultState();
         }
 
         [DevConsoleCommand("slow-space", "sp", "Sliding MiniGame")]

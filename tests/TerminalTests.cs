@@ -1,0 +1,310 @@
+using Audio;
+using DEInput;
+using Event;
+using OS;
+using OS.Themes;
+using Program;
+using Program.Terminal;
+using Program.Terminal.InputPrompt;
+using Progress;
+using Progress.SaveData.Tower;
+using SODefinitions.Puzzle;
+using SODefinitions.Themes;
+using SODefinitions.TerminalSO;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Localization.Settings;
+using UnityEngine.UI;
+using Windows;
+using Xunit;
+using static Host.BootScene;
+
+namespace Tests;
+
+public class TerminalTests
+{
+    private const string TerminalPath = "C:/users/Halibut/Desktop/terminal.nsh";
+    private const string CommandTable = "TerminalCommandOutput";
+
+    private sealed class TerminalEvents : IDESubscriber<DETerminalEvent>
+    {
+        public readonly List<(TerminalCommandType, string)> Interpreted = new();
+
+        public void ReceiveMessage(DETerminalEvent message)
+        {
+            if (message.EventType == DETerminalEventType.InterpretedValidCommand) Interpreted.Add((message.CommandType, message.CommandArgument));
+        }
+    }
+
+    private sealed class Terminal
+    {
+        public TerminalController Controller;
+        public TMP_InputField Input;
+        public Transform Lines;
+        public TMP_Text Prompt;
+
+        /// <summary>The text of each printed line (submitted inputs and outputs), in order.</summary>
+        public List<string> Output() => Enumerable.Range(0, Lines.childCount).Select(Lines.GetChild)
+            .Where(line => line.GetComponent<TerminalOutputController>())
+            .Select(line => line.Find("Output").GetComponent<TMP_Text>().text).ToList();
+    }
+
+    private static GameObject Child(GameObject parent, string name) => Front.Child(parent, name);
+
+    private static TMP_Text Text(GameObject parent, string name) => Child(parent, name).AddComponent<TextMeshProUGUI>();
+
+    // A line of the terminal: the prompt and the text, sized by its layout element.
+    private static GameObject LinePrefab(string name)
+    {
+        var line = EngineLoop.MarkAsPrefab(new GameObject(name));
+        line.AddComponent<LayoutElement>();
+        var output = line.AddComponent<TerminalOutputController>();
+        Set(output, "promptText", Text(line, "Prompt"));
+        Set(output, "outputText", Text(line, "Output"));
+        Set(output, "verticalLayoutGroup", line.AddComponent<VerticalLayoutGroup>());
+        return line;
+    }
+
+    private static ActionContainer Actions(params DEAction[] actions)
+    {
+        var container = ScriptableObject.CreateInstance<ActionContainer>();
+        container.actions = actions.ToList();
+        return container;
+    }
+
+    private static DEAction SetTowerFlag(DETowerPersistenceKeys key)
+    {
+        var action = new DESetBoolPersistenceValueAction();
+        Set(action, "repository", DEPersistenceRepository.Tower);
+        Set(action, "towerPersistenceKey", key);
+        Set(action, "value", true);
+        return action;
+    }
+
+    private static TerminalCommandSO Command(TerminalCommandType type, string name, ActionContainer actions = null)
+    {
+        var command = ScriptableObject.CreateInstance<TerminalCommandSO>();
+        command.commandType = type;
+        command.cmdStringLocId = "CMD_" + name;
+        command.cmdAliasLocId = "CMD_" + name + "_Aliases";
+        command.emptyArgumentOutputID = "CMD_" + name + "_Empty";
+        command.wrongArgumentOutputID = "CMD_" + name + "_Wrong";
+        command.commandActionContainer = actions;
+        LocalizationSettings.RegisterString("en-US", CommandTable, command.cmdStringLocId, name);
+        return command;
+    }
+
+    private static void Say(string key, string text) => LocalizationSettings.RegisterString("en-US", CommandTable, key, text);
+
+    // The Terminal window prefab: the window (canvas group, handle, buttons, title) and the terminal with its input field,
+    // line layouts (the prompt row sits in the main one), scroller and interpreter.
+    private static GameObject TerminalPrefab(List<TerminalCommandSO> commands, List<TerminalParameterSO> parameters)
+    {
+        var root = Front.WindowPrefab("Terminal").gameObject;
+        var terminal = root.AddComponent<TerminalController>();
+        var interpreter = root.AddComponent<TerminalInterpreter>();
+        Set(interpreter, "terminalController", terminal);
+        var mainPanel = Child(root, "MainPanel");
+        var lines = Child(mainPanel, "Lines");
+        var tempLines = Child(Child(root, "TempPanel"), "Lines");
+        var promptRow = Child(lines, "PromptRow");
+        var prompt = promptRow.AddComponent<TerminalPromptTextController>();
+        Set(prompt, "promptText", Text(promptRow, "Prompt"));
+        var scrollRect = root.AddComponent<ScrollRect>();
+        var scroller = root.AddComponent<TerminalScroller>();
+        Set(scroller, "scrollRect", scrollRect);
+
+        Set(terminal, "inputFieldText", Child(promptRow, "Input").AddComponent<TMP_InputField>());
+        Set(terminal, "terminalMainLineLayout", lines.AddComponent<VerticalLayoutGroup>());
+        Set(terminal, "tempTerminalLineLayout", tempLines.AddComponent<VerticalLayoutGroup>());
+        Set(terminal, "tempTerminalPanel", tempLines.transform.parent.gameObject);
+        Set(terminal, "scroller", scroller);
+        Set(terminal, "terminalPromptText", prompt);
+        Set(terminal, "terminalScrollRect", scrollRect);
+        Set(terminal, "terminalInterpreter", interpreter);
+        Set(terminal, "terminalOutput", LinePrefab("TerminalOutput"));
+        Set(terminal, "terminalSubmittedInput", LinePrefab("TerminalSubmittedInput"));
+        Set(terminal, "unknownCommandSO", Command(TerminalCommandType.Unknown, "unknown"));
+        Set(terminal, "helpCommandSO", Command(TerminalCommandType.Help, "help"));
+        Set(terminal, "morehelpCommandSO", Command(TerminalCommandType.Morehelp, "morehelp"));
+        Set(terminal, "currentTerminalCommands", commands);
+        Set(terminal, "currentTerminalParameters", parameters);
+        Set(terminal, "shellCommands", new List<TerminalCommandSO>());
+        return root;
+    }
+
+    // The desktop systems a terminal window uses, then the window spawned and set up as a .nsh file opens it.
+    private static Terminal Open(List<TerminalCommandSO> commands, List<TerminalParameterSO> parameters = null)
+    {
+        Front.Scene(DEScene.HalibutDesktop, () => Front.WindowCanvas());
+        Front.Saves(DEUser.Halibut);
+        Front.Make<AudioController>("AudioController").gameObject.AddComponent<FMODEvents>();
+        Front.Make<InputController>("InputController");
+        var themes = Front.Make<DEThemeManager>("DEThemeManager");
+        themes.gameObject.SetActive(false);
+        Set(themes, "themes", Enum.GetValues(typeof(DEThemeId)).Cast<DEThemeId>()
+            .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList());
+        themes.gameObject.SetActive(true);
+        Front.Make<DEWindowManager>("DEWindowManager");
+        var spawner = Front.Make<WindowSpawnerController>("WindowSpawnerController");
+        Set(spawner, "windowPrefabs", new Dictionary<DESoftwareType, GameObject>
+        {
+            [DESoftwareType.Terminal] = TerminalPrefab(commands, parameters ?? new List<TerminalParameterSO>()),
+        });
+
+        WindowController window = null;
+        Front.InFrame(async () =>
+        {
+            window = await WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.Terminal, TerminalPath, WindowSpawningType.Centered));
+            window.SetUniqueInstance(true);
+            window.SetupAndFocusWindow("terminal.nsh", DESoftwareType.Terminal, TerminalPath);
+        });
+        Assert.NotNull(window);
+        var controller = window.GetComponent<TerminalController>();
+        Assert.True(EngineLoop.RunUntil(() => controller.AwakeCompleted.IsCompleted, 10));
+        EngineLoop.RunFrames(2);
+        return new Terminal
+        {
+            Controller = controller,
+            Input = window.GetComponentInChildren<TMP_InputField>(),
+            Lines = window.transform.Find("MainPanel/Lines"),
+            Prompt = window.transform.Find("MainPanel/Lines/PromptRow/Prompt").GetComponent<TMP_Text>(),
+        };
+    }
+
+    // Types a line and presses Enter, as the input field submits it.
+    private static void Type(Terminal terminal, string line)
+    {
+        Front.InFrame(() =>
+        {
+            terminal.Input.text = line;
+            terminal.Input.onSubmit.Invoke(terminal.Input.text);
+        });
+        EngineLoop.RunFrames(6);
+    }
+
+    private static TerminalCommandSO Chant(out TerminalParameterSO loud)
+    {
+        var chant = Command(TerminalCommandType.Chant, "chant", Actions(SetTowerFlag(DETowerPersistenceKeys.HasSeenDEAnalysisCipher)));
+        Say("CMD_chant_Empty", "You chant.");
+        Say("CMD_chant_Wrong", "Nothing answers {0}.");
+        Say("CMD_chant_Loud", "The walls shake.");
+        loud = ScriptableObject.CreateInstance<TerminalParameterSO>();
+        loud.parameterID = "loud";
+        loud.CommandOutputs = new Dictionary<TerminalCommandType, string> { [TerminalCommandType.Chant] = "CMD_chant_Loud" };
+        loud.CommandActions = new Dictionary<TerminalCommandType, ActionContainer>
+        {
+            [TerminalCommandType.Chant] = Actions(SetTowerFlag(DETowerPersistenceKeys.HasUnlockedAdminsJournal)),
+        };
+        return chant;
+    }
+
+    [Fact]
+    public void SubmittedCommandPrintsItsOutputAndRunsItsActions()
+    {
+        Front.Fresh();
+        var terminal = Open(new List<TerminalCommandSO> { Chant(out _) });
+        var events = new TerminalEvents();
+        DETerminalObserver.Instance.AddSubscriber(events);
+        try
+        {
+            Type(terminal, "chant");
+
+            Assert.Equal(new[] { "chant", "You chant." }, terminal.Output());
+            Assert.True(TowerPersistenceRepository.Instance.GetHasSeenDEAnalysisCipher());
+            Assert.Equal((TerminalCommandType.Chant, ""), Assert.Single(events.Interpreted));
+            Assert.Equal("", terminal.Input.text);
+        }
+        finally
+        {
+            DETerminalObserver.Instance.DeleteSubscriber(events);
+        }
+    }
+
+    [Fact]
+    public void ParameterOutputsAndActionsRunOnlyForAKnownParameter()
+    {
+        Front.Fresh();
+        var terminal = Open(new List<TerminalCommandSO> { Chant(out var loud) }, new List<TerminalParameterSO> { loud });
+
+        Type(terminal, "chant softly");
+        Assert.Equal(new[] { "chant softly", "Nothing answers softly." }, terminal.Output());
+        Assert.False(TowerPersistenceRepository.Instance.GetHasSeenDEAnalysisCipher());
+        Assert.False(TowerPersistenceRepository.Instance.GetHasUnlockedAdminsJournal());
+
+        Type(terminal, "CHANT Loud");
+        Assert.Equal("The walls shake.", terminal.Output().Last());
+        Assert.True(TowerPersistenceRepository.Instance.GetHasSeenDEAnalysisCipher());
+        Assert.True(TowerPersistenceRepository.Instance.GetHasUnlockedAdminsJournal());
+    }
+
+    [Fact]
+    public void UnknownCommandsAnswerWithTheUnknownOutputAndAliasesAreCommands()
+    {
+        Front.Fresh();
+        var chant = Chant(out _);
+        Say("CMD_chant_Aliases", "ch, intone");
+        Say("CMD_unknown_Wrong", "'{0}' is not a command.");
+        var terminal = Open(new List<TerminalCommandSO> { chant });
+
+        Type(terminal, "sing");
+        Assert.Equal("'sing' is not a command.", terminal.Output().Last());
+        Assert.False(TowerPersistenceRepository.Instance.GetHasSeenDEAnalysisCipher());
+
+        Type(terminal, "Intone");
+        Assert.Equal("You chant.", terminal.Output().Last());
+        Assert.True(TowerPersistenceRepository.Instance.GetHasSeenDEAnalysisCipher());
+    }
+
+    // The DE analysis command activates the password listener through its action, as the game's asset does.
+    private static Terminal AnalysisTerminal()
+    {
+        var listener = ScriptableObject.CreateInstance<DEAnalysisPwdCmdListenerSO>();
+        listener.name = "DEAnalysisCmdListenerSO";
+        Set(listener, "promptOutputId", "DEA_Prompt");
+        Set(listener, "invalidInputOutputID", "DEA_Wrong");
+        Set(listener, "onSuccessActions", Actions(SetTowerFlag(DETowerPersistenceKeys.HasInputtedUnlockDEPassword)));
+        Set(listener, "terminalInstanceFilepath", TerminalPath);
+        var activate = new DETerminalActivateListenerAction();
+        Set(activate, "listenerConfig", listener);
+        Say("DEA_Prompt", "Password:");
+        Say("DEA_Wrong", "Access denied.");
+        var analysis = Command(TerminalCommandType.DEAnalysis, "deanalysis", Actions(activate));
+        analysis.emptyArgumentOutputID = "";
+        return Open(new List<TerminalCommandSO> { analysis });
+    }
+
+    [Fact]
+    public void AnalysisPasswordListenerRunsItsActionsOnGoldenRatio()
+    {
+        Front.Fresh();
+        var terminal = AnalysisTerminal();
+
+        Type(terminal, "deanalysis");
+        Assert.Equal("Password:", terminal.Output().Last());
+        Assert.Contains("DEANALYSIS> ", terminal.Prompt.text);
+
+        Type(terminal, "goldenratio");
+
+        Assert.True(TowerPersistenceRepository.Instance.GetHasInputtedUnlockDEPassword());
+        Assert.Contains("X:/users/Halibut>", terminal.Prompt.text);
+    }
+
+    [Fact]
+    public void WrongAnalysisPasswordIsDeniedAndKeepsListening()
+    {
+        Front.Fresh();
+        var terminal = AnalysisTerminal();
+        Type(terminal, "deanalysis");
+
+        Type(terminal, "fibonacci");
+        Assert.Equal("Access denied.", terminal.Output().Last());
+        Assert.False(TowerPersistenceRepository.Instance.GetHasInputtedUnlockDEPassword());
+        Assert.Contains("DEANALYSIS> ", terminal.Prompt.text);
+
+        Type(terminal, "deanalysis"); // still the listener's input, not a command
+        Assert.Equal("Access denied.", terminal.Output().Last());
+        Type(terminal, "GoldenRatio");
+        Assert.True(TowerPersistenceRepository.Instance.GetHasInputtedUnlockDEPassword());
+    }
+}

@@ -1,0 +1,194 @@
+using DavidFDev.DevConsole;
+using Event.Tower;
+using Models;
+using OS;
+using OS.Daemon;
+using OS.PostProcessing;
+using OS.PostProcessing.Ripple;
+using OS.PostProcessing.SafeMode;
+using OS.ScreenSaver;
+using Program;
+using Program.FileExplorer;
+using Progress;
+using Progress.Puzzles;
+using Progress.SaveData.Tower;
+using StringConstants;
+using UnityEngine;
+using UnityEngine.Localization.Settings;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Host.BootScene;
+using Object = UnityEngine.Object;
+
+namespace Tests;
+
+// The screen effects: the global post-processing volume driven by the display settings and the game's glitches, its copy in
+// screen saver scenes, the tower's ripple, the desktop glitch levels and the daemon's metrics, over the booted desktop (host/BootScene).
+public class VfxTests : IDisposable
+{
+    private readonly List<string> dataFolders = new();
+
+    public void Dispose() => DataKit.DropDataFolders(dataFolders, resetSettings: true);
+
+    // Boots a desktop over the current data folder (a new one unless kept); registerScenes replaces the host's blank scenes.
+    private void Boot(DEScene desktop, bool keepFolder = false, Action registerScenes = null)
+    {
+        if (!keepFolder) dataFolders.Add(DataKit.NewDataFolder());
+        EngineLoop.Reset();
+        registerScenes?.Invoke();
+        Register();
+        SceneManager.LoadScene(SceneName(desktop.ToString()));
+        Assert.True(EngineLoop.RunUntil(IsBooted, 600), "the desktop did not boot");
+        EngineLoop.RunFrames(5);
+    }
+
+    private static T Global<T>() where T : VolumeComponent =>
+        Assert.IsAssignableFrom<T>(Parts.Get<Volume>(PostProcessingVFXController.Instance, "postProcessVolume").profile.components.Single(c => c is T));
+
+    // ---- the global volume ----
+
+    [Fact]
+    public void DisplaySettingsSwitchTheCrtFilterWithItsLensDistortionAndFilmGrainOnTheGlobalVolume()
+    {
+        EngineLoop.Reset();
+        Boot(DEScene.HalibutDesktop);
+        var (crt, lens, grain) = (Global<CRTFilterVolume>(), Global<LensDistortion>(), Global<FilmGrain>());
+        Assert.True(crt.active && lens.active && grain.active);
+        Assert.Equal((0.0005f, 0.15f, 0.564f), (crt.chromaticOffset.value, crt.scanlineContrast.value, crt.curvature.value));
+        var panel = ControlPanelController.Instance;
+
+        Parts.Run(panel.SetLensDistortionEnabled(false));
+        Assert.Equal((false, 0.5f), (lens.active, crt.curvature.value));
+        Parts.Run(panel.SetCRTFilterEnabled(false));
+        Assert.False(crt.active || lens.active || grain.active);
+        Assert.Equal(true, DaemonSystemDataController.GetData(DEDaemonMetric.RemovedCRTFilter));
+
+        // Back on, the filter brings film grain along, but not the lens distortion that its own setting keeps off.
+        Parts.Run(panel.SetCRTFilterEnabled(true));
+        Assert.Equal((true, false, true), (crt.active, lens.active, grain.active));
+        Parts.Run(panel.SetScanlinesEnabled(false));
+        Parts.Run(panel.SetChromaticOffsetEnabled(false));
+        Parts.Run(panel.SetFilmGrainEnabled(false));
+        Assert.Equal((0f, 0f, false), (crt.chromaticOffset.value, crt.scanlineContrast.value, grain.active));
+    }
+
+    // A screen saver scene with its own volume, as its SS_PostProcessingVFXController expects.
+    private static SS_PostProcessingVFXController ScreenSaverScene()
+    {
+        var root = new GameObject("ScreenSaverController");
+        root.SetActive(false);
+        var controller = root.AddComponent<ScreenSaverController>();
+        Set(controller, "mainScreenSaverGO", DataKit.Child(root, "ScreenSaver"));
+        Set(controller, "screenSaverCamera", DataKit.Child(root, "Camera").AddComponent<Camera>());
+        var volume = root.AddComponent<Volume>();
+        volume.profile.Add<CRTFilterVolume>();
+        volume.profile.Add<LensDistortion>();
+        volume.profile.Add<FilmGrain>();
+        var vfx = root.AddComponent<SS_PostProcessingVFXController>();
+        Set(vfx, "postProcessVolume", volume);
+        root.SetActive(true);
+        return vfx;
+    }
+
+    [Fact]
+    public void AScreenSaverSceneTakesTheDesktopsFilterSettingsWhenLoadedAndFollowsLaterChanges()
+    {
+        EngineLoop.Reset();
+        Boot(DEScene.HalibutDesktop, registerScenes: () => SceneManager.RegisterScene("Screensaver_" + DEScreenSaver.Stardust, _ => ScreenSaverScene()));
+        var panel = ControlPanelController.Instance;
+        Parts.Run(panel.SetScanlinesEnabled(false));
+        Parts.Run(panel.SetFilmGrainEnabled(false));
+
+        Parts.Run(panel.SetScreenSaver(DEScreenSaver.Stardust));
+        var volume = Parts.Get<Volume>(Object.FindObjectOfType<SS_PostProcessingVFXController>(), "postProcessVolume").profile;
+        volume.TryGet(out CRTFilterVolume crt);
+        volume.TryGet(out LensDistortion lens);
+        volume.TryGet(out FilmGrain grain);
+        Assert.Equal((true, true, false), (crt.active, lens.active, grain.active));
+        Assert.Equal((0.0005f, 0f, 0.564f), (crt.chromaticOffset.value, crt.scanlineContrast.value, crt.curvature.value));
+
+        Parts.Run(panel.SetCRTFilterEnabled(false));
+        Assert.False(crt.active || lens.active);
+        Parts.Run(panel.SetLensDistortionEnabled(false));
+        Assert.Equal(0.5f, crt.curvature.value);
+    }
+
+    [Fact]
+    public void AGlitchActionDistortsTheScreenForItsDurationAndTheTitleCanSwitchEveryGlitchOff()
+    {
+        EngineLoop.Reset();
+        Boot(DEScene.HalibutDesktop);
+        var (distortion, blur) = (Global<LimitlessGlitch8>(), Global<Limitless_Glitch1>());
+        distortion.active = blur.active = false;
+
+        var glitch = new DEPlayGlitchEffect();
+        Set(glitch, "glitchDuration", 0.5f);
+        Set(glitch, "withHorizontalBlurDistortion", true);
+        DECoroutineRunner.Instance.StartCoroutine(glitch.Execute());
+        Assert.True(distortion.active && blur.active);
+        EngineLoop.RunFrames(20);
+        Assert.True(distortion.active);
+        EngineLoop.RunFrames(20);
+        Assert.False(distortion.active || blur.active);
+
+        var vfx = PostProcessingVFXController.Instance;
+        vfx.TriggerMegaGlitchWithDuration(0.2f);
+        vfx.SetTvStaticActive(true);
+        vfx.SetRgbDistortionActive(true);
+        vfx.ToggleStopHorizontalGlitchDistortion(true);
+        Assert.Equal(0f, distortion.Speed.value);
+        vfx.DisableAllLimitlessGlitchEffects();
+        Assert.False(Global<LimitlessGlitch18>().active || Global<LimitlessGlitch20>().active || Global<LimitlessGlitch17>().active);
+    }
+
+    [Fact]
+    public void RippleAndSafeModeVolumesTakeTheirSettingsAndSwitch()
+    {
+        EngineLoop.Reset();
+        Boot(DEScene.HalibutDesktop);
+        var vfx = PostProcessingVFXController.Instance;
+
+        vfx.SetRippleVolumeSettings(new Vector2(0.2f, 0.8f), 12f, 3f, 0.5f, Color.red);
+        vfx.SetRippleDistortionActive(false);
+        var ripple = Global<RippleVolume>();
+        Assert.Equal((12f, 3f, 0.5f), (ripple.rippleAmount.value, ripple.rippleSpeed.value, ripple.rippleStrength.value));
+        Assert.Equal((new Vector2(0.2f, 0.8f), Color.red, false), (ripple.rippleCenter.value, ripple.tintColor.value, ripple.active));
+
+        vfx.SetSafeModeVolumeSettings(1f, 2f, 3f, new Vector2(4f, 5f), 6f, new Vector2(7f, 8f));
+        vfx.SetSafeModeActive(true);
+        var safeMode = Global<SafeModeVolume>();
+        Assert.Equal((1f, 2f, 3f, 6f), (safeMode.ColorFuckUpStrength.value, safeMode.ColorFuckUpSpeed.value, safeMode.ScreenTearStrength.value, safeMode.ScreenTearSpeed.value));
+        Assert.Equal((new Vector2(4f, 5f), new Vector2(7f, 8f)), (safeMode.XYMultiplier.value, safeMode.ScreenTearOffset.value));
+        Assert.True(safeMode.active && safeMode.On.value);
+        vfx.SetSafeModeActive(false);
+        Assert.False(safeMode.active || safeMode.On.value);
+    }
+
+    // ---- the tower's ripple ----
+
+    [Fact]
+    public void TheTowerRippleEventSwitchesTheTowerVolumesRipple()
+    {
+        EngineLoop.Reset();
+        var tower = new GameObject("TowerDaemonVFX");
+        tower.SetActive(false);
+        var volume = tower.AddComponent<Volume>();
+        var ripple = volume.profile.Add<RippleVolume>();
+        Set(tower.AddComponent<TowerDaemonVFX>(), "postProcessVolume", volume);
+        tower.SetActive(true);
+
+        DETowerEvent.Sender.SendActivateTowerRipple(false);
+        Assert.False(ripple.active);
+        DETowerEvent.Sender.SendHasLoadedTowerSectionEvent();
+        Assert.False(ripple.active);
+        DETowerEvent.Sender.SendActivateTowerRipple(true);
+        Assert.True(ripple.active);
+
+        Object.Destroy(tower);
+        EngineLoop.Step();
+        DETowerEvent.Sender.SendActivateTowerRipple(false);
+        Assert.True(ripple.active);
+    }
+}
