@@ -1,24 +1,25 @@
-using Cysharp.Threading.Tasks;
-using DavidFDev.DevConsole;
 using Audio;
 using Cinemachine;
+using Cysharp.Threading.Tasks;
+using DavidFDev.DevConsole;
 using Event;
-using Event.NextRooms;
 using Event.MiniGames;
+using Event.NextRooms;
 using Files;
 using Models;
+using Models.NextRooms;
+using OS;
 using OS.MusicManagement;
 using Program;
-using Program.NextRooms.CameraZones;
-using Program.NextRooms.Player;
-using Program.Minigames.SlowSpace.Tickets;
-using Progress;
-using Models.NextRooms;
 using Program.Minigames.MineSnifferV2;
 using Program.Minigames.SlidingTile;
 using Program.Minigames.SlowSpace;
 using Program.Minigames.SlowSpace.Projectiles;
+using Program.Minigames.SlowSpace.Tickets;
 using Program.Minigames.SlowSpace.Wave;
+using Program.NextRooms.CameraZones;
+using Program.NextRooms.Player;
+using Progress;
 using Progress.SaveData;
 using Progress.SaveData.NextRooms;
 using StringConstants;
@@ -28,7 +29,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Utils;
-using OS;
 using Windows;
 using Xunit;
 using static Host.BootScene;
@@ -43,16 +43,21 @@ public class MiniGameTests : IDisposable
 
     public void Dispose() => DataKit.DropDataFolders(new[] { dataFolder });
 
-    private const string MembershipCard = "{\"filename\":\"arcadeCard\",\"type\":\"img\",\"parentDirectoryID\":\"inventory\",\"data\":{}}";
+    // The arcade membership card, where the game keeps items before giving them.
+    private static void ShipMembershipCard() => DataKit.ShipDirectory(DEUser.Maximus, "inventory_progress",
+        DataKit.File("arcadeCard", "img", "{}", "inventory_progress"));
 
-    // Maximus's desktop holding a shortcut to each given program, his inventory holding the given files, and the window services.
-    private static void MaxDesktop(Dictionary<DESoftwareType, GameObject> windows, params string[] inventory)
+    private static void GiveMembershipCard(MonoBehaviour runner) => DataKit.Run(
+        new DEFileAddAction { filepathToAdd = "inventory_progress/arcadeCard.img", directoryID = "inventory" }.Execute().ToUniTask(runner));
+
+    // Maximus's desktop holding a shortcut to each given program, his empty inventory, and the window services.
+    private static void MaxDesktop(Dictionary<DESoftwareType, GameObject> windows)
     {
         SceneManager.RegisterScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop), _ => { });
         SceneManager.LoadScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop));
         DataKit.ShipDirectory(DEUser.Maximus, FileSysConstants.DesktopDirectory,
             windows.Keys.Select(s => DataKit.File(s.ToString(), "shortcut", $"{{\"shortcutSoftware\":\"{s}\"}}")).ToArray());
-        DataKit.ShipDirectory(DEUser.Maximus, "inventory", inventory);
+        DataKit.ShipDirectory(DEUser.Maximus, "inventory");
         DataKit.Run(FileSysBootstrap.Initialize());
         DataKit.NewObject<FileFactory>("FileFactory");
         DataKit.LogIn(DEUser.Maximus);
@@ -207,7 +212,7 @@ public class MiniGameTests : IDisposable
     public void WormHoleCabinetNeedsTheMembershipCardAndPaysItsTicketsWhenClosed()
     {
         EngineLoop.Reset();
-        DataKit.ShipDirectory(DEUser.Maximus, "inventory_progress", MembershipCard.Replace("\"inventory\"", "\"inventory_progress\""));
+        ShipMembershipCard();
         MaxDesktop(new() { [DESoftwareType.SlowSpace] = WormHolePrefab() });
         var wormHole = OpenShortcut<SlowSpaceWindowController>(DESoftwareType.SlowSpace);
         var game = Get<SlowSpaceGameManager>(wormHole, "gameManager");
@@ -224,7 +229,7 @@ public class MiniGameTests : IDisposable
         Assert.True(Get<GameObject>(wormHole, "maineMenuUI").activeSelf);
         Assert.False(Get<SpaceshipController>(wormHole, "spaceshipController").gameObject.activeSelf);
 
-        DataKit.Run(new DEFileAddAction { filepathToAdd = "inventory_progress/arcadeCard.img", directoryID = "inventory" }.Execute().ToUniTask(game));
+        GiveMembershipCard(game);
         wormHole.StartGame();
         EngineLoop.RunFrames(3);
         Assert.False(Get<GameObject>(wormHole, "maineMenuUI").activeSelf);
@@ -250,7 +255,7 @@ public class MiniGameTests : IDisposable
         var cameras = new GameObject("Cameras");
         cameras.SetActive(false);
         var camera = Child<CinemachineVirtualCamera>(cameras, "RoomCam");
-        camera.transform.position = new Vector3(0, 0, 5);
+        camera.transform.position = new Vector3(0, 0, -5);
         Set(cameras.AddComponent<CameraZoneManager>(), "camerasZones", new List<CameraZoneConfig>
             { new() { cameraName = "RoomCam", cameraType = CinemachineCameraType.Virtual, cinemachineCamera = camera } });
         cameras.SetActive(true);
@@ -443,7 +448,7 @@ public class MiniGameTests : IDisposable
     public void MineSnifferClearingEverySafeCellWinsAndRanksTheTimeAndTheCabinetPaysTheTicketWhenClosed()
     {
         EngineLoop.Reset();
-        DataKit.ShipDirectory(DEUser.Maximus, "inventory_progress", MembershipCard.Replace("\"inventory\"", "\"inventory_progress\""));
+        ShipMembershipCard();
         MaxDesktop(new() { [DESoftwareType.MineSniffer] = MineSnifferPrefab(3, 1, 1) });
         var game = OpenMineSniffer();
         game.GetComponentInParent<MineSnifferWindowController>().IsArcadeCabinetMode(true);
@@ -455,7 +460,7 @@ public class MiniGameTests : IDisposable
         Assert.Equal("IncorrectCredentialsTitle", Assert.Single(notifications.Received).AlertTitleStringId);
         Assert.True(Screen(game, "titleScreen"));
 
-        DataKit.Run(new DEFileAddAction { filepathToAdd = "inventory_progress/arcadeCard.img", directoryID = "inventory" }.Execute().ToUniTask(game));
+        GiveMembershipCard(game);
         Press(game, "startGame");
         Assert.False(Screen(game, "titleScreen"));
         var grid = Grid(game);

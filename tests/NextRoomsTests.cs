@@ -1,45 +1,47 @@
-using System.Reflection;
 using Audio;
 using Cinemachine;
 using Cutscene;
+using Cutscene.NextRooms;
 using Cysharp.Threading.Tasks;
 using DEInput;
 using Event;
 using Event.NextRooms;
+using Files;
 using Models;
 using Models.NextRooms;
+using Newtonsoft.Json;
 using OS;
 using OS.MusicManagement;
 using OS.Themes;
-using SODefinitions.Themes;
-using StringConstants;
 using Program;
+using Program.FileExplorer;
 using Program.Mall;
 using Program.Mall.UI;
 using Program.NextRooms.CameraZones;
+using Program.NextRooms.Cutscene;
 using Program.NextRooms.InteractableObjects.Arcade;
 using Program.NextRooms.InteractableObjects.General;
-using Program.NextRooms.Cutscene;
-using Program.NextRooms.Section;
-using UnityEngine.Localization.Settings;
-using Cutscene.NextRooms;
-using Files;
-using Newtonsoft.Json;
-using Progress.Puzzles;
-using UnityEngine.Timeline;
 using Program.NextRooms.Player;
 using Program.NextRooms.Roomies;
 using Program.NextRooms.Scene;
+using Program.NextRooms.Section;
 using Program.RenderTextureSoftware;
 using Progress;
+using Progress.Puzzles;
 using Progress.SaveData;
 using Progress.SaveData.NextRooms;
-using Taskbar;
+using SODefinitions.Themes;
+using StringConstants;
+using System.Reflection;
 using TMPro;
+using Taskbar;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
+using UnityEngine.Localization.Settings;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
+using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Utils;
 using Windows;
@@ -130,22 +132,27 @@ public class NextRoomsTests : IDisposable
     }
 
     // The desktop's services that the mall reaches, on Maximus's save data.
-    private static void StartDesktop()
+    private static void StartDesktop(Action desktop = null)
     {
-        SceneManager.RegisterScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop), _ => { });
+        // The desktop scene holds the window canvas and the taskbar; the input controller is there before it loads, as the boot leaves it.
+        SceneManager.RegisterScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop), _ =>
+        {
+            NewObject<InputController>("InputController");
+            var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>();
+            Child(canvas.gameObject, "ContextMenu").AddComponent<ContextMenuController>();
+            var tab = EngineLoop.MarkAsPrefab(new GameObject("Tab"));
+            Set(tab.AddComponent<TabController>(), "button", tab.AddComponent<Button>());
+            var taskbar = Child(canvas.gameObject, "Taskbar").AddComponent<TaskbarController>();
+            Set(taskbar, "tabPrefab", tab);
+            Set(taskbar, "tabContainer", Child(taskbar.gameObject, "Tabs").transform);
+            desktop?.Invoke();
+        });
         SceneManager.LoadScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop));
         LoadSave();
         NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
-        NewObject<InputController>("InputController");
         NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<DEThemeId>()
             .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList()));
         NewObject<DEWindowManager>("DEWindowManager");
-        var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>();
-        var tab = EngineLoop.MarkAsPrefab(new GameObject("Tab"));
-        Set(tab.AddComponent<TabController>(), "button", tab.AddComponent<Button>());
-        var taskbar = Child(canvas.gameObject, "Taskbar").AddComponent<TaskbarController>();
-        Set(taskbar, "tabPrefab", tab);
-        Set(taskbar, "tabContainer", Child(taskbar.gameObject, "Tabs").transform);
         NewObject<WindowSpawnerController>("WindowSpawnerController",
             c => Set(c, "windowPrefabs", new Dictionary<DESoftwareType, GameObject> { [DESoftwareType.Mall] = MallWindowPrefab() }));
         NewObject<MusicManager>("MusicManager");
@@ -179,9 +186,10 @@ public class NextRoomsTests : IDisposable
         return Wire(button);
     }
 
-    private static GameObject MallWindowPrefab()
+    /// <summary>A blank window prefab with a taskbar tab: the parts of a window that WindowController reaches.</summary>
+    private static GameObject WindowPrefab(string name)
     {
-        var prefab = EngineLoop.MarkAsPrefab(new GameObject("NextRoomsWindow"));
+        var prefab = EngineLoop.MarkAsPrefab(new GameObject(name));
         var window = prefab.AddComponent<WindowController>();
         window.hasTaskbarTab = true;
         Set(window, "windowIcon", Child(prefab, "Icon").AddComponent<Image>());
@@ -192,6 +200,12 @@ public class NextRoomsTests : IDisposable
         Set(window, "windowTitle", Child(prefab, "WindowTitle").AddComponent<TextMeshProUGUI>());
         Set(window, "closeButton", Child(prefab, "Close"));
         Set(window, "minimizeButton", Child(prefab, "Minimize"));
+        return prefab;
+    }
+
+    private static GameObject MallWindowPrefab()
+    {
+        var prefab = WindowPrefab("NextRoomsWindow");
         var mall = prefab.AddComponent<NextRoomWindowController>();
         Set(mall, "windowController", prefab.GetComponent<WindowController>());
         Set(mall, "interactionButtonPrefab", InteractionButtonPrefab());
@@ -218,8 +232,8 @@ public class NextRoomsTests : IDisposable
 
     private static readonly Dictionary<DEScene, Section> Sections = new();
 
-    /// <summary>A section scene: a room camera (live) and a door camera, the player, the spawn points "RoomEntranceStart",
-    /// "RoomEntranceEnd" and "Door", and the scene controller (wired further by <paramref name="build"/>).</summary>
+    /// <summary>A section scene: a room camera (live) and a door camera, the player, the spawn points "RoomEntranceStart" (0,0,-2),
+    /// "RoomEntranceEnd" (origin), "Door" (4,0,4) and "LogInSpawnPoint" (-4,0,0), and the scene controller (wired further by <paramref name="build"/>).</summary>
     private static void RegisterSection(DEScene scene, DENextRoomSection section, Action<Section, GameObject> build = null)
     {
         SceneManager.RegisterScene(DESceneUtils.GetSceneName(scene), _ =>
@@ -543,15 +557,7 @@ public class NextRoomsTests : IDisposable
 
     private static GameObject InputDialogPrefab()
     {
-        var prefab = EngineLoop.MarkAsPrefab(new GameObject("InputDialog"));
-        var window = prefab.AddComponent<WindowController>();
-        Set(window, "canvasGroup", prefab.AddComponent<CanvasGroup>());
-        Set(window, "localWindowCanvas", prefab.AddComponent<Canvas>());
-        Set(window, "appWindow", Child(prefab, "AppWindow"));
-        Set(window, "windowHandle", Child(prefab, "Handle").AddComponent<Image>());
-        Set(window, "windowTitle", Child(prefab, "WindowTitle").AddComponent<TextMeshProUGUI>());
-        Set(window, "closeButton", Child(prefab, "Close"));
-        Set(window, "minimizeButton", Child(prefab, "Minimize"));
+        var prefab = WindowPrefab("InputDialog");
         var dialog = prefab.AddComponent<InputDialogController>();
         Set(dialog, "description", Child(prefab, "Description").AddComponent<TextMeshProUGUI>());
         Set(dialog, "inputField", Child(prefab, "Input").AddComponent<TMP_InputField>());
@@ -861,6 +867,28 @@ public class NextRoomsTests : IDisposable
     }
 
     [Fact]
+    public void AClearedStoreUnlocksItsRoomiesNextConversationOnEnteringARoomOnlyOnce()
+    {
+        EngineLoop.Reset();
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
+        StartDesktop();
+        Saved.AddAvailableRoomie(DERoomie.Kamarena);
+        SaveDataManager.Instance.SetPuzzleCleared(DEPuzzleId.M_XVhsStore);
+
+        var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
+        EngineLoop.RunFrames(5);
+        Assert.True(Saved.IsConversationAvailableForRoomie(DERoomie.Kamarena, "VhsStoreEndConversation"));
+        Assert.Contains("Generic_RoomieConversation_Restored", Label(mall));
+        Options(mall).Single().OnPointerDown();
+        EngineLoop.RunFrames(2);
+        Assert.False(mall.HasActiveConversation);
+
+        DEMallEvent.Sender.SendNextRoomSceneLoadedEvent("NR_UI_Button", DEScene.NextRoomHallway, "Door");
+        Assert.True(EngineLoop.RunUntil(() => Sections[DEScene.NextRoomHallway].Player.GetComponent<PlayerMovementController>().IsMovementEnabled(), 900));
+        Assert.False(mall.HasActiveConversation);
+    }
+
+    [Fact]
     public void EscapeLeavesAConversationByItsLeaveOptionAndInteractWaitsAMomentAfter()
     {
         EngineLoop.Reset();
@@ -945,5 +973,100 @@ public class NextRoomsTests : IDisposable
         WalkThrough(doors[2]);
         Assert.True(EngineLoop.RunUntil(() => IsLoaded(DEScene.NextRoomHallway) && !IsLoaded(DEScene.NextRoomTimeMaze), 600));
         Assert.False(clock.IsTimeOverriden);
+    }
+
+    // ---- A6 inventory ----
+
+    // The OS File Explorer window the inventory opens in; its menu bar holds the submenu actions it sets while it loads a folder.
+    private static GameObject FileExplorerPrefab()
+    {
+        var row = EngineLoop.MarkAsPrefab(new GameObject("MenuRow"));
+        row.AddComponent<LayoutElement>();
+        Wire(row.AddComponent<ListMenuRowController>());
+        var menuButton = EngineLoop.MarkAsPrefab(new GameObject("MenuButton"));
+        menuButton.AddComponent<LayoutElement>();
+        var list = Child(menuButton, "List").AddComponent<ListMenuController>();
+        Set(list, "listMenuButtonGameObject", row);
+        Wire(list);
+        Wire(menuButton.AddComponent<MenuButtonController>()).listMenuGameObject = list.gameObject;
+
+        var prefab = WindowPrefab("FileExplorer");
+        var window = prefab.GetComponent<WindowController>();
+        var menuBar = Child(prefab, "MenuBar");
+        menuBar.AddComponent<MenuBarController>();
+        Set(window, "menuBarContainer", menuBar);
+        Set(window, "menuGameObject", menuButton);
+        Set(window, "menus", new List<Menu> { new() { title = "View", submenus = new[]
+            {
+                "FE_Properties", "FE_DeleteFile", "FE_RenameFile", "FE_HiddenFiles", "FE_sortName", "FE_sortType", "FE_sortSize", "FE_sortDate"
+            }.Select(id => new SubmenuAction { title = id, submenuActionID = id, action = new UnityEngine.Events.UnityEvent() }).ToList() } });
+        var explorer = prefab.AddComponent<FileExplorerController>();
+        Set(explorer, "navigationController", prefab.AddComponent<NavigationController>());
+        Set(explorer, "iconLayout", Child(prefab, "Icons"));
+        Set(explorer, "statusBarItemCounter", Child(prefab, "ItemCount").AddComponent<TextMeshProUGUI>());
+        return prefab;
+    }
+
+    // The file factory's icon assets, each sprite reference loadable from Addressables.
+    private static void FileIcons(FileFactory factory)
+    {
+        const BindingFlags fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        foreach (var slot in typeof(FileFactory).GetFields(fields).Where(f => typeof(ScriptableObject).IsAssignableFrom(f.FieldType)))
+        {
+            var icons = ScriptableObject.CreateInstance(slot.FieldType);
+            foreach (var reference in slot.FieldType.GetFields(fields).Where(f => typeof(AssetReference).IsAssignableFrom(f.FieldType)))
+            {
+                var key = slot.FieldType.Name + "." + reference.Name;
+                Addressables.Register(key, NewSprite());
+                reference.SetValue(icons, Activator.CreateInstance(reference.FieldType, key));
+            }
+            slot.SetValue(factory, icons);
+        }
+    }
+
+    private static GameObject IconPrefab(string name)
+    {
+        var icon = EngineLoop.MarkAsPrefab(new GameObject(name));
+        Wire(icon.AddComponent<SelectableFile>());
+        return icon;
+    }
+
+    private static string FileJson(string filename, string type, string directory, string data = "{}") =>
+        $"{{\"filename\":\"{filename}\",\"type\":\"{type}\",\"parentDirectoryID\":\"{directory}\",\"data\":{data}}}";
+
+    [Fact]
+    public void TheInventoryButtonOpensTheInventoryFolderBesideTheMall()
+    {
+        EngineLoop.Reset();
+        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
+        StartDesktop(() =>
+        {
+            var fileRenderer = new GameObject("FileRenderer") { tag = "FileRenderer" };
+            fileRenderer.AddComponent<FileRenderer>();
+            NewObject<SelectableIconPool>("SelectableIconPool", c =>
+            {
+                Set(c, "iconPoolSize", 4);
+                Set(c, "iconPrefab", IconPrefab("SelectableIcon"));
+                Set(c, "iconDialogPrefab", IconPrefab("DialogIcon"));
+            });
+        });
+        NewObject<FileFactory>("FileFactory", FileIcons);
+        Set(WindowSpawnerController.Instance, "windowPrefabs", new Dictionary<DESoftwareType, GameObject>
+            { [DESoftwareType.Mall] = MallWindowPrefab(), [DESoftwareType.FileExplorer] = FileExplorerPrefab() });
+        WriteDirectory("nextRooms", FileJson("inventory", ".folder", "nextRooms") + "," + FileJson("chatlogs", ".folder", "nextRooms"));
+        WriteDirectory("inventory", FileJson("membershipCard", ".npg", "inventory", "{\"text\":\"CJ\"}") + "," + FileJson("looseChange", ".npg", "inventory", "{\"text\":\"25c\"}"));
+        var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
+        var inventoryButton = mall.GetNavigationButton(DENextRoomUIMenuButtonType.Inventory);
+        // The button's click, as the window prefab wires it.
+        Get<UnityEngine.Events.UnityEvent>(inventoryButton, "simpleButtonEvent").AddListener(mall.OpenInventoryFromButton);
+
+        inventoryButton.OnSimpleButtonPointerEvent();
+        Assert.True(EngineLoop.RunUntil(() => mall.GetInventoryInstance(), 300));
+        var inventory = mall.GetInventoryInstance();
+        Assert.True(EngineLoop.RunUntil(() => inventory.transform.Find("Icons").childCount == 2, 300));
+        Assert.Equal(new[] { "membershipCard", "looseChange" },
+            inventory.GetComponent<FileExplorerController>().SelectableFiles.Select(f => f.GetSelectableFileDEFile().filename));
+        Assert.Equal((DESoftwareType.FileExplorer, DESoftwareType.Mall), (inventory.softwareType, inventory.DependsOnWindow));
+        Assert.Same(inventory, DEWindowManager.Instance.GetCurrentFocusedWindow());
     }
 }

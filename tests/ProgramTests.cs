@@ -3,30 +3,40 @@ using Audio;
 using Cysharp.Threading.Tasks;
 using DEInput;
 using Event;
+using Event.Chronolog;
+using Event.WebSurfer;
 using Files;
+using Models;
 using OS;
+using OS.MusicManagement;
 using OS.Themes;
+using OS.UI;
 using Program;
 using Program.Chronolog;
+using Program.Colorlens;
+using Program.Installer;
+using Program.Mall;
+using Program.Notepage;
 using Program.Pizarro;
 using Program.Settings;
-using Event.Chronolog;
-using OS.MusicManagement;
-using Progress.SaveData;
-using Steam;
+using Program.Sketchy;
 using Program.StoryTellerPlus;
 using Program.WebSurfer;
-using Event.WebSurfer;
-using Models;
 using Progress;
+using Progress.Puzzles.Guppy.GHalibut;
+using Progress.SaveData;
+using Progress.SaveData.Tower;
 using SODefinitions.Themes;
+using Steam;
 using StringConstants;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Windows;
+using Windows.Collision;
 using Xunit;
 using static Host.BootScene;
 using Object = UnityEngine.Object;
@@ -34,8 +44,12 @@ using Object = UnityEngine.Object;
 namespace Tests;
 
 // The jobs of the desktop's programs, each started where the game starts it, on windows built blank as their prefabs would be.
-public class ProgramTests
+public class ProgramTests : IDisposable
 {
+    private readonly SynchronizationContext previousContext = SynchronizationContext.Current;
+
+    public void Dispose() => SynchronizationContext.SetSynchronizationContext(previousContext);
+
     private class Listener<T> : IDESubscriber<T> where T : DEEvent
     {
         public readonly List<T> Received = new();
@@ -96,8 +110,8 @@ public class ProgramTests
 
     private static SynchronizationContext loopContext;
 
-    // A fresh engine over an empty data folder. The test thread takes the loop's context, as Unity's main thread has it:
-    // what the game awaits from a call made here resumes on the loop, not on a pool thread.
+    // A fresh engine over an empty data folder. The test thread takes the loop's context, as Unity's main thread has it, until
+    // the test ends: what the game awaits from a call made here resumes on the loop, not on a pool thread.
     private static void Reset()
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("t-programs-").FullName);
@@ -122,10 +136,10 @@ public class ProgramTests
         SaveDataManager.Instance.SetCurrentUser(DEUser.Halibut);
         // The chapter repositories are static caches of the save data: they read the new save afresh.
         foreach (IChapterPersistenceRepository repository in new IChapterPersistenceRepository[] { CavePersistenceRepository.Instance,
-                     NextRoomsPersistenceRepository.Instance, Progress.SaveData.Tower.TowerPersistenceRepository.Instance, Progress.SaveData.Tower.GuppyPersistenceRepository.Instance })
+                     NextRoomsPersistenceRepository.Instance, TowerPersistenceRepository.Instance, GuppyPersistenceRepository.Instance })
             repository.ClearCache();
         NewObject<FileFactory>("FileFactory");
-        NewObject<FMODEvents>("FMODEvents");
+        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
         NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<DEThemeId>()
             .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList()));
         NewObject<TaskbarController>("Taskbar", c => Wire(c));
@@ -146,7 +160,7 @@ public class ProgramTests
     }
 
     private static string FileJson(string filename, string type, string dataJson, string directory = "desktop") =>
-        $"{{\"filename\":\"{filename}\",\"type\":\"{type}\",\"parentDirectoryID\":\"{directory}\",\"data\":{dataJson}}}";
+        $"{{\"filename\":\"{filename}\",\"type\":\"{type}\",\"author\":\"Halibut\",\"parentDirectoryID\":\"{directory}\",\"data\":{dataJson}}}";
 
     // A menu button of a window's menu bar, with its list of rows.
     private static GameObject MenuButtonPrefab()
@@ -178,7 +192,7 @@ public class ProgramTests
         canvasGroup.alpha = 0f;
         Set(window, "uniqueInstance", uniqueInstance);
         var program = prefab.AddComponent<T>();
-        if (program is SoftwareController && typeof(T).GetField("windowController", BindingFlags.Instance | BindingFlags.NonPublic) != null)
+        if (typeof(T).GetField("windowController", BindingFlags.Instance | BindingFlags.NonPublic)?.FieldType == typeof(WindowController))
             Set(program, "windowController", window);
         wire?.Invoke(program);
         Wire(program);
@@ -191,6 +205,9 @@ public class ProgramTests
 
     private static WindowController Open(DESoftwareType type, string filepath = "") =>
         Result(WindowSpawnerController.SpawnWindow(new WindowRecipe(type, filepath)));
+
+    // The program has finalized its window: the window shows and takes input.
+    private static bool IsShown(Component program) => ((CanvasGroup)Get(program.GetComponent<WindowController>(), "canvasGroup")).interactable;
 
     // ---- Calculator ----
 
@@ -521,8 +538,6 @@ public class ProgramTests
             Newtonsoft.Json.JsonConvert.SerializeObject(new DEChronologEntries { fileList = entries.ToList() }));
     }
 
-    private static bool IsShown(Component program) => ((CanvasGroup)Get(program.GetComponent<WindowController>(), "canvasGroup")).interactable;
-
     private static EntryController[] Entries(ChronologController chronolog) =>
         chronolog.GetComponentsInChildren<EntryController>();
 
@@ -652,8 +667,9 @@ public class ProgramTests
             {
                 var button = Child(c.gameObject, name);
                 button.AddComponent<Image>();
-                var toolbarButton = Wire(button.AddComponent<ToolbarButtonController>());
+                var toolbarButton = button.AddComponent<ToolbarButtonController>();
                 toolbarButton.button = button.AddComponent<Button>();
+                Wire(toolbarButton);
                 Set(navigation, "custom" + name + "Button", toolbarButton.button);
                 Set(c, name.ToLower() + "Button", toolbarButton.button);
             }
@@ -749,5 +765,632 @@ public class ProgramTests
         Assert.Equal("noInternetWebPage", ShownPage(webSurfer));
         Assert.Equal("http://thefiddler.com/nowhere", AddressBar(webSurfer));
         Assert.DoesNotContain("http://thefiddler.com/nowhere", CavePersistenceRepository.Instance.GetWebSurferHistory().Keys);
+    }
+
+    // ---- Sketchy ----
+
+    private static readonly string SketchyFolder = Path.Combine(FileSysConstants.GameDataFileSysPath, nameof(DEUser.Halibut), StringConstants.FileSysConstants.SketchyDataPath);
+
+    // The Sketchy window: its toolbox (tools and colour buttons) and its drawing surface (a 100x100 RawImage, top-left pivot, off to
+    // the side so that nothing else of the window lies under the pointer there); the virtual cursor and the event system to point with.
+    private static SketchyController OpenSketchy(string filename)
+    {
+        Input();
+        _ = new GameObject("VirtualCursor") { tag = "VirtualCursor" };
+        InputController.Instance.ResetVirtualCursor();
+        InputController.Instance.PlayerControls.Gameplay.Click.Enable();
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        GameObject.Find("WindowCanvas").AddComponent<GraphicRaycaster>();
+        Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, SketchyFolder));
+        Spawner((DESoftwareType.Sketchy, WindowPrefab<SketchyController>("Sketchy", c =>
+        {
+            var surface = Child(c.gameObject, "DrawSurface");
+            var rect = (RectTransform)surface.transform;
+            rect.pivot = new Vector2(0f, 1f);
+            rect.anchoredPosition = new Vector2(1000f, 1000f);
+            var canvas = surface.AddComponent<SketchyCanvasController>();
+            Set(canvas, "drawSurfaceRectTransform", rect);
+            Set(canvas, "canvasImage", surface.AddComponent<RawImage>());
+            Set(canvas, "windowControllerRef", c.GetComponent<WindowController>());
+            Set(canvas, "sketchyController", c);
+            canvas.strokeWidth = 2;
+            var toolbox = Child(c.gameObject, "Toolbox").AddComponent<SketchyToolboxController>();
+            Set(toolbox, "sketchyCanvasController", canvas);
+            foreach (var f in typeof(SketchyToolboxController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(SketchyColorButtonController)))
+            {
+                var colorButton = Child(toolbox.gameObject, f.Name).AddComponent<SketchyColorButtonController>();
+                Set(colorButton, "buttonColor", f.Name == "redButton" ? Color.red : Color.blue);
+                f.SetValue(toolbox, Wire(colorButton));
+            }
+            Wire(toolbox);
+            Set(canvas, "sketchyToolboxController", toolbox);
+            Wire(canvas);
+            Set(c, "canvasController", canvas);
+            Set(c, "toolboxController", toolbox);
+        }, menuRows: "SK_ClearAll")));
+        var file = (DESketchy)Result(FileIO.ReadFileFromFilePath("desktop/" + filename)).data;
+        var open = file.OpenFileAction(new WindowRecipe(DESoftwareType.Sketchy));
+        Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
+        var sketchy = open.Result.GetComponent<SketchyController>();
+        Assert.True(EngineLoop.RunUntil(() => IsShown(sketchy), 60));
+        EngineLoop.Step();
+        return sketchy;
+    }
+
+    // Chooses red and the fill tool in the toolbox, then clicks the drawing surface at a point (pixels from its top left).
+    private static void FillAt(SketchyController sketchy, int x, int y)
+    {
+        var toolbox = (SketchyToolboxController)Get(sketchy, "toolboxController");
+        ((SketchyColorButtonController)Get(toolbox, "redButton")).GetButton().onClick.Invoke();
+        ((Button)Get(toolbox, "fillTool")).onClick.Invoke();
+        var canvas = (SketchyCanvasController)Get(sketchy, "canvasController");
+        // The pointer enters the surface, then clicks at the point (entering sets the tool's cursor, which puts the cursor back where the input controller last had it).
+        var cursor = GameObject.FindWithTag("VirtualCursor").transform;
+        var point = canvas.transform.TransformPoint(new Vector3(x, -y, 0f));
+        cursor.position = point;
+        canvas.OnPointerEnter(InputController.Instance.GetCurrentVirtualPointerData());
+        cursor.position = point;
+        var click = InputController.Instance.PlayerControls.Gameplay.Click;
+        click.Press();
+        click.Release();
+    }
+
+    private static Color32 PixelFromTop(byte[] png, int x, int y)
+    {
+        var texture = new Texture2D(1, 1);
+        Assert.True(texture.LoadImage(png));
+        return texture.GetPixel(x, texture.height - 1 - y);
+    }
+
+    [Fact]
+    public void SketchyFillsTheDrawingWhereItIsClickedAndSavesIt()
+    {
+        Desktop();
+        WriteDirectory("desktop", FileJson("picture", ".skt", "{\"texturePath\":\"picture_tex\"}"));
+        var sketchy = OpenSketchy("picture.skt");
+        var window = sketchy.GetComponent<WindowController>();
+        Assert.Equal("picture", window.GetWindowTitle());
+
+        FillAt(sketchy, 30, 40);
+
+        Assert.Equal("picture*", window.GetWindowTitle());
+        var saved = Path.Combine(Application.persistentDataPath, SketchyFolder, "picture_tex.png");
+        Assert.False(File.Exists(saved));
+
+        sketchy.FileSaveMenuAction();
+        Assert.True(EngineLoop.RunUntil(() => window.GetWindowTitle() == "picture", 60));
+        Assert.Equal((Color32)Color.red, PixelFromTop(File.ReadAllBytes(saved), 50, 50));
+    }
+
+    [Fact]
+    public void SketchyMannequinFillsOnlyInsideItsMaskAndReportsEachFill()
+    {
+        Desktop();
+        var mask = new Texture2D(100, 100);
+        for (int y = 0; y < 100; y++)
+            for (int x = 0; x < 100; x++)
+                mask.SetPixel(x, y, x < 50 ? Color.black : Color.white);
+        Resources.Register("Sketchy/mannequin_mask", Sprite.Create(mask, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f)));
+        WriteDirectory("desktop", FileJson("mannequin", ".skt", "{\"texturePath\":\"mannequin\",\"textureMask\":\"mannequin_mask\",\"sketchyMode\":5}"));
+        var events = new Listener<DESketchyEvent>();
+        DESketchyObserver.Instance.AddSubscriber(events);
+        try
+        {
+            var sketchy = OpenSketchy("mannequin.skt");
+            var copy = ((DESketchy)Result(FileIO.ReadFileFromFilePath("desktop/mannequin.skt")).data).texturePath;
+            Assert.NotEqual("mannequin", copy);
+
+            FillAt(sketchy, 20, 20);
+            Assert.Empty(events.Received);
+
+            FillAt(sketchy, 80, 20);
+            Assert.Equal(DESketchyEventType.MannequinUpdate, Assert.Single(events.Received).EventType);
+            Assert.Equal((Color32)Color.red, PixelFromTop(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, SketchyFolder, copy + ".png")), 80, 20));
+        }
+        finally
+        {
+            DESketchyObserver.Instance.DeleteSubscriber(events);
+        }
+    }
+
+    // ---- Image viewer ----
+
+    private static Sprite RegisterImage(string imagePath, int width, int height)
+    {
+        var sprite = Sprite.Create(new Texture2D(width, height), new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f), 1f);
+        Resources.Register("ImgViewer/" + imagePath, sprite);
+        return sprite;
+    }
+
+    private static void ImageViewerDesktop()
+    {
+        Desktop();
+        Input();
+        Spawner((DESoftwareType.ImageViewer, WindowPrefab<ImageViewerController>("ImageViewer")));
+    }
+
+    private static ImageViewerController OpenImage(string filepath)
+    {
+        var open = Result(FileIO.ReadFileFromFilePath(filepath)).data.OpenFileAction(new WindowRecipe(DESoftwareType.ImageViewer));
+        Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
+        return open.Result.GetComponent<ImageViewerController>();
+    }
+
+    [Fact]
+    public void ImageViewerShowsTheImageOfTheFileItOpensSizedToIt()
+    {
+        ImageViewerDesktop();
+        var sprite = RegisterImage("cave/torch", 64, 48);
+        WriteDirectory("desktop", FileJson("torch", ".img", "{\"imagePath\":\"cave/torch\"}"));
+
+        var viewer = OpenImage("desktop/torch.img");
+
+        Assert.Same(sprite, viewer.GetImage().sprite);
+        Assert.Equal(new Vector2(64 + 4, 48 + 32), ((RectTransform)viewer.transform).sizeDelta);
+        var window = viewer.GetComponent<WindowController>();
+        Assert.Equal("torch", window.GetWindowTitle());
+        Assert.Equal("desktop/torch.img", window.Filepath);
+        Assert.False(((GameObject)Get(viewer, "subtitleContainer")).activeSelf);
+        Assert.True(IsShown(viewer));
+    }
+
+    [Fact]
+    public void ImageViewerCollidersReportImagesMovedOntoAndOffEachOther()
+    {
+        ImageViewerDesktop();
+        RegisterImage("cave/rubicon", 64, 64);
+        RegisterImage("cave/torch", 64, 64);
+        string Image(string name, string tag) => FileJson(name, ".img",
+            $"{{\"imagePath\":\"cave/{name}\",\"colliderType\":\"Box\",\"colliders\":[{{\"tag\":\"{tag}\",\"x\":64,\"y\":64}}]}}");
+        WriteDirectory("desktop", Image("rubicon", "newRubiconBMP"), Image("torch", "Torch_On"));
+        var events = new Listener<DEImageColliderEvent>();
+        DEImageColliderObserver.Instance.AddSubscriber(events);
+        try
+        {
+            OpenImage("desktop/rubicon.img");
+            var torch = OpenImage("desktop/torch.img");
+            EngineLoop.RunFrames(2);
+
+            var start = events.Received.First();
+            Assert.Equal(DEImageColliderEventType.Start, start.ImageColliderEventType);
+            Assert.All(events.Received.Skip(1), e => Assert.Equal(DEImageColliderEventType.Stay, e.ImageColliderEventType));
+            Assert.Equal(("desktop/torch.img", "Torch_On"), (start.TopImageFilePath, start.TopImageTag));
+            Assert.Equal(("desktop/rubicon.img", "newRubiconBMP"), (start.BottomImageFilePath, start.BottomImageTag));
+            Assert.InRange(start.NormalizedOverlap, 0.01f, 1f);
+
+            torch.transform.position += new Vector3(500f, 0f, 0f);
+            EngineLoop.RunFrames(2);
+
+            var exit = events.Received.Last();
+            Assert.Equal(DEImageColliderEventType.Exit, exit.ImageColliderEventType);
+            Assert.Equal("Torch_On", exit.TopImageTag);
+            Assert.DoesNotContain(events.Received.Skip(1), e => e.ImageColliderEventType == DEImageColliderEventType.Start);
+        }
+        finally
+        {
+            DEImageColliderObserver.Instance.DeleteSubscriber(events);
+        }
+    }
+
+    // ---- ColorLens ----
+
+    private static readonly string[] LensRows = { "CL_Filter_None", "CL_Filter_Red", "CL_Filter_Yellow", "CL_Filter_Blue" };
+
+    // The lens window (its lens sprites, lens material and the camera layers each filter shows, and the detector of what its lens
+    // uncovers in a 3D view), over a window canvas seen through a camera.
+    private static GameObject ColorLensPrefab()
+    {
+        var camera = new GameObject("MainCamera").AddComponent<Camera>();
+        camera.transform.position = new Vector3(0f, 0f, -1000f);
+        GameObject.Find("WindowCanvas").GetComponent<Canvas>().worldCamera = camera;
+        return WindowPrefab<ColorLensController>("ColorLens", c =>
+        {
+            Set(c, "lensImages", Enum.GetValues<ColorLensFilter>().ToDictionary(f => f, f => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)));
+            Set(c, "lensMaterial", new Material((Shader)null) { name = "Lens" });
+            c.noneCullingMask = 1;
+            c.redCullingMask = 2;
+            c.yellowCullingMask = 4;
+            c.blueCullingMask = 8;
+            var lens = (RectTransform)Child(c.gameObject, "Lens").transform;
+            Set(c, "lensRect", lens);
+            Set(c.gameObject.AddComponent<ColorLensOverlapDetector>(), "lensRectTransform", lens);
+        }, menuRows: LensRows);
+    }
+
+    private static ColorLensController OpenColorLens()
+    {
+        var colorLens = Open(DESoftwareType.ColorLens).GetComponent<ColorLensController>();
+        colorLens.ConfigureDefaultState();
+        Assert.True(EngineLoop.RunUntil(() => IsShown(colorLens), 60));
+        return colorLens;
+    }
+
+    private static bool IsToggled(Component program, string row) => ((Image)Get(((Dictionary<string, ListMenuRowController>)Get(program.GetComponent<WindowController>(), "submenuActionDictionary"))[row], "toggleImage")).color.a == 1f;
+
+    [Fact]
+    public void ColorLensRedFilterIsSentAndLensesOnlyTheRedLayerOfOpenImages()
+    {
+        Desktop();
+        Input();
+        RegisterImage("cave/wall", 64, 64);
+        RegisterImage("cave/wall_red", 64, 64);
+        WriteDirectory("desktop", FileJson("wall", ".img", "{\"imagePath\":\"cave/wall\",\"redMaskedImagePath\":\"cave/wall_red\"}"));
+        Spawner((DESoftwareType.ImageViewer, WindowPrefab<ImageViewerController>("ImageViewer")), (DESoftwareType.ColorLens, ColorLensPrefab()));
+        var viewer = OpenImage("desktop/wall.img");
+        var events = new Listener<DEColorLensEvent>();
+        DEColorLensObserver.Instance.AddSubscriber(events);
+        try
+        {
+            var colorLens = OpenColorLens();
+            var redLayer = viewer.GetColorLensImage(ColorLensFilter.Red);
+            Assert.StartsWith("Lens_Instance_", redLayer.material.name);
+            Assert.True(IsToggled(colorLens, "CL_Filter_None"));
+            events.Received.Clear();
+
+            colorLens.SwitchLensFilter("Red");
+            EngineLoop.Step();
+
+            var sent = Assert.Single(events.Received);
+            Assert.Equal((ColorLensEventType.UpdatedFilter, ColorLensFilter.Red), (sent.ColorLensEventType, sent.FilterColor));
+            Assert.Same(((Dictionary<ColorLensFilter, Sprite>)Get(colorLens, "lensImages"))[ColorLensFilter.Red], ((Image)Get(colorLens, "lensImage")).sprite);
+            Assert.Equal(2, GameObject.Find("WindowCanvas").GetComponent<Canvas>().worldCamera.cullingMask);
+            Assert.True(IsToggled(colorLens, "CL_Filter_Red"));
+            Assert.False(IsToggled(colorLens, "CL_Filter_None"));
+            Assert.NotEqual(new Vector4(-1f, -1f, 0f, 0f), redLayer.material.GetVector(Shader.PropertyToID("_LensCenter")));
+            Assert.Equal(new Vector4(-1f, -1f, 0f, 0f), viewer.GetColorLensImage(ColorLensFilter.Blue).material.GetVector(Shader.PropertyToID("_LensCenter")));
+        }
+        finally
+        {
+            DEColorLensObserver.Instance.DeleteSubscriber(events);
+        }
+    }
+
+    [Fact]
+    public void ColorLensDiscoversTheFakeWallOnlyThroughTheFilterItNeeds()
+    {
+        Desktop();
+        Input();
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        Spawner((DESoftwareType.Mall, WindowPrefab<NextRoomWindowController>("NextRooms", c =>
+        {
+            var lensView = Child(c.gameObject, "ColorLensView").AddComponent<RawImage>();
+            Wire(lensView.gameObject.AddComponent<Program.NextRooms.CameraZones.NextRoomColorLensBlender>());
+            Set(c, "colorLensRawImage", lensView);
+            Set(c, "pressToInteract", Wire(Child(c.gameObject, "PressToInteract").AddComponent<Program.Mall.UI.NextRoomPressToInteractController>()));
+            Set(c, "conversationUIContentLayoutGroup", Child(c.gameObject, "ConversationLayout").AddComponent<VerticalLayoutGroup>());
+            Set(c, "interactionLabelRef", Wire(Child(c.gameObject, "InteractionLabel").AddComponent<Program.Mall.UI.NextRoomsUILabelController>()).gameObject);
+        })), (DESoftwareType.ColorLens, ColorLensPrefab()));
+        var view = (RawImage)Get(Open(DESoftwareType.Mall).GetComponent<NextRoomWindowController>(), "mainRawImage");
+        var colorLens = OpenColorLens();
+        ((RectTransform)Get(colorLens, "lensRect")).position = view.transform.position;
+        var renderCamera = new GameObject("RenderCamera").AddComponent<Camera>();
+        ColorLensOverlapDetector.Instance.RenderCamera = renderCamera;
+        var wall = new GameObject("FakeWall") { layer = LayerMask.NameToLayer("Water") };
+        wall.SetActive(false);
+        wall.transform.position = new Vector3(0f, 0f, 10f);
+        var wallCollider = wall.AddComponent<BoxCollider>();
+        wallCollider.size = new Vector3(100f, 100f, 1f);
+        var fakeWall = wall.AddComponent<Program.NextRooms.InteractableObjects.SecondFloor.UnderConstruction.FakeWallController>();
+        Set(fakeWall, "fakeWallColliders", new List<Collider> { wallCollider });
+        Set(fakeWall, "underConstructionExitVolume", Child(wall, "ExitVolume"));
+        wall.SetActive(true);
+
+        colorLens.SwitchLensFilter("Red");
+        EngineLoop.RunFrames(2);
+        Assert.False(NextRoomsPersistenceRepository.Instance.GetHasSeenUnderConstructionFakeWall());
+
+        colorLens.SwitchLensFilter("Blue");
+        EngineLoop.RunFrames(2);
+        Assert.True(NextRoomsPersistenceRepository.Instance.GetHasSeenUnderConstructionFakeWall());
+        Assert.False(wallCollider.enabled);
+        Assert.True(wall.transform.Find("ExitVolume").gameObject.activeSelf);
+    }
+
+    // ---- Installer ----
+
+    private static void InstallerDesktop()
+    {
+        Desktop();
+        Input();
+        NewObject<Cutscene.CutsceneController>("CutsceneController",
+            c => Set(c, "playableDirector", c.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>()));
+        var copperBox = ScriptableObject.CreateInstance<InstallerSO>();
+        copperBox.installerTitleLocKey = "CopperBox_Installer_Title";
+        copperBox.installersLocKeys = new List<string> { "Installer_Step1", "Installer_Step2" };
+        Spawner((DESoftwareType.DEInstaller, WindowPrefab<InstallerController>("Installer", c =>
+        {
+            Set(c, "copperBoxInstallerSo", copperBox);
+            Set(c, "progressBars", Enumerable.Range(0, 10).Select(i => Child(c.gameObject, "Bar" + i).AddComponent<Image>()).ToList());
+        })));
+        WriteDirectory("inventory", FileJson("CopperBox_Installer", ".exe", $"{{\"softwareInstallType\":\"{DESoftwareType.CopperBox}\"}}", "inventory"));
+    }
+
+    [Fact]
+    public void InstallerFillsItsProgressThenMarksTheSoftwareInstalledAndAnnouncesIt()
+    {
+        InstallerDesktop();
+        LocalizationSettings.RegisterString("en-US", "OS_misc_contents", "Installer_Step1", "Copying files");
+        var events = new Listener<DEOSEvent>();
+        DEOSObserver.Instance.AddSubscriber(events);
+        try
+        {
+            var open = Result(FileIO.ReadFileFromFilePath("inventory/CopperBox_Installer.exe")).data.OpenFileAction(new WindowRecipe(DESoftwareType.DEInstaller));
+            Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
+            var installer = open.Result;
+            EngineLoop.Step();
+            Assert.Equal("CopperBox_Installer_Title", installer.GetWindowTitle());
+            var controller = installer.GetComponent<InstallerController>();
+            Assert.Equal("Copying files", ((TMP_Text)Get(controller, "flavorText")).text);
+            Assert.Matches("^[0-9]+%$", ((TMP_Text)Get(controller, "percentageText")).text);
+            Assert.DoesNotContain(DESoftwareType.CopperBox, SaveDataManager.Instance.GetSoftwareInstalled());
+
+            Assert.True(EngineLoop.RunUntil(() => events.Received.Any(e => e.OSEventType == DEOSEventType.ProgramInstalled), 20, 0.5f));
+
+            Assert.Equal(DESoftwareType.CopperBox, events.Received.Single(e => e.OSEventType == DEOSEventType.ProgramInstalled).SoftwareType);
+            Assert.Contains(DESoftwareType.CopperBox, SaveDataManager.Instance.GetSoftwareInstalled());
+            Assert.False(Result(FileIO.FileExists("inventory/CopperBox_Installer.exe")));
+            EngineLoop.RunFrames(60);
+            Assert.Empty(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.DEInstaller));
+        }
+        finally
+        {
+            DEOSObserver.Instance.DeleteSubscriber(events);
+        }
+    }
+
+    [Fact]
+    public void InstalledDesktopExplorersInstallerPutsBackItsMissingFolderAndOtherwiseWarns()
+    {
+        InstallerDesktop();
+        SaveDataManager.Instance.SetSoftwareInstalled(DESoftwareType.HalibutDesktopExplorer);
+        WriteDirectory("desktop", FileJson("DE_Installer", ".exe", $"{{\"softwareInstallType\":\"{DESoftwareType.HalibutDesktopExplorer}\"}}"));
+        var notifications = new Listener<DENotificationEvent>();
+        DENotificationObserver.Instance.AddSubscriber(notifications);
+        try
+        {
+            WindowController OpenInstaller()
+            {
+                var open = Result(FileIO.ReadFileFromFilePath("desktop/DE_Installer.exe")).data.OpenFileAction(new WindowRecipe(DESoftwareType.DEInstaller));
+                Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
+                return open.Result;
+            }
+
+            Assert.Null(OpenInstaller());
+            Assert.True(Result(FileIO.FileExists("desktop/desktopExplorer.folder")));
+            Assert.Empty(notifications.Received);
+
+            Assert.Null(OpenInstaller());
+            Assert.Equal("InstallerDEExistingInstallationAlertBody", Assert.Single(notifications.Received).AlertDescriptionStringId);
+            Assert.Empty(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.DEInstaller));
+        }
+        finally
+        {
+            DENotificationObserver.Instance.DeleteSubscriber(notifications);
+        }
+    }
+
+    // ---- Notepage ----
+
+    private static NoteReaderController OpenNote(string filepath)
+    {
+        Input();
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        Spawner((DESoftwareType.NotePage, WindowPrefab<NoteReaderController>("Notepage", c =>
+        {
+            var field = Child(c.gameObject, "TextField").AddComponent<TMP_InputField>();
+            field.textComponent = Child(field.gameObject, "Text").AddComponent<TextMeshProUGUI>();
+            Set(c, "textField", field);
+        }, menuRows: new[] { "NP_WordWrap", "NP_SaveSource", "NP_SaveSourceAs", "NP_ZoomIn", "NP_ZoomOut" })));
+        var open = Result(FileIO.ReadFileFromFilePath(filepath)).data.OpenFileAction(new WindowRecipe(DESoftwareType.NotePage));
+        Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
+        EngineLoop.RunFrames(2);
+        return open.Result.GetComponent<NoteReaderController>();
+    }
+
+    [Fact]
+    public void NotepageOpensANoteMarksItsEditsAndSavesThem()
+    {
+        Desktop();
+        WriteDirectory("desktop", FileJson("letter", ".npg", "{\"text\":\"Dear Leila,\"}"));
+        var note = OpenNote("desktop/letter.npg");
+        var window = note.GetComponent<WindowController>();
+        var field = (TMP_InputField)Get(note, "textField");
+        Assert.Equal("Dear Leila,", field.text);
+        Assert.Equal("letter", window.GetWindowTitle());
+        Assert.True(IsShown(note));
+
+        field.text = "Dear Leila, see you at the cave.";
+        Assert.Equal("letter*", window.GetWindowTitle());
+
+        note.FileSaveMenuAction();
+        Assert.True(EngineLoop.RunUntil(() => window.GetWindowTitle() == "letter", 60));
+        Assert.Equal("Dear Leila, see you at the cave.", ((DENotepage)Result(FileIO.ReadFileFromFilePath("desktop/letter.npg")).data).text);
+    }
+
+    [Fact]
+    public void NotepageAsksBeforeClosingOnlyWhileItHasUnsavedEdits()
+    {
+        Desktop();
+        WriteDirectory("desktop", FileJson("letter", ".npg", "{\"text\":\"Dear Leila,\"}"));
+        var note = OpenNote("desktop/letter.npg");
+        var window = note.GetComponent<WindowController>();
+        var field = (TMP_InputField)Get(note, "textField");
+        var notifications = new Listener<DENotificationEvent>();
+        DENotificationObserver.Instance.AddSubscriber(notifications);
+        try
+        {
+            Assert.True(Result(window.OnBeforeCloseCheck()));
+            Assert.Empty(notifications.Received);
+
+            field.text = "Dear Leila, wait.";
+            var check = window.OnBeforeCloseCheck();
+            EngineLoop.Step();
+            var confirm = Assert.Single(notifications.Received);
+            Assert.Equal((DENotificationEventType.ConfirmAction, "UnsavedChangesBody"), (confirm.NotificationEventType, confirm.AlertDescriptionStringId));
+            confirm.DeclineAction();
+            Assert.False(Result(check));
+
+            field.text = "Dear Leila,";
+            Assert.Equal("letter", window.GetWindowTitle());
+            Assert.True(Result(window.OnBeforeCloseCheck()));
+            Assert.Single(notifications.Received);
+        }
+        finally
+        {
+            DENotificationObserver.Instance.DeleteSubscriber(notifications);
+        }
+    }
+
+    // ---- Playtest feedback ----
+
+    [Fact]
+    public void PlaytestFeedbackIsCheckedThenPostedToTheNotionPagesApiAndFailsOfflineWithoutAHost()
+    {
+        Desktop();
+        Spawner((DESoftwareType.PlaytestFeedbackForm, WindowPrefab<Program.Playtest.PlaytestFeedbackController>("Feedback", c =>
+        {
+            Set(c, "notionApiKey", "test-key");
+            Set(c, "databaseId", "test-db");
+            Set(c, "categoryOptions", new List<string> { "Bug", "Idea" });
+            var dropdown = Child(c.gameObject, "Category");
+            var tmpDropdown = dropdown.AddComponent<TMP_Dropdown>();
+            var controller = dropdown.AddComponent<DEDropdownController>();
+            controller.tmpDropdown = tmpDropdown;
+            Wire(controller);
+            Set(c, "feedbackCategoryDropdown", controller);
+        })));
+        var feedback = Open(DESoftwareType.PlaytestFeedbackForm).GetComponent<Program.Playtest.PlaytestFeedbackController>();
+        feedback.ConfigureDefaultState();
+        EngineLoop.Step();
+        var error = (TMP_Text)Get(feedback, "errorLabel");
+        var title = (TMP_InputField)Get(feedback, "feedbackTitleInputField");
+        var summary = (TMP_InputField)Get(feedback, "feedbackSummaryInputField");
+
+        feedback.SendIntakeForm();
+        Assert.Equal("Please add a Title to your report", error.text);
+
+        var previousHost = Environment.GetEnvironmentVariable("UNITY_WEB_HOST");
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var server = new System.Net.HttpListener();
+        server.Prefixes.Add($"http://127.0.0.1:{port}/");
+        server.Start();
+        var console = Console.Out;
+        var log = new StringWriter();
+        try
+        {
+            Environment.SetEnvironmentVariable("UNITY_WEB_HOST", "127.0.0.1:" + port);
+            var received = server.GetContextAsync().ContinueWith(t =>
+            {
+                var context = t.Result;
+                var request = (context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.Headers["Authorization"],
+                    new StreamReader(context.Request.InputStream).ReadToEnd());
+                context.Response.StatusCode = 200;
+                context.Response.Close();
+                return request;
+            });
+            ((DEDropdownController)Get(feedback, "feedbackCategoryDropdown")).tmpDropdown.value = 1;
+            title.text = "Door stuck";
+            summary.text = "The \"cave\" door\ndoes not open.";
+
+            feedback.SendIntakeForm();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(5); return error.text == "Feedback Sent"; }, 1000));
+
+            Assert.True(received.IsCompletedSuccessfully);
+            var (method, path, authorization, body) = received.Result;
+            Assert.Equal(("POST", "/v1/pages", "Bearer test-key"), (method, path, authorization));
+            var page = Newtonsoft.Json.Linq.JObject.Parse(body);
+            Assert.Equal("test-db", (string)page["parent"]["database_id"]);
+            Assert.Equal("Door stuck", (string)page["properties"]["Title"]["title"][0]["text"]["content"]);
+            Assert.Equal("The \"cave\" door\ndoes not open.", (string)page["properties"]["Content"]["rich_text"][0]["text"]["content"]);
+            Assert.Equal("Idea", (string)page["properties"]["Category"]["select"]["name"]);
+
+            Environment.SetEnvironmentVariable("UNITY_WEB_HOST", null);
+            var unanswered = server.GetContextAsync();
+            Console.SetOut(log);
+            feedback.SendIntakeForm();
+            EngineLoop.RunFrames(5);
+            Console.SetOut(console);
+            Assert.Contains("Cannot resolve destination host", log.ToString());
+            Assert.False(unanswered.Wait(100));
+            Assert.True(((Button)Get(feedback, "sendFeedbackButton")).interactable);
+        }
+        finally
+        {
+            Console.SetOut(console);
+            Environment.SetEnvironmentVariable("UNITY_WEB_HOST", previousHost);
+            server.Stop();
+        }
+    }
+
+    // ---- NextSocial chat ----
+
+    private static NextSocialController NextSocialPage()
+    {
+        Input();
+        LocalizationSettings.RegisterString("en-US", "Websurfer_contents", "NextSoc_Typing", "Max is typing{0}");
+        LocalizationSettings.RegisterString("en-US", "Websurfer_contents", "NextSoc_GupMessage4", "I miss you");
+        return NewObject<NextSocialController>("NextSocialChat", c => ((TMP_Text)Get(Wire(c), "typingStatusLabel")).gameObject.SetActive(false));
+    }
+
+    private static bool IsActive(Component component, string field) => ((GameObject)Get(component, field)).activeSelf;
+
+    [Fact]
+    public void NextSocialPlaysMaxsTypingThenTypesTheReplyThatItsSendButtonSends()
+    {
+        Desktop();
+        var chat = NextSocialPage();
+        var typingStatus = (TMP_Text)Get(chat, "typingStatusLabel");
+        var typing = (TMP_Text)Get(chat, "typingLabel");
+        var clicks = new Listener<DEWebSurferEvent>();
+        DEWebSurferObserver.Instance.AddSubscriber(clicks);
+        try
+        {
+            EngineLoop.Step();
+            Assert.False(IsActive(chat, "maxMessageContainer"));
+
+            var conversation = chat.StartMaxConversation();
+            Assert.False(InputController.Instance.GetInputInteractivity());
+            Assert.True(EngineLoop.RunUntil(() => typingStatus.gameObject.activeSelf && typingStatus.text.StartsWith("Max is typing"), 100, 0.1f));
+            Assert.True(EngineLoop.RunUntil(() => IsActive(chat, "maxMessageContainer"), 200, 0.1f));
+            Assert.False(typingStatus.gameObject.activeSelf);
+            Assert.True(IsActive(chat, "todayMarker"));
+
+            Run(conversation);
+            Assert.Equal("I miss you", typing.text);
+            Assert.True(GuppyPersistenceRepository.Instance.HasWrittenNextSocialMessage());
+            Assert.True(InputController.Instance.GetInputInteractivity());
+
+            chat.OnSendButtonClicked();
+            Assert.Equal("", typing.text);
+            Assert.True(IsActive(chat, "guppyMessageContainer"));
+            var send = Assert.Single(clicks.Received);
+            Assert.Equal((DEWebSurferEventType.DidClickOnHyperlink, "gameend"), (send.Type, send.Url));
+        }
+        finally
+        {
+            DEWebSurferObserver.Instance.DeleteSubscriber(clicks);
+        }
+    }
+
+    [Fact]
+    public void NextSocialReopenedAfterTheReplyWasWrittenShowsItAtOnceAndFreesTheInput()
+    {
+        Desktop();
+        GuppyPersistenceRepository.Instance.SetHasWrittenNextSocialMessage(true);
+        var chat = NextSocialPage();
+
+        // As when the browser navigates to the page: the conversation is asked for before the page's Start.
+        var conversation = chat.StartMaxConversation();
+        Assert.Equal(UniTaskStatus.Succeeded, conversation.Status);
+        EngineLoop.RunFrames(2);
+
+        Assert.True(IsActive(chat, "maxMessageContainer"));
+        Assert.True(IsActive(chat, "todayMarker"));
+        Assert.Equal("I miss you", ((TMP_Text)Get(chat, "typingLabel")).text);
+        Assert.False(((TMP_Text)Get(chat, "typingStatusLabel")).gameObject.activeSelf);
+        Assert.True(InputController.Instance.GetInputInteractivity());
     }
 }

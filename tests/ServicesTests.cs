@@ -28,13 +28,18 @@ namespace Tests;
 /// <summary>What the title, login, terminal and service tests share: a fresh engine and data folder, the save data, the log.</summary>
 internal static class Front
 {
-    /// <summary>Resets the engine over an empty data folder; the chapter repositories (plain statics) are dropped, to load anew.</summary>
+    private static string dataFolder;
+
+    /// <summary>Resets the engine over an empty data folder (the previous test's is deleted); the chapter repositories (plain statics) are dropped, to load anew.</summary>
     public static void Fresh()
     {
-        var dir = Path.Combine(Path.GetTempPath(), "t-front-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+        var previous = dataFolder;
+        dataFolder = Path.Combine(Path.GetTempPath(), "t-front-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dataFolder);
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataFolder);
         EngineLoop.Reset();
+        try { if (previous != null) Directory.Delete(previous, true); }
+        catch (IOException) { } // a write of the previous test still going on: the folder stays in the temp folder
         foreach (var repository in new[] { typeof(CavePersistenceRepository), typeof(NextRoomsPersistenceRepository),
                      typeof(TowerPersistenceRepository), typeof(GuppyPersistenceRepository) })
             repository.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);

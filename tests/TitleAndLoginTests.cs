@@ -51,13 +51,7 @@ public class TitleAndLoginTests
 
     private static bool Reaches(DEScene scene, int frames = 300) => EngineLoop.RunUntil(() => In(scene), frames, 0.1f);
 
-    private static GameObject Child(GameObject parent, string name, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        go.SetActive(active);
-        return go;
-    }
+    private static GameObject Child(GameObject parent, string name, bool active = true) => Front.Child(parent, name, active);
 
     private static TMP_Text Text(GameObject parent, string name) => Child(parent, name).AddComponent<TextMeshProUGUI>();
 

@@ -18,6 +18,7 @@ using UnityEngine.Localization.Settings;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
+using Windows;
 using Xunit;
 using static Host.BootScene;
 using Object = UnityEngine.Object;
@@ -28,14 +29,13 @@ namespace Tests;
 // screen saver scenes, the tower's ripple, the desktop glitch levels and the daemon's metrics, over the booted desktop (host/BootScene).
 public class VfxTests : IDisposable
 {
-    private readonly List<string> dataFolders = new();
+    private readonly string dataFolder = DataKit.NewDataFolder();
 
-    public void Dispose() => DataKit.DropDataFolders(dataFolders, resetSettings: true);
+    public void Dispose() => DataKit.DropDataFolders(new[] { dataFolder }, resetSettings: true);
 
-    // Boots a desktop over the current data folder (a new one unless kept); registerScenes replaces the host's blank scenes.
-    private void Boot(DEScene desktop, bool keepFolder = false, Action registerScenes = null)
+    // Boots a desktop over the test's data folder; registerScenes replaces the host's blank scenes.
+    private static void Boot(DEScene desktop, Action registerScenes = null)
     {
-        if (!keepFolder) dataFolders.Add(DataKit.NewDataFolder());
         EngineLoop.Reset();
         registerScenes?.Invoke();
         Register();
@@ -190,5 +190,116 @@ public class VfxTests : IDisposable
         EngineLoop.Step();
         DETowerEvent.Sender.SendActivateTowerRipple(false);
         Assert.True(ripple.active);
+    }
+
+    // ---- the desktop glitch ----
+
+    private static DesktopGlitchProfileSO.GlitchLevelConfig Level(int level, float materialValue, DesktopGlitchVFX? vfx = null) => new()
+    {
+        level = level, materialGlitchValue = materialValue, intervalRange = new Vector2(0.1f, 0.1f),
+        vfxPool = vfx is { } v ? new() { new() { vfx = v, activationTimeRange = new Vector2(0.3f, 0.3f) } } : new()
+    };
+
+    private static float GlitchValue(Material material) => material.GetFloat(Shader.PropertyToID("_GlitchLevel"));
+
+    [Fact]
+    public void GuppysHalibutDesktopGlitchesItsWallpaperAtTheSavedLevelAndTheLevelCommandChangesIt()
+    {
+        // Guppy crosses from Max's desktop to Halibut's through its shortcut.
+        EngineLoop.Reset();
+        Boot(DEScene.MaxDesktop);
+        var sweaters = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        LocalizationSettings.RegisterAsset("en-US", "ImageFiles", "wallpaper_sweaters", sweaters);
+        var wallpaper = new Material((Shader)null);
+        wallpaper.SetFloat("_GlitchLevel", 0f);
+        var profile = ScriptableObject.CreateInstance<DesktopGlitchProfileSO>();
+        Set(profile, "levels", new List<DesktopGlitchProfileSO.GlitchLevelConfig>
+        {
+            Level(0, 0.1f), Level(2, 0.5f, DesktopGlitchVFX.StaticDistortion6), Level(3, 0.9f, DesktopGlitchVFX.ErraticChromaticAberration7)
+        });
+        UnityEngine.Events.UnityAction<Scene, LoadSceneMode> giveAssets = (_, _) =>
+        {
+            var desktop = Object.FindObjectOfType<DesktopBootstrapper>();
+            Set(desktop, "gHalibutWallpaperMaterial", wallpaper);
+            Set(desktop, "glitchProfile", profile);
+        };
+        SceneManager.sceneLoaded += giveAssets;
+        try
+        {
+            GuppyPersistenceRepository.Instance.SetDesktopGlitchLevel(2);
+            var shortcut = new DEShortcut(DESoftwareType.HalibutDesktop);
+            shortcut.file = new DEFile { filename = "Halibut", type = DEFileType.shortcut, parentDirectoryID = FileSysConstants.DesktopDirectory, data = shortcut };
+            DataKit.InFrame(() => shortcut.OpenFileAction(new WindowRecipe(DESoftwareType.HalibutDesktop)));
+            Assert.True(EngineLoop.RunUntil(() => DesktopGlitchController.Current && DesktopGlitchController.Current.GetComponent<DesktopBootstrapper>(), 600),
+                "the glitched desktop did not start its glitch");
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= giveAssets;
+        }
+        Assert.Equal(DEUser.GHalibut, SaveDataManager.Instance.GetCurrentUser());
+        var shown = Object.FindObjectOfType<DesktopBootstrapper>().GetComponentInParent<Canvas>().transform.Find("BackgroundImage").GetComponent<UnityEngine.UI.Image>().material;
+        Assert.NotSame(wallpaper, shown);
+        Assert.Equal(0.5f, GlitchValue(shown));
+        Assert.Same(sweaters.texture, shown.GetTexture(Shader.PropertyToID("_Wallpaper_2")));
+        var (staticDistortion, chromatic) = (Global<LimitlessGlitch6>(), Global<LimitlessGlitch7>());
+        Assert.True(EngineLoop.RunUntil(() => staticDistortion.active, 30), "no glitch popped at level 2");
+        Assert.True(EngineLoop.RunUntil(() => !staticDistortion.active, 30), "the glitch did not end");
+
+        Assert.True(DevConsole.RunCommand("setdeskglitch 7"));
+        Assert.Equal((0.9f, 3), (GlitchValue(shown), GuppyPersistenceRepository.Instance.GetDesktopGlitchLevel()));
+        Assert.True(EngineLoop.RunUntil(() => chromatic.active, 30), "no glitch popped at level 3");
+        Assert.False(staticDistortion.active);
+
+        Assert.True(DevConsole.RunCommand("setdeskglitch 0"));
+        Assert.Equal(0.1f, GlitchValue(shown));
+        EngineLoop.RunFrames(60);
+        Assert.False(chromatic.active || staticDistortion.active);
+    }
+
+    // ---- the daemon's metrics ----
+
+    private static string DaemonFile => Path.Combine(Application.persistentDataPath, FileSysConstants.DaemonDataFilepath, FileSysConstants.DaemonDataFileID + ".json");
+
+    private static void AwaitDaemonFile(string holding) =>
+        Assert.True(EngineLoop.RunUntil(() => File.Exists(DaemonFile) && File.ReadAllText(DaemonFile).Contains(holding), 120), "the daemon data was not written");
+
+    [Fact]
+    public void TheDaemonCountsEveryBootAcrossRestartsAndItsReportSaysHowMany()
+    {
+        EngineLoop.Reset();
+        Boot(DEScene.HalibutDesktop);
+        Assert.Equal(1, Convert.ToInt32(DaemonSystemDataController.GetData(DEDaemonMetric.TimesOSBootedUp)));
+        AwaitDaemonFile("\"TimesOSBootedUp\":1");
+
+        Boot(DEScene.HalibutDesktop);
+        Assert.Equal(2, Convert.ToInt32(DaemonSystemDataController.GetData(DEDaemonMetric.TimesOSBootedUp)));
+        var report = Front.Log(() => Assert.True(DevConsole.RunCommand("dmp TimesOSBootedUp")));
+        Assert.Contains("Booted up computer 2 times", report);
+    }
+
+    [Fact]
+    public void PuzzleTimesComeBackFromTheSavedDaemonDataAndUncapturedMetricsReportAnErrorOrNothing()
+    {
+        EngineLoop.Reset();
+        DaemonSystemDataController.Initialize();
+        Assert.Null(DaemonSystemDataController.GetStringifyDaemonSysMetric(DEDaemonMetric.HintsAsked, enabledErrors: false));
+        Assert.Equal("ERROR - M!$SING#CAPTUR3D DAT4 FR@M METRIC".Length, DaemonSystemDataController.GetStringifyDaemonSysMetric(DEDaemonMetric.HintsAsked).Length);
+
+        var times = DaemonSystemDataController.GetPuzzleTimeSpentDictionary();
+        times[DEPuzzleId.PRT1] = 1500f;
+        times[DEPuzzleId.M_Arcade] = 2000f;
+        DaemonSystemDataController.CaptureData(DEDaemonMetric.TimeSpentOnPuzzles, times);
+        DaemonSystemDataController.CaptureIncrementData(DEDaemonMetric.HintsAsked);
+        DaemonSystemDataController.CaptureIncrementData(DEDaemonMetric.HintsAsked);
+        AwaitDaemonFile("\"HintsAsked\":2");
+
+        DaemonSystemDataController.Initialize();
+        Assert.Equal(new Dictionary<DEPuzzleId, float> { [DEPuzzleId.PRT1] = 1500f, [DEPuzzleId.M_Arcade] = 2000f },
+            DaemonSystemDataController.GetPuzzleTimeSpentDictionary());
+        Assert.Equal("Time taken to complete puzzle: Tutorial 1 was 1.5 Seconds\nTime taken to complete puzzle: Unknown Puzzle was 2 Seconds",
+            DaemonSystemDataController.GetStringifyDaemonSysMetric(DEDaemonMetric.TimeSpentOnPuzzles));
+        Assert.Equal(new[] { "2 hints asked", DaemonSystemDataController.GetStringifyDaemonSysMetric(DEDaemonMetric.TimeSpentOnPuzzles) },
+            DaemonSystemDataController.GetFullStringifyDaemonSystemOutput(enabledErrors: false));
     }
 }

@@ -188,7 +188,7 @@ public class DEDictionaryConverter : JsonConverter
         }
         
         // If not found, try to look it up in the project's Assembly-CSharp
-        type = Type.GetType($"{typeName}, Assembly-CSharp");
+        type = typeName.Contains(',') ? null : Type.GetType($"{typeName}, Assembly-CSharp");
         if (type != null) {
             return type;
         }
