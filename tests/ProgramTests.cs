@@ -18,6 +18,7 @@ using Program.Installer;
 using Program.Mall;
 using Program.Notepage;
 using Program.Pizarro;
+using Program.Playtest;
 using Program.Settings;
 using Program.Sketchy;
 using Program.StoryTellerPlus;
@@ -47,6 +48,7 @@ namespace Tests;
 public class ProgramTests : IDisposable
 {
     private readonly SynchronizationContext previousContext = SynchronizationContext.Current;
+    private static string dataFolder;
 
     public void Dispose() => SynchronizationContext.SetSynchronizationContext(previousContext);
 
@@ -114,8 +116,11 @@ public class ProgramTests : IDisposable
     // the test ends: what the game awaits from a call made here resumes on the loop, not on a pool thread.
     private static void Reset()
     {
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("t-programs-").FullName);
-        EngineLoop.Reset();
+        var previousFolder = dataFolder;
+        dataFolder = Directory.CreateTempSubdirectory("t-programs-").FullName;
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataFolder);
+        EngineLoop.Reset(); // the last test's objects save into its folder as they go
+        if (previousFolder != null) try { Directory.Delete(previousFolder, true); } catch (IOException) { }
         if (loopContext == null)
         {
             Action grab = () => loopContext = SynchronizationContext.Current;
@@ -205,6 +210,14 @@ public class ProgramTests : IDisposable
 
     private static WindowController Open(DESoftwareType type, string filepath = "") =>
         Result(WindowSpawnerController.SpawnWindow(new WindowRecipe(type, filepath)));
+
+    // Opens a file of Halibut's file system as a double click on its icon does; the window its program shows it in.
+    private static WindowController OpenFile(string filepath, DESoftwareType software)
+    {
+        var open = Result(FileIO.ReadFileFromFilePath(filepath)).data.OpenFileAction(new WindowRecipe(software));
+        Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
+        return open.GetAwaiter().GetResult();
+    }
 
     // The program has finalized its window: the window shows and takes input.
     private static bool IsShown(Component program) => ((CanvasGroup)Get(program.GetComponent<WindowController>(), "canvasGroup")).interactable;
@@ -433,24 +446,16 @@ public class ProgramTests : IDisposable
         })));
     }
 
-    private static T FileOf<T>(T data, string filename, DEFileType type, string directory = "desktop") where T : DEFileData
-    {
-        data.file = new DEFile { data = data, filename = filename, type = type, parentDirectoryID = directory, fileNameLocKey = "" };
-        return data;
-    }
-
     [Fact]
     public void StoryTellerOpensAStoryTypesItThenSaysItHasShownIt()
     {
         StorytellerDesktop();
-        var story = FileOf(new DEStoryteller { text = "Once upon a time." }, "tale", DEFileType.stp);
+        WriteDirectory("desktop", FileJson("tale", ".stp", "{\"text\":\"Once upon a time.\"}"));
         var events = new Listener<DEOSEvent>();
         DEOSObserver.Instance.AddSubscriber(events);
         try
         {
-            var open = story.OpenFileAction(new WindowRecipe(DESoftwareType.Storyteller));
-            Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
-            var window = open.Result;
+            var window = OpenFile("desktop/tale.stp", DESoftwareType.Storyteller);
             var reader = window.GetComponent<StoryReaderController>();
             var text = (TMP_Text)Get(reader, "textField");
             Assert.Equal("tale", window.GetWindowTitle());
@@ -460,7 +465,8 @@ public class ProgramTests : IDisposable
             Assert.DoesNotContain(events.Received, e => e.OSEventType == DEOSEventType.StorytellerTypewriterFinished);
 
             Assert.True(EngineLoop.RunUntil(() => reader.HasTextShown, 300));
-            Assert.Same(story, Assert.Single(events.Received, e => e.OSEventType == DEOSEventType.StorytellerTypewriterFinished).FileData);
+            var shown = Assert.Single(events.Received, e => e.OSEventType == DEOSEventType.StorytellerTypewriterFinished);
+            Assert.Equal("desktop/tale.stp", shown.FileData.file.GetFilepath());
             Assert.Contains(events.Received, e => e.OSEventType == DEOSEventType.ProgressEval);
         }
         finally
@@ -478,7 +484,7 @@ public class ProgramTests : IDisposable
         var reader = window.GetComponent<StoryReaderController>();
         var text = (TMP_Text)Get(reader, "textField");
 
-        var localized = FileOf(new DEStoryteller { textLocKey = "Stp_Tale" }, "tale", DEFileType.stp);
+        var localized = new DEStoryteller { textLocKey = "Stp_Tale" };
         Run(reader.PopulateWithData(localized));
         Assert.Equal("Hello <b>reader</b>.\n\nThe end.", text.text);
         Assert.Null(localized.textLocKey);
@@ -808,10 +814,7 @@ public class ProgramTests : IDisposable
             Set(c, "canvasController", canvas);
             Set(c, "toolboxController", toolbox);
         }, menuRows: "SK_ClearAll")));
-        var file = (DESketchy)Result(FileIO.ReadFileFromFilePath("desktop/" + filename)).data;
-        var open = file.OpenFileAction(new WindowRecipe(DESoftwareType.Sketchy));
-        Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
-        var sketchy = open.Result.GetComponent<SketchyController>();
+        var sketchy = OpenFile("desktop/" + filename, DESoftwareType.Sketchy).GetComponent<SketchyController>();
         Assert.True(EngineLoop.RunUntil(() => IsShown(sketchy), 60));
         EngineLoop.Step();
         return sketchy;
@@ -911,9 +914,7 @@ public class ProgramTests : IDisposable
 
     private static ImageViewerController OpenImage(string filepath)
     {
-        var open = Result(FileIO.ReadFileFromFilePath(filepath)).data.OpenFileAction(new WindowRecipe(DESoftwareType.ImageViewer));
-        Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
-        return open.Result.GetComponent<ImageViewerController>();
+        return OpenFile(filepath, DESoftwareType.ImageViewer).GetComponent<ImageViewerController>();
     }
 
     [Fact]
@@ -1114,9 +1115,7 @@ public class ProgramTests : IDisposable
         DEOSObserver.Instance.AddSubscriber(events);
         try
         {
-            var open = Result(FileIO.ReadFileFromFilePath("inventory/CopperBox_Installer.exe")).data.OpenFileAction(new WindowRecipe(DESoftwareType.DEInstaller));
-            Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
-            var installer = open.Result;
+            var installer = OpenFile("inventory/CopperBox_Installer.exe", DESoftwareType.DEInstaller);
             EngineLoop.Step();
             Assert.Equal("CopperBox_Installer_Title", installer.GetWindowTitle());
             var controller = installer.GetComponent<InstallerController>();
@@ -1148,18 +1147,11 @@ public class ProgramTests : IDisposable
         DENotificationObserver.Instance.AddSubscriber(notifications);
         try
         {
-            WindowController OpenInstaller()
-            {
-                var open = Result(FileIO.ReadFileFromFilePath("desktop/DE_Installer.exe")).data.OpenFileAction(new WindowRecipe(DESoftwareType.DEInstaller));
-                Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
-                return open.Result;
-            }
-
-            Assert.Null(OpenInstaller());
+            Assert.Null(OpenFile("desktop/DE_Installer.exe", DESoftwareType.DEInstaller));
             Assert.True(Result(FileIO.FileExists("desktop/desktopExplorer.folder")));
             Assert.Empty(notifications.Received);
 
-            Assert.Null(OpenInstaller());
+            Assert.Null(OpenFile("desktop/DE_Installer.exe", DESoftwareType.DEInstaller));
             Assert.Equal("InstallerDEExistingInstallationAlertBody", Assert.Single(notifications.Received).AlertDescriptionStringId);
             Assert.Empty(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.DEInstaller));
         }
@@ -1181,10 +1173,9 @@ public class ProgramTests : IDisposable
             field.textComponent = Child(field.gameObject, "Text").AddComponent<TextMeshProUGUI>();
             Set(c, "textField", field);
         }, menuRows: new[] { "NP_WordWrap", "NP_SaveSource", "NP_SaveSourceAs", "NP_ZoomIn", "NP_ZoomOut" })));
-        var open = Result(FileIO.ReadFileFromFilePath(filepath)).data.OpenFileAction(new WindowRecipe(DESoftwareType.NotePage));
-        Assert.True(EngineLoop.RunUntil(() => open.IsCompleted, 60));
+        var note = OpenFile(filepath, DESoftwareType.NotePage).GetComponent<NoteReaderController>();
         EngineLoop.RunFrames(2);
-        return open.Result.GetComponent<NoteReaderController>();
+        return note;
     }
 
     [Fact]
@@ -1247,7 +1238,7 @@ public class ProgramTests : IDisposable
     public void PlaytestFeedbackIsCheckedThenPostedToTheNotionPagesApiAndFailsOfflineWithoutAHost()
     {
         Desktop();
-        Spawner((DESoftwareType.PlaytestFeedbackForm, WindowPrefab<Program.Playtest.PlaytestFeedbackController>("Feedback", c =>
+        Spawner((DESoftwareType.PlaytestFeedbackForm, WindowPrefab<PlaytestFeedbackController>("Feedback", c =>
         {
             Set(c, "notionApiKey", "test-key");
             Set(c, "databaseId", "test-db");
@@ -1259,7 +1250,7 @@ public class ProgramTests : IDisposable
             Wire(controller);
             Set(c, "feedbackCategoryDropdown", controller);
         })));
-        var feedback = Open(DESoftwareType.PlaytestFeedbackForm).GetComponent<Program.Playtest.PlaytestFeedbackController>();
+        var feedback = Open(DESoftwareType.PlaytestFeedbackForm).GetComponent<PlaytestFeedbackController>();
         feedback.ConfigureDefaultState();
         EngineLoop.Step();
         var error = (TMP_Text)Get(feedback, "errorLabel");
@@ -1282,14 +1273,14 @@ public class ProgramTests : IDisposable
         try
         {
             Environment.SetEnvironmentVariable("UNITY_WEB_HOST", "127.0.0.1:" + port);
+            (string method, string path, string authorization, string body) request = default;
             var received = server.GetContextAsync().ContinueWith(t =>
             {
                 var context = t.Result;
-                var request = (context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.Headers["Authorization"],
+                request = (context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.Headers["Authorization"],
                     new StreamReader(context.Request.InputStream).ReadToEnd());
                 context.Response.StatusCode = 200;
                 context.Response.Close();
-                return request;
             });
             ((DEDropdownController)Get(feedback, "feedbackCategoryDropdown")).tmpDropdown.value = 1;
             title.text = "Door stuck";
@@ -1299,9 +1290,8 @@ public class ProgramTests : IDisposable
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(5); return error.text == "Feedback Sent"; }, 1000));
 
             Assert.True(received.IsCompletedSuccessfully);
-            var (method, path, authorization, body) = received.Result;
-            Assert.Equal(("POST", "/v1/pages", "Bearer test-key"), (method, path, authorization));
-            var page = Newtonsoft.Json.Linq.JObject.Parse(body);
+            Assert.Equal(("POST", "/v1/pages", "Bearer test-key"), (request.method, request.path, request.authorization));
+            var page = Newtonsoft.Json.Linq.JObject.Parse(request.body);
             Assert.Equal("test-db", (string)page["parent"]["database_id"]);
             Assert.Equal("Door stuck", (string)page["properties"]["Title"]["title"][0]["text"]["content"]);
             Assert.Equal("The \"cave\" door\ndoes not open.", (string)page["properties"]["Content"]["rich_text"][0]["text"]["content"]);
@@ -1314,7 +1304,7 @@ public class ProgramTests : IDisposable
             EngineLoop.RunFrames(5);
             Console.SetOut(console);
             Assert.Contains("Cannot resolve destination host", log.ToString());
-            Assert.False(unanswered.Wait(100));
+            Assert.False(EngineLoop.RunUntil(() => { Thread.Sleep(5); return unanswered.IsCompleted; }, 20));
             Assert.True(((Button)Get(feedback, "sendFeedbackButton")).interactable);
         }
         finally

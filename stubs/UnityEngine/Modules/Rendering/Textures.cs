@@ -60,13 +60,16 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
 
+        // Coordinates out of range repeat, as under the default wrap mode (Repeat).
         public Color GetPixel(int x, int y) => width == 0 || height == 0 ? default(Color)
-            : (Color)Pixel(Math.Clamp(x, 0, width - 1), Math.Clamp(y, 0, height - 1));
+            : (Color)Pixel(Wrap(x, width), Wrap(y, height));
 
         public void SetPixel(int x, int y, Color color)
         {
-            if (x >= 0 && y >= 0 && x < width && y < height) SetPixel32(x, y, color);
+            if (width > 0 && height > 0) SetPixel32(Wrap(x, width), Wrap(y, height), color);
         }
+
+        static int Wrap(int v, int n) => (v % n + n) % n;
 
         public Color[] GetPixels()
         {
