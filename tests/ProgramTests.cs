@@ -1061,11 +1061,17 @@ public class ProgramTests : IDisposable
             Set(c, "conversationUIContentLayoutGroup", Child(c.gameObject, "ConversationLayout").AddComponent<VerticalLayoutGroup>());
             Set(c, "interactionLabelRef", Wire(Child(c.gameObject, "InteractionLabel").AddComponent<Program.Mall.UI.NextRoomsUILabelController>()).gameObject);
         })), (DESoftwareType.ColorLens, ColorLensPrefab()));
+        // The mall's cameras: the detector renders through the zone manager's brain (its Instance is set anew here, not left from another test).
+        var cameras = new GameObject("Cameras");
+        cameras.SetActive(false);
+        var zones = cameras.AddComponent<Program.NextRooms.CameraZones.CameraZoneManager>();
+        Set(zones, "cinemachineBrain", new GameObject("RenderCamera", typeof(Camera)).AddComponent<Cinemachine.CinemachineBrain>());
+        Set(zones, "camerasZones", new List<Program.NextRooms.CameraZones.CameraZoneConfig> { new() { cameraName = "RoomCam",
+            cameraType = Program.NextRooms.CameraZones.CinemachineCameraType.Virtual, cinemachineCamera = Child(cameras, "RoomCam").AddComponent<Cinemachine.CinemachineVirtualCamera>() } });
+        cameras.SetActive(true);
         var view = (RawImage)Get(Open(DESoftwareType.Mall).GetComponent<NextRoomWindowController>(), "mainRawImage");
         var colorLens = OpenColorLens();
         ((RectTransform)Get(colorLens, "lensRect")).position = view.transform.position;
-        var renderCamera = new GameObject("RenderCamera").AddComponent<Camera>();
-        ColorLensOverlapDetector.Instance.RenderCamera = renderCamera;
         var wall = new GameObject("FakeWall") { layer = LayerMask.NameToLayer("Water") };
         wall.SetActive(false);
         wall.transform.position = new Vector3(0f, 0f, 10f);
