@@ -56,12 +56,8 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_Done = true; }
         public void StopCoroutine(IEnumerator routine) => Coroutine.Stop(this, routine);
-        public void StopAllCoroutines() => Coroutine.Stop(this, null);
 
-        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => EngineLoop.s_Invokes.RemoveAll(i => i.target == this);
-        public void CancelInvoke(string methodName) => EngineLoop.s_Invokes.RemoveAll(i => i.target == this && i.method == methodName);
     }
 
     public class ScriptableObject : Object

@@ -19,7 +19,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => GetLocalPosition(); set => SetLocalPosition(value); }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -54,9 +53,7 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
-        public void Translate(Vector3 translation) => position += rotation * translation;
         public void Rotate(Vector3 eulers) => m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
         public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
         public void Rotate(Vector3 axis, float angle) => m_LocalRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
@@ -120,7 +117,6 @@ namespace UnityEngine
             return false;
         }
 
-        public int GetSiblingIndex() => m_Parent?.m_Children.IndexOf(this) ?? 0;
 
         public void SetSiblingIndex(int index)
         {
@@ -130,7 +126,6 @@ namespace UnityEngine
             list.Insert(System.Math.Clamp(index, 0, list.Count), this);
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
     }
 }

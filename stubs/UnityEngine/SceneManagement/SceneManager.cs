@@ -19,7 +19,6 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         /// <summary>Stand-in only: declares a scene; its builder creates the scene's objects each time it loads. Build index = registration order.</summary>
         public static void RegisterScene(string name, Action<Scene> build) => s_Registered.Add((name, build));
@@ -44,21 +43,7 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index].handle);
         public static Scene GetSceneByName(string name) => new Scene(s_Loaded.FirstOrDefault(s => s.name == name)?.handle ?? 0);
 
-        public static bool SetActiveScene(Scene scene)
-        {
-            var data = scene.Data;
-            if (data == null || !s_Loaded.Contains(data)) return false;
-            SetActive(data);
-            return true;
-        }
-
-        static void SetActive(SceneData data)
-        {
-            var previous = s_Active;
-            s_Active = data;
-            if (!ReferenceEquals(previous, data) && data != null)
-                Raise(activeSceneChanged, h => h(new Scene(previous?.handle ?? 0), new Scene(data.handle)));
-        }
+        static void SetActive(SceneData data) => s_Active = data;
 
         static int IndexOf(string name)
         {
@@ -137,7 +122,7 @@ namespace UnityEngine.SceneManagement
         {
             s_Data.Clear(); s_Loaded.Clear(); s_Registered.Clear();
             s_Active = s_Building = s_DontDestroy = null;
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            sceneLoaded = null; sceneUnloaded = null;
         }
     }
 }
