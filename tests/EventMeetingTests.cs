@@ -45,6 +45,7 @@ using Windows;
 using Xunit;
 using static Host.BootScene;
 using Object = UnityEngine.Object;
+using static Tests.SceneParts;
 
 namespace Tests;
 
@@ -60,39 +61,6 @@ public class EventMeetingTests
             Received.Add(message);
             return UniTask.CompletedTask;
         }
-    }
-
-    private static T NewObject<T>(string name, Action<T> wire = null) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        wire?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    // Gives each empty serialized reference to a GameObject or an engine component a child object of its own, as the prefab would.
-    private static T Wire<T>(T component) where T : Component
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        for (var type = component.GetType(); type.Assembly != typeof(GameObject).Assembly; type = type.BaseType)
-            foreach (var f in type.GetFields(flags).Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !(f.GetValue(component) as Object)))
-            {
-                var fieldType = f.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : f.FieldType == typeof(LayoutGroup) ? typeof(VerticalLayoutGroup) : f.FieldType;
-                if (fieldType == typeof(GameObject)) f.SetValue(component, Child(component.gameObject, f.Name));
-                else if (typeof(Transform).IsAssignableFrom(fieldType)) f.SetValue(component, Child(component.gameObject, f.Name).transform);
-                else if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && fieldType.Assembly == typeof(GameObject).Assembly)
-                    f.SetValue(component, Child(component.gameObject, f.Name).AddComponent(fieldType));
-            }
-        return component;
     }
 
     private static T Wired<T>(GameObject parent, string name) where T : Component => Wire(Child(parent, name).AddComponent<T>());
