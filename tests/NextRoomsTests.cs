@@ -48,7 +48,7 @@ using Windows;
 using Xunit;
 using static Host.BootScene;
 using Object = UnityEngine.Object;
-using static Tests.SceneParts;
+using static Host.SceneParts;
 
 namespace Tests;
 

@@ -41,7 +41,7 @@ using Windows.Collision;
 using Xunit;
 using static Host.BootScene;
 using Object = UnityEngine.Object;
-using static Tests.SceneParts;
+using static Host.SceneParts;
 
 namespace Tests;
 
