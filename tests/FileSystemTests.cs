@@ -289,7 +289,7 @@ public class FileSystemTests : IDisposable
             DataKit.File("boot", "nosShell", "{\"startupCommand\":\"help\",\"noCloseMode\":true}"),
             DataKit.File("setup", "installer", "{\"softwareInstallType\":\"Sketchy\"}"),
             DataKit.File("mall", "mall", "{\"startingScene\":\"NextRoomMall\"}"),
-            DataKit.File("draw", "skt", "{\"texturePath\":\"t.png\",\"textureMask\":\"mask\",\"sketchyMode\":\"BrokenCircuits\"}"),
+            DataKit.File("draw", "skt", "{\"texturePath\":\"t.png\",\"textureMask\":\"mask\",\"sketchyMode\":\"BrokenCircuits\",\"cableColors\":[\"#FF0000\"]}"),
             DataKit.File("flat", "cmp", "{\"filesLocation\":\"ffiles_1\"}"),
             DataKit.File("entry", "res", "{\"Content\":\"It began\",\"Date\":\"06/01/1998\"}"),
             DataKit.File("web", "browser", "{}"),
@@ -325,6 +325,7 @@ public class FileSystemTests : IDisposable
         Assert.Equal(DEScene.NextRoomMall, Data<DEMall>("mall").startingScene);
         var drawing = Data<DESketchy>("draw");
         Assert.Equal(("t.png", "mask", DESketchyMode.BrokenCircuits), (drawing.texturePath, drawing.textureMask, drawing.sketchyMode));
+        Assert.Equal(new[] { Color.red }, drawing.brokenCircuitsColors);
         Assert.Equal("ffiles_1", Data<DEFileFlattener>("flat").filesLocation);
         Assert.Equal(("It began", "06/01/1998"), (Data<DEEntryRestore>("entry").Content, Data<DEEntryRestore>("entry").Date));
         Data<DEBrowser>("web");

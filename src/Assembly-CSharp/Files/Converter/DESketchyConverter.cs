@@ -26,6 +26,8 @@ namespace Files.Converter
 				writer.WriteValue(value.sketchyMode.ToString());
 				writer.WritePropertyName("hasCopiedTexture");
 				writer.WriteValue(value.hasCopiedTexture);
+				writer.WritePropertyName("textureMask");
+				writer.WriteValue(value.textureMask);
 				writer.WritePropertyName("originalTexture");
 				writer.WriteValue(value.originalTexture);
 				writer.WritePropertyName("cableColors");

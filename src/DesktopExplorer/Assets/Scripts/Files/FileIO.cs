@@ -33,6 +33,7 @@ namespace Files
             {
                 new DEImageConverter(),
                 new DEStoryTellerConverter(),
+                new DESketchyConverter(),
                 new StringEnumConverter()
             }
         };
