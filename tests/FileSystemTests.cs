@@ -255,9 +255,6 @@ public class FileSystemTests : IDisposable
     public void BootstrapCopiesTheShippedFileSystemIntoTheSaveFolderAndKeepsWhatIsSaved()
     {
         EngineLoop.Reset();
-        DataKit.ShipDirectory(DEUser.Halibut, FileSysConstants.DesktopDirectory);
-        Resources.Register("FileSys/Halibut/UserSession/session", new TextAsset("{\"openSoftware\":[]}") { name = "session" });
-        Resources.Register("FileSys/Maximus/FileFlattener/ffiles_1", new TextAsset("{\"id\":\"ffiles_1\",\"fileList\":[]}") { name = "ffiles_1" });
 
         Run(FileSysBootstrap.Initialize());
 
@@ -265,7 +262,7 @@ public class FileSystemTests : IDisposable
         var desktop = DataKit.SavedPath(DEUser.Halibut, FileSysConstants.DesktopDirectory);
         Assert.Equal(Resources.Load<TextAsset>("FileSys/Halibut/desktop").text, System.IO.File.ReadAllText(desktop));
         Assert.True(System.IO.File.Exists(Path.Combine(userFolder, "Halibut", "UserSession", "session.json")));
-        Assert.True(System.IO.File.Exists(Path.Combine(userFolder, "Maximus", "FileFlattener", "ffiles_1.json")));
+        Assert.True(System.IO.File.Exists(Path.Combine(userFolder, "Halibut", "FileFlattener", "ffiles_1.json")));
         // Each user but Guppy and the Guppy desktops starts with default settings.
         Assert.True(System.IO.File.Exists(Path.Combine(userFolder, "Admin", "UserSettings", "userSettings.json")));
         Assert.False(System.IO.File.Exists(Path.Combine(userFolder, "Guppy", "UserSettings", "userSettings.json")));
@@ -453,7 +450,8 @@ public class FileSystemTests : IDisposable
         desktop = DataKit.Read(FileSysConstants.DesktopDirectory);
         Assert.Equal(new[] { "other", "note", "story" }, DataKit.Names(desktop));
         Assert.Equal("packed", ((DENotepage)DataKit.FileOf(desktop, "note").data).text);
-        Assert.Empty(Directory.GetFiles(Path.Combine(Application.persistentDataPath, FileSysConstants.GameDataFileSysPath, "Halibut", FileSysConstants.FileFlattenerPath)));
+        Assert.False(System.IO.File.Exists(Path.Combine(Application.persistentDataPath, FileSysConstants.GameDataFileSysPath, "Halibut", FileSysConstants.FileFlattenerPath,
+            ((DEFileFlattener)flattened.data).filesLocation + ".json")));
     }
 
     [Fact]

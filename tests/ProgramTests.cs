@@ -414,7 +414,7 @@ public class ProgramTests : IDisposable
     public void StoryTellerOpensAStoryTypesItThenSaysItHasShownIt()
     {
         StorytellerDesktop();
-        WriteDirectory("desktop", FileJson("tale", ".stp", "{\"text\":\"Once upon a time.\"}"));
+        Run(FileSysBootstrap.Initialize());
         var events = new Listener<DEOSEvent>();
         DEOSObserver.Instance.AddSubscriber(events);
         try
@@ -813,7 +813,7 @@ public class ProgramTests : IDisposable
     public void SketchyFillsTheDrawingWhereItIsClickedAndSavesIt()
     {
         Desktop();
-        WriteDirectory("desktop", FileJson("picture", ".skt", "{\"texturePath\":\"picture_tex\"}"));
+        Run(FileSysBootstrap.Initialize());
         var sketchy = OpenSketchy("picture.skt");
         var window = sketchy.GetComponent<WindowController>();
         Assert.Equal("picture", window.GetWindowTitle());
@@ -886,7 +886,7 @@ public class ProgramTests : IDisposable
     {
         ImageViewerDesktop();
         var sprite = RegisterImage("cave/torch", 64, 48);
-        WriteDirectory("desktop", FileJson("torch", ".img", "{\"imagePath\":\"cave/torch\"}"));
+        Run(FileSysBootstrap.Initialize());
 
         var viewer = OpenImage("desktop/torch.img");
 

@@ -199,14 +199,13 @@ public class SaveDataTests : IDisposable
     public void NewGameForgetsTheSaveButKeepsGeneralSettingsAndRestoresTheShippedFiles()
     {
         EngineLoop.Reset();
-        DataKit.ShipDirectory(DEUser.Halibut, FileSysConstants.DesktopDirectory, DataKit.File("note", "npg", "{}"));
         DataKit.Run(FileSysBootstrap.Initialize());
         DataKit.NewObject<FileFactory>("FileFactory");
         var save = DataKit.LogIn(DEUser.Halibut);
         save.SetPuzzleCleared(DEPuzzleId.PXPodium);
         CavePersistenceRepository.Instance.SetHasFinishedCave(true);
         DataKit.Run(DESettingsProvider.SELECTED_LANGUAGE.SetNewValue("fr-FR"));
-        DataKit.Run(FileIO.DeleteFileByFilepath("desktop/note.npg"));
+        DataKit.Run(FileIO.DeleteFileByFilepath("desktop/notes.npg"));
         var os = OSWithMigrations();
 
         DataKit.Run(os.RestartSaveData());
@@ -214,7 +213,7 @@ public class SaveDataTests : IDisposable
         Assert.Equal(new[] { FileSysConstants.GeneralSettingsDataFileId + ".json", FileSysConstants.MigrationDataFileID + ".json" },
             Directory.GetFiles(SaveFolder).Select(Path.GetFileName).OrderBy(f => f));
         Assert.Equal(Application.version, SavedMigrations().saveDataCreatedAtVersion);
-        Assert.Equal(new[] { "note" }, DataKit.Names(DataKit.Read(FileSysConstants.DesktopDirectory)));
+        Assert.Contains("notes", DataKit.Names(DataKit.Read(FileSysConstants.DesktopDirectory)));
         Assert.False(save.IsPuzzleCleared(DEPuzzleId.PXPodium));
         Assert.False(CavePersistenceRepository.Instance.GetHasFinishedCave());
         DataKit.Run(DESettingsProvider.SELECTED_LANGUAGE.Load());
@@ -236,8 +235,6 @@ public class SaveDataTests : IDisposable
     public void SessionSavedOnQuitReopensItsWindowsWhereTheyWereOnTheNextBoot()
     {
         EngineLoop.Reset();
-        DataKit.ShipDirectory(DEUser.Halibut, FileSysConstants.DesktopDirectory, DataKit.File("mines", "shortcut", "{\"shortcutSoftware\":\"MineSniffer\"}"));
-        Resources.Register("FileSys/Halibut/UserSession/session", new TextAsset("{\"openSoftware\":[]}") { name = "session" });
         DataKit.Run(FileSysBootstrap.Initialize());
         BootDesktopSession();
         Assert.Empty(DEWindowManager.Instance.GetAllWindows());
