@@ -1,4 +1,5 @@
-// The start: does the engine's part (loads the first scene, steps the player loop) and hands typed lines to the developer console.
+// The start: does the engine's part (loads the first scene, steps the player loop) and hands typed lines to the screen, mouse and
+// keyboard (Devices) or, any other line, to the developer console.
 // Usage: dotnet run --project host -- [scene] [--data <dir>]   (scene: a DEScene name or a scene name; the Halibut desktop by default)
 using System;
 using System.IO;
@@ -40,7 +41,7 @@ namespace Host
             {
                 if (line.Trim().Length == 0) continue;
                 Console.WriteLine("> " + line);
-                RunCommandNextFrame(line);
+                if (!Devices.RunNextFrame(line)) RunCommandNextFrame(line);
                 EngineLoop.RunFrames(30);
             }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Input System's devices and controls (UnityEngine.InputSystem, .Controls): plain state that a test or the host sets; presses show as "this frame" in the next frame's update.
+// Stand-in for the Input System's devices and controls (UnityEngine.InputSystem, .Controls): plain state that a test or the host sets; presses show as "this frame" in the next frame's update, and reach the enabled actions bound to the button.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -153,6 +153,18 @@ namespace UnityEngine.InputSystem
 
         /// <summary>Device state changes apply at once here, so there is no queue to flush.</summary>
         public static void Update() { }
+
+        /// <summary>Presses or lets go each enabled action bound to the button or, for a key, to its keyboard's anyKey.</summary>
+        internal static void ButtonChanged(ButtonControl button)
+        {
+            var controls = button is KeyControl && button.device is Keyboard keyboard ? new[] { button, keyboard.anyKey } : new[] { button };
+            foreach (InputAction action in InputAction.s_Enabled.ToArray())
+            foreach (ButtonControl control in controls.Where(action.IsBoundTo))
+            {
+                if (control.isPressed) action.Press();
+                else action.Release();
+            }
+        }
     }
 }
 
@@ -176,6 +188,7 @@ namespace UnityEngine.InputSystem.Controls
             if (pressed) return;
             pressed = true;
             pressedFrame = InputSystem.NextInputFrame;
+            InputSystem.ButtonChanged(this);
         }
 
         /// <summary>Stand-in only: lets the button go.</summary>
@@ -184,6 +197,7 @@ namespace UnityEngine.InputSystem.Controls
             if (!pressed) return;
             pressed = false;
             releasedFrame = InputSystem.NextInputFrame;
+            InputSystem.ButtonChanged(this);
         }
 
         internal override void ResetState()

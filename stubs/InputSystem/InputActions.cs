@@ -1,4 +1,4 @@
-// Stand-in for the Input System's actions (UnityEngine.InputSystem): actions, maps and assets (read from .inputactions JSON), with a stand-in way to trigger an action.
+// Stand-in for the Input System's actions (UnityEngine.InputSystem): actions, maps and assets (read from .inputactions JSON), with a stand-in way to trigger an action; an enabled action follows the device buttons its bindings name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,6 +82,8 @@ namespace UnityEngine.InputSystem
 
     public sealed class InputAction : IDisposable
     {
+        internal static readonly List<InputAction> s_Enabled = new List<InputAction>();
+
         private readonly List<InputBinding> bindingList = new List<InputBinding>();
         private object value;
         private int startedFrame = -1, performedFrame = -1, canceledFrame = -1;
@@ -118,6 +120,7 @@ namespace UnityEngine.InputSystem
             if (enabled) return;
             enabled = true;
             phase = InputActionPhase.Waiting;
+            s_Enabled.Add(this);
         }
 
         /// <summary>Disabling an action in progress cancels it.</summary>
@@ -127,6 +130,7 @@ namespace UnityEngine.InputSystem
             if (phase == InputActionPhase.Started || phase == InputActionPhase.Performed) Release();
             enabled = false;
             phase = InputActionPhase.Disabled;
+            s_Enabled.Remove(this);
         }
 
         public void Dispose() => Disable();
@@ -176,6 +180,10 @@ namespace UnityEngine.InputSystem
             Release();
             return true;
         }
+
+        /// <summary>A binding path names the control ("&lt;Keyboard&gt;/escape", "&lt;Mouse&gt;/leftButton"; any case).</summary>
+        internal bool IsBoundTo(InputControl control) => bindingList.Any(b =>
+            string.Equals(b.path, $"<{control.device.name}>/{control.name}", StringComparison.OrdinalIgnoreCase));
 
         private void Raise(InputActionPhase newPhase, Action<CallbackContext> listeners)
         {

@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro's input field: text, focus, caret/selection and the events it raises (no keyboard).
+// Stand-in for TextMeshPro's input field: text, focus, caret/selection and the events it raises; the host hands it typed characters, Backspace and Enter.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -84,6 +84,36 @@ namespace TMPro
         {
             m_FocusPosition = 0;
             if (!shift) m_AnchorPosition = 0;
+        }
+
+        /// <summary>Stand-in only: a typed character: validated (onValidateInput), kept within the character limit, put in place of the selection.</summary>
+        public void TypeCharacter(char input)
+        {
+            int start = Math.Min(m_AnchorPosition, m_FocusPosition), end = Math.Max(m_AnchorPosition, m_FocusPosition);
+            if (onValidateInput != null) input = onValidateInput(m_Text, start, input);
+            if (input == '\0' || (m_CharacterLimit > 0 && m_Text.Length - (end - start) >= m_CharacterLimit)) return;
+            ReplaceSelection(start, end, input.ToString());
+        }
+
+        /// <summary>Stand-in only: Backspace deletes the selection, or the character before the caret.</summary>
+        public void Backspace()
+        {
+            int start = Math.Min(m_AnchorPosition, m_FocusPosition), end = Math.Max(m_AnchorPosition, m_FocusPosition);
+            if (start == end) start = Math.Max(0, start - 1);
+            if (start < end) ReplaceSelection(start, end, "");
+        }
+
+        /// <summary>Stand-in only: Enter in a single-line field: it gives up the keyboard focus and raises onSubmit.</summary>
+        public void Submit()
+        {
+            DeactivateInputField();
+            m_OnSubmit.Invoke(m_Text);
+        }
+
+        private void ReplaceSelection(int start, int end, string replacement)
+        {
+            m_AnchorPosition = m_FocusPosition = start + replacement.Length;
+            SetText(m_Text.Substring(0, start) + replacement + m_Text.Substring(end), true);
         }
 
         public override void OnSelect(BaseEventData eventData)

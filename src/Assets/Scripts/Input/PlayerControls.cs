@@ -1,6 +1,7 @@
 // The wrapper class the Input System generates from the game's PlayerControls.inputactions asset (the asset
 // itself is not in the sources): the action maps and actions the scripts use, in the generated shape.
-// The asset's bindings are not known; the stand-in Input System triggers actions directly.
+// The asset's bindings are not known: the buttons bound here are the plainest guess (the mouse buttons, Escape, Enter, the
+// arrows, E, any key), for the keys and clicks of the start to reach the actions; the rest are triggered directly.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,6 +31,11 @@ public partial class PlayerControls : IInputActionCollection2, IDisposable
                     { ""name"": ""MazeRotation"", ""type"": ""Value"", ""expectedControlType"": ""Axis"" },
                     { ""name"": ""MazeRun"", ""type"": ""Button"", ""expectedControlType"": ""Button"" },
                     { ""name"": ""DemoRestart"", ""type"": ""Button"", ""expectedControlType"": ""Button"" }
+                ],
+                ""bindings"": [
+                    { ""path"": ""<Mouse>/leftButton"", ""action"": ""Click"" },
+                    { ""path"": ""<Mouse>/rightButton"", ""action"": ""RightClick"" },
+                    { ""path"": ""<Keyboard>/anyKey"", ""action"": ""KeyboardInput"" }
                 ]
             },
             {
@@ -37,6 +43,10 @@ public partial class PlayerControls : IInputActionCollection2, IDisposable
                 ""actions"": [
                     { ""name"": ""AdvanceConversation"", ""type"": ""Button"", ""expectedControlType"": ""Button"" },
                     { ""name"": ""Escape"", ""type"": ""Button"", ""expectedControlType"": ""Button"" }
+                ],
+                ""bindings"": [
+                    { ""path"": ""<Keyboard>/enter"", ""action"": ""AdvanceConversation"" },
+                    { ""path"": ""<Keyboard>/escape"", ""action"": ""Escape"" }
                 ]
             },
             {
@@ -44,6 +54,9 @@ public partial class PlayerControls : IInputActionCollection2, IDisposable
                 ""actions"": [
                     { ""name"": ""Interact"", ""type"": ""Button"", ""expectedControlType"": ""Button"" },
                     { ""name"": ""PlayerMovement"", ""type"": ""Value"", ""expectedControlType"": ""Vector2"" }
+                ],
+                ""bindings"": [
+                    { ""path"": ""<Keyboard>/e"", ""action"": ""Interact"" }
                 ]
             },
             {
@@ -51,12 +64,19 @@ public partial class PlayerControls : IInputActionCollection2, IDisposable
                 ""actions"": [
                     { ""name"": ""AdvanceCutscene"", ""type"": ""Button"", ""expectedControlType"": ""Button"" },
                     { ""name"": ""ShowPauseMenu"", ""type"": ""Button"", ""expectedControlType"": ""Button"" }
+                ],
+                ""bindings"": [
+                    { ""path"": ""<Keyboard>/enter"", ""action"": ""AdvanceCutscene"" },
+                    { ""path"": ""<Keyboard>/escape"", ""action"": ""ShowPauseMenu"" }
                 ]
             },
             {
                 ""name"": ""PSOD"",
                 ""actions"": [
                     { ""name"": ""PressAnyKey"", ""type"": ""Button"", ""expectedControlType"": ""Button"" }
+                ],
+                ""bindings"": [
+                    { ""path"": ""<Keyboard>/anyKey"", ""action"": ""PressAnyKey"" }
                 ]
             },
             {
@@ -64,6 +84,10 @@ public partial class PlayerControls : IInputActionCollection2, IDisposable
                 ""actions"": [
                     { ""name"": ""ExitSettings"", ""type"": ""Button"", ""expectedControlType"": ""Button"" },
                     { ""name"": ""Submit"", ""type"": ""Button"", ""expectedControlType"": ""Button"" }
+                ],
+                ""bindings"": [
+                    { ""path"": ""<Keyboard>/escape"", ""action"": ""ExitSettings"" },
+                    { ""path"": ""<Keyboard>/enter"", ""action"": ""Submit"" }
                 ]
             },
             {
@@ -71,6 +95,10 @@ public partial class PlayerControls : IInputActionCollection2, IDisposable
                 ""actions"": [
                     { ""name"": ""AdjustLeft"", ""type"": ""Button"", ""expectedControlType"": ""Button"" },
                     { ""name"": ""AdjustRight"", ""type"": ""Button"", ""expectedControlType"": ""Button"" }
+                ],
+                ""bindings"": [
+                    { ""path"": ""<Keyboard>/leftArrow"", ""action"": ""AdjustLeft"" },
+                    { ""path"": ""<Keyboard>/rightArrow"", ""action"": ""AdjustRight"" }
                 ]
             },
             {
@@ -84,6 +112,9 @@ public partial class PlayerControls : IInputActionCollection2, IDisposable
                 ""name"": ""Terminal"",
                 ""actions"": [
                     { ""name"": ""PressAnyKey"", ""type"": ""Button"", ""expectedControlType"": ""Button"" }
+                ],
+                ""bindings"": [
+                    { ""path"": ""<Keyboard>/anyKey"", ""action"": ""PressAnyKey"" }
                 ]
             },
             {
