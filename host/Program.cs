@@ -1,10 +1,9 @@
 // The start: does the engine's part (loads the first scene, steps the player loop) and hands typed lines to the developer console.
-// Usage: dotnet run --project host -- [scene] [--data <dir>]   (scene: a DEScene name or a scene name; the Halibut desktop by default)
+// Usage: dotnet run --project host -- [scene] [--data <dir>]   (scene: a DEScene name or a scene name; the intro, IntroSequence, by default)
 using System;
 using System.IO;
 using DavidFDev.DevConsole;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace Host
 {
@@ -28,7 +27,7 @@ namespace Host
             BootScene.Register();
             string sceneName = BootScene.SceneName(scene);
             Debug.Log($"[Host] Loading {sceneName}, data in {Application.persistentDataPath}");
-            SceneManager.LoadScene(sceneName);
+            Utils.DESceneUtils.LoadSceneAsync(sceneName); // as the game loads a scene by name: the scene it leaves is noted
             if (!EngineLoop.RunUntil(BootScene.IsBooted, 3600))
             {
                 Debug.LogWarning("[Host] The boot did not complete within 3600 frames");

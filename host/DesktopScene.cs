@@ -1,0 +1,120 @@
+// What a desktop scene holds besides the icons' parts (BootScene.BuildDesktop): the event system and the virtual cursor, the
+// context menu's rows, the taskbar with its tabs and clock, the start menu with its program rows, and the Pizarro factory.
+using System.Collections.Generic;
+using System.Linq;
+using OS;
+using Program;
+using SODefinitions;
+using StartMenu;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Taskbar;
+using Windows;
+using static Host.BootScene;
+using static Host.SceneParts;
+
+namespace Host
+{
+    public static class DesktopScene
+    {
+        // The programs the start menu lists from the start, and those it adds once installed or for a user.
+        private static readonly DESoftwareType[] DefaultPrograms =
+            { DESoftwareType.FileExplorer, DESoftwareType.NotePage, DESoftwareType.Sketchy, DESoftwareType.Calculator, DESoftwareType.MusicPlayer };
+        private static readonly DESoftwareType[] UnlockablePrograms =
+            { DESoftwareType.ColorLens, DESoftwareType.Terminal, DESoftwareType.SlowSpace, DESoftwareType.MineSniffer };
+
+        public static void Build(Transform canvas)
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            canvas.gameObject.AddComponent<GraphicRaycaster>();
+            var cursor = Child(canvas.gameObject, "VirtualCursor");
+            cursor.tag = "VirtualCursor";
+            ((RectTransform)cursor.transform).anchorMin = ((RectTransform)cursor.transform).anchorMax = new Vector2(0, 1);
+            ContextMenu(canvas.Find("ContextMenu").GetComponent<ContextMenuController>());
+            BuildTaskbar(canvas);
+            BuildStartMenu(canvas);
+            new GameObject("PizarroFactory").AddComponent<PizarroFactory>();
+        }
+
+        /// <summary>The context menu's rows, each calling its ContextMenuController method, as the scene's listeners do.</summary>
+        public static void ContextMenu(ContextMenuController contextMenu)
+        {
+            var rows = new (SubmenuActionType id, UnityAction click)[]
+            {
+                (SubmenuActionType.Rename, contextMenu.DidClickOnRename), (SubmenuActionType.Duplicate, contextMenu.DidClickOnDuplicate),
+                (SubmenuActionType.Delete, contextMenu.DidClickOnDelete), (SubmenuActionType.Properties, contextMenu.DidClickOnProperties),
+                (SubmenuActionType.Compress, contextMenu.DidClickOnCompress), (SubmenuActionType.Extract, contextMenu.DidClickOnExtract),
+                (SubmenuActionType.Restore, contextMenu.DidClickOnRestore), (SubmenuActionType.RestoreOriginal, contextMenu.DidClickOnRestoreOriginal),
+            };
+            Set(contextMenu, "submenu", rows.Select(row =>
+            {
+                var action = new UnityEvent();
+                action.AddListener(row.click);
+                return new SubmenuAction { title = row.id.ToString(), action = action, submenuActionID = row.id.ToString() };
+            }).ToList());
+            var list = contextMenu.gameObject.AddComponent<ListMenuController>();
+            Set(list, "listMenuButtonGameObject", ListMenuRow());
+            Wire(list);
+        }
+
+        private static GameObject ListMenuRow()
+        {
+            var row = EngineLoop.MarkAsPrefab(new GameObject("ListMenuRow"));
+            row.AddComponent<LayoutElement>();
+            row.AddComponent<Image>();
+            var button = row.AddComponent<Button>();
+            Set(Wire(row.AddComponent<ListMenuRowController>()), "button", button);
+            return row;
+        }
+
+        /// <summary>The taskbar: its tab prefab and container, and the clock that opens the time settings.</summary>
+        public static TaskbarController BuildTaskbar(Transform canvas) => NewObject<TaskbarController>("Taskbar", taskbar =>
+        {
+            taskbar.transform.SetParent(canvas, false);
+            var tab = EngineLoop.MarkAsPrefab(new GameObject("Tab"));
+            Set(Wire(tab.AddComponent<TabController>()), "button", tab.AddComponent<Button>());
+            Set(taskbar, "tabPrefab", tab);
+            Set(taskbar, "taskbarCanvas", taskbar.gameObject.AddComponent<Canvas>());
+            Set(taskbar, "canvasGroup", taskbar.gameObject.AddComponent<CanvasGroup>());
+            var clock = Child(taskbar.gameObject, "clockButton");
+            clock.AddComponent<Image>();
+            Set(taskbar, "clockButton", clock.AddComponent<Button>());
+            var display = Child(clock, "clockDisplay");
+            display.SetActive(false);
+            Set(taskbar, "clockDisplay", Wire(display.AddComponent<ClockDisplay>()));
+            display.SetActive(true);
+            Wire(taskbar);
+            taskbar.transform.Find("musicPlayerNotification").gameObject.SetActive(false);
+        });
+
+        /// <summary>The start menu: a row for each default program, the programs drawer and the rows it adds for unlocked programs.</summary>
+        public static StartMenuController BuildStartMenu(Transform canvas) => NewObject<StartMenuController>("StartMenu", menu =>
+        {
+            menu.transform.SetParent(canvas, false);
+            Set(menu, "programsDrawerController", Wire(Child(menu.gameObject, "programsDrawerController").AddComponent<StartMenuRowController>()));
+            var drawer = Child(menu.gameObject, "programsDrawer");
+            Set(menu, "programsDrawer", drawer);
+            Set(menu, "programsSubmenuLayout", Child(drawer, "programsSubmenuLayout").AddComponent<VerticalLayoutGroup>());
+            Set(menu, "defaultProgramRows", DefaultPrograms.Select(software =>
+            {
+                var row = Child(drawer, software.ToString());
+                row.AddComponent<Image>();
+                return (row.AddComponent<Button>(), software);
+            }).ToList());
+            Set(menu, "unlockableStartMenuRows", UnlockablePrograms.Select(software =>
+            {
+                var row = ScriptableObject.CreateInstance<StartMenuSoftwareSO>();
+                row.Type = software;
+                row.TitleLocKey = software.ToString();
+                return row;
+            }).ToList());
+            var programRow = ListMenuRow();
+            programRow.AddComponent<ChildPointerHandler>();
+            Set(menu, "listMenuRowPrefab", programRow);
+            Wire(menu);
+        });
+    }
+}
