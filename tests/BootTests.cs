@@ -45,7 +45,7 @@ public class BootTests
     [Fact]
     public void DesktopBootCreatesAndInitializesItsSystemsThenLoadsTheSession()
     {
-        Assert.Equal(1, BootAndCountCompletions(null, BootScene.IsBooted));
+        Assert.Equal(1, BootAndCountCompletions(nameof(DEScene.HalibutDesktop), BootScene.IsBooted));
 
         Assert.True(SceneBootstrapper.HasBootstrapCompleted);
         Assert.True(BootScene.SessionLoaded);

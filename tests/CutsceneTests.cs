@@ -1,3 +1,4 @@
+using System.Reflection;
 using Audio;
 using Cutscene;
 using Cutscene.EndCredits;
@@ -18,6 +19,7 @@ using UnityEngine.Timeline;
 using Utils;
 using Windows;
 using Xunit;
+using Object = UnityEngine.Object;
 using static Host.BootScene;
 using static Tests.ProgressTests;
 
@@ -131,96 +133,50 @@ public class CutsceneTests
         }
     }
 
-    // The credits scene: its content and viewport, a final image and an escape prompt, and two credit lines.
-    private static void EndCredits(float scrollSpeed, out RectTransform content, out GameObject finalContent, out GameObject escapeLabel,
-        Action<EndCreditsController> wire = null)
-    {
-        var credits = ScriptableObject.CreateInstance<CreditsSO>();
-        var section = new CreditsEntry();
-        Set(section, "entryType", CreditsEntryType.Section);
-        Set(section, "text", "Programming");
-        var title = new CreditsEntry();
-        Set(title, "entryType", CreditsEntryType.Title);
-        Set(title, "text", "Thanks for playing");
-        Set(credits, "entries", new List<CreditsEntry> { section, title });
-        Set(credits, "baseScrollSpeed", scrollSpeed);
-        Set(credits, "initialDelay", 0.5f);
-        Set(credits, "endDelay", 0.5f);
-        var textPrefab = EngineLoop.MarkAsPrefab(new GameObject("CreditText")).AddComponent<TextMeshProUGUI>();
-
-        RectTransform contentRoot = null;
-        GameObject final = null, escape = null;
-        NewObject<EndCreditsController>("EndCredits", c =>
-        {
-            contentRoot = (RectTransform)new GameObject("Content").transform;
-            contentRoot.sizeDelta = new Vector2(800, 300);
-            var viewport = (RectTransform)new GameObject("Viewport").transform;
-            viewport.sizeDelta = new Vector2(800, 200);
-            final = new GameObject("FinalContent");
-            final.SetActive(false);
-            Set(c, "creditsConfig", credits);
-            Set(c, "contentRoot", contentRoot);
-            Set(c, "viewport", viewport);
-            Set(c, "finalContent", final);
-            Set(c, "creditsCanvasGroup", c.gameObject.AddComponent<CanvasGroup>());
-            escape = new GameObject("EscapeLabel");
-            escape.SetActive(false);
-            Set(c, "escapeLabel", escape);
-            Set(c, "sectionPrefab", (TMP_Text)textPrefab);
-            Set(c, "titlePrefab", (TMP_Text)textPrefab);
-            wire?.Invoke(c);
-        });
-        content = contentRoot;
-        finalContent = final;
-        escapeLabel = escape;
-    }
-
-    private static Func<bool> Loaded(DEScene scene)
-    {
-        var loaded = false;
-        SceneManager.RegisterScene(DESceneUtils.GetSceneName(scene), _ => loaded = true);
-        return () => loaded;
-    }
-
-    [Fact]
-    public void EndCreditsScrollTheRollThenOnEscapeMarkTheGameBeatenAndReturnToTheTitleScreen()
+    // Boots the credits scene as the host builds it (a roll of two lines), with the save data of a game beaten before or not.
+    private static EndCreditsController Credits(bool hasBeatenGame)
     {
         FreshDataFolder();
         EngineLoop.Reset();
         NewSaveData(DEUser.NotSet);
-        Run(DESettingsProvider.HAS_BEATEN_GAME.SetNewValue(false));
-        var titleLoaded = Loaded(DEScene.TitleScreen);
-        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
-        EndCredits(600, out var content, out var finalContent, out _);
+        Run(DESettingsProvider.HAS_BEATEN_GAME.SetNewValue(hasBeatenGame));
+        Register();
+        DESceneUtils.LoadScene(DEScene.Credits);
+        return Object.FindObjectOfType<EndCreditsController>();
+    }
 
-        Assert.True(EngineLoop.RunUntil(() => finalContent.activeSelf, 600));
+    private static bool InTitleScreen() => SceneManager.GetActiveScene().name == DESceneUtils.GetSceneName(DEScene.TitleScreen);
+
+    [Fact]
+    public void EndCreditsScrollTheRollThenOnEscapeMarkTheGameBeatenAndReturnToTheTitleScreen()
+    {
+        var credits = Credits(hasBeatenGame: false);
+        var content = (RectTransform)credits.transform.Find("contentRoot");
+        var finalContent = credits.transform.Find("finalContent").gameObject;
+
+        Assert.True(EngineLoop.RunUntil(() => finalContent.activeSelf, 600, 0.1f));
         Assert.Equal(new[] { "Programming", "Thanks for playing" }, content.GetComponentsInChildren<TMP_Text>().Select(t => t.text));
         Assert.True(content.anchoredPosition.y >= 300 + 200);
         EngineLoop.RunFrames(600, 0.1f);
-        Assert.False(titleLoaded());
+        Assert.False(InTitleScreen());
 
         Keyboard.current.escapeKey.Press();
-        Assert.True(EngineLoop.RunUntil(titleLoaded, 600, 0.1f));
+        Assert.True(EngineLoop.RunUntil(InTitleScreen, 600, 0.1f));
         Assert.True(DESettingsProvider.HAS_BEATEN_GAME.GetValue());
-        Assert.Equal(DESceneUtils.GetSceneName(DEScene.TitleScreen), SceneManager.GetActiveScene().name);
     }
 
     [Fact]
     public void PlayerWhoHasBeatenTheGameCanSkipTheCreditsOnceThePromptShows()
     {
-        FreshDataFolder();
-        EngineLoop.Reset();
-        NewSaveData(DEUser.NotSet);
-        Run(DESettingsProvider.HAS_BEATEN_GAME.SetNewValue(true));
-        var titleLoaded = Loaded(DEScene.TitleScreen);
-        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
-        var skip = new InputAction("Skip");
-        EndCredits(60, out _, out var finalContent, out var escapeLabel, c => Set(c, "skipAction", InputActionReference.Create(skip)));
+        var credits = Credits(hasBeatenGame: true);
+        var finalContent = credits.transform.Find("finalContent").gameObject;
+        var escapeLabel = credits.transform.Find("escapeLabel").gameObject;
+        var skip = (InputActionReference)typeof(EndCreditsController).GetField("skipAction", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(credits);
 
         Assert.True(EngineLoop.RunUntil(() => escapeLabel.activeSelf, 600));
-        skip.Trigger();
+        skip.action.Trigger();
         var rolledToTheEnd = false;
-        Assert.True(EngineLoop.RunUntil(() => (rolledToTheEnd |= !titleLoaded() && finalContent.activeSelf) || titleLoaded(), 600));
+        Assert.True(EngineLoop.RunUntil(() => (rolledToTheEnd |= !InTitleScreen() && finalContent.activeSelf) || InTitleScreen(), 600));
         Assert.False(rolledToTheEnd);
     }
 }
