@@ -29,18 +29,20 @@ namespace Host
         public static void Build(Transform canvas)
         {
             new GameObject("EventSystem").AddComponent<EventSystem>();
+            // A screen space overlay canvas over a 1920x1080 screen, which the input controller raycasts.
+            ((RectTransform)canvas).sizeDelta = new Vector2(1920, 1080);
+            ((RectTransform)canvas).anchoredPosition = new Vector2(960, 540);
             canvas.gameObject.AddComponent<GraphicRaycaster>();
             var cursor = Child(canvas.gameObject, "VirtualCursor");
             cursor.tag = "VirtualCursor";
             ((RectTransform)cursor.transform).anchorMin = ((RectTransform)cursor.transform).anchorMax = new Vector2(0, 1);
-            ContextMenu(canvas.Find("ContextMenu").GetComponent<ContextMenuController>());
-            BuildTaskbar(canvas);
-            BuildStartMenu(canvas);
+            ContextMenuRows(canvas.Find("ContextMenu").GetComponent<ContextMenuController>());
+            BuildTaskbar(canvas, BuildStartMenu(canvas));
             new GameObject("PizarroFactory").AddComponent<PizarroFactory>();
         }
 
         /// <summary>The context menu's rows, each calling its ContextMenuController method, as the scene's listeners do.</summary>
-        public static void ContextMenu(ContextMenuController contextMenu)
+        public static void ContextMenuRows(ContextMenuController contextMenu)
         {
             var rows = new (SubmenuActionType id, UnityAction click)[]
             {
@@ -70,10 +72,18 @@ namespace Host
             return row;
         }
 
-        /// <summary>The taskbar: its tab prefab and container, and the clock that opens the time settings.</summary>
-        public static TaskbarController BuildTaskbar(Transform canvas) => NewObject<TaskbarController>("Taskbar", taskbar =>
+        /// <summary>The taskbar: the start button (its click shows the start menu, as the scene's listener does), the tab prefab and
+        /// container, and the clock that opens the time settings.</summary>
+        public static TaskbarController BuildTaskbar(Transform canvas, StartMenuController startMenu) => NewObject<TaskbarController>("Taskbar", taskbar =>
         {
             taskbar.transform.SetParent(canvas, false);
+            var start = Child(taskbar.gameObject, "startButton").AddComponent<StartButtonBehavior>();
+            start.gameObject.AddComponent<Image>();
+            var startButton = start.gameObject.AddComponent<Button>();
+            startButton.onClick.AddListener(start.OnButtonPress);
+            Set(start, "startMenu", startMenu);
+            Set(start, "startButton", startButton);
+            Wire(start);
             var tab = EngineLoop.MarkAsPrefab(new GameObject("Tab"));
             Set(Wire(tab.AddComponent<TabController>()), "button", tab.AddComponent<Button>());
             Set(taskbar, "tabPrefab", tab);
@@ -90,10 +100,13 @@ namespace Host
             taskbar.transform.Find("musicPlayerNotification").gameObject.SetActive(false);
         });
 
-        /// <summary>The start menu: a row for each default program, the programs drawer and the rows it adds for unlocked programs.</summary>
-        public static StartMenuController BuildStartMenu(Transform canvas) => NewObject<StartMenuController>("StartMenu", menu =>
+        /// <summary>The start menu (hidden until the start button shows it): a row for each default program, the programs drawer and
+        /// the rows it adds for unlocked programs.</summary>
+        public static StartMenuController BuildStartMenu(Transform canvas)
         {
-            menu.transform.SetParent(canvas, false);
+            var menuObject = Child(canvas.gameObject, "StartMenu");
+            menuObject.SetActive(false);
+            var menu = menuObject.AddComponent<StartMenuController>();
             Set(menu, "programsDrawerController", Wire(Child(menu.gameObject, "programsDrawerController").AddComponent<StartMenuRowController>()));
             var drawer = Child(menu.gameObject, "programsDrawer");
             Set(menu, "programsDrawer", drawer);
@@ -114,7 +127,7 @@ namespace Host
             var programRow = ListMenuRow();
             programRow.AddComponent<ChildPointerHandler>();
             Set(menu, "listMenuRowPrefab", programRow);
-            Wire(menu);
-        });
+            return Wire(menu);
+        }
     }
 }

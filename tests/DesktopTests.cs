@@ -20,6 +20,9 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Windows;
 using Windows.Notifications;
+using OS;
+using UnityEngine.SceneManagement;
+using Utils;
 using Xunit;
 using static Host.BootScene;
 
@@ -44,7 +47,7 @@ public class DesktopTests
         var icon = Assert.Single(desktop.SelectableFiles);
         Assert.Equal("todo", icon.GetSelectableFileDEFile().filename);
         Assert.Equal("todo.npg", icon.transform.Find("Title").GetComponent<TMP_Text>().text);
-        Assert.Equal("npg-explorer", icon.transform.Find("Icon").GetComponent<Image>().sprite.name);
+        Assert.Equal("IconSO.explorerIconSpriteRef", icon.transform.Find("Icon").GetComponent<Image>().sprite.name);
         Assert.Same(GameObject.Find("IconLayout").transform, icon.transform.parent);
     }
 
@@ -88,9 +91,9 @@ public class DesktopTests
         Assert.True(icon.GetSelectedState());
         var menu = GameObject.Find("ContextMenu");
         var rows = menu.GetComponentsInChildren<ListMenuRowController>();
-        Assert.Equal(new[] { "Rename", "Delete" }, rows.Select(row => row.transform.Find("title").GetComponent<TMP_Text>().text));
+        Assert.Equal(new[] { "Rename", "Duplicate", "Delete", "Properties", "Compress" }, rows.Select(row => row.transform.Find("title").GetComponent<TMP_Text>().text));
 
-        rows[1].OnClick();
+        rows[2].OnClick();
         Assert.True(EngineLoop.RunUntil(() => desktop.SelectableFiles.Count == 0, 60));
         Assert.False(menu.activeSelf);
         var wasteBin = JObject.Parse(File.ReadAllText(DirectoryPath(FileSysConstants.WasteBinDirectory)));
@@ -130,24 +133,16 @@ public class DesktopTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        Desk.Build(() => new() { [DESoftwareType.NotePage] = Desk.Notepage() }, canvas =>
-        {
-            var row = Desk.Child(canvas, "NotepageRow").AddComponent<Button>();
-            Desk.NewObject<StartMenuController>("StartMenu", c =>
-            {
-                Desk.Wire(c);
-                Set(c, "programsDrawerController", Desk.Wire(Desk.Child(c.gameObject, "Programs").AddComponent<StartMenuRowController>()));
-                Set(c, "defaultProgramRows", new List<(Button, DESoftwareType)> { (row, DESoftwareType.NotePage) });
-            }, canvas.transform);
-        });
-        EngineLoop.RunFrames(2);
+        Desktop(new() { [DESoftwareType.NotePage] = Desk.Notepage() });
 
-        GameObject.Find("NotepageRow").GetComponent<Button>().onClick.Invoke();
+        GameObject.Find("Taskbar").transform.Find("startButton").GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        GameObject.Find("StartMenu").transform.Find("programsDrawer/NotePage").GetComponent<Button>().onClick.Invoke();
         var window = LoadedWindow();
         Assert.Equal(DESoftwareType.NotePage, window.softwareType);
         Assert.Equal("soft_Notepage", window.Filepath);
         Assert.Same(window.GetComponent<NoteReaderController>(), window.softwareController);
-        Assert.Single(Desk.Tabs());
+        Assert.Single(Tabs());
     }
 
     [Fact]
@@ -155,8 +150,7 @@ public class DesktopTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        var shutdown = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-        Desk.Build(() => new() { [DESoftwareType.TwoButtonDialog] = Desk.Window("TwoButtonDialog", DESoftwareType.TwoButtonDialog, window =>
+        Desktop(new() { [DESoftwareType.TwoButtonDialog] = Desk.Window("TwoButtonDialog", DESoftwareType.TwoButtonDialog, window =>
         {
             var dialog = Desk.Wire(window.AddComponent<TwoButtonDialogController>());
             foreach (var button in new[] { "dismissButton", "confirmButton" })
@@ -165,11 +159,7 @@ public class DesktopTests
                 buttonObject.AddComponent<Button>();
                 Set(dialog, button, buttonObject.AddComponent<DEButtonController>());
             }
-        }) }, canvas =>
-        {
-            Desk.Child(canvas, "SystemNotificationLayout").tag = "SystemNotificationLayout";
-            Desk.NewObject<NotificationController>("NotificationController", c => Set(c, "shutdownSprite", shutdown));
-        });
+        }) });
         var answers = new List<string>();
 
         DENotificationEvent.Sender.SendConfirmAction("ShutdownAlertTitle", "ShutdownAlertBody", AlertSprite.Shutdown,
@@ -177,13 +167,13 @@ public class DesktopTests
         Assert.True(EngineLoop.RunUntil(() => DEWindowManager.Instance.GetCurrentFocusedWindow(), 60));
         var window = DEWindowManager.Instance.GetCurrentFocusedWindow();
         Assert.Equal(DESoftwareType.TwoButtonDialog, window.softwareType);
-        Assert.Same(shutdown, window.transform.Find("icon").GetComponent<Image>().sprite);
+        Assert.Equal("shutdown", window.transform.Find("icon").GetComponent<Image>().sprite.name);
         Assert.Empty(answers);
 
         window.GetComponent<TwoButtonDialogController>().Decline();
         Assert.True(EngineLoop.RunUntil(() => !window, 60));
         Assert.Equal(new[] { "no" }, answers);
-        Assert.Empty(Desk.Tabs());
+        Assert.Empty(Tabs());
     }
 
     [Fact]
@@ -191,12 +181,8 @@ public class DesktopTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        Desk.Build(() => new() { [DESoftwareType.WarningDialogSingleton] = Desk.Window("WarningDialogSingleton", DESoftwareType.WarningDialog,
-            window => Desk.Wire(window.AddComponent<WarningDialogController>())) }, canvas =>
-        {
-            Desk.Child(canvas, "SystemNotificationLayout").tag = "SystemNotificationLayout";
-            Desk.NewObject<NotificationController>("NotificationController");
-        });
+        Desktop(new() { [DESoftwareType.WarningDialogSingleton] = Desk.Window("WarningDialogSingleton", DESoftwareType.WarningDialog,
+            window => Desk.Wire(window.AddComponent<WarningDialogController>())) });
         List<WindowController> Warnings() => DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.WarningDialog);
 
         DENotificationEvent.Sender.SendWarning("DiskFullTitle", "DiskFullBody", isSingleInstance: true);
@@ -218,7 +204,9 @@ public class DesktopTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        Desk.Build(() => new() { [DESoftwareType.NotePage] = Desk.Window("Notepage", DESoftwareType.NotePage) });
+        Desktop(new() { [DESoftwareType.NotePage] = Desk.Window("Notepage", DESoftwareType.NotePage) });
+        foreach (var id in Enum.GetValues<DEThemeId>()) // the themes' colours (the host's are blank)
+            Set(DEThemeManager.Instance.GetThemeById(id), "defaultBG", new Color(0, 0, (int)id / 16f + 0.1f));
         var window = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage));
         var background = window.transform.Find("Background").GetComponent<Image>();
         var sea = DEThemeManager.Instance.GetThemeById(DEThemeId.Sea);
@@ -256,96 +244,33 @@ public class DesktopTests
         File.WriteAllText(DirectoryPath(id), $"{{\"id\":\"{id}\",\"parentDirectoryID\":\"root\",\"fileList\":[{files}]}}");
     }
 
-    /// <summary>The desktop (its file renderer, icon pool, icon layout and bootstrapper) over the desktop scene, loaded with its icons.</summary>
+    /// <summary>Halibut's desktop as the host builds it, booted and its session loaded, with the tests' window prefabs in the spawner's table.</summary>
+    private static DesktopBootstrapper Desktop(Dictionary<DESoftwareType, GameObject> windowPrefabs)
+    {
+        Register();
+        DESceneUtils.LoadScene(DEScene.HalibutDesktop);
+        Assert.True(EngineLoop.RunUntil(IsBooted, 600), "the desktop did not boot");
+        Set(WindowSpawnerController.Instance, "windowPrefabs", windowPrefabs);
+        Set(WindowSpawnerController.Instance, "blockingScreenPrefab", Desk.Window("BlockingScreen", DESoftwareType.Unknown, go =>
+        {
+            go.GetComponent<WindowController>().hasTaskbarTab = false;
+            Set(go.AddComponent<BlockingScreenController>(), "localCanvas", Desk.Child(go, "Canvas").AddComponent<Canvas>());
+        }));
+        EngineLoop.RunFrames(2);
+        return UnityEngine.Object.FindObjectOfType<DesktopBootstrapper>();
+    }
+
+    private static List<Taskbar.TabController> Tabs() =>
+        GameObject.Find("Taskbar").transform.Find("tabContainer").GetComponentsInChildren<Taskbar.TabController>().ToList();
+
+    /// <summary>The desktop over the directories written, loaded with its icons.</summary>
     private static DesktopBootstrapper BuildDesktop()
     {
         WriteDirectory(FileSysConstants.WasteBinDirectory, "");
-        DesktopBootstrapper desktop = null;
-        Desk.Build(() => new() { [DESoftwareType.NotePage] = Desk.Notepage(), [DESoftwareType.InputDialog] = Desk.InputDialog() }, canvas =>
-        {
-            canvas.AddComponent<GraphicRaycaster>();
-            var cursor = Desk.Child(canvas, "VirtualCursor");
-            cursor.tag = "VirtualCursor";
-            ((RectTransform)cursor.transform).anchorMin = ((RectTransform)cursor.transform).anchorMax = new Vector2(0, 1);
-            ContextMenu(canvas.transform.Find("ContextMenu").GetComponent<ContextMenuController>());
-
-            var fileRenderer = Desk.Child(canvas, "FileRenderer");
-            fileRenderer.tag = "FileRenderer";
-            fileRenderer.AddComponent<FileRenderer>();
-            var iconLayout = Desk.Child(canvas, "IconLayout");
-            Desk.NewObject<SelectableIconPool>("SelectableIconPool", c =>
-            {
-                Set(c, "iconPoolSize", 3);
-                Set(c, "iconPrefab", IconPrefab("SelectableIcon"));
-                Set(c, "iconDialogPrefab", IconPrefab("DialogIcon"));
-            });
-            Desk.NewObject<FileFactory>("FileFactory", c =>
-            {
-                var icons = ScriptableObject.CreateInstance<IconSO>();
-                icons.ExplorerIconSpriteRef = BlankSprite("npg-explorer");
-                icons.DialogIconSpriteRef = BlankSprite("npg-dialog");
-                Set(c, "notepageSO", icons);
-            });
-            // Its Instance gives the wallpaper the icon titles follow; its own Start (screen and post-processing settings) is not run.
-            Desk.NewObject<ControlPanelController>("ControlPanelController").enabled = false;
-            desktop = Desk.NewObject<DesktopBootstrapper>("DesktopBootstrapper", c =>
-            {
-                Set(c, "desktopID", FileSysConstants.DesktopDirectory);
-                Set(c, "iconLayout", iconLayout);
-                Set(c, "ForceUnlockAdminActions", ScriptableObject.CreateInstance<ActionContainer>());
-            }, canvas.transform);
-        });
-        Assert.True(EngineLoop.RunUntil(() => desktop.SelectableFiles != null, 60), "the desktop did not load");
+        var desktop = Desktop(new() { [DESoftwareType.NotePage] = Desk.Notepage(), [DESoftwareType.InputDialog] = Desk.InputDialog() });
+        Assert.True(EngineLoop.RunUntil(() => desktop.SelectableFiles is { Count: > 0 }, 60), "the desktop did not load");
         EngineLoop.RunFrames(2);
         return desktop;
-    }
-
-    // The context menu with its Rename and Delete rows, as the scene wires them.
-    private static void ContextMenu(ContextMenuController contextMenu)
-    {
-        SubmenuAction Row(string id, UnityAction click)
-        {
-            var action = new UnityEvent();
-            action.AddListener(click);
-            return new SubmenuAction { title = id, action = action, submenuActionID = id };
-        }
-
-        Set(contextMenu, "submenu", new List<SubmenuAction> { Row("Rename", contextMenu.DidClickOnRename), Row("Delete", contextMenu.DidClickOnDelete) });
-        var row = EngineLoop.MarkAsPrefab(new GameObject("ListMenuRow"));
-        row.AddComponent<LayoutElement>();
-        Desk.Wire(row.AddComponent<ListMenuRowController>());
-        var list = contextMenu.gameObject.AddComponent<ListMenuController>();
-        Set(list, "listMenuButtonGameObject", row);
-        Desk.Wire(list);
-    }
-
-    // A desktop icon: the SelectableFile on the icon's hit area (layer File) with its image, title, selection and "recently added" parts.
-    private static GameObject IconPrefab(string name)
-    {
-        var icon = EngineLoop.MarkAsPrefab(new GameObject(name));
-        icon.layer = LayerMask.NameToLayer("File");
-        ((RectTransform)icon.transform).sizeDelta = new Vector2(80, 80);
-        icon.AddComponent<Image>();
-        var file = icon.AddComponent<SelectableFile>();
-        T Part<T>(string partName) where T : Graphic
-        {
-            var part = Desk.Child(icon, partName).AddComponent<T>();
-            part.raycastTarget = false;
-            return part;
-        }
-        Set(file, "iconImage", Part<Image>("Icon"));
-        Set(file, "iconTitle", Part<TextMeshProUGUI>("Title"));
-        Set(file, "selectionImage", Part<Image>("Selection"));
-        Set(file, "recentlyAddedIcon", Part<Image>("RecentlyAdded"));
-        return icon;
-    }
-
-    private static UnityEngine.AddressableAssets.AssetReferenceT<Sprite> BlankSprite(string key)
-    {
-        var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-        sprite.name = key;
-        UnityEngine.AddressableAssets.Addressables.Register(key, sprite);
-        return new UnityEngine.AddressableAssets.AssetReferenceT<Sprite>(key);
     }
 
     // Moves the mouse over the icon (the screen is the overlay canvas: screen points are world points) for the virtual cursor to follow.
