@@ -12,17 +12,13 @@ using Program.Notepage;
 using Progress;
 using SODefinitions;
 using SODefinitions.Puzzle;
-using StartMenu;
 using StringConstants;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
+using Utils;
 using Windows;
 using Windows.Notifications;
-using OS;
-using UnityEngine.SceneManagement;
-using Utils;
 using Xunit;
 using static Host.BootScene;
 
