@@ -1,12 +1,10 @@
 // What a desktop scene holds besides the icons' parts (BootScene.BuildDesktop): the event system and the virtual cursor, the
 // context menu's rows, the taskbar with its tabs and clock, the start menu with its program rows, and the Pizarro factory.
-using System.Collections.Generic;
 using System.Linq;
 using OS;
 using Program;
 using SODefinitions;
 using StartMenu;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

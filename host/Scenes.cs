@@ -8,7 +8,6 @@ using Cutscene.EndCredits;
 using Login;
 using OS;
 using Progress;
-using Settings;
 using SODefinitions;
 using SODefinitions.Themes;
 using StartBIOS;
