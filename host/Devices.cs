@@ -117,18 +117,33 @@ namespace Host
         private static IEnumerable<Transform> Roots() =>
             Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.gameObject.activeSelf);
 
-        private static string PathOf(Transform node) => node.parent == null ? node.name : PathOf(node.parent) + "/" + node.name;
+        private static string PathOf(Transform node) => node.parent == null ? Segment(node) : PathOf(node.parent) + "/" + Segment(node);
+
+        // An object's name, with "#n" when n-1 active siblings before it bear the same name (the icons of a desktop, a list's rows).
+        private static string Segment(Transform node)
+        {
+            if (node.parent == null) return node.name;
+            var same = Children(node.parent).Where(child => child.name == node.name && child.gameObject.activeSelf).ToList();
+            return same.Count > 1 ? $"{node.name}#{same.IndexOf(node) + 1}" : node.name;
+        }
+
+        // A path segment names the object ("Title") or, with "#n", the n-th active of its name among its siblings.
+        private static bool Matches(Transform node, string segment) =>
+            node.name == segment || (segment.Contains('#') && Segment(node) == segment);
+
+        private static string NameOf(string segment) => segment.Contains('#') ? segment.Substring(0, segment.LastIndexOf('#')) : segment;
 
         // A path from a scene root ("WindowCanvas/Taskbar"); a path or a bare name that starts at the first active object of its first name.
         private static GameObject Find(string path)
         {
             var names = path.Split('/');
-            var starts = Roots().Where(root => root.name == names[0]).Concat(Roots().SelectMany(root => Named(root, names[0])));
+            var starts = Roots().Where(root => root.name == names[0])
+                .Concat(Roots().SelectMany(root => Named(root, NameOf(names[0]))).Where(node => Matches(node, names[0])));
             foreach (var start in starts)
             {
                 var node = start;
                 for (var i = 1; node != null && i < names.Length; i++)
-                    node = Children(node).FirstOrDefault(child => child.name == names[i] && child.gameObject.activeSelf);
+                    node = Children(node).FirstOrDefault(child => Matches(child, names[i]) && child.gameObject.activeSelf);
                 if (node != null) return node.gameObject;
             }
             return null;

@@ -1,5 +1,8 @@
-// Stand-in for UnityEngine.UI's layout components and ScrollRect: plain state, no layout pass (LayoutRebuilder is a no-op).
+// Stand-in for UnityEngine.UI's layout components and ScrollRect: plain state; the one layout pass is a grid's, placing its cells
+// when its children change (LayoutRebuilder is a no-op).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -25,6 +28,27 @@ namespace UnityEngine.UI
     {
         [SerializeField] private Vector2 m_CellSize = new Vector2(100f, 100f);
         public Vector2 cellSize { get => m_CellSize; set => m_CellSize = value; }
+
+        private List<Transform> laidOut = new List<Transform>();
+
+        // As Unity rebuilds a dirty layout: when the active children change, each takes a cell, row by row from the top left.
+        private void LateUpdate()
+        {
+            var children = Enumerable.Range(0, transform.childCount).Select(transform.GetChild)
+                .Where(child => child.gameObject.activeSelf && !(child.GetComponent<LayoutElement>() is { ignoreLayout: true })).ToList();
+            if (children.SequenceEqual(laidOut)) return;
+            laidOut = children;
+            var width = ((RectTransform)transform).rect.width - padding.left - padding.right;
+            var columns = Math.Max(1, (int)(width / m_CellSize.x));
+            for (var i = 0; i < children.Count; i++)
+            {
+                if (children[i] is not RectTransform cell) continue;
+                cell.anchorMin = cell.anchorMax = new Vector2(0f, 1f);
+                cell.sizeDelta = m_CellSize;
+                cell.anchoredPosition = new Vector2(padding.left + i % columns * m_CellSize.x + m_CellSize.x * cell.pivot.x,
+                    -(padding.top + i / columns * m_CellSize.y + m_CellSize.y * (1f - cell.pivot.y)));
+            }
+        }
     }
 
     public class LayoutElement : UIBehaviour
