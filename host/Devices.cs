@@ -105,7 +105,7 @@ namespace Host
                     Button => "button", Toggle toggle => toggle.isOn ? "toggle on" : "toggle off", Slider slider => $"slider {slider.value}",
                     Scrollbar => "scrollbar", TMP_Dropdown dropdown => $"dropdown {dropdown.value}", _ => selectable.GetType().Name
                 };
-                return (selectable.interactable ? kind : kind + " (not interactable)", text != null && text.enabled ? text.text : null);
+                return (selectable.IsInteractable() ? kind : kind + " (not interactable)", text != null && text.enabled ? text.text : null);
             }
             var handler = go.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.enabled && (c is IPointerClickHandler || c is IPointerDownHandler
                 || c is IPointerUpHandler || c is IPointerEnterHandler));

@@ -27,27 +27,30 @@ namespace Host
         /// <summary>Builds the scene's own objects; the SceneBootstrapper is already in the scene (it runs first, as its execution order says).</summary>
         public static void Build(DEScene scene, Transform canvas, Func<string, Component> prefab)
         {
+            Component screen = null;
             switch (scene)
             {
-                case DEScene.IntroSequence: TitleCards(); break;
-                case DEScene.LanguagePicker: LanguagePicker(); break;
-                case DEScene.TitleScreen: TitleScreen(); break;
-                case DEScene.BIOSSettings: BIOSSettings(prefab); break;
-                case DEScene.BootUp: BootUp(); break;
-                case DEScene.Login: Login(prefab); break;
+                case DEScene.IntroSequence: screen = TitleCards(); break;
+                case DEScene.LanguagePicker: screen = LanguagePicker(); break;
+                case DEScene.TitleScreen: screen = TitleScreen(); break;
+                case DEScene.BIOSSettings: screen = BIOSSettings(prefab); break;
+                case DEScene.BootUp: screen = BootUp(); break;
+                case DEScene.Login: screen = Login(prefab); break;
                 case DEScene.HalibutDesktop:
                 case DEScene.MaxDesktop:
                 case DEScene.AdminDesktop:
                 case DEScene.GuppyDesktop:
                 case DEScene.SafeModeDesktop: DesktopScene.Build(canvas); break;
-                case DEScene.ThreeYearsLater: NewObject<ThreeYearsLaterController>("ThreeYearsLater", c => Set(c, "countdownDuration", 3)); break;
-                case DEScene.Credits: Credits(); break;
-                case DEScene.HalibutPSOD: HalibutPSOD(); break;
-                case DEScene.EyeBSOD: EyeBSOD(); break;
-                case DEScene.AdminPSOD: NewObject<AdminPSODController>("AdminPSOD", c => Set(Wire(c), "countdownDuration", 5)); break;
-                case DEScene.GuppyPSOD: GuppyPSOD(); break;
+                case DEScene.ThreeYearsLater: screen = NewObject<ThreeYearsLaterController>("ThreeYearsLater", c => Set(c, "countdownDuration", 3)); break;
+                case DEScene.Credits: screen = Credits(); break;
+                case DEScene.HalibutPSOD: screen = HalibutPSOD(); break;
+                case DEScene.EyeBSOD: screen = EyeBSOD(); break;
+                case DEScene.AdminPSOD: screen = NewObject<AdminPSODController>("AdminPSOD", c => Set(Wire(c), "countdownDuration", 5)); break;
+                case DEScene.GuppyPSOD: screen = GuppyPSOD(); break;
                 // SafeModeEyePSOD holds only its camera (the flicker action looks it up); BlueScreen has no scene name to load by.
             }
+            // The screen's objects stand under the canvas, as a scene's UI does.
+            if (screen) screen.transform.SetParent(canvas, false);
         }
 
         // ---- intro, language picker, title screen, BIOS settings, boot-up ----
