@@ -1,0 +1,644 @@
+// The window prefabs Unity would load with the WindowSpawnerController: one for each software type that has a window controller,
+// each the plainest working form of its window (a blank object holding WindowController and the program's controller, its
+// serialized references filled by SceneParts.Wire), with the sub-prefabs, ScriptableObjects and sprites the controller reads.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Febucci.UI;
+using Models.NextRooms;
+using OS;
+using OS.UI;
+using Program;
+using Program.Chronolog;
+using Program.Colorlens;
+using Program.FileExplorer;
+using Program.Installer;
+using Program.Mall;
+using Program.Mall.UI;
+using Program.Minigames.MineSnifferV2;
+using Program.Minigames.SlidingTile;
+using Program.Minigames.SlowSpace;
+using Program.Minigames.SlowSpace.Projectiles;
+using Program.Minigames.SlowSpace.Wave;
+using Program.MusicPlayer;
+using Program.NextRooms.CameraZones;
+using Program.NextRooms.Roomies;
+using Program.Notepage;
+using Program.Pizarro;
+using Program.Playtest;
+using Program.RenderTextureSoftware;
+using Program.Settings;
+using Program.Sketchy;
+using Program.StoryTellerPlus;
+using Program.TabSoftware;
+using Program.Terminal;
+using Program.Terminal.InputPrompt;
+using Program.Terminal.Tower;
+using Program.Tower;
+using Program.Tower.Interactables;
+using Program.Tower.Navigation;
+using Program.Tower.UI;
+using Program.WebSurfer;
+using SODefinitions;
+using SODefinitions.TerminalSO;
+using SODefinitions.Tower;
+using StartBIOS;
+using Taskbar;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using Windows;
+using Windows.Notifications;
+using static Host.SceneParts;
+
+namespace Host
+{
+    public static class WindowPrefabs
+    {
+        /// <summary>Gives the spawner its table of window prefabs and its blocking screen.</summary>
+        public static void Fill(WindowSpawnerController spawner)
+        {
+            Set(spawner, "windowPrefabs", Build());
+            Set(spawner, "blockingScreenPrefab", BlockingScreen());
+        }
+
+        /// <summary>The prefab the scene's spawner opens for a software type (to configure a variant before spawning it).</summary>
+        public static GameObject Of(DESoftwareType softwareType) =>
+            ((Dictionary<DESoftwareType, GameObject>)typeof(WindowSpawnerController).GetField("windowPrefabs", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(WindowSpawnerController.Instance))[softwareType];
+
+        /// <summary>The prefab's component of the given type, on the prefab or a part of it.</summary>
+        public static T Of<T>(DESoftwareType softwareType) where T : Component => Of(softwareType).GetComponentInChildren<T>(true);
+
+        public static Dictionary<DESoftwareType, GameObject> Build() => new()
+        {
+            [DESoftwareType.FileExplorer] = FileExplorer(),
+            [DESoftwareType.ImageViewer] = Window<ImageViewerController>(DESoftwareType.ImageViewer, "ImageViewer"),
+            [DESoftwareType.NotePage] = Notepage(DESoftwareType.NotePage, "Notepage"),
+            [DESoftwareType.StorytellerSourceCode] = Notepage(DESoftwareType.StorytellerSourceCode, "StorytellerSourceCode"),
+            [DESoftwareType.Sketchy] = Sketchy(),
+            [DESoftwareType.DEInstaller] = Window<InstallerController>(DESoftwareType.DEInstaller, "Installer", c =>
+            {
+                foreach (var f in Fields(c).Where(f => f.FieldType == typeof(InstallerSO)))
+                {
+                    var installer = ScriptableObject.CreateInstance<InstallerSO>();
+                    installer.installerTitleLocKey = f.Name;
+                    installer.installersLocKeys = new List<string> { f.Name };
+                    f.SetValue(c, installer);
+                }
+                Set(c, "progressBars", Enumerable.Range(0, 10).Select(i => Child(c.gameObject, "Bar" + i).AddComponent<Image>()).ToList());
+            }),
+            [DESoftwareType.Chronolog] = Chronolog(),
+            [DESoftwareType.Storyteller] = Window<StoryReaderController>(DESoftwareType.Storyteller, "StoryTeller", c =>
+            {
+                var text = Child(c.gameObject, "textField");
+                Set(c, "textField", text.AddComponent<TextMeshProUGUI>());
+                Set(c, "typewriter", text.AddComponent<TypewriterByCharacter>());
+            }, menuRows: new[] { "STP_ZoomIn", "STP_ZoomOut" }),
+            [DESoftwareType.Browser] = WebSurfer(),
+            [DESoftwareType.VolumeMixer] = Window<VolumeMixerController>(DESoftwareType.VolumeMixer, "VolumeMixer",
+                c => Set(c, "volumeMixerElementPrefab", VolumeMixerElement()), uniqueInstance: true),
+            [DESoftwareType.Properties] = Window<PropertiesController>(DESoftwareType.Properties, "Properties"),
+            [DESoftwareType.WarningDialog] = Window<WarningDialogController>(DESoftwareType.WarningDialog, "WarningDialog"),
+            [DESoftwareType.WarningDialogSingleton] = Window<WarningDialogController>(DESoftwareType.WarningDialogSingleton, "WarningDialogSingleton"),
+            [DESoftwareType.BlockingWarningDialog] = Window<WarningDialogController>(DESoftwareType.BlockingWarningDialog, "BlockingWarningDialog"),
+            [DESoftwareType.TwoButtonDialog] = Window<TwoButtonDialogController>(DESoftwareType.TwoButtonDialog, "TwoButtonDialog", c =>
+            {
+                Set(c, "dismissButton", Part<DEButtonController>(c.gameObject, "dismissButton"));
+                Set(c, "confirmButton", Part<DEButtonController>(c.gameObject, "confirmButton"));
+            }),
+            [DESoftwareType.InputDialog] = Window<InputDialogController>(DESoftwareType.InputDialog, "InputDialog", c => Set(c, "inputField", InputField(c.gameObject, "inputField"))),
+            [DESoftwareType.FileDialog] = Window<FileDialogController>(DESoftwareType.FileDialog, "FileDialog", c =>
+            {
+                foreach (var field in new[] { "directoryInputField", "fileNameInputField", "inputField" }) Set(c, field, InputField(c.gameObject, field));
+            }),
+            [DESoftwareType.Pizarro] = Pizarro(),
+            [DESoftwareType.ColorLens] = ColorLens(),
+            [DESoftwareType.About] = Window<AboutController>(DESoftwareType.About, "About"),
+            [DESoftwareType.WasteBin] = Window<WasteBinController>(DESoftwareType.WasteBin, "WasteBin", uniqueInstance: true, menuRows: new[]
+                { "WB_Empty", "WB_Properties", "WB_RestoreFile", "WB_SortDate", "WB_SortName", "WB_SortSize", "WB_SortType", "WB_Toolbar" }),
+            [DESoftwareType.TimeSettings] = Window<TimeSettingsController>(DESoftwareType.TimeSettings, "TimeSettings", c =>
+                Set(c, "clockSettingsController", Wire(Set(Part<ClockSettingsController>(c.gameObject, "clockSettingsController"), "moonPhaseSprites",
+                    Enum.GetValues(typeof(DEMoonPhase)).Cast<DEMoonPhase>().ToDictionary(phase => phase, phase => NewSprite(phase.ToString()))))),
+                uniqueInstance: true),
+            [DESoftwareType.AboutEclipse] = Window<AboutEclipseController>(DESoftwareType.AboutEclipse, "EclipseFilter", c => Shown(c.gameObject)),
+            [DESoftwareType.Settings] = Settings(),
+            [DESoftwareType.CountDownTimer] = Window<CountdownController>(DESoftwareType.CountDownTimer, "CountDownTimer"),
+            [DESoftwareType.MusicPlayer] = Window<MusicPlayerController>(DESoftwareType.MusicPlayer, "MusicPlayer", c =>
+            {
+                foreach (var button in new[] { "playButton", "pauseButton", "restartButton" })
+                    Set(c, button, Wire(Part<MusicPlayerButtonBehavior>(c.gameObject, button)));
+                Set(c, "spinners", new List<Image> { Part<Image>(c.gameObject, "Spinner") });
+            }, uniqueInstance: true),
+            [DESoftwareType.MineSniffer] = MineSniffer(),
+            [DESoftwareType.Terminal] = Window<TerminalController>(DESoftwareType.Terminal, "Terminal", Terminal),
+            [DESoftwareType.Mall] = Mall(),
+            [DESoftwareType.Tower] = Tower(),
+            [DESoftwareType.Calculator] = Window<CalculatorController>(DESoftwareType.Calculator, "NextSum"),
+            [DESoftwareType.SlidingTile] = SlidingTile(),
+            [DESoftwareType.SlowSpace] = WormHole(),
+            [DESoftwareType.PlaytestFeedbackForm] = Window<PlaytestFeedbackController>(DESoftwareType.PlaytestFeedbackForm, "Feedback", c =>
+            {
+                Set(c, "categoryOptions", new List<string> { "Bug" });
+                var dropdown = Part<DEDropdownController>(c.gameObject, "feedbackCategoryDropdown");
+                dropdown.tmpDropdown = dropdown.gameObject.AddComponent<TMP_Dropdown>();
+                Set(c, "feedbackCategoryDropdown", Wire(dropdown));
+            }),
+        };
+
+        /// <summary>The screen-wide blocking screen spawned behind a blocking window.</summary>
+        public static GameObject BlockingScreen()
+        {
+            var prefab = WindowParts(Prefab("BlockingScreen"));
+            prefab.GetComponent<WindowController>().hasTaskbarTab = false;
+            Set(prefab.AddComponent<BlockingScreenController>(), "localCanvas", Child(prefab, "localCanvas").AddComponent<Canvas>());
+            return prefab;
+        }
+
+        /// <summary>A window's tab on the taskbar.</summary>
+        public static GameObject Tab()
+        {
+            var tab = Prefab("Tab");
+            var tabController = tab.AddComponent<TabController>();
+            Set(tabController, "button", tab.AddComponent<Button>());
+            return Wire(tabController).gameObject;
+        }
+
+        // ---- the window ----
+
+        // The parts of a window that WindowController reaches; hidden and not interactable until its program finalizes it.
+        private static GameObject WindowParts(GameObject prefab, params string[] menuRows)
+        {
+            var window = prefab.AddComponent<WindowController>();
+            window.hasTaskbarTab = true;
+            window.localWindowCanvas = prefab.AddComponent<Canvas>();
+            var canvasGroup = prefab.AddComponent<CanvasGroup>();
+            canvasGroup.alpha = 0f;
+            canvasGroup.interactable = false;
+            Set(window, "canvasGroup", canvasGroup);
+            Set(window, "isMinimizable", true);
+            Set(window, "menuGameObject", MenuButton());
+            Set(window, "menus", menuRows.Length == 0 ? new List<Menu>() : new List<Menu> { new() { title = "Menu", submenus = menuRows
+                .Select(id => new SubmenuAction { title = id, submenuActionID = id, action = new UnityEvent() }).ToList() } });
+            Wire(window);
+            ((GameObject)Field(window, "menuBarContainer")).AddComponent<MenuBarController>();
+            return prefab;
+        }
+
+        // A program's window: the window parts, its About asset and the program's controller (wired further by wire, then filled by Wire).
+        private static GameObject Window<T>(DESoftwareType softwareType, string name, Action<T> wire = null, bool uniqueInstance = false, string[] menuRows = null)
+            where T : Component
+        {
+            var prefab = WindowParts(Prefab(name), menuRows ?? Array.Empty<string>());
+            var window = prefab.GetComponent<WindowController>();
+            Set(window, "uniqueInstance", uniqueInstance);
+            var about = ScriptableObject.CreateInstance<AboutSO>();
+            about.SoftwareType = softwareType;
+            about.AboutIcon = NewSprite(softwareType + "_About");
+            Set(window, "AboutSo", about);
+            var program = prefab.AddComponent<T>();
+            if (typeof(T).GetField("windowController", BindingFlags.Instance | BindingFlags.NonPublic)?.FieldType == typeof(WindowController))
+                Set(program, "windowController", window);
+            wire?.Invoke(program);
+            Wire(program);
+            return prefab;
+        }
+
+        // A window that shows from its first frame (an overlay with no content to load).
+        private static void Shown(GameObject prefab)
+        {
+            var canvasGroup = prefab.GetComponent<CanvasGroup>();
+            canvasGroup.alpha = 1f;
+            canvasGroup.interactable = true;
+        }
+
+        // A menu button of a window's menu bar, with its list of rows.
+        private static GameObject MenuButton()
+        {
+            var row = Prefab("MenuRow");
+            row.AddComponent<LayoutElement>();
+            Wire(row.AddComponent<ListMenuRowController>());
+            var button = Prefab("MenuButton");
+            button.AddComponent<LayoutElement>();
+            var list = Child(button, "ListMenu");
+            Set(list.AddComponent<ListMenuController>(), "listMenuButtonGameObject", row);
+            Wire(list.GetComponent<ListMenuController>());
+            Set(button.AddComponent<MenuButtonController>(), "listMenuGameObject", list);
+            Wire(button.GetComponent<MenuButtonController>());
+            return button;
+        }
+
+        // ---- the programs ----
+
+        private static GameObject FileExplorer() => Window<FileExplorerController>(DESoftwareType.FileExplorer, "FileExplorer",
+            c => Set(c, "navigationController", c.gameObject.AddComponent<NavigationController>()), menuRows: new[]
+            {
+                "FE_Back", "FE_DeleteFile", "FE_Forward", "FE_HiddenFiles", "FE_NewWindow", "FE_Properties", "FE_RenameFile", "FE_ToDocuments",
+                "FE_Toolbar", "FE_Up", "FE_sortDate", "FE_sortName", "FE_sortSize", "FE_sortType"
+            });
+
+        private static GameObject Notepage(DESoftwareType softwareType, string name) => Window<NoteReaderController>(softwareType, name,
+            c => Set(c, "textField", InputField(c.gameObject, "textField")), menuRows: new[] { "NP_WordWrap", "NP_SaveSource", "NP_SaveSourceAs", "NP_ZoomIn", "NP_ZoomOut" });
+
+        // The toolbox (tools and colour buttons) and the drawing surface (a 100x100 RawImage, top-left pivot, off to the side).
+        private static GameObject Sketchy() => Window<SketchyController>(DESoftwareType.Sketchy, "Sketchy", c =>
+        {
+            var surface = Child(c.gameObject, "DrawSurface");
+            var rect = (RectTransform)surface.transform;
+            rect.pivot = new Vector2(0f, 1f);
+            rect.anchoredPosition = new Vector2(1000f, 1000f);
+            var canvas = surface.AddComponent<SketchyCanvasController>();
+            Set(canvas, "drawSurfaceRectTransform", rect);
+            Set(canvas, "canvasImage", surface.AddComponent<RawImage>());
+            Set(canvas, "windowControllerRef", c.GetComponent<WindowController>());
+            Set(canvas, "sketchyController", c);
+            canvas.strokeWidth = 2;
+            var toolbox = Part<SketchyToolboxController>(c.gameObject, "Toolbox");
+            Set(toolbox, "sketchyCanvasController", canvas);
+            foreach (var f in Fields(toolbox).Where(f => f.FieldType == typeof(SketchyColorButtonController)))
+            {
+                var colorButton = Part<SketchyColorButtonController>(toolbox.gameObject, f.Name);
+                Set(colorButton, "buttonColor", f.Name == "redButton" ? Color.red : Color.blue);
+                f.SetValue(toolbox, Wire(colorButton));
+            }
+            Wire(toolbox);
+            Set(canvas, "sketchyToolboxController", toolbox);
+            Wire(canvas);
+            Set(c, "canvasController", canvas);
+            Set(c, "toolboxController", toolbox);
+        }, menuRows: new[] { "SK_ClearAll" });
+
+        // A tab group of the four users' journal tabs (Halibut's shown) and the entry prefab of the list.
+        private static GameObject Chronolog() => Window<ChronologController>(DESoftwareType.Chronolog, "Chronolog", c =>
+        {
+            var entry = Prefab("Entry");
+            Wire(entry.AddComponent<EntryController>());
+            Set(c, "entryPrefab", entry);
+            var group = Part<TabGroupController>(c.gameObject, "Tabs");
+            var tabs = new List<TabButtonController>();
+            foreach (var user in new[] { ChronologUser.Halibut, ChronologUser.Maximus, ChronologUser.Admin, ChronologUser.Guppy })
+            {
+                var tab = Child(group.gameObject, user + "Tab");
+                tab.SetActive(user == ChronologUser.Halibut);
+                var button = Wire(tab.AddComponent<TabButtonController>());
+                button.tabGroup = group;
+                tabs.Add(button);
+                var journalTab = tab.AddComponent<JournalTabController>();
+                journalTab.userForTab = user;
+                Set(journalTab, "tabButton", button);
+                Wire(journalTab);
+                Set(c, user switch { ChronologUser.Halibut => "halibutJournalTab", ChronologUser.Maximus => "maxJournalTab", ChronologUser.Admin => "adminJournalTab", _ => "guppyJournalTab" }, journalTab);
+            }
+            Set(group, "tabs", tabs);
+            Set(c, "tabGroupController", Wire(group));
+        }, menuRows: new[] { "CHR_ascending_sort", "CHR_descending_sort", "CHR_sort_obtained_date_asc", "CHR_sort_obtained_date_desc" });
+
+        // A page prefab (a WebsiteController) for each website, back and forward buttons of its own toolbar, the address bar.
+        private static GameObject WebSurfer() => Window<WebSurferController>(DESoftwareType.Browser, "WebSurfer", c =>
+        {
+            foreach (var f in Fields(c).Where(f => f.FieldType == typeof(GameObject) && f.Name != "websurferNoInternetSection"))
+            {
+                var page = Prefab(f.Name);
+                page.AddComponent<WebsiteController>();
+                f.SetValue(c, page);
+            }
+            var navigation = c.gameObject.AddComponent<NavigationController>();
+            Set(navigation, "isCustomToolbar", true);
+            foreach (var name in new[] { "back", "forward" })
+            {
+                var toolbarButton = Part<ToolbarButtonController>(c.gameObject, name + "Button");
+                toolbarButton.gameObject.AddComponent<Image>();
+                toolbarButton.button = toolbarButton.gameObject.AddComponent<Button>();
+                Wire(toolbarButton);
+                Set(navigation, "custom" + char.ToUpper(name[0]) + name.Substring(1) + "Button", toolbarButton.button);
+                Set(c, name + "Button", toolbarButton.button);
+            }
+            Set(c, "navigationController", navigation);
+            var addressBar = Part<ToolbarAddressController>(c.gameObject, "toolbarAddressBar");
+            addressBar.addressBarInput = InputField(addressBar.gameObject, "addressBarInput");
+            Set(c, "toolbarAddressBar", Wire(addressBar));
+        }, menuRows: new[] { "WS_Back", "WS_Forward" });
+
+        private static GameObject VolumeMixerElement()
+        {
+            var element = Prefab("VolumeMixerElement");
+            var controller = element.AddComponent<VolumeMixerElementController>();
+            Set(controller, "channelUnmuteSprite", NewSprite("unmute"));
+            Set(controller, "channelMuteSprite", NewSprite("mute"));
+            Wire(controller);
+            return element;
+        }
+
+        // His speech bubble typed by the typewriter and his reply bubble of buttons.
+        private static GameObject Pizarro() => Window<PizarroController>(DESoftwareType.Pizarro, "Pizarro", c =>
+        {
+            var speechBubble = Prefab("SpeechBubble");
+            var text = Child(speechBubble, "Text");
+            text.AddComponent<TextMeshProUGUI>();
+            text.AddComponent<TypewriterByCharacter>();
+            var replyButton = Prefab("ReplyButton");
+            Wire(replyButton.AddComponent<PizarroReplyButtonController>());
+            var replyBubble = Prefab("ReplyBubble");
+            var replies = replyBubble.AddComponent<ReplySpeechBubbleController>();
+            Set(replies, "replyButtonPrefab", replyButton);
+            Wire(replies);
+            Set(c, "speechBubblePrefab", speechBubble);
+            Set(c, "replySpeechBubblePrefab", replyBubble);
+            Set(c, "normalSpeechSpeed", 1f);
+        }, uniqueInstance: true);
+
+        // Its lens sprites, its lens material and the camera layers each filter shows, and the detector of what its lens uncovers.
+        private static GameObject ColorLens() => Window<ColorLensController>(DESoftwareType.ColorLens, "ColorLens", c =>
+        {
+            Set(c, "lensImages", Enum.GetValues(typeof(ColorLensFilter)).Cast<ColorLensFilter>().ToDictionary(f => f, f => NewSprite(f.ToString(), 8)));
+            Set(c, "lensMaterial", new Material((Shader)null) { name = "Lens" });
+            c.noneCullingMask = 1;
+            c.redCullingMask = 2;
+            c.yellowCullingMask = 4;
+            c.blueCullingMask = 8;
+            var lens = (RectTransform)Child(c.gameObject, "lensRect").transform;
+            Set(c, "lensRect", lens);
+            Set(c.gameObject.AddComponent<ColorLensOverlapDetector>(), "lensRectTransform", lens);
+        }, uniqueInstance: true, menuRows: new[] { "CL_Filter_None", "CL_Filter_Red", "CL_Filter_Yellow", "CL_Filter_Blue" });
+
+        // The Settings tabs (general, screen saver, display) over their areas.
+        private static GameObject Settings() => Window<SettingsController>(DESoftwareType.Settings, "Settings", c =>
+        {
+            var group = Part<TabGroupController>(c.gameObject, "tabGroupController");
+            var tabs = new List<TabButtonController>();
+            var areas = new List<GameObject>();
+            foreach (var area in new[] { "General", "ScreenSaver", "Display" })
+            {
+                var button = Wire(Part<TabButtonController>(group.gameObject, area + "Tab"));
+                button.tabGroup = group;
+                tabs.Add(button);
+                areas.Add(Child(c.gameObject, area + "Area"));
+            }
+            Set(group, "tabs", tabs);
+            Set(c, "tabGroupController", Wire(group));
+            Set(c, "areaGroup", areas);
+        }, uniqueInstance: true);
+
+        // Title, board, high score and secret screens, the side displays, Aiko, the menu buttons; a 9x9 board of 10 mines.
+        private static GameObject MineSniffer() => Window<MineSnifferWindowController>(DESoftwareType.MineSniffer, "MineSniffer", c =>
+        {
+            var game = Part<MineSnifferGameLogic>(c.gameObject, "gameLogic");
+            var cell = Prefab("Cell");
+            var cellLogic = cell.AddComponent<MineSnifferCellV2>();
+            foreach (var sprite in new[] { "revealed", "mine", "flag", "explode", "secretFound" }) Set(cellLogic, sprite + "Sprite", NewSprite(sprite));
+            Set(cellLogic, "numberSprites", Sprites(1, 8));
+            Wire(cellLogic);
+            var row = Prefab("Row");
+            var rowLogic = row.AddComponent<MineSnifferLeaderboardRow>();
+            Set(rowLogic, "numberSprites", Sprites(1, 5));
+            Set(rowLogic, "xIcon", NewSprite("x"));
+            Set(rowLogic, "explosionIcon", NewSprite("explosion"));
+            Wire(rowLogic);
+            Set(game, "cellPrefab", cell);
+            Set(game, "rowPrefab", row);
+            foreach (var display in new[] { "timerDisplay", "flagDisplay", "ticketDisplay" })
+            {
+                var panel = Part<MineSnifferDisplayPanel>(c.gameObject, display);
+                Set(panel, "digitImages", Enumerable.Range(0, 3).Select(i => Part<Image>(panel.gameObject, "Digit" + i)).ToArray());
+                Set(panel, "digitSprites", Sprites(0, 10));
+                Set(game, display, panel);
+            }
+            Set(game, "width", 9);
+            Set(game, "height", 9);
+            Set(game, "mineCount", 10);
+            Set(game, "mineSnifferSpecialIndexes", new List<Vector2Int>());
+            Set(c, "gameLogic", Wire(game));
+        });
+
+        // The input field, line layouts (the prompt row in the main one), scroller, interpreter and printed line prefabs of a terminal.
+        private static void Terminal(TerminalController terminal)
+        {
+            var root = terminal.gameObject;
+            var interpreter = root.AddComponent<TerminalInterpreter>();
+            Set(interpreter, "terminalController", terminal);
+            var lines = Child(Child(root, "MainPanel"), "Lines");
+            var tempLines = Child(Child(root, "TempPanel"), "Lines");
+            var promptRow = Child(lines, "PromptRow");
+            var prompt = promptRow.AddComponent<TerminalPromptTextController>();
+            Set(prompt, "promptText", Part<TextMeshProUGUI>(promptRow, "Prompt"));
+            var scrollRect = root.AddComponent<ScrollRect>();
+            var scroller = root.AddComponent<TerminalScroller>();
+            Set(scroller, "scrollRect", scrollRect);
+            Set(terminal, "inputFieldText", InputField(promptRow, "Input"));
+            Set(terminal, "terminalMainLineLayout", lines.AddComponent<VerticalLayoutGroup>());
+            Set(terminal, "tempTerminalLineLayout", tempLines.AddComponent<VerticalLayoutGroup>());
+            Set(terminal, "tempTerminalPanel", tempLines.transform.parent.gameObject);
+            Set(terminal, "scroller", scroller);
+            Set(terminal, "terminalPromptText", prompt);
+            Set(terminal, "terminalScrollRect", scrollRect);
+            Set(terminal, "terminalInterpreter", interpreter);
+            Set(terminal, "terminalOutput", TerminalLine("TerminalOutput"));
+            Set(terminal, "terminalSubmittedInput", TerminalLine("TerminalSubmittedInput"));
+            Set(terminal, "unknownCommandSO", Command(TerminalCommandType.Unknown, "unknown"));
+            Set(terminal, "helpCommandSO", Command(TerminalCommandType.Help, "help"));
+            Set(terminal, "morehelpCommandSO", Command(TerminalCommandType.Morehelp, "morehelp"));
+            Set(terminal, "currentTerminalCommands", new List<TerminalCommandSO>());
+            Set(terminal, "currentTerminalParameters", new List<TerminalParameterSO>());
+            Set(terminal, "shellCommands", new List<TerminalCommandSO>());
+        }
+
+        // A printed line of the terminal: the prompt and the text, sized by its layout element.
+        private static GameObject TerminalLine(string name)
+        {
+            var line = Prefab(name);
+            line.AddComponent<LayoutElement>();
+            var output = line.AddComponent<TerminalOutputController>();
+            Set(output, "promptText", Part<TextMeshProUGUI>(line, "Prompt"));
+            Set(output, "outputText", Part<TextMeshProUGUI>(line, "Output"));
+            Set(output, "verticalLayoutGroup", line.AddComponent<VerticalLayoutGroup>());
+            return line;
+        }
+
+        private static TerminalCommandSO Command(TerminalCommandType type, string name)
+        {
+            var command = ScriptableObject.CreateInstance<TerminalCommandSO>();
+            command.commandType = type;
+            command.cmdStringLocId = "CMD_" + name;
+            command.cmdAliasLocId = "CMD_" + name + "_Aliases";
+            command.emptyArgumentOutputID = "CMD_" + name + "_Empty";
+            command.wrongArgumentOutputID = "CMD_" + name + "_Wrong";
+            return command;
+        }
+
+        // The mall's window: interaction buttons, labels, loading screen and the navigation buttons with their option lists.
+        private static GameObject Mall() => Window<NextRoomWindowController>(DESoftwareType.Mall, "NextRooms", c =>
+        {
+            var button = Prefab("InteractionButton");
+            var style = ScriptableObject.CreateInstance<NextRoomsUIButtonStyleSheet>();
+            Set(Wire(button.AddComponent<NextRoomsUIButtonController>()), "buttonStyleSheets",
+                new Dictionary<NextRoomsUIBUttonState, NextRoomsUIButtonStyleSheet> { [NextRoomsUIBUttonState.Default] = style, [NextRoomsUIBUttonState.Leave] = style });
+            Set(c, "interactionButtonPrefab", button);
+            Set(c, "interactionLabelRef", Wire(Part<NextRoomsUILabelController>(c.gameObject, "interactionLabelRef")).gameObject);
+            Set(c, "pressToInteract", Wire(Part<NextRoomPressToInteractController>(c.gameObject, "pressToInteract")));
+            Set(c, "nextRoomRenderRaycaster", Wire(Part<NextRoomRenderTextureRaycaster>(c.gameObject, "nextRoomRenderRaycaster")));
+            var lensView = Part<RawImage>(c.gameObject, "colorLensRawImage");
+            Wire(lensView.gameObject.AddComponent<NextRoomColorLensBlender>());
+            Set(c, "colorLensRawImage", lensView);
+            var loading = Wire(Part<NextRoomLoadingScreenController>(c.gameObject, "loadingScreenController"));
+            Set(loading, "tips", new List<string> { "NextRooms_Tip" });
+            loading.gameObject.SetActive(false);
+            Set(c, "loadingScreenController", loading);
+            Set(c, "navigationUIButtons", Enum.GetValues(typeof(DENextRoomUIMenuButtonType)).Cast<DENextRoomUIMenuButtonType>()
+                .Select(type => NavigationButton(c.gameObject, type)).ToList());
+        });
+
+        private static NextRoomButtonController NavigationButton(GameObject window, DENextRoomUIMenuButtonType type)
+        {
+            var option = Prefab("Option");
+            option.AddComponent<HorizontalLayoutGroup>();
+            Wire(option.AddComponent<NextRoomOptionController>());
+            var button = Part<NextRoomButtonController>(window, type + "Button");
+            button.buttonType = type;
+            Set(button, "listController", Part<NextRoomOptionListController>(button.gameObject, "Options"));
+            Set(button, "optionButtonPrefab", option);
+            Set(button, "nextRoomsDividerPrefab", Prefab("Divider"));
+            Set(button, "roomieIcons", Enum.GetValues(typeof(DERoomie)).Cast<DERoomie>().ToDictionary(r => r, r => NewSprite(r.ToString())));
+            return Wire(button);
+        }
+
+        // The Tower window: its terminal, the beacon and the room and scene navigation beside the controller, the interactable
+        // listener, the fade, the command and turn buttons.
+        private static GameObject Tower() => Window<TowerController>(DESoftwareType.Tower, "Tower", tower =>
+        {
+            var window = tower.gameObject;
+            var terminal = window.AddComponent<TerminalController>();
+            Terminal(terminal);
+            var roomNavigation = window.AddComponent<TowerRoomNavigationController>();
+            var beacon = window.AddComponent<TerminalTowerBeacon>();
+            Set(beacon, "defaultParameters", new List<TerminalParameterSO>());
+            Set(beacon, "towerRoomNavigationController", roomNavigation);
+            Set(beacon, "leftNavigationParam", Parameter("left", "TURN_left"));
+            Set(beacon, "rightNavigationParam", Parameter("right", "TURN_right"));
+            var listener = window.AddComponent<TowerInteractableListener>();
+            var raycaster = window.AddComponent<RenderTextureRaycaster>();
+            Set(listener, "towerCursorController", window.AddComponent<TowerCursorController>());
+            Set(listener, "renderTextureRaycaster", raycaster);
+            Set(raycaster, "uiRaycaster", window.AddComponent<GraphicRaycaster>());
+            Set(listener, "renderAreaRectTra", (RectTransform)Part<RawImage>(window, "RenderArea").transform);
+            Set(listener, "towerController", tower);
+            var sceneNavigation = window.AddComponent<TowerSceneNavigationController>();
+            Set(sceneNavigation, "towerRawImage", Part<RawImage>(window, "towerRawImage"));
+            Set(sceneNavigation, "towerRoomNavigationController", roomNavigation);
+            Set(sceneNavigation, "renderTextureRaycaster", raycaster);
+            Set(sceneNavigation, "AlltowerSections", Enum.GetValues(typeof(DETowerSection)).Cast<DETowerSection>()
+                .Select(section => new DETowerScene { sectionId = section, sceneName = "Tower_" + section }).ToList());
+            var fade = Part<TitleScreenFadeController>(window, "fadeController");
+            Set(fade, "canvasGroup", fade.gameObject.AddComponent<CanvasGroup>());
+            Set(fade, "steps", 2);
+            Set(fade, "totalDuration", 0.1f);
+            Set(fade, "manualFadeInTrigger", true);
+            Set(tower, "fadeController", fade);
+            Set(tower, "commandButtonPrefab", IconButton(Prefab("CommandButton")));
+            foreach (var button in new[] { "turnLeftButton", "turnRightButton", "forwardButton" }) Set(tower, button, IconButton(Child(window, button)));
+            Set(tower, "commandButtonContainer", Child(window, "commandButtonContainer").transform);
+            Set(tower, "towerInteractableListener", listener);
+        });
+
+        private static TowerIconButtonController IconButton(GameObject go)
+        {
+            var icon = go.AddComponent<TowerIconButtonController>();
+            Set(icon, "buttonImage", go.AddComponent<Image>());
+            Set(icon, "button", go.AddComponent<Button>());
+            Set(icon, "commandSpriteDictionary", new Dictionary<TerminalCommandType, Sprite>());
+            return icon;
+        }
+
+        private static TerminalParameterSO Parameter(string id, string output)
+        {
+            var parameter = ScriptableObject.CreateInstance<TerminalParameterSO>();
+            parameter.parameterID = id;
+            parameter.CommandOutputs = new Dictionary<TerminalCommandType, string> { [TerminalCommandType.Turn] = output };
+            return parameter;
+        }
+
+        // A 3x3 grid of 50-pixel cells, a tile prefab (button, number label, picture) and the picture's slices.
+        private static GameObject SlidingTile() => Window<SlidingTileMiniGameController>(DESoftwareType.SlidingTile, "SlidingTile", c =>
+        {
+            var tile = Prefab("Tile");
+            tile.AddComponent<Image>();
+            tile.AddComponent<Button>();
+            Wire(tile.AddComponent<SlidingTileController>());
+            var grid = Part<GridLayoutGroup>(c.gameObject, "gridParent");
+            grid.cellSize = new Vector2(50, 50);
+            Set(c, "tilePrefab", tile);
+            Set(c, "gridParent", grid.transform);
+            Set(c, "slicedSprites", Sprites(1, 9));
+            Set(c, "shuffleMoves", 100);
+        });
+
+        // WormHole: menu, leaderboard of seven rows, the ship over its play area, the game manager (an initial level of no waves)
+        // and the projectile pooler.
+        private static GameObject WormHole() => Window<SlowSpaceWindowController>(DESoftwareType.SlowSpace, "WormHole", c =>
+        {
+            var prefab = c.gameObject;
+            var playArea = Child(prefab, "PlayArea");
+            var projectiles = Child(prefab, "Projectiles");
+            var ship = Child(prefab, "Spaceship");
+            ship.SetActive(false);
+            var spaceship = ship.AddComponent<SpaceshipController>();
+            Set(spaceship, "spaceshipTransform", (RectTransform)ship.transform);
+            Set(spaceship, "windowControllerRef", prefab.GetComponent<WindowController>());
+            Set(spaceship, "gameAreaRectTransform", (RectTransform)playArea.transform);
+            Wire(spaceship);
+            var game = Part<SlowSpaceGameManager>(prefab, "gameManager");
+            var level = ScriptableObject.CreateInstance<WormHoleLevelMetadata>();
+            level.waves = new List<WormHoleWaveMetadata>();
+            Set(game, "playAreaRect", (RectTransform)playArea.transform);
+            Set(game, "projectilesRoot", projectiles.transform);
+            Set(game, "initialLevels", new List<WormHoleLevelMetadata> { level });
+            Set(game, "allProjectileTypes", new List<UnlockableProjectileType>());
+            Set(game, "spaceshipController", spaceship);
+            Wire(game);
+            var pooler = Part<SlowSpaceObjectPooler>(prefab, "Pooler");
+            Set(pooler, "projectileRoot", projectiles);
+            foreach (var pool in new[] { "simple", "line", "sine", "charging", "expansion", "tracking" })
+                Set(pooler, pool + "ProjectilePoolSize", pool == "simple" ? 2 : 0);
+            var projectile = Prefab("StraightProjectile");
+            projectile.AddComponent<Animator>();
+            projectile.AddComponent<StraightProjectile>();
+            Set(pooler, "simpleProjectilePrefab", projectile);
+            Set(c, "leaderboardLabels", Enumerable.Range(1, 7).Select(i => (TMP_Text)Part<TextMeshProUGUI>(prefab, "Row" + i)).ToList());
+            Set(c, "spaceshipController", spaceship);
+            Set(c, "gameManager", game);
+        });
+
+        // ---- blank parts ----
+
+        private static GameObject Prefab(string name) => EngineLoop.MarkAsPrefab(new GameObject(name));
+
+        private static T Part<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
+        private static TMP_InputField InputField(GameObject parent, string name)
+        {
+            var field = Part<TMP_InputField>(parent, name);
+            field.textComponent = Part<TextMeshProUGUI>(field.gameObject, "Text");
+            return field;
+        }
+
+        private static Sprite NewSprite(string name, int size = 1)
+        {
+            var sprite = Sprite.Create(new Texture2D(size, size), new Rect(0, 0, size, size), Vector2.zero);
+            sprite.name = name;
+            return sprite;
+        }
+
+        private static Sprite[] Sprites(int from, int count) => Enumerable.Range(from, count).Select(i => NewSprite(i.ToString())).ToArray();
+
+        private static T Set<T>(T obj, string field, object value)
+        {
+            BootScene.Set(obj, field, value);
+            return obj;
+        }
+
+        private static IEnumerable<FieldInfo> Fields(object obj) => obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+
+        private static object Field(object obj, string name) => obj.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(obj);
+    }
+}
