@@ -174,6 +174,7 @@ namespace Host
             var window = prefab.AddComponent<WindowController>();
             window.hasTaskbarTab = true;
             window.localWindowCanvas = prefab.AddComponent<Canvas>();
+            prefab.AddComponent<GraphicRaycaster>();
             var canvasGroup = prefab.AddComponent<CanvasGroup>();
             canvasGroup.alpha = 0f;
             canvasGroup.interactable = false;
@@ -520,7 +521,7 @@ namespace Host
             var raycaster = window.AddComponent<RenderTextureRaycaster>();
             Set(listener, "towerCursorController", window.AddComponent<TowerCursorController>());
             Set(listener, "renderTextureRaycaster", raycaster);
-            Set(raycaster, "uiRaycaster", window.AddComponent<GraphicRaycaster>());
+            Set(raycaster, "uiRaycaster", window.GetComponent<GraphicRaycaster>());
             Set(listener, "renderAreaRectTra", (RectTransform)Part<RawImage>(window, "RenderArea").transform);
             Set(listener, "towerController", tower);
             var sceneNavigation = window.AddComponent<TowerSceneNavigationController>();

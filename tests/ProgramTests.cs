@@ -42,6 +42,7 @@ using Xunit;
 using static Host.BootScene;
 using Object = UnityEngine.Object;
 using static Host.SceneParts;
+using Host;
 
 namespace Tests;
 
@@ -111,9 +112,10 @@ public class ProgramTests : IDisposable
         NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
         NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<DEThemeId>()
             .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList()));
-        NewObject<TaskbarController>("Taskbar", c => Wire(c));
+        NewObject<TaskbarController>("Taskbar", c => { Set(c, "tabPrefab", WindowPrefabs.Tab()); Wire(c); });
         Run(NewObject<DEWindowManager>("DEWindowManager").Initialize());
         new GameObject("WindowCanvas").AddComponent<Canvas>();
+        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
     }
 
     // The input controller, without its Start (which binds the cursor to a desktop scene's canvas).
@@ -130,47 +132,6 @@ public class ProgramTests : IDisposable
 
     private static string FileJson(string filename, string type, string dataJson, string directory = "desktop") =>
         $"{{\"filename\":\"{filename}\",\"type\":\"{type}\",\"author\":\"Halibut\",\"parentDirectoryID\":\"{directory}\",\"data\":{dataJson}}}";
-
-    // A menu button of a window's menu bar, with its list of rows.
-    private static GameObject MenuButtonPrefab()
-    {
-        var row = EngineLoop.MarkAsPrefab(new GameObject("MenuRow"));
-        row.AddComponent<LayoutElement>();
-        Wire(row.AddComponent<ListMenuRowController>());
-        var button = EngineLoop.MarkAsPrefab(new GameObject("MenuButton"));
-        button.AddComponent<LayoutElement>();
-        var list = Child(button, "ListMenu");
-        Set(list.AddComponent<ListMenuController>(), "listMenuButtonGameObject", row);
-        Wire(list.GetComponent<ListMenuController>());
-        Set(button.AddComponent<MenuButtonController>(), "listMenuGameObject", list);
-        Wire(button.GetComponent<MenuButtonController>());
-        return button;
-    }
-
-    // A window prefab holding the program's controller, wired with blank parts (and a menu of the given rows); the spawner instantiates it.
-    private static GameObject WindowPrefab<T>(string name, Action<T> wire = null, bool uniqueInstance = false, params string[] menuRows) where T : Component
-    {
-        var prefab = EngineLoop.MarkAsPrefab(new GameObject(name));
-        var window = prefab.AddComponent<WindowController>();
-        Set(window, "menuGameObject", MenuButtonPrefab());
-        Set(window, "menus", menuRows.Length == 0 ? new List<Menu>() : new List<Menu> { new() { title = "Menu", submenus = menuRows.Select(id => new SubmenuAction { title = id, submenuActionID = id, action = new UnityEngine.Events.UnityEvent() }).ToList() } });
-        Wire(window);
-        ((GameObject)Get(window, "menuBarContainer")).AddComponent<MenuBarController>();
-        var canvasGroup = (CanvasGroup)Get(window, "canvasGroup");
-        canvasGroup.interactable = false; // shown when its program finalizes it
-        canvasGroup.alpha = 0f;
-        Set(window, "uniqueInstance", uniqueInstance);
-        var program = prefab.AddComponent<T>();
-        if (typeof(T).GetField("windowController", BindingFlags.Instance | BindingFlags.NonPublic)?.FieldType == typeof(WindowController))
-            Set(program, "windowController", window);
-        wire?.Invoke(program);
-        Wire(program);
-        return prefab;
-    }
-
-    private static void Spawner(params (DESoftwareType type, GameObject prefab)[] prefabs) =>
-        NewObject<WindowSpawnerController>("WindowSpawnerController",
-            c => Set(c, "windowPrefabs", prefabs.ToDictionary(p => p.type, p => p.prefab)));
 
     private static WindowController Open(DESoftwareType type, string filepath = "") =>
         Result(WindowSpawnerController.SpawnWindow(new WindowRecipe(type, filepath)));
@@ -192,7 +153,6 @@ public class ProgramTests : IDisposable
     public void CalculatorComputesWhatItsButtonsEnter()
     {
         Desktop();
-        Spawner((DESoftwareType.Calculator, WindowPrefab<CalculatorController>("NextSum")));
         var window = Open(DESoftwareType.Calculator);
         var calculator = window.GetComponent<CalculatorController>();
         calculator.ConfigureDefaultState();
@@ -216,7 +176,6 @@ public class ProgramTests : IDisposable
     public void CalculatorChainsOperatorsReadsExponentsAndGivesZeroForDivisionByZero()
     {
         Desktop();
-        Spawner((DESoftwareType.Calculator, WindowPrefab<CalculatorController>("NextSum")));
         var calculator = Open(DESoftwareType.Calculator).GetComponent<CalculatorController>();
         EngineLoop.Step();
         var display = (TMP_Text)Get(calculator, "displayText");
@@ -256,23 +215,6 @@ public class ProgramTests : IDisposable
         NewObject<Cutscene.CutsceneController>("CutsceneController",
             c => Set(c, "playableDirector", c.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>()));
         NewObject<PizarroFactory>("PizarroFactory");
-
-        var speechBubble = EngineLoop.MarkAsPrefab(new GameObject("SpeechBubble"));
-        var text = Child(speechBubble, "Text");
-        text.AddComponent<TextMeshProUGUI>();
-        text.AddComponent<Febucci.UI.TypewriterByCharacter>();
-        var replyButton = EngineLoop.MarkAsPrefab(new GameObject("ReplyButton"));
-        Wire(replyButton.AddComponent<PizarroReplyButtonController>());
-        var replyBubble = EngineLoop.MarkAsPrefab(new GameObject("ReplyBubble"));
-        var replies = replyBubble.AddComponent<ReplySpeechBubbleController>();
-        Set(replies, "replyButtonPrefab", replyButton);
-        Wire(replies);
-        Spawner((DESoftwareType.Pizarro, WindowPrefab<PizarroController>("Pizarro", c =>
-        {
-            Set(c, "speechBubblePrefab", speechBubble);
-            Set(c, "replySpeechBubblePrefab", replyBubble);
-            Set(c, "normalSpeechSpeed", 1f);
-        }, uniqueInstance: true)));
         EngineLoop.Step();
     }
 
@@ -402,12 +344,6 @@ public class ProgramTests : IDisposable
     {
         Desktop();
         Input();
-        Spawner((DESoftwareType.Storyteller, WindowPrefab<StoryReaderController>("StoryTeller", c =>
-        {
-            var text = Child(c.gameObject, "Text");
-            Set(c, "textField", text.AddComponent<TextMeshProUGUI>());
-            Set(c, "typewriter", text.AddComponent<Febucci.UI.TypewriterByCharacter>());
-        })));
     }
 
     [Fact]
@@ -462,9 +398,6 @@ public class ProgramTests : IDisposable
 
     // ---- Chronolog ----
 
-    private static readonly string[] ChronologSortRows = { "CHR_ascending_sort", "CHR_descending_sort", "CHR_sort_obtained_date_asc", "CHR_sort_obtained_date_desc" };
-
-    // The Chronolog window: a tab group of the four users' journal tabs (the Halibut one shown) and an entry list.
     private static ChronologController OpenChronolog()
     {
         Input();
@@ -472,32 +405,7 @@ public class ProgramTests : IDisposable
         NewObject<SteamAchievementService>("SteamAchievementService");
         NewObject<Cutscene.CutsceneController>("CutsceneController",
             c => Set(c, "playableDirector", c.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>()));
-        var entry = EngineLoop.MarkAsPrefab(new GameObject("Entry"));
-        Wire(entry.AddComponent<EntryController>());
-        Spawner((DESoftwareType.Chronolog, WindowPrefab<ChronologController>("Chronolog", c =>
-        {
-            Set(c, "entryPrefab", entry);
-            var group = Child(c.gameObject, "Tabs").AddComponent<TabGroupController>();
-            var tabs = new List<TabButtonController>();
-            foreach (var user in new[] { ChronologUser.Halibut, ChronologUser.Maximus, ChronologUser.Admin, ChronologUser.Guppy })
-            {
-                var tab = Child(group.gameObject, user + "Tab");
-                tab.SetActive(user == ChronologUser.Halibut);
-                var button = Wire(tab.AddComponent<TabButtonController>());
-                button.tabGroup = group;
-                tabs.Add(button);
-                var journalTab = tab.AddComponent<JournalTabController>();
-                journalTab.userForTab = user;
-                Set(journalTab, "tabButton", button);
-                Wire(journalTab);
-                Set(c, user switch { ChronologUser.Halibut => "halibutJournalTab", ChronologUser.Maximus => "maxJournalTab", ChronologUser.Admin => "adminJournalTab", _ => "guppyJournalTab" }, journalTab);
-            }
-            Set(group, "tabs", tabs);
-            Wire(group);
-            Set(c, "tabGroupController", group);
-        }, menuRows: ChronologSortRows)));
-        var window = Open(DESoftwareType.Chronolog);
-        return window.GetComponent<ChronologController>();
+        return Open(DESoftwareType.Chronolog).GetComponent<ChronologController>();
     }
 
     private static void WriteChronolog(ChronologUser user, params DEChronologEntry[] entries)
@@ -616,39 +524,11 @@ public class ProgramTests : IDisposable
 
     // ---- WebSurfer ----
 
-    // The browser window: a page prefab (a WebsiteController) for each of its websites, back and forward buttons of its own toolbar.
-    private static WebSurferController OpenWebSurfer(Action<Dictionary<string, GameObject>> linkPages = null)
+    // The browser window, its page prefabs linked as the test asks.
+    private static WebSurferController OpenWebSurfer(Action<WebSurferController> linkPages = null)
     {
         NewObject<SteamAchievementService>("SteamAchievementService");
-        Spawner((DESoftwareType.Browser, WindowPrefab<WebSurferController>("WebSurfer", c =>
-        {
-            var pages = new Dictionary<string, GameObject>();
-            foreach (var f in typeof(WebSurferController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                         .Where(f => f.FieldType == typeof(GameObject) && f.Name != "websurferNoInternetSection"))
-            {
-                var page = EngineLoop.MarkAsPrefab(new GameObject(f.Name));
-                page.AddComponent<WebsiteController>();
-                f.SetValue(c, pages[f.Name] = page);
-            }
-            linkPages?.Invoke(pages);
-            var navigation = c.gameObject.AddComponent<NavigationController>();
-            Set(navigation, "isCustomToolbar", true);
-            foreach (var name in new[] { "Back", "Forward" })
-            {
-                var button = Child(c.gameObject, name);
-                button.AddComponent<Image>();
-                var toolbarButton = button.AddComponent<ToolbarButtonController>();
-                toolbarButton.button = button.AddComponent<Button>();
-                Wire(toolbarButton);
-                Set(navigation, "custom" + name + "Button", toolbarButton.button);
-                Set(c, name.ToLower() + "Button", toolbarButton.button);
-            }
-            Set(c, "navigationController", navigation);
-            var addressBar = Child(c.gameObject, "AddressBar").AddComponent<ToolbarAddressController>();
-            addressBar.addressBarInput = Child(addressBar.gameObject, "Input").AddComponent<TMP_InputField>();
-            Wire(addressBar);
-            Set(c, "toolbarAddressBar", addressBar);
-        }, menuRows: new[] { "WS_Back", "WS_Forward" })));
+        linkPages?.Invoke(WindowPrefabs.Of<WebSurferController>(DESoftwareType.Browser));
         return Open(DESoftwareType.Browser, "soft_WebSurfer").GetComponent<WebSurferController>();
     }
 
@@ -692,11 +572,12 @@ public class ProgramTests : IDisposable
     public void WebSurferAddressBarAndHyperlinksBuildTheBackAndForwardHistory()
     {
         Desktop();
-        var webSurfer = OpenWebSurfer(pages =>
+        var webSurfer = OpenWebSurfer(prefab =>
         {
-            var link = Child(pages["storytellerWebpage"], "Link");
+            var page = (GameObject)Get(prefab, "storytellerWebpage");
+            var link = Child(page, "Link");
             link.AddComponent<Image>();
-            Set(pages["storytellerWebpage"].GetComponent<WebsiteController>(), "websiteButtonInitialDictionary",
+            Set(page.GetComponent<WebsiteController>(), "websiteButtonInitialDictionary",
                 new Dictionary<Button, string> { [link.AddComponent<Button>()] = "cmaa.com/mainpage" });
         });
         var back = (Button)Get(webSurfer, "backButton");
@@ -741,8 +622,7 @@ public class ProgramTests : IDisposable
 
     private static readonly string SketchyFolder = Path.Combine(FileSysConstants.GameDataFileSysPath, nameof(DEUser.Halibut), StringConstants.FileSysConstants.SketchyDataPath);
 
-    // The Sketchy window: its toolbox (tools and colour buttons) and its drawing surface (a 100x100 RawImage, top-left pivot, off to
-    // the side so that nothing else of the window lies under the pointer there); the virtual cursor and the event system to point with.
+    // The Sketchy window, the virtual cursor and the event system to point with.
     private static SketchyController OpenSketchy(string filename)
     {
         Input();
@@ -752,32 +632,6 @@ public class ProgramTests : IDisposable
         new GameObject("EventSystem").AddComponent<EventSystem>();
         GameObject.Find("WindowCanvas").AddComponent<GraphicRaycaster>();
         Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, SketchyFolder));
-        Spawner((DESoftwareType.Sketchy, WindowPrefab<SketchyController>("Sketchy", c =>
-        {
-            var surface = Child(c.gameObject, "DrawSurface");
-            var rect = (RectTransform)surface.transform;
-            rect.pivot = new Vector2(0f, 1f);
-            rect.anchoredPosition = new Vector2(1000f, 1000f);
-            var canvas = surface.AddComponent<SketchyCanvasController>();
-            Set(canvas, "drawSurfaceRectTransform", rect);
-            Set(canvas, "canvasImage", surface.AddComponent<RawImage>());
-            Set(canvas, "windowControllerRef", c.GetComponent<WindowController>());
-            Set(canvas, "sketchyController", c);
-            canvas.strokeWidth = 2;
-            var toolbox = Child(c.gameObject, "Toolbox").AddComponent<SketchyToolboxController>();
-            Set(toolbox, "sketchyCanvasController", canvas);
-            foreach (var f in typeof(SketchyToolboxController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(SketchyColorButtonController)))
-            {
-                var colorButton = Child(toolbox.gameObject, f.Name).AddComponent<SketchyColorButtonController>();
-                Set(colorButton, "buttonColor", f.Name == "redButton" ? Color.red : Color.blue);
-                f.SetValue(toolbox, Wire(colorButton));
-            }
-            Wire(toolbox);
-            Set(canvas, "sketchyToolboxController", toolbox);
-            Wire(canvas);
-            Set(c, "canvasController", canvas);
-            Set(c, "toolboxController", toolbox);
-        }, menuRows: "SK_ClearAll")));
         var sketchy = OpenFile("desktop/" + filename, DESoftwareType.Sketchy).GetComponent<SketchyController>();
         Assert.True(EngineLoop.RunUntil(() => IsShown(sketchy), 60));
         EngineLoop.Step();
@@ -873,7 +727,6 @@ public class ProgramTests : IDisposable
     {
         Desktop();
         Input();
-        Spawner((DESoftwareType.ImageViewer, WindowPrefab<ImageViewerController>("ImageViewer")));
     }
 
     private static ImageViewerController OpenImage(string filepath)
@@ -939,27 +792,12 @@ public class ProgramTests : IDisposable
 
     // ---- ColorLens ----
 
-    private static readonly string[] LensRows = { "CL_Filter_None", "CL_Filter_Red", "CL_Filter_Yellow", "CL_Filter_Blue" };
-
-    // The lens window (its lens sprites, lens material and the camera layers each filter shows, and the detector of what its lens
-    // uncovers in a 3D view), over a window canvas seen through a camera.
-    private static GameObject ColorLensPrefab()
+    // The window canvas seen through a camera, for the lens to lens it.
+    private static void LensCamera()
     {
         var camera = new GameObject("MainCamera").AddComponent<Camera>();
         camera.transform.position = new Vector3(0f, 0f, -1000f);
         GameObject.Find("WindowCanvas").GetComponent<Canvas>().worldCamera = camera;
-        return WindowPrefab<ColorLensController>("ColorLens", c =>
-        {
-            Set(c, "lensImages", Enum.GetValues<ColorLensFilter>().ToDictionary(f => f, f => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)));
-            Set(c, "lensMaterial", new Material((Shader)null) { name = "Lens" });
-            c.noneCullingMask = 1;
-            c.redCullingMask = 2;
-            c.yellowCullingMask = 4;
-            c.blueCullingMask = 8;
-            var lens = (RectTransform)Child(c.gameObject, "Lens").transform;
-            Set(c, "lensRect", lens);
-            Set(c.gameObject.AddComponent<ColorLensOverlapDetector>(), "lensRectTransform", lens);
-        }, menuRows: LensRows);
     }
 
     private static ColorLensController OpenColorLens()
@@ -980,7 +818,7 @@ public class ProgramTests : IDisposable
         RegisterImage("cave/wall", 64, 64);
         RegisterImage("cave/wall_red", 64, 64);
         WriteDirectory("desktop", FileJson("wall", ".img", "{\"imagePath\":\"cave/wall\",\"redMaskedImagePath\":\"cave/wall_red\"}"));
-        Spawner((DESoftwareType.ImageViewer, WindowPrefab<ImageViewerController>("ImageViewer")), (DESoftwareType.ColorLens, ColorLensPrefab()));
+        LensCamera();
         var viewer = OpenImage("desktop/wall.img");
         var events = new Listener<DEColorLensEvent>();
         DEColorLensObserver.Instance.AddSubscriber(events);
@@ -1016,15 +854,7 @@ public class ProgramTests : IDisposable
         Desktop();
         Input();
         new GameObject("EventSystem").AddComponent<EventSystem>();
-        Spawner((DESoftwareType.Mall, WindowPrefab<NextRoomWindowController>("NextRooms", c =>
-        {
-            var lensView = Child(c.gameObject, "ColorLensView").AddComponent<RawImage>();
-            Wire(lensView.gameObject.AddComponent<Program.NextRooms.CameraZones.NextRoomColorLensBlender>());
-            Set(c, "colorLensRawImage", lensView);
-            Set(c, "pressToInteract", Wire(Child(c.gameObject, "PressToInteract").AddComponent<Program.Mall.UI.NextRoomPressToInteractController>()));
-            Set(c, "conversationUIContentLayoutGroup", Child(c.gameObject, "ConversationLayout").AddComponent<VerticalLayoutGroup>());
-            Set(c, "interactionLabelRef", Wire(Child(c.gameObject, "InteractionLabel").AddComponent<Program.Mall.UI.NextRoomsUILabelController>()).gameObject);
-        })), (DESoftwareType.ColorLens, ColorLensPrefab()));
+        LensCamera();
         // The mall's cameras: the detector renders through the zone manager's brain (its Instance is set anew here, not left from another test).
         var cameras = new GameObject("Cameras");
         cameras.SetActive(false);
@@ -1068,11 +898,7 @@ public class ProgramTests : IDisposable
         var copperBox = ScriptableObject.CreateInstance<InstallerSO>();
         copperBox.installerTitleLocKey = "CopperBox_Installer_Title";
         copperBox.installersLocKeys = new List<string> { "Installer_Step1", "Installer_Step2" };
-        Spawner((DESoftwareType.DEInstaller, WindowPrefab<InstallerController>("Installer", c =>
-        {
-            Set(c, "copperBoxInstallerSo", copperBox);
-            Set(c, "progressBars", Enumerable.Range(0, 10).Select(i => Child(c.gameObject, "Bar" + i).AddComponent<Image>()).ToList());
-        })));
+        Set(WindowPrefabs.Of<InstallerController>(DESoftwareType.DEInstaller), "copperBoxInstallerSo", copperBox);
         WriteDirectory("inventory", FileJson("CopperBox_Installer", ".exe", $"{{\"softwareInstallType\":\"{DESoftwareType.CopperBox}\"}}", "inventory"));
     }
 
@@ -1137,12 +963,6 @@ public class ProgramTests : IDisposable
     {
         Input();
         new GameObject("EventSystem").AddComponent<EventSystem>();
-        Spawner((DESoftwareType.NotePage, WindowPrefab<NoteReaderController>("Notepage", c =>
-        {
-            var field = Child(c.gameObject, "TextField").AddComponent<TMP_InputField>();
-            field.textComponent = Child(field.gameObject, "Text").AddComponent<TextMeshProUGUI>();
-            Set(c, "textField", field);
-        }, menuRows: new[] { "NP_WordWrap", "NP_SaveSource", "NP_SaveSourceAs", "NP_ZoomIn", "NP_ZoomOut" })));
         var note = OpenFile(filepath, DESoftwareType.NotePage).GetComponent<NoteReaderController>();
         EngineLoop.RunFrames(2);
         return note;
@@ -1208,18 +1028,10 @@ public class ProgramTests : IDisposable
     public void PlaytestFeedbackIsCheckedThenPostedToTheNotionPagesApiAndFailsOfflineWithoutAHost()
     {
         Desktop();
-        Spawner((DESoftwareType.PlaytestFeedbackForm, WindowPrefab<PlaytestFeedbackController>("Feedback", c =>
-        {
-            Set(c, "notionApiKey", "test-key");
-            Set(c, "databaseId", "test-db");
-            Set(c, "categoryOptions", new List<string> { "Bug", "Idea" });
-            var dropdown = Child(c.gameObject, "Category");
-            var tmpDropdown = dropdown.AddComponent<TMP_Dropdown>();
-            var controller = dropdown.AddComponent<DEDropdownController>();
-            controller.tmpDropdown = tmpDropdown;
-            Wire(controller);
-            Set(c, "feedbackCategoryDropdown", controller);
-        })));
+        var form = WindowPrefabs.Of<PlaytestFeedbackController>(DESoftwareType.PlaytestFeedbackForm);
+        Set(form, "notionApiKey", "test-key");
+        Set(form, "databaseId", "test-db");
+        Set(form, "categoryOptions", new List<string> { "Bug", "Idea" });
         var feedback = Open(DESoftwareType.PlaytestFeedbackForm).GetComponent<PlaytestFeedbackController>();
         feedback.ConfigureDefaultState();
         EngineLoop.Step();
