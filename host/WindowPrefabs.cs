@@ -583,6 +583,7 @@ namespace Host
             var projectiles = Child(prefab, "Projectiles");
             var ship = Child(prefab, "Spaceship");
             ship.SetActive(false);
+            ship.AddComponent<Animator>();
             var spaceship = ship.AddComponent<SpaceshipController>();
             Set(spaceship, "spaceshipTransform", (RectTransform)ship.transform);
             Set(spaceship, "windowControllerRef", prefab.GetComponent<WindowController>());

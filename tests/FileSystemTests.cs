@@ -5,6 +5,7 @@ using Event;
 using Files;
 using Models;
 using OS;
+using OS.MusicManagement;
 using OS.Themes;
 using Program;
 using Program.Sketchy;
@@ -24,6 +25,8 @@ using UnityEngine.UI;
 using Windows;
 using Xunit;
 using static Host.BootScene;
+using static Host.SceneParts;
+using Host;
 
 namespace Tests;
 
@@ -68,23 +71,6 @@ internal static class DataKit
         CavePersistenceRepository.Instance, NextRoomsPersistenceRepository.Instance, TowerPersistenceRepository.Instance,
         GuppyPersistenceRepository.Instance, ShowcaseDemoPersistenceRepository.Instance
     };
-
-    public static T NewObject<T>(string name, Action<T> wire = null) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        wire?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
-
-    public static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
 
     public static void Run(UniTask task)
     {
@@ -157,6 +143,10 @@ internal static class DataKit
         }
     });
 
+    /// <summary>What the session saves of a window's program.</summary>
+    public static DEOpenSoftwareData SessionData(WindowController window) => (DEOpenSoftwareData)typeof(SoftwareController)
+        .GetField("SoftwareSessionData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(window.GetComponent<SoftwareController>());
+
     public static string SavedPath(DEUser user, string id) =>
         Path.Combine(Application.persistentDataPath, FileSysConstants.GameDataFileSysPath, user.ToString(), id + ".json");
 
@@ -182,43 +172,8 @@ internal static class DataKit
         public void Dispose() => observer.DeleteSubscriber(this);
     }
 
-    /// <summary>A program's window content: it finishes the window's first spawn when configured, as the game's programs do.</summary>
-    public sealed class BlankProgram : SoftwareController
-    {
-        public override void ConfigureDefaultState() => GetComponent<WindowController>().FinalizeFirstTimeSpawning();
-        public DEOpenSoftwareData SessionData =>
-            (DEOpenSoftwareData)typeof(SoftwareController).GetField("SoftwareSessionData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(this);
-    }
-
-    /// <summary>A blank window prefab: the parts of a window that WindowController reaches, hidden until its first spawn is finished.</summary>
-    public static GameObject WindowPrefab(string name, Action<GameObject> content = null)
-    {
-        var prefab = EngineLoop.MarkAsPrefab(new GameObject(name));
-        var window = prefab.AddComponent<WindowController>();
-        var canvasGroup = prefab.AddComponent<CanvasGroup>();
-        canvasGroup.interactable = false;
-        canvasGroup.alpha = 0f;
-        Set(window, "canvasGroup", canvasGroup);
-        Set(window, "localWindowCanvas", prefab.AddComponent<Canvas>());
-        Set(window, "appWindow", Child(prefab, "AppWindow"));
-        Set(window, "windowHandle", Child(prefab, "Handle").AddComponent<Image>());
-        Set(window, "windowTitle", Child(prefab, "WindowTitle").AddComponent<TextMeshProUGUI>());
-        Set(window, "closeButton", Child(prefab, "Close"));
-        Set(window, "minimizeButton", Child(prefab, "Minimize"));
-        content?.Invoke(prefab);
-        return prefab;
-    }
-
-    public static GameObject InputDialogPrefab() => WindowPrefab("InputDialog", prefab =>
-    {
-        var dialog = prefab.AddComponent<InputDialogController>();
-        Set(dialog, "description", Child(prefab, "Description").AddComponent<TextMeshProUGUI>());
-        Set(dialog, "inputField", Child(prefab, "Input").AddComponent<TMP_InputField>());
-        Set(dialog, "errorLabel", Child(prefab, "Error").AddComponent<TextMeshProUGUI>());
-    });
-
-    /// <summary>The window services of a desktop: sounds, input, the themes, the window manager, the canvas and the spawner with the given window prefabs and a blocking screen.</summary>
-    public static void OpenDesktop(Dictionary<DESoftwareType, GameObject> windowPrefabs = null)
+    /// <summary>The window services of a desktop: sounds, input, the themes, the window manager, the canvas, the music and the spawner with the host's window prefabs.</summary>
+    public static void OpenDesktop()
     {
         NewObject<FMODEvents>("FMODEvents");
         NewObject<InputController>("InputController");
@@ -227,12 +182,8 @@ internal static class DataKit
         NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", themes));
         NewObject<DEWindowManager>("DEWindowManager");
         new GameObject("WindowCanvas").AddComponent<Canvas>();
-        var blockingScreen = WindowPrefab("BlockingScreen", prefab => Set(prefab.AddComponent<BlockingScreenController>(), "localCanvas", prefab.GetComponent<Canvas>()));
-        NewObject<WindowSpawnerController>("WindowSpawnerController", c =>
-        {
-            Set(c, "windowPrefabs", windowPrefabs ?? new());
-            Set(c, "blockingScreenPrefab", blockingScreen);
-        });
+        NewObject<MusicManager>("MusicManager");
+        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
     }
 }
 
@@ -245,7 +196,7 @@ public class FileSystemTests : IDisposable
     private static void BootFileSystem(DEUser user)
     {
         Run(FileSysBootstrap.Initialize());
-        DataKit.NewObject<FileFactory>("FileFactory");
+        NewObject<FileFactory>("FileFactory");
         DataKit.LogIn(user);
     }
 
@@ -491,12 +442,12 @@ public class FileSystemTests : IDisposable
 
     private static SelectableFile Icon(DEFile file, IFileContainer container)
     {
-        var icon = DataKit.NewObject<SelectableFile>(file.filename, c =>
+        var icon = NewObject<SelectableFile>(file.filename, c =>
         {
-            Set(c, "iconImage", DataKit.Child(c.gameObject, "Icon").AddComponent<Image>());
-            Set(c, "iconTitle", DataKit.Child(c.gameObject, "Title").AddComponent<TextMeshProUGUI>());
-            Set(c, "selectionImage", DataKit.Child(c.gameObject, "Selection").AddComponent<Image>());
-            Set(c, "recentlyAddedIcon", DataKit.Child(c.gameObject, "RecentlyAdded").AddComponent<Image>());
+            Set(c, "iconImage", Child(c.gameObject, "Icon").AddComponent<Image>());
+            Set(c, "iconTitle", Child(c.gameObject, "Title").AddComponent<TextMeshProUGUI>());
+            Set(c, "selectionImage", Child(c.gameObject, "Selection").AddComponent<Image>());
+            Set(c, "recentlyAddedIcon", Child(c.gameObject, "RecentlyAdded").AddComponent<Image>());
         });
         icon.InitializeIcon(file, FileRenderType.Default);
         icon.SetFileContainer(container);
@@ -512,7 +463,7 @@ public class FileSystemTests : IDisposable
         DataKit.ShipDirectory(DEUser.Halibut, FileSysConstants.DesktopDirectory,
             DataKit.File("vault", "folder", "{\"displayName\":\"Vault\",\"state\":\"Locked\",\"password\":[\"1234\",\"4321\"],\"passwordType\":\"Number\"}"));
         BootFileSystem(DEUser.Halibut);
-        DataKit.OpenDesktop(new() { [DESoftwareType.InputDialog] = DataKit.InputDialogPrefab() });
+        DataKit.OpenDesktop();
         var vault = DataKit.FileOf(DataKit.Read(FileSysConstants.DesktopDirectory), "vault");
         var container = new OpenedFiles();
         var icon = Icon(vault, container);
@@ -544,7 +495,7 @@ public class FileSystemTests : IDisposable
         EngineLoop.Reset();
         DataKit.ShipDirectory(DEUser.Halibut, FileSysConstants.DesktopDirectory, DataKit.File("note", "npg", "{\"text\":\"same text\"}"));
         BootFileSystem(DEUser.Halibut);
-        DataKit.OpenDesktop(new() { [DESoftwareType.InputDialog] = DataKit.InputDialogPrefab() });
+        DataKit.OpenDesktop();
         using var osEvents = new DataKit.Recorder<DEOSEvent>(DEOSObserver.Instance);
 
         DataKit.InFrame(() => DataKit.FileOf(DataKit.Read(FileSysConstants.DesktopDirectory), "note").data.RenameAction());
@@ -568,7 +519,7 @@ public class FileSystemTests : IDisposable
         DataKit.ShipDirectory(DEUser.Halibut, FileSysConstants.DesktopDirectory,
             DataKit.File("mines", "shortcut", "{\"shortcutSoftware\":\"MineSniffer\"}"), DataKit.File("bin", "shortcut", "{\"shortcutSoftware\":\"WasteBin\"}"));
         BootFileSystem(DEUser.Halibut);
-        DataKit.OpenDesktop(new() { [DESoftwareType.MineSniffer] = DataKit.WindowPrefab("MineSniffer", p => p.AddComponent<DataKit.BlankProgram>()) });
+        DataKit.OpenDesktop();
         var desktop = DataKit.Read(FileSysConstants.DesktopDirectory);
         using var notifications = new DataKit.Recorder<DENotificationEvent>(DENotificationObserver.Instance);
 
@@ -581,7 +532,7 @@ public class FileSystemTests : IDisposable
         var window = Open("mines");
         Assert.Equal((DESoftwareType.MineSniffer, "soft_MineSniffer"), (window.softwareType, window.Filepath));
         Assert.Same(window, DEWindowManager.Instance.GetCurrentFocusedWindow());
-        Assert.Equal("mines", window.GetComponent<DataKit.BlankProgram>().SessionData.filename);
+        Assert.Equal("mines", DataKit.SessionData(window).filename);
 
         Assert.Null(Open("bin"));
         Assert.Single(DEWindowManager.Instance.GetAllWindows());

@@ -32,6 +32,8 @@ using Utils;
 using Windows;
 using Xunit;
 using static Host.BootScene;
+using static Host.SceneParts;
+using Host;
 
 namespace Tests;
 
@@ -51,21 +53,20 @@ public class MiniGameTests : IDisposable
         new DEFileAddAction { filepathToAdd = "inventory_progress/arcadeCard.img", directoryID = "inventory" }.Execute().ToUniTask(runner));
 
     // Maximus's desktop holding a shortcut to each given program, his empty inventory, and the window services.
-    private static void MaxDesktop(Dictionary<DESoftwareType, GameObject> windows)
+    private static void MaxDesktop(params DESoftwareType[] programs)
     {
         SceneManager.RegisterScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop), _ => { });
         SceneManager.LoadScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop));
         DataKit.ShipDirectory(DEUser.Maximus, FileSysConstants.DesktopDirectory,
-            windows.Keys.Select(s => DataKit.File(s.ToString(), "shortcut", $"{{\"shortcutSoftware\":\"{s}\"}}")).ToArray());
+            programs.Select(s => DataKit.File(s.ToString(), "shortcut", $"{{\"shortcutSoftware\":\"{s}\"}}")).ToArray());
         DataKit.ShipDirectory(DEUser.Maximus, "inventory");
         DataKit.Run(FileSysBootstrap.Initialize());
-        DataKit.NewObject<FileFactory>("FileFactory");
+        NewObject<FileFactory>("FileFactory");
         DataKit.LogIn(DEUser.Maximus);
-        DataKit.OpenDesktop(windows);
+        DataKit.OpenDesktop();
         Parts.GiveEventIds(FMODEvents.Instance);
-        Child(GameObject.Find("WindowCanvas"), "VirtualCursor").tag = "VirtualCursor";
+        SceneParts.Child(GameObject.Find("WindowCanvas"), "VirtualCursor").tag = "VirtualCursor";
         new GameObject("EventSystem").AddComponent<EventSystem>();
-        DataKit.NewObject<MusicManager>("MusicManager");
         EngineLoop.Step();
     }
 
@@ -80,70 +81,16 @@ public class MiniGameTests : IDisposable
 
     private static T Get<T>(object obj, string field) => Parts.Get<T>(obj, field);
 
-    private static GameObject Child(GameObject parent, string name) => DataKit.Child(parent, name);
 
-    private static T Child<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
-
-    private static GameObject Prefab<T>(string name) where T : Component
-    {
-        var prefab = EngineLoop.MarkAsPrefab(new GameObject(name));
-        prefab.AddComponent<Animator>();
-        prefab.AddComponent<T>();
-        return prefab;
-    }
+    private static T Child<T>(GameObject parent, string name) where T : Component => SceneParts.Child(parent, name).AddComponent<T>();
 
     // ---- WormHole (SlowSpace) ----
 
     private static NextRoomsPersistenceRepository Saved => NextRoomsPersistenceRepository.Instance;
 
-    /// <summary>The WormHole window: menu, leaderboard of seven rows, the ship over a 100×100 play area, the game manager
-    /// (playing <paramref name="waves"/> as its initial level) and the projectile pooler.</summary>
-    private static GameObject WormHolePrefab(params WormHoleWaveMetadata[] waves) => DataKit.WindowPrefab("WormHole", prefab =>
-    {
-        var window = prefab.AddComponent<SlowSpaceWindowController>();
-        var playArea = Child(prefab, "PlayArea");
-        var projectiles = Child(prefab, "Projectiles");
-
-        var ship = Child(prefab, "Spaceship");
-        ship.SetActive(false);
-        ship.AddComponent<Animator>();
-        var spaceship = ship.AddComponent<SpaceshipController>();
-        Set(spaceship, "spaceshipTransform", (RectTransform)ship.transform);
-        Set(spaceship, "collisionRectTransform", (RectTransform)Child(ship, "Collision").transform);
-        Set(spaceship, "windowControllerRef", prefab.GetComponent<WindowController>());
-        Set(spaceship, "gameAreaRectTransform", (RectTransform)playArea.transform);
-        Set(spaceship, "spaceshipImage", Child<Image>(ship, "Image"));
-
-        var game = Child<SlowSpaceGameManager>(prefab, "Game");
-        var level = ScriptableObject.CreateInstance<WormHoleLevelMetadata>();
-        level.waves = waves.ToList();
-        Set(game, "playAreaRect", (RectTransform)playArea.transform);
-        Set(game, "gameUI", Child(prefab, "GameUI"));
-        Set(game, "scoreLabel", Child<TextMeshProUGUI>(prefab, "Score"));
-        Set(game, "ticketLabel", Child<TextMeshProUGUI>(prefab, "Tickets"));
-        Set(game, "ticketImage", Child<Image>(prefab, "TicketImage"));
-        Set(game, "projectilesRoot", projectiles.transform);
-        Set(game, "initialLevels", new List<WormHoleLevelMetadata> { level });
-        Set(game, "allProjectileTypes", new List<UnlockableProjectileType>());
-        Set(game, "spaceshipController", spaceship);
-
-        var pooler = Child<SlowSpaceObjectPooler>(prefab, "Pooler");
-        Set(pooler, "projectileRoot", projectiles);
-        foreach (var pool in new[] { "simple", "line", "sine", "charging", "expansion", "tracking" })
-            Set(pooler, pool + "ProjectilePoolSize", pool == "simple" ? 2 : 0);
-        Set(pooler, "simpleProjectilePrefab", Prefab<StraightProjectile>("StraightProjectile"));
-
-        Set(window, "maineMenuUI", Child(prefab, "MainMenu"));
-        Set(window, "leaderboardUI", Child(prefab, "Leaderboard"));
-        Set(window, "leaderboardLabels", Enumerable.Range(1, 7).Select(i => (TMP_Text)Child<TextMeshProUGUI>(prefab, "Row" + i)).ToList());
-        Set(window, "newHighScoreShipIndicator", (RectTransform)Child(prefab, "HighScoreShip").transform);
-        Set(window, "retryButton", Child(prefab, "Retry"));
-        Set(window, "backToMainMenuButton", Child(prefab, "BackToMenu"));
-        Set(window, "creditsLabel", Child(prefab, "Credits"));
-        Set(window, "instructionsUI", Child(prefab, "Instructions"));
-        Set(window, "spaceshipController", spaceship);
-        Set(window, "gameManager", game);
-    });
+    // The host's WormHole window playing the given waves as its initial level.
+    private static void WormHoleWaves(params WormHoleWaveMetadata[] waves) =>
+        Get<List<WormHoleLevelMetadata>>(WindowPrefabs.Of<SlowSpaceGameManager>(DESoftwareType.SlowSpace), "initialLevels")[0].waves = waves.ToList();
 
     private static WormHoleWaveMetadata Wave(int enemies, float duration) =>
         new() { projectileType = SSProjectileType.Straight, enemyCount = enemies, waveDuration = duration };
@@ -155,7 +102,8 @@ public class MiniGameTests : IDisposable
     {
         // Two quiet seconds, then one straight projectile from an edge of the play area, where the ship flies.
         EngineLoop.Reset();
-        MaxDesktop(new() { [DESoftwareType.SlowSpace] = WormHolePrefab(Wave(0, 2f), Wave(1, 10f)) });
+        MaxDesktop(DESoftwareType.SlowSpace);
+        WormHoleWaves(Wave(0, 2f), Wave(1, 10f));
         var wormHole = OpenShortcut<SlowSpaceWindowController>(DESoftwareType.SlowSpace);
         var game = Get<SlowSpaceGameManager>(wormHole, "gameManager");
         Set(game, "scorePerSecond", 1000);
@@ -188,7 +136,7 @@ public class MiniGameTests : IDisposable
     public void WormHoleRoundBelowEveryRankLeavesTheLeaderboardAndIsShownUnderIt()
     {
         EngineLoop.Reset();
-        MaxDesktop(new() { [DESoftwareType.SlowSpace] = WormHolePrefab() });
+        MaxDesktop(DESoftwareType.SlowSpace);
         var wormHole = OpenShortcut<SlowSpaceWindowController>(DESoftwareType.SlowSpace);
         var rows = Get<List<TMP_Text>>(wormHole, "leaderboardLabels");
         var indicator = Get<RectTransform>(wormHole, "newHighScoreShipIndicator");
@@ -213,7 +161,7 @@ public class MiniGameTests : IDisposable
     {
         EngineLoop.Reset();
         ShipMembershipCard();
-        MaxDesktop(new() { [DESoftwareType.SlowSpace] = WormHolePrefab() });
+        MaxDesktop(DESoftwareType.SlowSpace);
         var wormHole = OpenShortcut<SlowSpaceWindowController>(DESoftwareType.SlowSpace);
         var game = Get<SlowSpaceGameManager>(wormHole, "gameManager");
         Set(game, "scorePerSecond", 0);
@@ -270,7 +218,7 @@ public class MiniGameTests : IDisposable
         Set(animation, "playerKeyMovementController", keys);
         Set(animation, "playerItemsReferences", Enum.GetValues<DENextRoomsPlayerAvailableItems>().Select(_ => (GameObject)null).ToList());
         player.SetActive(true);
-        return DataKit.NewObject<ArcadeTicketManager>("ArcadeTicketManager", c => Set(c, "playerAnimationController", animation));
+        return NewObject<ArcadeTicketManager>("ArcadeTicketManager", c => Set(c, "playerAnimationController", animation));
     }
 
     [Fact]
@@ -281,7 +229,7 @@ public class MiniGameTests : IDisposable
             DataKit.File("arcadeTickets", "folder", "{\"displayName\":\"Tickets\"}", "inventory_progress"),
             DataKit.File("ticket", "img", "{}", "inventory_progress"));
         DataKit.ShipDirectory(DEUser.Maximus, "arcadeTickets");
-        MaxDesktop(new());
+        MaxDesktop();
         ArcadeWithPlayer();
         EngineLoop.Step();
         using var mall = new DataKit.Recorder<DEMallEvent>(DEMallObserver.Instance);
@@ -306,68 +254,17 @@ public class MiniGameTests : IDisposable
 
     // ---- MineSniffer ----
 
-    private static Sprite NewSprite(string name)
-    {
-        var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-        sprite.name = name;
-        return sprite;
-    }
-
-    private static Sprite[] Sprites(int from, int count) => Enumerable.Range(from, count).Select(i => NewSprite(i.ToString())).ToArray();
-
-    // A three-digit display; its value reads back from the digit sprites shown.
-    private static MineSnifferDisplayPanel Display(GameObject parent, string name)
-    {
-        var panel = Child<MineSnifferDisplayPanel>(parent, name);
-        Set(panel, "digitImages", Enumerable.Range(0, 3).Select(i => Child<Image>(panel.gameObject, "Digit" + i)).ToArray());
-        Set(panel, "digitSprites", Sprites(0, 10));
-        return panel;
-    }
-
     private static string Shown(MineSnifferDisplayPanel panel) => string.Concat(Get<Image[]>(panel, "digitImages").Select(i => i.sprite?.name));
 
-    /// <summary>The MineSniffer window: title, board, high score and secret screens, the side displays, Aiko and the menu buttons.</summary>
-    private static GameObject MineSnifferPrefab(int width, int height, int mines, params Vector2Int[] secretCells) => DataKit.WindowPrefab("MineSniffer", prefab =>
+    // The host's MineSniffer window with a board of the given size, mines and secret cells.
+    private static void MineSnifferBoard(int width, int height, int mines, params Vector2Int[] secretCells)
     {
-        var window = prefab.AddComponent<MineSnifferWindowController>();
-        var game = Child<MineSnifferGameLogic>(prefab, "Game");
-
-        var cell = EngineLoop.MarkAsPrefab(new GameObject("Cell"));
-        var icon = Child<Image>(cell, "Icon");
-        var cellLogic = cell.AddComponent<MineSnifferCellV2>();
-        Set(cellLogic, "iconImage", icon);
-        foreach (var sprite in new[] { "revealed", "mine", "flag", "explode", "secretFound" }) Set(cellLogic, sprite + "Sprite", NewSprite(sprite));
-        Set(cellLogic, "numberSprites", Sprites(1, 8));
-
-        var row = EngineLoop.MarkAsPrefab(new GameObject("Row"));
-        var rowLogic = row.AddComponent<MineSnifferLeaderboardRow>();
-        Set(rowLogic, "myScoreIcon", Child<Image>(row, "MyScore"));
-        Set(rowLogic, "positionIcon", Child<Image>(row, "Position"));
-        Set(rowLogic, "scoreText", Child<TextMeshProUGUI>(row, "Score"));
-        Set(rowLogic, "nameText", Child<TextMeshProUGUI>(row, "Name"));
-        Set(rowLogic, "numberSprites", Sprites(1, 5));
-        Set(rowLogic, "xIcon", NewSprite("x"));
-        Set(rowLogic, "explosionIcon", NewSprite("explosion"));
-
-        Set(game, "cellPrefab", cell);
-        Set(game, "rowPrefab", row);
-        Set(game, "timerDisplay", Display(prefab, "Timer"));
-        Set(game, "flagDisplay", Display(prefab, "Flags"));
-        Set(game, "ticketDisplay", Display(prefab, "Tickets"));
-        foreach (var part in new[] { "ticketRow", "titleScreen", "highScoreScreen", "secretScreen" }) Set(game, part, Child(prefab, part));
-        Set(game, "boardParent", Child(prefab, "Board").transform);
-        Set(game, "rowContainer", Child(prefab, "Rows").transform);
-        Set(game, "aikoAnimator", Child<Animator>(prefab, "Aiko"));
+        var game = WindowPrefabs.Of<MineSnifferGameLogic>(DESoftwareType.MineSniffer);
         Set(game, "width", width);
         Set(game, "height", height);
         Set(game, "mineCount", mines);
         Set(game, "mineSnifferSpecialIndexes", secretCells.ToList());
-
-        Set(window, "containerLowerBorder", Child<Image>(prefab, "LowerBorder"));
-        Set(window, "gameLogic", game);
-        foreach (var button in new[] { "startGame", "highScore", "instructions", "hsRetry", "hsMenu", "aiko" })
-            Set(window, button + "Button", Child<Button>(prefab, button));
-    });
+    }
 
     private static MineSnifferGameLogic OpenMineSniffer()
     {
@@ -398,7 +295,8 @@ public class MiniGameTests : IDisposable
     public void MineSnifferRevealsFromASafeFirstClickFlagsAndLosesOnAMine()
     {
         EngineLoop.Reset();
-        MaxDesktop(new() { [DESoftwareType.MineSniffer] = MineSnifferPrefab(5, 5, 3) });
+        MaxDesktop(DESoftwareType.MineSniffer);
+        MineSnifferBoard(5, 5, 3);
         var game = OpenMineSniffer();
         Assert.True(Screen(game, "titleScreen"));
         Assert.Equal(6, Saved.GetMineSnifferLeaderboards().Count);
@@ -449,7 +347,8 @@ public class MiniGameTests : IDisposable
     {
         EngineLoop.Reset();
         ShipMembershipCard();
-        MaxDesktop(new() { [DESoftwareType.MineSniffer] = MineSnifferPrefab(3, 1, 1) });
+        MaxDesktop(DESoftwareType.MineSniffer);
+        MineSnifferBoard(3, 1, 1);
         var game = OpenMineSniffer();
         game.GetComponentInParent<MineSnifferWindowController>().IsArcadeCabinetMode(true);
         Assert.True(Screen(game, "ticketRow"));
@@ -491,7 +390,8 @@ public class MiniGameTests : IDisposable
     {
         EngineLoop.Reset();
         var secret = new[] { new Vector2Int(0, 0), new Vector2Int(3, 1), new Vector2Int(1, 3) };
-        MaxDesktop(new() { [DESoftwareType.MineSniffer] = MineSnifferPrefab(4, 4, 2, secret) });
+        MaxDesktop(DESoftwareType.MineSniffer);
+        MineSnifferBoard(4, 4, 2, secret);
         Saved.SetInteractableState("XVendingMachine_vendingMachine", "XVendingMachine_vendingMachine_seen");
         var game = OpenMineSniffer();
         Assert.True(Get<Animator>(game, "aikoAnimator").GetBool("SetAikoSecret"));
@@ -521,25 +421,7 @@ public class MiniGameTests : IDisposable
 
     // ---- SlidingTile ----
 
-    /// <summary>The sliding puzzle window: a 50-pixel grid and a tile prefab (button, number label, picture).</summary>
-    private static GameObject SlidingTilePrefab(int shuffleMoves) => DataKit.WindowPrefab("SlidingTile", prefab =>
-    {
-        var tile = EngineLoop.MarkAsPrefab(new GameObject("Tile"));
-        tile.AddComponent<Image>();
-        tile.AddComponent<Button>();
-        var tileLogic = tile.AddComponent<SlidingTileController>();
-        Set(tileLogic, "positionLabel", Child<TextMeshProUGUI>(tile, "Label"));
-        Set(tileLogic, "image", Child<Image>(tile, "Picture"));
-
-        var puzzle = prefab.AddComponent<SlidingTileMiniGameController>();
-        var grid = Child<GridLayoutGroup>(prefab, "Grid");
-        grid.cellSize = new Vector2(50, 50);
-        Set(puzzle, "tilePrefab", tile);
-        Set(puzzle, "gridParent", grid.transform);
-        Set(puzzle, "slicedSprites", Sprites(1, 9));
-        Set(puzzle, "backgroundImage", Child<Image>(prefab, "Background"));
-        Set(puzzle, "shuffleMoves", shuffleMoves);
-    });
+    private static void SlidingTileShuffles(int moves) => Set(WindowPrefabs.Of<SlidingTileMiniGameController>(DESoftwareType.SlidingTile), "shuffleMoves", moves);
 
     private static SlidingTileMiniGameController OpenSlidingTile()
     {
@@ -561,7 +443,8 @@ public class MiniGameTests : IDisposable
     public void SlidingTileOpensOnItsDevCommandAndATileNextToTheGapSlidesIntoIt()
     {
         EngineLoop.Reset();
-        MaxDesktop(new() { [DESoftwareType.SlidingTile] = SlidingTilePrefab(0) });
+        MaxDesktop(DESoftwareType.SlidingTile);
+        SlidingTileShuffles(0);
         var puzzle = OpenSlidingTile();
         var tiles = Tiles(puzzle);
         Assert.Equal(9, tiles.Count);
@@ -584,7 +467,8 @@ public class MiniGameTests : IDisposable
     public void SlidingTileShuffleOnlySlidesTilesSoEveryCellButOneHoldsATile()
     {
         EngineLoop.Reset();
-        MaxDesktop(new() { [DESoftwareType.SlidingTile] = SlidingTilePrefab(100) });
+        MaxDesktop(DESoftwareType.SlidingTile);
+        SlidingTileShuffles(100);
         UnityEngine.Random.InitState(3);
         var puzzle = OpenSlidingTile();
         EngineLoop.RunFrames(30);

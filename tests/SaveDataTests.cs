@@ -19,6 +19,7 @@ using StringConstants;
 using UnityEngine;
 using Xunit;
 using static Host.BootScene;
+using static Host.SceneParts;
 
 namespace Tests;
 
@@ -124,7 +125,7 @@ public class SaveDataTests : IDisposable
         MigrationDataManager.ClearCache();
         var registry = ScriptableObject.CreateInstance<MigrationRegistry>();
         registry.Migrations.AddRange(migrations);
-        return DataKit.NewObject<OSBootstrapper>("OSBootstrapper", os =>
+        return NewObject<OSBootstrapper>("OSBootstrapper", os =>
         {
             var runner = os.gameObject.AddComponent<MigrationRunner>();
             Set(runner, "migrationRegistry", registry);
@@ -148,7 +149,7 @@ public class SaveDataTests : IDisposable
         EngineLoop.Reset();
         DataKit.ShipDirectory(DEUser.Halibut, FileSysConstants.DesktopDirectory, DataKit.File("old", "npg", "{}"), DataKit.File("kept", "npg", "{}"));
         DataKit.Run(Files.FileSysBootstrap.Initialize());
-        DataKit.NewObject<FileFactory>("FileFactory");
+        NewObject<FileFactory>("FileFactory");
         DataKit.LogIn(DEUser.Halibut);
         SaveMadeAt("0.9.0");
         var os = OSWithMigrations(Migration("1.0.0", new DEFileDeleteAction { filepathToDelete = "desktop/old.npg", user = DEUser.Halibut }));
@@ -201,7 +202,7 @@ public class SaveDataTests : IDisposable
         EngineLoop.Reset();
         DataKit.ShipDirectory(DEUser.Halibut, FileSysConstants.DesktopDirectory, DataKit.File("note", "npg", "{}"));
         DataKit.Run(FileSysBootstrap.Initialize());
-        DataKit.NewObject<FileFactory>("FileFactory");
+        NewObject<FileFactory>("FileFactory");
         var save = DataKit.LogIn(DEUser.Halibut);
         save.SetPuzzleCleared(DEPuzzleId.PXPodium);
         CavePersistenceRepository.Instance.SetHasFinishedCave(true);
@@ -226,8 +227,8 @@ public class SaveDataTests : IDisposable
     {
         DataKit.FileFactoryWithIcons();
         DataKit.LogIn(DEUser.Halibut);
-        DataKit.OpenDesktop(new() { [DESoftwareType.MineSniffer] = DataKit.WindowPrefab("MineSniffer", p => p.AddComponent<DataKit.BlankProgram>()) });
-        var session = DataKit.NewObject<SessionController>("SessionController");
+        DataKit.OpenDesktop();
+        var session = NewObject<SessionController>("SessionController");
         DataKit.Run(session.Initialize());
         return session;
     }
@@ -256,7 +257,7 @@ public class SaveDataTests : IDisposable
         Assert.Equal((DESoftwareType.MineSniffer, "soft_MineSniffer"), (reopened.softwareType, reopened.Filepath));
         var placed = reopened.GetComponent<RectTransform>();
         Assert.Equal((new Vector2(0f, 1f), new Vector2(200f, -120f), new Vector2(400f, 300f)), (placed.pivot, placed.anchoredPosition, placed.sizeDelta));
-        Assert.Equal("mines", reopened.GetComponent<DataKit.BlankProgram>().SessionData.filename);
+        Assert.Equal("mines", DataKit.SessionData(reopened).filename);
         Assert.Contains(osEvents.Received, e => e.OSEventType == DEOSEventType.SessionFinishedLoading);
     }
 }

@@ -15,6 +15,7 @@ using UnityEngine.UI;
 using Utils;
 using Xunit;
 using static Host.BootScene;
+using static Host.SceneParts;
 
 namespace Tests;
 
@@ -106,8 +107,8 @@ public class SettingsTests : IDisposable
             SceneManager.RegisterScene(ScreenSaverScene(screenSaver), _ =>
             {
                 var controller = new GameObject("ScreenSaverController").AddComponent<ScreenSaverController>();
-                Set(controller, "mainScreenSaverGO", DataKit.Child(controller.gameObject, "ScreenSaver"));
-                Set(controller, "screenSaverCamera", DataKit.Child(controller.gameObject, "ScreenSaverCamera").AddComponent<Camera>());
+                Set(controller, "mainScreenSaverGO", Child(controller.gameObject, "ScreenSaver"));
+                Set(controller, "screenSaverCamera", Child(controller.gameObject, "ScreenSaverCamera").AddComponent<Camera>());
             });
         SceneManager.LoadScene(desktop);
     }
@@ -126,9 +127,9 @@ public class SettingsTests : IDisposable
         DataKit.Run(DESettingsProvider.MAX_THEME.SetNewValue(DEThemeId.Sea));
         var themes = Enum.GetValues<DEThemeId>()
             .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList();
-        DataKit.NewObject<InputController>("InputController");
-        DataKit.NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", themes));
-        var controlPanel = DataKit.NewObject<ControlPanelController>("ControlPanelController", c =>
+        NewObject<InputController>("InputController");
+        NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", themes));
+        var controlPanel = NewObject<ControlPanelController>("ControlPanelController", c =>
         {
             Set(c, "themes", themes);
             Set(c, "screenSaverToSceneNameDict", Enum.GetValues<DEScreenSaver>().ToDictionary(s => s, s => new DEScreenSaverMetadata { sceneName = ScreenSaverScene(s) }));

@@ -21,6 +21,7 @@ using UnityEngine.SceneManagement;
 using Windows;
 using Xunit;
 using static Host.BootScene;
+using static Host.SceneParts;
 using Object = UnityEngine.Object;
 
 namespace Tests;
@@ -80,8 +81,8 @@ public class VfxTests : IDisposable
         var root = new GameObject("ScreenSaverController");
         root.SetActive(false);
         var controller = root.AddComponent<ScreenSaverController>();
-        Set(controller, "mainScreenSaverGO", DataKit.Child(root, "ScreenSaver"));
-        Set(controller, "screenSaverCamera", DataKit.Child(root, "Camera").AddComponent<Camera>());
+        Set(controller, "mainScreenSaverGO", Child(root, "ScreenSaver"));
+        Set(controller, "screenSaverCamera", Child(root, "Camera").AddComponent<Camera>());
         var volume = root.AddComponent<Volume>();
         volume.profile.Add<CRTFilterVolume>();
         volume.profile.Add<LensDistortion>();
