@@ -480,7 +480,7 @@ namespace Host
             Set(c, "pressToInteract", Wire(Part<NextRoomPressToInteractController>(c.gameObject, "pressToInteract")));
             Set(c, "nextRoomRenderRaycaster", Wire(Part<NextRoomRenderTextureRaycaster>(c.gameObject, "nextRoomRenderRaycaster")));
             var lensView = Part<RawImage>(c.gameObject, "colorLensRawImage");
-            Wire(lensView.gameObject.AddComponent<NextRoomColorLensBlender>());
+            Wire(Set(lensView.gameObject.AddComponent<NextRoomColorLensBlender>(), "dualCameraBlendMaterial", new Material((Shader)null) { name = "DualCameraBlend" }));
             Set(c, "colorLensRawImage", lensView);
             var loading = Wire(Part<NextRoomLoadingScreenController>(c.gameObject, "loadingScreenController"));
             Set(loading, "tips", new List<string> { "NextRooms_Tip" });

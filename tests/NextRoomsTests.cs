@@ -49,6 +49,7 @@ using Xunit;
 using static Host.BootScene;
 using Object = UnityEngine.Object;
 using static Host.SceneParts;
+using Host;
 
 namespace Tests;
 
@@ -107,10 +108,8 @@ public class NextRoomsTests : IDisposable
             NewObject<InputController>("InputController");
             var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>();
             Child(canvas.gameObject, "ContextMenu").AddComponent<ContextMenuController>();
-            var tab = EngineLoop.MarkAsPrefab(new GameObject("Tab"));
-            Set(tab.AddComponent<TabController>(), "button", tab.AddComponent<Button>());
             var taskbar = Child(canvas.gameObject, "Taskbar").AddComponent<TaskbarController>();
-            Set(taskbar, "tabPrefab", tab);
+            Set(taskbar, "tabPrefab", WindowPrefabs.Tab());
             Set(taskbar, "tabContainer", Child(taskbar.gameObject, "Tabs").transform);
             desktop?.Invoke();
         });
@@ -120,72 +119,11 @@ public class NextRoomsTests : IDisposable
         NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<DEThemeId>()
             .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList()));
         NewObject<DEWindowManager>("DEWindowManager");
-        NewObject<WindowSpawnerController>("WindowSpawnerController",
-            c => Set(c, "windowPrefabs", new Dictionary<DESoftwareType, GameObject> { [DESoftwareType.Mall] = MallWindowPrefab() }));
+        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
         NewObject<MusicManager>("MusicManager");
         NewObject<CutsceneController>("CutsceneController", c => Set(c, "playableDirector", c.gameObject.AddComponent<PlayableDirector>()));
         new GameObject("EventSystem").AddComponent<EventSystem>();
         EngineLoop.RunFrames(10);
-    }
-
-    // ---- the window ----
-
-    private static GameObject InteractionButtonPrefab()
-    {
-        var button = EngineLoop.MarkAsPrefab(new GameObject("InteractionButton"));
-        var style = ScriptableObject.CreateInstance<NextRoomsUIButtonStyleSheet>();
-        Set(Wire(button.AddComponent<NextRoomsUIButtonController>()), "buttonStyleSheets",
-            new Dictionary<NextRoomsUIBUttonState, NextRoomsUIButtonStyleSheet> { [NextRoomsUIBUttonState.Default] = style, [NextRoomsUIBUttonState.Leave] = style });
-        return button;
-    }
-
-    private static NextRoomButtonController NavigationButton(GameObject window, DENextRoomUIMenuButtonType type)
-    {
-        var option = EngineLoop.MarkAsPrefab(new GameObject("Option"));
-        option.AddComponent<HorizontalLayoutGroup>();
-        Wire(option.AddComponent<NextRoomOptionController>());
-        var button = Child(window, type + "Button").AddComponent<NextRoomButtonController>();
-        button.buttonType = type;
-        Set(button, "listController", Child(button.gameObject, "Options").AddComponent<NextRoomOptionListController>());
-        Set(button, "optionButtonPrefab", option);
-        Set(button, "nextRoomsDividerPrefab", EngineLoop.MarkAsPrefab(new GameObject("Divider")));
-        Set(button, "roomieIcons", Enum.GetValues<DERoomie>().ToDictionary(r => r, _ => NewSprite()));
-        return Wire(button);
-    }
-
-    /// <summary>A blank window prefab with a taskbar tab: the parts of a window that WindowController reaches.</summary>
-    private static GameObject WindowPrefab(string name)
-    {
-        var prefab = EngineLoop.MarkAsPrefab(new GameObject(name));
-        var window = prefab.AddComponent<WindowController>();
-        window.hasTaskbarTab = true;
-        Set(window, "windowIcon", Child(prefab, "Icon").AddComponent<Image>());
-        Set(window, "canvasGroup", prefab.AddComponent<CanvasGroup>());
-        Set(window, "localWindowCanvas", prefab.AddComponent<Canvas>());
-        Set(window, "appWindow", Child(prefab, "AppWindow"));
-        Set(window, "windowHandle", Child(prefab, "Handle").AddComponent<Image>());
-        Set(window, "windowTitle", Child(prefab, "WindowTitle").AddComponent<TextMeshProUGUI>());
-        Set(window, "closeButton", Child(prefab, "Close"));
-        Set(window, "minimizeButton", Child(prefab, "Minimize"));
-        return prefab;
-    }
-
-    private static GameObject MallWindowPrefab()
-    {
-        var prefab = WindowPrefab("NextRoomsWindow");
-        var mall = prefab.AddComponent<NextRoomWindowController>();
-        Set(mall, "windowController", prefab.GetComponent<WindowController>());
-        Set(mall, "interactionButtonPrefab", InteractionButtonPrefab());
-        Set(mall, "interactionLabelRef", Wired<NextRoomsUILabelController>(prefab, "InteractionLabel").gameObject);
-        Set(mall, "pressToInteract", Wired<NextRoomPressToInteractController>(prefab, "PressToInteract"));
-        Set(mall, "nextRoomRenderRaycaster", Wired<NextRoomRenderTextureRaycaster>(prefab, "RenderRaycaster"));
-        var loading = Wired<NextRoomLoadingScreenController>(prefab, "LoadingScreen");
-        Set(loading, "tips", new List<string> { "NextRooms_Tip" });
-        loading.gameObject.SetActive(false);
-        Set(mall, "loadingScreenController", loading);
-        Set(mall, "navigationUIButtons", Enum.GetValues<DENextRoomUIMenuButtonType>().Select(t => NavigationButton(prefab, t)).ToList());
-        Wire(mall);
-        return prefab;
     }
 
     // ---- the section scenes ----
@@ -291,7 +229,7 @@ public class NextRoomsTests : IDisposable
     private static void Message(Component target, string message, Collider other) =>
         target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(target, new object[] { other });
 
-    private static string Label(NextRoomWindowController mall) => mall.transform.Find("InteractionLabel/labelText").GetComponent<TMP_Text>().text;
+    private static string Label(NextRoomWindowController mall) => mall.transform.Find("interactionLabelRef/labelText").GetComponent<TMP_Text>().text;
 
     private static NextRoomsUIButtonController[] Options(NextRoomWindowController mall) =>
         mall.transform.Find("conversationOptionsContent").GetComponentsInChildren<NextRoomsUIButtonController>();
@@ -499,7 +437,7 @@ public class NextRoomsTests : IDisposable
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
         var player = Sections[DEScene.NextRoomHallway].Player;
         Assert.True(EngineLoop.RunUntil(() => ReferenceEquals(player.GetComponent<PlayerInteractionController>().GetCurrentInteractable(), plushie), 60));
-        Assert.True(mall.transform.Find("PressToInteract").gameObject.activeSelf);
+        Assert.True(mall.transform.Find("pressToInteract").gameObject.activeSelf);
 
         Controls.MallPlayer.Interact.Trigger();
         EngineLoop.RunFrames(2);
@@ -522,16 +460,6 @@ public class NextRoomsTests : IDisposable
 
     // ---- A6 roomie unlocks ----
 
-    private static GameObject InputDialogPrefab()
-    {
-        var prefab = WindowPrefab("InputDialog");
-        var dialog = prefab.AddComponent<InputDialogController>();
-        Set(dialog, "description", Child(prefab, "Description").AddComponent<TextMeshProUGUI>());
-        Set(dialog, "inputField", Child(prefab, "Input").AddComponent<TMP_InputField>());
-        Set(dialog, "errorLabel", Child(prefab, "Error").AddComponent<TextMeshProUGUI>());
-        return prefab;
-    }
-
     // The roomie menu's "+ invite" option, then the code typed into the dialog it opens.
     private static void InviteRoomie(NextRoomWindowController mall, string code)
     {
@@ -539,7 +467,7 @@ public class NextRoomsTests : IDisposable
         roomies.GetOptions()[0].OnPointerDown();
         EngineLoop.RunFrames(2);
         var dialog = Object.FindObjectOfType<InputDialogController>();
-        var input = dialog.transform.Find("Input").GetComponent<TMP_InputField>();
+        var input = dialog.transform.Find("inputField").GetComponent<TMP_InputField>();
         input.text = code;
         input.onSubmit.Invoke(code);
         EngineLoop.RunFrames(5);
@@ -551,8 +479,6 @@ public class NextRoomsTests : IDisposable
         EngineLoop.Reset();
         RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
         StartDesktop();
-        Set(WindowSpawnerController.Instance, "windowPrefabs", new Dictionary<DESoftwareType, GameObject>
-            { [DESoftwareType.Mall] = MallWindowPrefab(), [DESoftwareType.InputDialog] = InputDialogPrefab() });
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
 
         InviteRoomie(mall, "nicole2297");
@@ -899,8 +825,6 @@ public class NextRoomsTests : IDisposable
         EngineLoop.Reset();
         RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
         StartDesktop();
-        Set(WindowSpawnerController.Instance, "windowPrefabs", new Dictionary<DESoftwareType, GameObject>
-            { [DESoftwareType.Mall] = MallWindowPrefab(), [DESoftwareType.InputDialog] = InputDialogPrefab() });
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
         var player = Sections[DEScene.NextRoomHallway].Player.transform;
 
@@ -943,36 +867,6 @@ public class NextRoomsTests : IDisposable
     }
 
     // ---- A6 inventory ----
-
-    // The OS File Explorer window the inventory opens in; its menu bar holds the submenu actions it sets while it loads a folder.
-    private static GameObject FileExplorerPrefab()
-    {
-        var row = EngineLoop.MarkAsPrefab(new GameObject("MenuRow"));
-        row.AddComponent<LayoutElement>();
-        Wire(row.AddComponent<ListMenuRowController>());
-        var menuButton = EngineLoop.MarkAsPrefab(new GameObject("MenuButton"));
-        menuButton.AddComponent<LayoutElement>();
-        var list = Child(menuButton, "List").AddComponent<ListMenuController>();
-        Set(list, "listMenuButtonGameObject", row);
-        Wire(list);
-        Wire(menuButton.AddComponent<MenuButtonController>()).listMenuGameObject = list.gameObject;
-
-        var prefab = WindowPrefab("FileExplorer");
-        var window = prefab.GetComponent<WindowController>();
-        var menuBar = Child(prefab, "MenuBar");
-        menuBar.AddComponent<MenuBarController>();
-        Set(window, "menuBarContainer", menuBar);
-        Set(window, "menuGameObject", menuButton);
-        Set(window, "menus", new List<Menu> { new() { title = "View", submenus = new[]
-            {
-                "FE_Properties", "FE_DeleteFile", "FE_RenameFile", "FE_HiddenFiles", "FE_sortName", "FE_sortType", "FE_sortSize", "FE_sortDate"
-            }.Select(id => new SubmenuAction { title = id, submenuActionID = id, action = new UnityEngine.Events.UnityEvent() }).ToList() } });
-        var explorer = prefab.AddComponent<FileExplorerController>();
-        Set(explorer, "navigationController", prefab.AddComponent<NavigationController>());
-        Set(explorer, "iconLayout", Child(prefab, "Icons"));
-        Set(explorer, "statusBarItemCounter", Child(prefab, "ItemCount").AddComponent<TextMeshProUGUI>());
-        return prefab;
-    }
 
     // The file factory's icon assets, each sprite reference loadable from Addressables.
     private static void FileIcons(FileFactory factory)
@@ -1018,8 +912,6 @@ public class NextRoomsTests : IDisposable
             });
         });
         NewObject<FileFactory>("FileFactory", FileIcons);
-        Set(WindowSpawnerController.Instance, "windowPrefabs", new Dictionary<DESoftwareType, GameObject>
-            { [DESoftwareType.Mall] = MallWindowPrefab(), [DESoftwareType.FileExplorer] = FileExplorerPrefab() });
         WriteDirectory("nextRooms", FileJson("inventory", ".folder", "nextRooms") + "," + FileJson("chatlogs", ".folder", "nextRooms"));
         WriteDirectory("inventory", FileJson("membershipCard", ".npg", "inventory", "{\"text\":\"CJ\"}") + "," + FileJson("looseChange", ".npg", "inventory", "{\"text\":\"25c\"}"));
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
@@ -1030,7 +922,7 @@ public class NextRoomsTests : IDisposable
         inventoryButton.OnSimpleButtonPointerEvent();
         Assert.True(EngineLoop.RunUntil(() => mall.GetInventoryInstance(), 300));
         var inventory = mall.GetInventoryInstance();
-        Assert.True(EngineLoop.RunUntil(() => inventory.transform.Find("Icons").childCount == 2, 300));
+        Assert.True(EngineLoop.RunUntil(() => inventory.transform.Find("iconLayout").childCount == 2, 300));
         Assert.Equal(new[] { "membershipCard", "looseChange" },
             inventory.GetComponent<FileExplorerController>().SelectableFiles.Select(f => f.GetSelectableFileDEFile().filename));
         Assert.Equal((DESoftwareType.FileExplorer, DESoftwareType.Mall), (inventory.softwareType, inventory.DependsOnWindow));
