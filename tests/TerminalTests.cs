@@ -18,6 +18,7 @@ using UnityEngine.UI;
 using Windows;
 using Xunit;
 using static Host.BootScene;
+using Host;
 
 namespace Tests;
 
@@ -47,22 +48,6 @@ public class TerminalTests
         public List<string> Output() => Enumerable.Range(0, Lines.childCount).Select(Lines.GetChild)
             .Where(line => line.GetComponent<TerminalOutputController>())
             .Select(line => line.Find("Output").GetComponent<TMP_Text>().text).ToList();
-    }
-
-    private static GameObject Child(GameObject parent, string name) => Front.Child(parent, name);
-
-    private static TMP_Text Text(GameObject parent, string name) => Child(parent, name).AddComponent<TextMeshProUGUI>();
-
-    // A line of the terminal: the prompt and the text, sized by its layout element.
-    private static GameObject LinePrefab(string name)
-    {
-        var line = EngineLoop.MarkAsPrefab(new GameObject(name));
-        line.AddComponent<LayoutElement>();
-        var output = line.AddComponent<TerminalOutputController>();
-        Set(output, "promptText", Text(line, "Prompt"));
-        Set(output, "outputText", Text(line, "Output"));
-        Set(output, "verticalLayoutGroup", line.AddComponent<VerticalLayoutGroup>());
-        return line;
     }
 
     private static ActionContainer Actions(params DEAction[] actions)
@@ -96,41 +81,15 @@ public class TerminalTests
 
     private static void Say(string key, string text) => LocalizationSettings.RegisterString("en-US", CommandTable, key, text);
 
-    // The Terminal window prefab: the window (canvas group, handle, buttons, title) and the terminal with its input field,
-    // line layouts (the prompt row sits in the main one), scroller and interpreter.
-    private static GameObject TerminalPrefab(List<TerminalCommandSO> commands, List<TerminalParameterSO> parameters)
+    // The host's Terminal window, given the commands and parameters of the test.
+    private static void TerminalCommands(List<TerminalCommandSO> commands, List<TerminalParameterSO> parameters)
     {
-        var root = Front.WindowPrefab("Terminal").gameObject;
-        var terminal = root.AddComponent<TerminalController>();
-        var interpreter = root.AddComponent<TerminalInterpreter>();
-        Set(interpreter, "terminalController", terminal);
-        var mainPanel = Child(root, "MainPanel");
-        var lines = Child(mainPanel, "Lines");
-        var tempLines = Child(Child(root, "TempPanel"), "Lines");
-        var promptRow = Child(lines, "PromptRow");
-        var prompt = promptRow.AddComponent<TerminalPromptTextController>();
-        Set(prompt, "promptText", Text(promptRow, "Prompt"));
-        var scrollRect = root.AddComponent<ScrollRect>();
-        var scroller = root.AddComponent<TerminalScroller>();
-        Set(scroller, "scrollRect", scrollRect);
-
-        Set(terminal, "inputFieldText", Child(promptRow, "Input").AddComponent<TMP_InputField>());
-        Set(terminal, "terminalMainLineLayout", lines.AddComponent<VerticalLayoutGroup>());
-        Set(terminal, "tempTerminalLineLayout", tempLines.AddComponent<VerticalLayoutGroup>());
-        Set(terminal, "tempTerminalPanel", tempLines.transform.parent.gameObject);
-        Set(terminal, "scroller", scroller);
-        Set(terminal, "terminalPromptText", prompt);
-        Set(terminal, "terminalScrollRect", scrollRect);
-        Set(terminal, "terminalInterpreter", interpreter);
-        Set(terminal, "terminalOutput", LinePrefab("TerminalOutput"));
-        Set(terminal, "terminalSubmittedInput", LinePrefab("TerminalSubmittedInput"));
+        var terminal = WindowPrefabs.Of<TerminalController>(DESoftwareType.Terminal);
         Set(terminal, "unknownCommandSO", Command(TerminalCommandType.Unknown, "unknown"));
         Set(terminal, "helpCommandSO", Command(TerminalCommandType.Help, "help"));
         Set(terminal, "morehelpCommandSO", Command(TerminalCommandType.Morehelp, "morehelp"));
         Set(terminal, "currentTerminalCommands", commands);
         Set(terminal, "currentTerminalParameters", parameters);
-        Set(terminal, "shellCommands", new List<TerminalCommandSO>());
-        return root;
     }
 
     // The desktop systems a terminal window uses, then the window spawned and set up as a .nsh file opens it.
@@ -146,11 +105,8 @@ public class TerminalTests
             .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList());
         themes.gameObject.SetActive(true);
         Front.Make<DEWindowManager>("DEWindowManager");
-        var spawner = Front.Make<WindowSpawnerController>("WindowSpawnerController");
-        Set(spawner, "windowPrefabs", new Dictionary<DESoftwareType, GameObject>
-        {
-            [DESoftwareType.Terminal] = TerminalPrefab(commands, parameters ?? new List<TerminalParameterSO>()),
-        });
+        Host.SceneParts.NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
+        TerminalCommands(commands, parameters ?? new List<TerminalParameterSO>());
 
         WindowController window = null;
         Front.InFrame(async () =>
