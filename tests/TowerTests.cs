@@ -30,6 +30,7 @@ using UnityEngine.UI;
 using Windows;
 using Xunit;
 using static Host.BootScene;
+using Host;
 
 namespace Tests;
 
@@ -125,28 +126,7 @@ public class TowerTests
         return room;
     }
 
-    private static TowerIconButtonController IconButton(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        if (parent) go.transform.SetParent(parent, false);
-        else EngineLoop.MarkAsPrefab(go);
-        var icon = go.AddComponent<TowerIconButtonController>();
-        Set(icon, "buttonImage", go.AddComponent<Image>());
-        Set(icon, "button", go.AddComponent<Button>());
-        Set(icon, "commandSpriteDictionary", new Dictionary<TerminalCommandType, Sprite>());
-        return icon;
-    }
-
-    private static TerminalOutputController OutputPrefab(string name)
-    {
-        var go = EngineLoop.MarkAsPrefab(new GameObject(name));
-        go.AddComponent<LayoutElement>();
-        var output = go.AddComponent<TerminalOutputController>();
-        Set(output, "outputText", Child<TextMeshProUGUI>(output, "Output"));
-        Set(output, "promptText", Child<TextMeshProUGUI>(output, "Prompt"));
-        Set(output, "verticalLayoutGroup", go.AddComponent<VerticalLayoutGroup>());
-        return output;
-    }
+    private static T Get<T>(object obj, string field) => (T)obj.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(obj);
 
     /// <summary>The globals, the tower window (wired further by <paramref name="wire"/>) and a section scene holding the rooms
     /// (and what <paramref name="buildScene"/> adds); then SetupTower, which enters the first room.</summary>
@@ -170,83 +150,22 @@ public class TowerTests
         new GameObject("EventSystem").AddComponent<EventSystem>();
         NewObject<DEWindowManager>("DEWindowManager");
 
-        var tower = new Tower();
-        var window = new GameObject("TowerWindow");
-        window.SetActive(false);
-        var windowController = window.AddComponent<WindowController>();
-        windowController.softwareType = DESoftwareType.Tower;
-        Set(windowController, "canvasGroup", window.AddComponent<CanvasGroup>());
-        Set(windowController, "windowHandle", Child<Image>(windowController, "Handle"));
-        Set(windowController, "closeButton", Child<Button>(windowController, "Close").gameObject);
-        Set(windowController, "minimizeButton", Child<Button>(windowController, "Minimize").gameObject);
-
-        var terminal = window.AddComponent<TerminalController>();
-        tower.Input = Child<TMP_InputField>(terminal, "Input");
-        var lines = Child<VerticalLayoutGroup>(Child<RectTransform>(terminal, "Viewport"), "Lines");
-        var prompt = Child<TerminalPromptTextController>(lines, "Prompt");
-        Set(prompt, "promptText", prompt.gameObject.AddComponent<TextMeshProUGUI>());
-        var scrollRect = Child<ScrollRect>(terminal, "Scroll");
-        var scroller = scrollRect.gameObject.AddComponent<TerminalScroller>();
-        Set(scroller, "scrollRect", scrollRect);
-        var interpreter = Child<TerminalInterpreter>(terminal, "Interpreter");
-        Set(interpreter, "terminalController", terminal);
-        Set(terminal, "inputFieldText", tower.Input);
-        Set(terminal, "terminalMainLineLayout", lines);
-        Set(terminal, "terminalPromptText", prompt);
-        Set(terminal, "scroller", scroller);
-        Set(terminal, "terminalScrollRect", scrollRect);
-        Set(terminal, "terminalInterpreter", interpreter);
-        Set(terminal, "terminalOutput", OutputPrefab("TerminalOutput").gameObject);
-        Set(terminal, "terminalSubmittedInput", OutputPrefab("TerminalSubmittedInput").gameObject);
-        Set(terminal, "unknownCommandSO", Command(TerminalCommandType.Unknown, "unknown"));
-        Set(terminal, "helpCommandSO", Command(TerminalCommandType.Help, "help"));
-        Set(terminal, "morehelpCommandSO", Command(TerminalCommandType.Morehelp, "morehelp"));
-        Set(terminal, "currentTerminalCommands", new List<TerminalCommandSO>());
-        Set(terminal, "currentTerminalParameters", new List<TerminalParameterSO>());
-        Set(terminal, "shellCommands", new List<TerminalCommandSO>());
-
-        var roomNavigation = window.AddComponent<TowerRoomNavigationController>();
-        tower.Beacon = window.AddComponent<TerminalTowerBeacon>();
-        Set(tower.Beacon, "defaultParameters", new List<TerminalParameterSO>());
-        Set(tower.Beacon, "towerRoomNavigationController", roomNavigation);
-        Set(tower.Beacon, "leftNavigationParam", Parameter("left", new() { [TerminalCommandType.Turn] = "TURN_left" }));
-        Set(tower.Beacon, "rightNavigationParam", Parameter("right", new() { [TerminalCommandType.Turn] = "TURN_right" }));
-
-        var listener = window.AddComponent<TowerInteractableListener>();
-        var raycaster = window.AddComponent<RenderTextureRaycaster>();
-        Set(listener, "towerCursorController", window.AddComponent<TowerCursorController>());
-        Set(listener, "renderTextureRaycaster", raycaster);
-        Set(raycaster, "uiRaycaster", window.AddComponent<GraphicRaycaster>());
-        Set(listener, "renderAreaRectTra", Child<RawImage>(terminal, "RenderArea").GetComponent<RectTransform>());
-
-        var sceneNavigation = window.AddComponent<TowerSceneNavigationController>();
-        Set(sceneNavigation, "towerRawImage", Child<RawImage>(terminal, "TowerImage"));
-        Set(sceneNavigation, "towerRoomNavigationController", roomNavigation);
-        Set(sceneNavigation, "renderTextureRaycaster", raycaster);
-        Set(sceneNavigation, "AlltowerSections", new List<DETowerScene> { new() { sectionId = DETowerSection.FirstFloor, sceneName = SectionScene } });
-
-        tower.Controller = window.AddComponent<TowerController>();
-        Set(listener, "towerController", tower.Controller);
-        var fade = Child<TitleScreenFadeController>(terminal, "Fade");
-        Set(fade, "canvasGroup", fade.gameObject.AddComponent<CanvasGroup>());
-        Set(fade, "steps", 2);
-        Set(fade, "totalDuration", 0.1f);
-        Set(fade, "manualFadeInTrigger", true);
-        tower.CommandButtons = Child<RectTransform>(terminal, "CommandButtons");
-        tower.Left = IconButton("TurnLeft", window.transform);
-        tower.Right = IconButton("TurnRight", window.transform);
-        tower.Forward = IconButton("Forward", window.transform);
-        Set(tower.Controller, "topBarText", Child<TextMeshProUGUI>(terminal, "TopBar"));
-        Set(tower.Controller, "fadeController", fade);
-        Set(tower.Controller, "commandButtonPrefab", IconButton("CommandButton", null));
-        Set(tower.Controller, "commandButtonContainer", tower.CommandButtons);
-        Set(tower.Controller, "turnLeftButton", tower.Left);
-        Set(tower.Controller, "turnRightButton", tower.Right);
-        Set(tower.Controller, "forwardButton", tower.Forward);
-        Set(tower.Controller, "towerInteractableListener", listener);
-        window.SetActive(true);
-        ((List<DEScreenObject>)typeof(DEWindowManager).GetField("deScreenObjects", BindingFlags.Instance | BindingFlags.NonPublic)
-            .GetValue(DEWindowManager.Instance)).Add(windowController);
+        NewObject<OS.Themes.DEThemeManager>("DEThemeManager", c => Set(c, "themes", new List<OS.DEThemeMetadata>
+            { new() { themeIdId = OS.DEThemeId.Halibut, deThemeScriptableObject = ScriptableObject.CreateInstance<SODefinitions.Themes.DETheme>() } }));
+        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
+        Set(WindowPrefabs.Of<TowerSceneNavigationController>(DESoftwareType.Tower), "AlltowerSections",
+            new List<DETowerScene> { new() { sectionId = DETowerSection.FirstFloor, sceneName = SectionScene } });
+        var window = WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.Tower, "soft_Tower", WindowSpawningType.Centered)).GetAwaiter().GetResult();
+        var tower = new Tower
+        {
+            Controller = window.GetComponent<TowerController>(),
+            Input = Get<TMP_InputField>(window.GetComponent<TerminalController>(), "inputFieldText"),
+            Beacon = window.GetComponent<TerminalTowerBeacon>(),
+        };
+        tower.Left = Get<TowerIconButtonController>(tower.Controller, "turnLeftButton");
+        tower.Right = Get<TowerIconButtonController>(tower.Controller, "turnRightButton");
+        tower.Forward = Get<TowerIconButtonController>(tower.Controller, "forwardButton");
+        tower.CommandButtons = Get<Transform>(tower.Controller, "commandButtonContainer");
 
         foreach (var room in rooms)
         {
@@ -314,8 +233,8 @@ public class TowerTests
     }
 
     private static string LastTerminalOutput(Tower tower) =>
-        tower.Input.transform.parent.GetComponentsInChildren<TerminalOutputController>().LastOrDefault()?
-            .GetComponentsInChildren<TMP_Text>().First().text;
+        tower.Controller.GetComponentsInChildren<TerminalOutputController>().LastOrDefault()?
+            .transform.Find("Output").GetComponent<TMP_Text>().text;
 
     [Fact]
     public void TypedGoCommandMovesTheTowerToTheAdjacentRoom()
