@@ -19,6 +19,7 @@ using Utils;
 using Windows;
 using Xunit;
 using static Host.BootScene;
+using Host;
 using Object = UnityEngine.Object;
 
 namespace Tests;
@@ -31,7 +32,7 @@ public class WindowTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        Desk.Build(() => new() { [DESoftwareType.NotePage] = Desk.Notepage() });
+        Desk.Build(WindowPrefabs.Build);
         var notepage = new DENotepage { text = "buy milk" };
         notepage.file = new DEFile { filename = "todo", parentDirectoryID = "desktop", type = DEFileType.npg, data = notepage };
 
@@ -55,7 +56,7 @@ public class WindowTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        Desk.Build(() => new() { [DESoftwareType.InputDialog] = Desk.InputDialog() });
+        Desk.Build(WindowPrefabs.Build);
         var dialog = Desk.Spawn(new WindowRecipe(DESoftwareType.InputDialog, "", WindowSpawningType.Centered));
         var accepted = new List<string>();
         var cancelled = 0;
@@ -98,11 +99,7 @@ public class WindowTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        Desk.Build(() => new()
-        {
-            [DESoftwareType.Settings] = Desk.Window("Settings", DESoftwareType.Settings, uniqueInstance: true),
-            [DESoftwareType.NotePage] = Desk.Window("Notepage", DESoftwareType.NotePage),
-        });
+        Desk.Build(WindowPrefabs.Build);
         var settings = Desk.Spawn(new WindowRecipe(DESoftwareType.Settings, "soft_Settings"));
         var note = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage));
         Assert.Same(note, DEWindowManager.Instance.GetCurrentFocusedWindow());
@@ -123,7 +120,7 @@ public class WindowTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        Desk.Build(() => new() { [DESoftwareType.NotePage] = Desk.Window("Notepage", DESoftwareType.NotePage) });
+        Desk.Build(WindowPrefabs.Build);
         var first = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage));
         var second = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage));
         Assert.True(second.GetWindowOrderInLayer() > first.GetWindowOrderInLayer());
@@ -131,8 +128,8 @@ public class WindowTests
         first.FocusWindow();
         Assert.Same(first, DEWindowManager.Instance.GetCurrentFocusedWindow());
         Assert.True(first.GetWindowOrderInLayer() > second.GetWindowOrderInLayer());
-        Assert.Equal(Desk.Focused, first.transform.Find("Handle").GetComponent<Image>().color);
-        Assert.Equal(Desk.Unfocused, second.transform.Find("Handle").GetComponent<Image>().color);
+        Assert.Equal(Desk.Focused, first.transform.Find("windowHandle").GetComponent<Image>().color);
+        Assert.Equal(Desk.Unfocused, second.transform.Find("windowHandle").GetComponent<Image>().color);
 
         var closed = 0;
         first.AddCloseWindowCallback(() => closed++);
@@ -149,11 +146,11 @@ public class WindowTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        var taskbar = Desk.Build(() => new() { [DESoftwareType.NotePage] = Desk.Window("Notepage", DESoftwareType.NotePage) });
+        var taskbar = Desk.Build(WindowPrefabs.Build);
         var note = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage));
         var alert = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage, isBlocking: true));
         var screen = Object.FindObjectOfType<BlockingScreenController>();
-        int ScreenOrder() => screen.transform.Find("Canvas").GetComponent<Canvas>().sortingOrder;
+        int ScreenOrder() => screen.transform.Find("localCanvas").GetComponent<Canvas>().sortingOrder;
         int TaskbarOrder() => taskbar.GetComponent<Canvas>().sortingOrder;
 
         note.FocusWindow();
@@ -172,11 +169,7 @@ public class WindowTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        Desk.Build(() => new()
-        {
-            [DESoftwareType.NotePage] = Desk.Window("Notepage", DESoftwareType.NotePage),
-            [DESoftwareType.About] = Desk.Window("About", DESoftwareType.About),
-        });
+        Desk.Build(WindowPrefabs.Build);
         var note = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage));
         var about = Desk.Spawn(new WindowRecipe(DESoftwareType.About, dependantSoftware: DESoftwareType.NotePage));
         var secondAbout = Desk.Spawn(new WindowRecipe(DESoftwareType.About, dependantSoftware: DESoftwareType.NotePage, ignoreExistingInstances: true));
@@ -198,7 +191,7 @@ public class WindowTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        Desk.Build(() => new() { [DESoftwareType.NotePage] = Desk.Window("Notepage", DESoftwareType.NotePage) });
+        Desk.Build(WindowPrefabs.Build);
         var back = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage));
         var front = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage));
         var tab = Desk.Tabs().Single(t => t.WindowController == front);
@@ -220,13 +213,7 @@ public class WindowTests
     {
         EngineLoop.Reset();
         Desk.FreshDataFolder();
-        var taskbar = Desk.Build(() => new() { [DESoftwareType.TimeSettings] = Desk.Window("TimeSettings", DESoftwareType.TimeSettings, window =>
-        {
-            var settings = Desk.Wire(window.AddComponent<TimeSettingsController>());
-            Set(Desk.Wire(Desk.Child(window, "Clock").AddComponent<ClockSettingsController>()), "moonPhaseSprites",
-                Enum.GetValues<DEMoonPhase>().ToDictionary(phase => phase, _ => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)));
-            Set(settings, "clockSettingsController", window.transform.Find("Clock").GetComponent<ClockSettingsController>());
-        }), [DESoftwareType.NotePage] = Desk.Window("Notepage", DESoftwareType.NotePage) });
+        var taskbar = Desk.Build(WindowPrefabs.Build);
         var clock = taskbar.transform.Find("clockButton").GetComponent<Button>();
 
         clock.onClick.Invoke();
@@ -381,11 +368,7 @@ internal static class Desk
                 Set(c, "clockButton", Child(c.gameObject, "clockButton").AddComponent<Button>());
             }, canvas.transform);
             addToCanvas?.Invoke(canvas.gameObject);
-            var blockingScreen = Window("BlockingScreen", DESoftwareType.Unknown, go =>
-            {
-                go.GetComponent<WindowController>().hasTaskbarTab = false;
-                Set(go.AddComponent<BlockingScreenController>(), "localCanvas", Child(go, "Canvas").AddComponent<Canvas>());
-            });
+            var blockingScreen = WindowPrefabs.BlockingScreen();
             NewObject<WindowSpawnerController>("WindowSpawnerController", c =>
             {
                 Set(c, "windowPrefabs", windowPrefabs());
