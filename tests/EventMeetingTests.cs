@@ -44,6 +44,7 @@ using UnityEngine.UI;
 using Windows;
 using Xunit;
 using static Host.BootScene;
+using Host;
 using Object = UnityEngine.Object;
 using static Host.SceneParts;
 
@@ -150,21 +151,7 @@ public class EventMeetingTests
             { new() { themeIdId = DEThemeId.Halibut, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() } }));
         NewObject<DEWindowManager>("DEWindowManager");
         new GameObject("WindowCanvas").AddComponent<Canvas>();
-        var dialog = EngineLoop.MarkAsPrefab(new GameObject("WarningDialog"));
-        var window = dialog.AddComponent<WindowController>();
-        Set(window, "appWindow", Child(dialog, "AppWindow"));
-        Set(window, "localWindowCanvas", dialog.AddComponent<Canvas>());
-        Set(window, "canvasGroup", dialog.AddComponent<CanvasGroup>());
-        Set(window, "windowHandle", Child(dialog, "Handle").AddComponent<Image>());
-        Set(window, "windowTitle", Child(dialog, "WindowTitle").AddComponent<TextMeshProUGUI>());
-        Set(window, "closeButton", Child(dialog, "Close"));
-        Set(window, "minimizeButton", Child(dialog, "Minimize"));
-        var warning = dialog.AddComponent<WarningDialogController>();
-        Set(warning, "title", Child(dialog, "Title").AddComponent<TextMeshProUGUI>());
-        Set(warning, "description", Child(dialog, "Description").AddComponent<TextMeshProUGUI>());
-        Set(warning, "icon", Child(dialog, "Icon").AddComponent<Image>());
-        NewObject<WindowSpawnerController>("WindowSpawnerController",
-            c => Set(c, "windowPrefabs", new Dictionary<DESoftwareType, GameObject> { [DESoftwareType.WarningDialog] = dialog }));
+        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
         NewObject<NotificationController>("NotificationController");
         EngineLoop.Step();
 
@@ -174,7 +161,7 @@ public class EventMeetingTests
         var shown = Assert.Single(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.WarningDialog));
         Assert.Same(shown, DEWindowManager.Instance.GetCurrentFocusedWindow());
         Assert.Equal("InfoTitle", shown.GetWindowTitle());
-        Assert.Equal("InfoBody", shown.transform.Find("Description").GetComponent<TMP_Text>().text);
+        Assert.Equal("InfoBody", shown.transform.Find("description").GetComponent<TMP_Text>().text);
     }
 
     [Fact]
@@ -205,17 +192,12 @@ public class EventMeetingTests
         NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
         NewObject<InputController>("InputController");
         new GameObject("EventSystem").AddComponent<EventSystem>();
-        var button = EngineLoop.MarkAsPrefab(new GameObject("InteractionButton"));
-        var style = ScriptableObject.CreateInstance<NextRoomsUIButtonStyleSheet>();
-        Set(Wire(button.AddComponent<NextRoomsUIButtonController>()), "buttonStyleSheets",
-            new Dictionary<NextRoomsUIBUttonState, NextRoomsUIButtonStyleSheet> { [NextRoomsUIBUttonState.Default] = style, [NextRoomsUIBUttonState.Leave] = style });
-        var window = NewObject<NextRoomWindowController>("NextRoomWindow", c =>
-        {
-            Set(c, "interactionButtonPrefab", button);
-            Set(c, "interactionLabelRef", Wired<NextRoomsUILabelController>(c.gameObject, "InteractionLabel").gameObject);
-            Set(c, "pressToInteract", Wired<NextRoomPressToInteractController>(c.gameObject, "PressToInteract"));
-            Wire(c);
-        });
+        NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", new List<DEThemeMetadata>
+            { new() { themeIdId = DEThemeId.Halibut, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() } }));
+        NewObject<DEWindowManager>("DEWindowManager");
+        new GameObject("WindowCanvas").AddComponent<Canvas>();
+        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
+        var window = WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.Mall)).GetAwaiter().GetResult().GetComponent<NextRoomWindowController>();
         EngineLoop.Step();
 
         var asked = false;
