@@ -64,8 +64,6 @@ public class EventMeetingTests
         }
     }
 
-    private static T Wired<T>(GameObject parent, string name) where T : Component => Wire(Child(parent, name).AddComponent<T>());
-
     // The save data and the progress controller holding one started puzzle, as the desktop has them.
     private static T StartPuzzle<T>(DEPuzzleId id) where T : DEPuzzle
     {
