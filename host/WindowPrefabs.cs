@@ -113,6 +113,7 @@ namespace Host
             [DESoftwareType.FileDialog] = Window<FileDialogController>(DESoftwareType.FileDialog, "FileDialog", c =>
             {
                 foreach (var field in new[] { "directoryInputField", "fileNameInputField", "inputField" }) Set(c, field, InputField(c.gameObject, field));
+                Set(c, "upNavigationButton", ToolbarButton(c.gameObject, "upNavigationButton").button);
             }),
             [DESoftwareType.Pizarro] = Pizarro(),
             [DESoftwareType.ColorLens] = ColorLens(),
@@ -188,6 +189,13 @@ namespace Host
             return prefab;
         }
 
+        // The programs whose window shows an About (the ones LocalizationUtils.GetLocalizedSoftwareName names).
+        private static readonly DESoftwareType[] WithAbout =
+        {
+            DESoftwareType.Browser, DESoftwareType.Chronolog, DESoftwareType.ColorLens, DESoftwareType.ImageViewer, DESoftwareType.NotePage,
+            DESoftwareType.Sketchy, DESoftwareType.Storyteller, DESoftwareType.StorytellerSourceCode
+        };
+
         // A program's window: the window parts, its About asset and the program's controller (wired further by wire, then filled by Wire).
         private static GameObject Window<T>(DESoftwareType softwareType, string name, Action<T> wire = null, bool uniqueInstance = false, string[] menuRows = null)
             where T : Component
@@ -195,10 +203,13 @@ namespace Host
             var prefab = WindowParts(Prefab(name), menuRows ?? Array.Empty<string>());
             var window = prefab.GetComponent<WindowController>();
             Set(window, "uniqueInstance", uniqueInstance);
-            var about = ScriptableObject.CreateInstance<AboutSO>();
-            about.SoftwareType = softwareType;
-            about.AboutIcon = NewSprite(softwareType + "_About");
-            Set(window, "AboutSo", about);
+            if (WithAbout.Contains(softwareType))
+            {
+                var about = ScriptableObject.CreateInstance<AboutSO>();
+                about.SoftwareType = softwareType;
+                about.AboutIcon = NewSprite(softwareType + "_About");
+                Set(window, "AboutSo", about);
+            }
             var program = prefab.AddComponent<T>();
             if (typeof(T).GetField("windowController", BindingFlags.Instance | BindingFlags.NonPublic)?.FieldType == typeof(WindowController))
                 Set(program, "windowController", window);
@@ -309,10 +320,7 @@ namespace Host
             Set(navigation, "isCustomToolbar", true);
             foreach (var name in new[] { "back", "forward" })
             {
-                var toolbarButton = Part<ToolbarButtonController>(c.gameObject, name + "Button");
-                toolbarButton.gameObject.AddComponent<Image>();
-                toolbarButton.button = toolbarButton.gameObject.AddComponent<Button>();
-                Wire(toolbarButton);
+                var toolbarButton = ToolbarButton(c.gameObject, name + "Button");
                 Set(navigation, "custom" + char.ToUpper(name[0]) + name.Substring(1) + "Button", toolbarButton.button);
                 Set(c, name + "Button", toolbarButton.button);
             }
@@ -321,6 +329,14 @@ namespace Host
             addressBar.addressBarInput = InputField(addressBar.gameObject, "addressBarInput");
             Set(c, "toolbarAddressBar", Wire(addressBar));
         }, menuRows: new[] { "WS_Back", "WS_Forward" });
+
+        private static ToolbarButtonController ToolbarButton(GameObject parent, string name)
+        {
+            var toolbarButton = Part<ToolbarButtonController>(parent, name);
+            toolbarButton.gameObject.AddComponent<Image>();
+            toolbarButton.button = toolbarButton.gameObject.AddComponent<Button>();
+            return Wire(toolbarButton);
+        }
 
         private static GameObject VolumeMixerElement()
         {

@@ -150,8 +150,8 @@ public class TowerTests
         new GameObject("EventSystem").AddComponent<EventSystem>();
         NewObject<DEWindowManager>("DEWindowManager");
 
-        NewObject<OS.Themes.DEThemeManager>("DEThemeManager", c => Set(c, "themes", new List<OS.DEThemeMetadata>
-            { new() { themeIdId = OS.DEThemeId.Halibut, deThemeScriptableObject = ScriptableObject.CreateInstance<SODefinitions.Themes.DETheme>() } }));
+        NewObject<OS.Themes.DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<OS.DEThemeId>()
+            .Select(id => new OS.DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<SODefinitions.Themes.DETheme>() }).ToList()));
         NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
         Set(WindowPrefabs.Of<TowerSceneNavigationController>(DESoftwareType.Tower), "AlltowerSections",
             new List<DETowerScene> { new() { sectionId = DETowerSection.FirstFloor, sceneName = SectionScene } });

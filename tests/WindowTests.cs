@@ -1,5 +1,11 @@
 using System.Reflection;
 using Audio;
+using Event;
+using Files;
+using OS.MusicManagement;
+using Program.FileExplorer;
+using Program.Settings;
+using StringConstants;
 using Cysharp.Threading.Tasks;
 using DEInput;
 using Models;
@@ -227,6 +233,208 @@ public class WindowTests
         EngineLoop.RunFrames(3);
         Assert.Same(settings, DEWindowManager.Instance.GetCurrentFocusedWindow());
         Assert.Single(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.TimeSettings));
+    }
+
+    // ---- windows opened where the game opens them, on the host's desktop ----
+
+    private const string Note = "{\"filename\":\"notes\",\"type\":\".npg\",\"author\":\"Halibut\",\"createdDate\":\"01/06/1998\",\"parentDirectoryID\":\"desktop\",\"data\":{\"text\":\"buy milk\"}}";
+    private const string Bin = "{\"filename\":\"WasteBin\",\"type\":\".waste\",\"author\":\"Halibut\",\"parentDirectoryID\":\"desktop\",\"data\":{}}";
+
+    /// <summary>Boots Halibut's desktop (the host's scene and window prefabs) over a save folder holding the given desktop files and an empty waste bin.</summary>
+    private static DesktopBootstrapper BootWith(params string[] files)
+    {
+        Parts.BootDesktop(DEScene.HalibutDesktop, () =>
+        {
+            var folder = Path.Combine(Application.persistentDataPath, FileSysConstants.GameDataFileSysPath, nameof(DEUser.Halibut));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, FileSysConstants.DesktopDirectory + ".json"),
+                $"{{\"id\":\"desktop\",\"parentDirectoryID\":\"root\",\"fileList\":[{string.Join(",", files)}]}}");
+            File.WriteAllText(Path.Combine(folder, FileSysConstants.WasteBinDirectory + ".json"), "{\"id\":\"wastebin\",\"parentDirectoryID\":\"root\",\"fileList\":[]}");
+        });
+        return Object.FindObjectOfType<DesktopBootstrapper>();
+    }
+
+    private static T Result<T>(UniTask<T> task)
+    {
+        Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 600));
+        return task.GetAwaiter().GetResult();
+    }
+
+    private static WindowController OpenFile(string filepath)
+    {
+        var file = Result(FileIO.ReadFileFromFilePath(filepath));
+        var opening = file.data.OpenFileAction(new WindowRecipe(file.type.GetSoftwareType(), filepath));
+        Assert.True(EngineLoop.RunUntil(() => opening.IsCompleted, 60));
+        EngineLoop.RunFrames(2);
+        return opening.Result;
+    }
+
+    private static WindowController Shown(DESoftwareType softwareType)
+    {
+        Assert.True(EngineLoop.RunUntil(() => DEWindowManager.Instance.GetAllWindowsOfSoftware(softwareType).Any(w => w.GetComponent<CanvasGroup>().interactable), 120));
+        EngineLoop.RunFrames(5);
+        return Assert.Single(DEWindowManager.Instance.GetAllWindowsOfSoftware(softwareType));
+    }
+
+    private static T Field<T>(object obj, string field) => Parts.Get<T>(obj, field);
+
+    private static string[] DesktopFiles() => Result(FileIO.ReadDirectoryFromIDAsync(FileSysConstants.DesktopDirectory)).fileList.Select(f => f.filename).ToArray();
+
+    [Fact]
+    public void PropertiesChosenFromAFilesContextMenuShowTheFileAndTheirButtonClosesThem()
+    {
+        var icon = Assert.Single(BootWith(Note).SelectableFiles);
+        InputController.Instance.GetSelectedFiles().Add(icon);
+
+        GameObject.Find("ContextMenu").GetComponent<ContextMenuController>().DidClickOnProperties();
+
+        var window = Shown(DESoftwareType.Properties);
+        var properties = window.GetComponent<PropertiesController>();
+        Assert.Equal(("notes", "Halibut"), (Field<TMP_Text>(properties, "fileDisplayName").text, Field<TMP_Text>(properties, "fileAuthorText").text));
+        Field<Button>(properties, "gotItButton").onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => !window, 60));
+    }
+
+    [Fact]
+    public void SaveAsFromNotepageWritesTheNoteUnderTheNameTypedInTheFileDialog()
+    {
+        BootWith(Note);
+        var note = OpenFile("desktop/notes.npg").GetComponent<NoteReaderController>();
+
+        note.FileSaveAsMenuAction();
+
+        var dialog = Shown(DESoftwareType.FileDialog).GetComponent<FileDialogController>();
+        Field<TMP_InputField>(dialog, "fileNameInputField").text = "copy";
+        Field<Button>(dialog, "saveButton").onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => DesktopFiles().Contains("copy"), 120));
+        Assert.Equal("buy milk", ((DENotepage)Result(FileIO.ReadFileFromFilePath("desktop/copy.npg")).data).text);
+    }
+
+    [Fact]
+    public void WasteBinRestoresTheDeletedFileItIsGivenToItsFolder()
+    {
+        BootWith(Note, Bin);
+        Desk.Run(Result(FileIO.ReadFileFromFilePath("desktop/notes.npg")).data.DeleteAction());
+        Assert.DoesNotContain("notes", DesktopFiles());
+        var wasteBin = OpenFile("desktop/WasteBin.waste").GetComponent<WasteBinController>();
+        Assert.True(EngineLoop.RunUntil(() => wasteBin.SelectableFiles?.Count == 1, 120));
+
+        wasteBin.FileSelectCallback(wasteBin.SelectableFiles[0].GetSelectableFileDEFile());
+        wasteBin.DidPressRestore();
+
+        Assert.True(EngineLoop.RunUntil(() => DesktopFiles().Contains("notes"), 120));
+        Assert.Empty(Result(FileIO.ReadDirectoryFromIDAsync(FileSysConstants.WasteBinDirectory)).fileList);
+    }
+
+    [Fact]
+    public void SettingsShowTheAreaOfTheChosenTabAndApplyClosesThem()
+    {
+        BootWith();
+        var window = Desk.Spawn(new WindowRecipe(DESoftwareType.Settings, "soft_Settings", WindowSpawningType.Centered));
+        var settings = window.GetComponent<SettingsController>();
+        settings.ConfigureDefaultState();
+        EngineLoop.RunFrames(5);
+        var areas = Field<List<GameObject>>(settings, "areaGroup");
+        Assert.Equal(new[] { true, false, false }, areas.Select(a => a.activeSelf));
+
+        Desk.Run(settings.SetSettingsTabs(2));
+        Assert.Equal(new[] { false, false, true }, areas.Select(a => a.activeSelf));
+        Field<Button>(settings, "applyBtn").onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => !window, 60));
+    }
+
+    [Fact]
+    public void AboutOpensFromAProgramsWindowWithItsIconAndClosesWithIt()
+    {
+        BootWith(Note);
+        var note = OpenFile("desktop/notes.npg");
+
+        note.ShowAbout();
+
+        var about = Shown(DESoftwareType.About);
+        Assert.Equal("NotePage_About", Field<Image>(about.GetComponent<AboutController>(), "aboutIcon").sprite.name);
+        Assert.Contains(about, note.GetDependantWindows());
+        note.CloseWindow();
+        Assert.True(EngineLoop.RunUntil(() => !about, 60));
+    }
+
+    [Fact]
+    public void CountDownTimerOpensOnItsDevCommandCountsDownOnceStartedAndItsCommandsStopAndResumeIt()
+    {
+        BootWith();
+        Front.InFrame(() => DavidFDev.DevConsole.DevConsole.RunCommand("icds"));
+        var timer = Shown(DESoftwareType.CountDownTimer);
+        var label = Field<TMP_Text>(timer.GetComponent<CountdownController>(), "timerLabel");
+        Assert.Equal("10:00", label.text);
+
+        DEOSObserver.Instance.SendMessage(new DEOSEvent(DEOSEventType.StartCountDown));
+        EngineLoop.RunFrames(70);
+        Assert.Equal("09:58", label.text);
+        Front.InFrame(() => DavidFDev.DevConsole.DevConsole.RunCommand("notime"));
+        EngineLoop.RunFrames(70);
+        Assert.Equal("09:58", label.text);
+        Front.InFrame(() => DavidFDev.DevConsole.DevConsole.RunCommand("timeagain"));
+        EngineLoop.RunFrames(70);
+        Assert.Equal("09:57", label.text);
+    }
+
+    [Fact]
+    public void VolumeMixerSliderSetsAndSavesItsChannelsVolumeAndItsMuteButtonMutesIt()
+    {
+        var volume = Settings.DESettingsProvider.MUSIC_VOLUME.GetValue();
+        var muted = Settings.DESettingsProvider.MUSIC_MUTED.GetValue();
+        try
+        {
+            BootWith();
+            var mixer = Desk.Spawn(new WindowRecipe(DESoftwareType.VolumeMixer));
+            Assert.True(EngineLoop.RunUntil(() => mixer.GetComponentsInChildren<VolumeMixerElementController>().Length == 3, 60));
+            var music = mixer.GetComponentsInChildren<VolumeMixerElementController>().Single(e => e.AudioChannel == AudioChannel.Music);
+
+            Field<Slider>(music, "slider").value = 0.3f;
+            Assert.Equal(0.3f, AudioController.Instance.GetAudioChannelVolume(AudioChannel.Music));
+            EngineLoop.RunFrames(30);
+            Settings.DESettingsProvider.MUSIC_VOLUME.ApplyValue(0.9f);
+            Desk.Run(Settings.DESettingsProvider.MUSIC_VOLUME.Load());
+            Assert.Equal(0.3f, Settings.DESettingsProvider.MUSIC_VOLUME.GetValue());
+
+            Field<Button>(music, "muteButton").onClick.Invoke();
+            Assert.True(DesktopExplorerUtils.IsChannelMuted(AudioChannel.Music));
+        }
+        finally
+        {
+            Settings.DESettingsProvider.MUSIC_VOLUME.ApplyValue(volume);
+            Settings.DESettingsProvider.MUSIC_MUTED.SetNewValue(muted).Forget();
+        }
+    }
+
+    [Fact]
+    public void MusicPlayerPausesThePlayingTrackAndPlaysItAgain()
+    {
+        BootWith();
+        Parts.GiveEventIds(FMODEvents.Instance);
+        Front.InFrame(() => OS.MusicManagement.MusicManager.Instance.PlaySoftwareMusicTrack(DESoftwareType.Storyteller, DETrackId.TitleScreenBootup, "title"));
+        EngineLoop.RunFrames(5);
+        var player = Desk.Spawn(new WindowRecipe(DESoftwareType.MusicPlayer)).GetComponent<Program.MusicPlayer.MusicPlayerController>();
+        EngineLoop.RunFrames(5);
+
+        player.PauseMusic();
+        Assert.True(EngineLoop.RunUntil(() => OS.MusicManagement.MusicManager.Instance.GetState() == OS.MusicManagement.MusicPlayerState.Paused, 300));
+        player.PlayMusic();
+        Assert.True(EngineLoop.RunUntil(() => OS.MusicManagement.MusicManager.Instance.GetState() == OS.MusicManagement.MusicPlayerState.Playing, 300));
+        Assert.Equal(DETrackId.TitleScreenBootup, OS.MusicManagement.MusicManager.Instance.GetPlayingTrackId());
+    }
+
+    [Fact]
+    public void AboutEclipseActionDimsTheScreenAndItsEndFadesTheFilterAway()
+    {
+        var desktop = BootWith();
+        Desk.Run(new DEAboutEclipseAction { eclipseActionType = DEAboutEclipseAction.EclipseActionType.Start }.Execute().ToUniTask(desktop));
+        var filter = GameObject.Find("EclipseFilter(Clone)");
+        var image = Field<Image>(filter.GetComponent<AboutEclipseController>(), "image");
+        Assert.True(EngineLoop.RunUntil(() => Math.Abs(image.color.a - 70f / 255f) < 0.001f, 120));
+
+        Desk.Run(new DEAboutEclipseAction { eclipseActionType = DEAboutEclipseAction.EclipseActionType.End }.Execute().ToUniTask(desktop));
+        Assert.True(EngineLoop.RunUntil(() => !filter, 120));
     }
 }
 
