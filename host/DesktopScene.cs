@@ -82,9 +82,7 @@ namespace Host
             Set(start, "startMenu", startMenu);
             Set(start, "startButton", startButton);
             Wire(start);
-            var tab = EngineLoop.MarkAsPrefab(new GameObject("Tab"));
-            Set(Wire(tab.AddComponent<TabController>()), "button", tab.AddComponent<Button>());
-            Set(taskbar, "tabPrefab", tab);
+            Set(taskbar, "tabPrefab", WindowPrefabs.Tab());
             Set(taskbar, "taskbarCanvas", taskbar.gameObject.AddComponent<Canvas>());
             Set(taskbar, "canvasGroup", taskbar.gameObject.AddComponent<CanvasGroup>());
             var clock = Child(taskbar.gameObject, "clockButton");
