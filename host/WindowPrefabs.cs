@@ -235,6 +235,7 @@ namespace Host
             var button = Prefab("MenuButton");
             button.AddComponent<LayoutElement>();
             var list = Child(button, "ListMenu");
+            list.SetActive(false); // shown by the button's click
             Set(list.AddComponent<ListMenuController>(), "listMenuButtonGameObject", row);
             Wire(list.GetComponent<ListMenuController>());
             Set(button.AddComponent<MenuButtonController>(), "listMenuGameObject", list);
