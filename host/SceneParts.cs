@@ -28,6 +28,9 @@ namespace Host
             return go;
         }
 
+        /// <summary>A child object holding a component of the given type.</summary>
+        public static T Part<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
         // Gives each empty serialized reference to a GameObject or an engine component a child object of its own, as the prefab would.
         public static T Wire<T>(T component) where T : Component
         {

@@ -632,8 +632,6 @@ namespace Host
 
         private static GameObject Prefab(string name) => EngineLoop.MarkAsPrefab(new GameObject(name));
 
-        private static T Part<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
-
         private static TMP_InputField InputField(GameObject parent, string name)
         {
             var field = Part<TMP_InputField>(parent, name);

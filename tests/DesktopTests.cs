@@ -35,10 +35,7 @@ public class DesktopTests
     [Fact]
     public void TheDesktopRendersAnIconForEachVisibleFileOfItsDirectory()
     {
-        EngineLoop.Reset();
-        Desk.FreshDataFolder();
-        WriteDirectory(FileSysConstants.DesktopDirectory, Todo + "," + HiddenDiary);
-        var desktop = BuildDesktop();
+        var desktop = BuildDesktop(Todo + "," + HiddenDiary);
 
         var icon = Assert.Single(desktop.SelectableFiles);
         Assert.Equal("todo", icon.GetSelectableFileDEFile().filename);
@@ -50,10 +47,7 @@ public class DesktopTests
     [Fact]
     public void ClickingAnIconSelectsItAndDoubleClickingOpensIt()
     {
-        EngineLoop.Reset();
-        Desk.FreshDataFolder();
-        WriteDirectory(FileSysConstants.DesktopDirectory, Todo);
-        var icon = Assert.Single(BuildDesktop().SelectableFiles);
+        var icon = Assert.Single(BuildDesktop(Todo).SelectableFiles);
         var click = InputController.Instance.PlayerControls.Gameplay.Click;
         PointAt(icon);
 
@@ -75,10 +69,7 @@ public class DesktopTests
     [Fact]
     public void RightClickingAnIconSelectsItAndItsContextMenuDeletesItToTheWasteBin()
     {
-        EngineLoop.Reset();
-        Desk.FreshDataFolder();
-        WriteDirectory(FileSysConstants.DesktopDirectory, Todo);
-        var desktop = BuildDesktop();
+        var desktop = BuildDesktop(Todo);
         var icon = Assert.Single(desktop.SelectableFiles);
         PointAt(icon);
 
@@ -100,10 +91,7 @@ public class DesktopTests
     [Fact]
     public void RenamingAnIconFromItsContextMenuAsksForTheNameAndRenamesTheFile()
     {
-        EngineLoop.Reset();
-        Desk.FreshDataFolder();
-        WriteDirectory(FileSysConstants.DesktopDirectory, Todo);
-        var desktop = BuildDesktop();
+        var desktop = BuildDesktop(Todo);
         PointAt(desktop.SelectableFiles[0]);
         InputController.Instance.PlayerControls.Gameplay.RightClick.Press();
         EngineLoop.RunFrames(2);
@@ -127,9 +115,7 @@ public class DesktopTests
     [Fact]
     public void AStartMenuProgramRowOpensItsSoftwareInItsDefaultState()
     {
-        EngineLoop.Reset();
-        Desk.FreshDataFolder();
-        Desktop(new() { [DESoftwareType.NotePage] = Desk.Notepage() });
+        Parts.BootDesktop(DEScene.HalibutDesktop);
 
         GameObject.Find("Taskbar").transform.Find("startButton").GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrames(2);
@@ -138,24 +124,13 @@ public class DesktopTests
         Assert.Equal(DESoftwareType.NotePage, window.softwareType);
         Assert.Equal("soft_Notepage", window.Filepath);
         Assert.Same(window.GetComponent<NoteReaderController>(), window.softwareController);
-        Assert.Single(Tabs());
+        Assert.Single(WindowTests.Tabs());
     }
 
     [Fact]
     public void AConfirmNotificationAsksInATwoButtonDialogAndRunsTheChosenAction()
     {
-        EngineLoop.Reset();
-        Desk.FreshDataFolder();
-        Desktop(new() { [DESoftwareType.TwoButtonDialog] = Desk.Window("TwoButtonDialog", DESoftwareType.TwoButtonDialog, window =>
-        {
-            var dialog = Desk.Wire(window.AddComponent<TwoButtonDialogController>());
-            foreach (var button in new[] { "dismissButton", "confirmButton" })
-            {
-                var buttonObject = Desk.Child(window, button);
-                buttonObject.AddComponent<Button>();
-                Set(dialog, button, buttonObject.AddComponent<DEButtonController>());
-            }
-        }) });
+        Parts.BootDesktop(DEScene.HalibutDesktop);
         var answers = new List<string>();
 
         DENotificationEvent.Sender.SendConfirmAction("ShutdownAlertTitle", "ShutdownAlertBody", AlertSprite.Shutdown,
@@ -169,16 +144,13 @@ public class DesktopTests
         window.GetComponent<TwoButtonDialogController>().Decline();
         Assert.True(EngineLoop.RunUntil(() => !window, 60));
         Assert.Equal(new[] { "no" }, answers);
-        Assert.Empty(Tabs());
+        Assert.Empty(WindowTests.Tabs());
     }
 
     [Fact]
     public void ASingleInstanceWarningIsShownOnceUntilItIsDismissed()
     {
-        EngineLoop.Reset();
-        Desk.FreshDataFolder();
-        Desktop(new() { [DESoftwareType.WarningDialogSingleton] = Desk.Window("WarningDialogSingleton", DESoftwareType.WarningDialog,
-            window => Desk.Wire(window.AddComponent<WarningDialogController>())) });
+        Parts.BootDesktop(DEScene.HalibutDesktop);
         List<WindowController> Warnings() => DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.WarningDialog);
 
         DENotificationEvent.Sender.SendWarning("DiskFullTitle", "DiskFullBody", isSingleInstance: true);
@@ -198,25 +170,23 @@ public class DesktopTests
     [Fact]
     public void SettingAThemeRepaintsTheOpenWindowsAndIsKeptAsTheCurrentTheme()
     {
-        EngineLoop.Reset();
-        Desk.FreshDataFolder();
-        Desktop(new() { [DESoftwareType.NotePage] = Desk.Window("Notepage", DESoftwareType.NotePage) });
+        Parts.BootDesktop(DEScene.HalibutDesktop);
         foreach (var id in Enum.GetValues<DEThemeId>()) // the themes' colours (the host's are blank)
             Set(DEThemeManager.Instance.GetThemeById(id), "defaultBG", new Color(0, 0, (int)id / 16f + 0.1f));
-        var window = Desk.Spawn(new WindowRecipe(DESoftwareType.NotePage));
-        var background = window.transform.Find("Background").GetComponent<Image>();
+        var window = WindowTests.Spawn(new WindowRecipe(DESoftwareType.NotePage));
+        var background = window.transform.Find("backgroundImage").GetComponent<Image>();
         var sea = DEThemeManager.Instance.GetThemeById(DEThemeId.Sea);
         Assert.NotEqual(sea.DefaultBg, background.color);
         try
         {
-            Desk.Run(DEThemeManager.Instance.SetTheme(DEThemeId.Sea));
+            Parts.Run(DEThemeManager.Instance.SetTheme(DEThemeId.Sea));
 
             Assert.Equal(sea.DefaultBg, background.color);
             Assert.Same(sea, DEThemeManager.Instance.GetTheme());
         }
         finally
         {
-            Desk.Run(DEThemeManager.Instance.SetTheme(DEThemeId.Halibut));
+            Parts.Run(DEThemeManager.Instance.SetTheme(DEThemeId.Halibut));
         }
     }
 
@@ -240,30 +210,15 @@ public class DesktopTests
         File.WriteAllText(DirectoryPath(id), $"{{\"id\":\"{id}\",\"parentDirectoryID\":\"root\",\"fileList\":[{files}]}}");
     }
 
-    /// <summary>Halibut's desktop as the host builds it, booted and its session loaded, with the tests' window prefabs in the spawner's table.</summary>
-    private static DesktopBootstrapper Desktop(Dictionary<DESoftwareType, GameObject> windowPrefabs)
+    /// <summary>Halibut's desktop as the host builds it over the desktop files given and an empty waste bin, loaded with its icons.</summary>
+    private static DesktopBootstrapper BuildDesktop(string files)
     {
-        Register();
-        DESceneUtils.LoadScene(DEScene.HalibutDesktop);
-        Assert.True(EngineLoop.RunUntil(IsBooted, 600), "the desktop did not boot");
-        Set(WindowSpawnerController.Instance, "windowPrefabs", windowPrefabs);
-        Set(WindowSpawnerController.Instance, "blockingScreenPrefab", Desk.Window("BlockingScreen", DESoftwareType.Unknown, go =>
+        Parts.BootDesktop(DEScene.HalibutDesktop, () =>
         {
-            go.GetComponent<WindowController>().hasTaskbarTab = false;
-            Set(go.AddComponent<BlockingScreenController>(), "localCanvas", Desk.Child(go, "Canvas").AddComponent<Canvas>());
-        }));
-        EngineLoop.RunFrames(2);
-        return UnityEngine.Object.FindObjectOfType<DesktopBootstrapper>();
-    }
-
-    private static List<Taskbar.TabController> Tabs() =>
-        GameObject.Find("Taskbar").transform.Find("tabContainer").GetComponentsInChildren<Taskbar.TabController>().ToList();
-
-    /// <summary>The desktop over the directories written, loaded with its icons.</summary>
-    private static DesktopBootstrapper BuildDesktop()
-    {
-        WriteDirectory(FileSysConstants.WasteBinDirectory, "");
-        var desktop = Desktop(new() { [DESoftwareType.NotePage] = Desk.Notepage(), [DESoftwareType.InputDialog] = Desk.InputDialog() });
+            WriteDirectory(FileSysConstants.DesktopDirectory, files);
+            WriteDirectory(FileSysConstants.WasteBinDirectory, "");
+        });
+        var desktop = UnityEngine.Object.FindObjectOfType<DesktopBootstrapper>();
         Assert.True(EngineLoop.RunUntil(() => desktop.SelectableFiles is { Count: > 0 }, 60), "the desktop did not load");
         EngineLoop.RunFrames(2);
         return desktop;

@@ -300,35 +300,6 @@ public class TitleAndLoginTests
         Assert.Equal(DEUser.NotSet, SaveDataManager.Instance.GetCurrentUser());
     }
 
-    private static GameObject Child(GameObject parent, string name) => Front.Child(parent, name);
-
-    private static TMP_Text Text(GameObject parent, string name) => Child(parent, name).AddComponent<TextMeshProUGUI>();
-
-    private static Button Button(GameObject parent, string name) => Child(parent, name).AddComponent<Button>();
-
-    // The input dialog window the security questions open.
-    private static GameObject InputDialogPrefab()
-    {
-        var window = Front.WindowPrefab("InputDialog");
-        var dialog = window.gameObject.AddComponent<InputDialogController>();
-        Set(dialog, "title", Text(window.gameObject, "Header"));
-        Set(dialog, "description", Text(window.gameObject, "Body"));
-        Set(dialog, "inputField", Child(window.gameObject, "Input").AddComponent<TMP_InputField>());
-        Set(dialog, "errorLabel", Text(window.gameObject, "Error"));
-        Set(dialog, "confirmButton", Button(window.gameObject, "Confirm"));
-        return window.gameObject;
-    }
-
-    private static GameObject WarningDialogPrefab()
-    {
-        var window = Front.WindowPrefab("WarningDialog");
-        var dialog = window.gameObject.AddComponent<WarningDialogController>();
-        Set(dialog, "title", Text(window.gameObject, "Header"));
-        Set(dialog, "description", Text(window.gameObject, "Body"));
-        Set(dialog, "icon", Child(window.gameObject, "Icon").AddComponent<Image>());
-        return window.gameObject;
-    }
-
     // Reads the open question a while, then types the answer and presses Enter.
     private static void Answer(string answer)
     {
@@ -355,11 +326,6 @@ public class TitleAndLoginTests
                 LocalizationSettings.RegisterString("en-US", "OS_Alerts", key, answer);
             LocalizationSettings.RegisterString("en-US", "OS_Alerts", "SecurityQuestion_MaxProfile_SuccessMessage", "Profile unlocked.");
         });
-        Set(WindowSpawnerController.Instance, "windowPrefabs", new Dictionary<DESoftwareType, GameObject>
-        {
-            [DESoftwareType.InputDialog] = InputDialogPrefab(),
-            [DESoftwareType.WarningDialog] = WarningDialogPrefab(),
-        });
 
         Assert.True(passwordContainer.activeSelf); // Max is chosen: he has a new security question
         Click(Part<Button>(login, "forgotPasswordButton"));
@@ -374,7 +340,7 @@ public class TitleAndLoginTests
         Answer("mall");
 
         Assert.Equal(3, NextRoomsPersistenceRepository.Instance.GetUserRecoveryQuestionIndex());
-        Assert.Equal("Profile unlocked.", UnityEngine.Object.FindObjectOfType<WarningDialogController>().transform.Find("Body").GetComponent<TMP_Text>().text);
+        Assert.Equal("Profile unlocked.", UnityEngine.Object.FindObjectOfType<WarningDialogController>().transform.Find("description").GetComponent<TMP_Text>().text);
         Assert.False(passwordContainer.activeSelf);
         Click(loginButton);
         Assert.True(Reaches(DEScene.MaxDesktop));
