@@ -63,50 +63,19 @@ internal static class Front
         EngineLoop.Step();
     }
 
-    /// <summary>Registers a scene of the game (its objects made by build) and loads it, as the game's objects live in its scenes.</summary>
-    public static void Scene(DEScene scene, Action build = null)
+    /// <summary>Starts the game in a scene as the host builds it (the systems that live across scenes come up there).</summary>
+    public static void Boot(DEScene scene)
     {
-        var name = DESceneUtils.GetSceneName(scene);
-        SceneManager.RegisterScene(name, _ => build?.Invoke());
-        SceneManager.LoadScene(name);
+        Host.BootScene.Register();
+        DESceneUtils.LoadScene(scene);
+        Assert.True(EngineLoop.RunUntil(Host.BootScene.IsBooted, 300), "the boot did not complete");
     }
-
-    public static GameObject Child(GameObject parent, string name, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        go.SetActive(active);
-        return go;
-    }
-
-    /// <summary>A window prefab of the OS (not yet interactable, as spawned windows start): canvas group, content, handle,
-    /// close and minimize buttons, title and canvas.</summary>
-    public static WindowController WindowPrefab(string name)
-    {
-        var root = EngineLoop.MarkAsPrefab(new GameObject(name));
-        var window = root.AddComponent<WindowController>();
-        var canvasGroup = root.AddComponent<CanvasGroup>();
-        canvasGroup.interactable = false;
-        Host.BootScene.Set(window, "canvasGroup", canvasGroup);
-        Host.BootScene.Set(window, "appWindow", Child(root, "AppWindow"));
-        Host.BootScene.Set(window, "windowHandle", Child(root, "Handle").AddComponent<Image>());
-        Host.BootScene.Set(window, "closeButton", Child(root, "Close"));
-        Host.BootScene.Set(window, "minimizeButton", Child(root, "Minimize"));
-        window.windowTitle = Child(root, "Title").AddComponent<TextMeshProUGUI>();
-        window.localWindowCanvas = root.AddComponent<Canvas>();
-        return window;
-    }
-
-    public static GameObject WindowCanvas() => Make<Canvas>("WindowCanvas").gameObject;
-
-    public static T Make<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
 
     /// <summary>A SaveDataManager with its data loaded (a new save in the fresh folder).</summary>
-    public static SaveDataManager Saves(DEUser user = DEUser.NotSet)
+    public static SaveDataManager Saves()
     {
-        var saves = Make<SaveDataManager>("SaveDataManager");
+        var saves = Host.SceneParts.NewObject<SaveDataManager>("SaveDataManager");
         Await(saves.Initialize());
-        if (user != DEUser.NotSet) saves.SetCurrentUser(user);
         return saves;
     }
 
@@ -154,19 +123,13 @@ public class ServicesTests
     public void KeyboardInputReachesTheOSOnlyInScenesThatBindIt()
     {
         Front.Fresh();
-        Front.Scene(DEScene.TitleScreen, () =>
-        {
-            Front.WindowCanvas();
-            new GameObject("BIOSController");
-        });
-        Front.Make<AudioController>("AudioController").gameObject.AddComponent<FMODEvents>();
-        var input = Front.Make<InputController>("InputController");
-        EngineLoop.Step();
+        Front.Boot(DEScene.TitleScreen);
+        var input = InputController.Instance;
         var events = new OSEvents();
         DEOSObserver.Instance.AddSubscriber(events);
         try
         {
-            Front.Scene(DEScene.Login, () => Front.WindowCanvas());
+            DESceneUtils.LoadScene(DEScene.Login);
             EngineLoop.Step();
             Assert.True(input.PlayerControls.Gameplay.KeyboardInput.Trigger());
             Assert.Equal(2, events.Received.Count(e => e == DEOSEventType.KeyboardInput)); // pressed and released
@@ -204,22 +167,18 @@ public class ServicesTests
     // that needs P1Inanna cleared and one (GoIn) that needs nothing.
     private static (MusicManager music, AudioController audio) Music()
     {
-        Front.Scene(DEScene.HalibutDesktop);
-        Front.Saves(DEUser.Halibut);
-        var audio = Front.Make<AudioController>("AudioController");
-        var events = audio.gameObject.AddComponent<FMODEvents>();
-        events.hal_pzl_1_bgm_cave = Front.Event("event:/Music/GoIn");
-        events.titleScreen = Front.Event("event:/Music/TitleScreen");
-        var music = Front.Make<MusicManager>("MusicManager");
+        Front.Boot(DEScene.HalibutDesktop);
+        FMODEvents.Instance.hal_pzl_1_bgm_cave = Front.Event("event:/Music/GoIn");
+        FMODEvents.Instance.titleScreen = Front.Event("event:/Music/TitleScreen");
         var locked = new DEPuzzleCompletedCondition();
         Host.BootScene.Set(locked, "requiredCompletedPuzzles", new List<Progress.Puzzles.DEPuzzleId> { Progress.Puzzles.DEPuzzleId.P1Inanna });
-        var listener = Front.Make<DesktopTrackListener>("DesktopTrackListener");
+        var listener = Host.SceneParts.NewObject<DesktopTrackListener>("DesktopTrackListener");
         listener.halibutDesktopTracks = new List<DEDesktopTrack>
         {
             Track(DETrackId.GoIn, Conditions()),
             Track(DETrackId.TitleScreenBootup, Conditions(locked)),
         };
-        return (music, audio);
+        return (MusicManager.Instance, AudioController.Instance);
     }
 
     [Fact]
@@ -273,7 +232,7 @@ public class ServicesTests
             DESettingsProvider.SFX_VOLUME.ApplyValue(0.8f);
             Front.Await(DESettingsProvider.SFX_MUTED.SetNewValue(true));
 
-            var audio = Front.Make<AudioController>("AudioController");
+            var audio = Host.SceneParts.NewObject<AudioController>("AudioController");
             audio.gameObject.AddComponent<FMODEvents>();
             Assert.Equal(0.3f, Bus("bus:/Music"));
             Assert.Equal(0f, Bus("bus:/SFX"));
@@ -296,15 +255,8 @@ public class ServicesTests
     public void DebugMenuStaysClosedInAReleaseBuild()
     {
         Front.Fresh();
-        Front.Scene(DEScene.TitleScreen, () => Front.WindowCanvas());
-        var input = Front.Make<InputController>("InputController");
-        var window = EngineLoop.MarkAsPrefab(new GameObject("DebugMenuWindow"));
-        var manager = new GameObject("DebugMenuManager");
-        manager.SetActive(false);
-        var debugMenu = manager.AddComponent<DebugMenuManager>();
-        Host.BootScene.Set(debugMenu, "debugMenuWindow", window);
-        Host.BootScene.Set(debugMenu, "virtualCursor", EngineLoop.MarkAsPrefab(new GameObject("VirtualCursor")));
-        manager.SetActive(true);
+        Front.Boot(DEScene.TitleScreen);
+        var input = InputController.Instance;
 
         Assert.False(DEBuildConfig.IsBuildDevOrQa() || DEBuildConfig.IsDebugBuild() || BuildType.IsShowcase);
         Assert.True(input.PlayerControls.DebugMenu.OpenCloseMenu.Trigger());
@@ -319,7 +271,7 @@ public class ServicesTests
     public void AchievementsAreNeitherUnlockedNorReadWhileSteamIsNotRunning()
     {
         Front.Fresh();
-        var service = Front.Make<SteamAchievementService>("SteamAchievementService");
+        var service = Host.SceneParts.NewObject<SteamAchievementService>("SteamAchievementService");
         EngineLoop.RunFrames(2);
 
         var log = Front.Log(() => service.UnlockAchievement(SteamAchievementsConstants.KojamiCodeOnTitleScreen));

@@ -92,20 +92,10 @@ public class TerminalTests
         Set(terminal, "currentTerminalParameters", parameters);
     }
 
-    // The desktop systems a terminal window uses, then the window spawned and set up as a .nsh file opens it.
+    // Halibut's desktop as the host builds it, then the Terminal window spawned and set up as a .nsh file opens it.
     private static Terminal Open(List<TerminalCommandSO> commands, List<TerminalParameterSO> parameters = null)
     {
-        Front.Scene(DEScene.HalibutDesktop, () => Front.WindowCanvas());
-        Front.Saves(DEUser.Halibut);
-        Front.Make<AudioController>("AudioController").gameObject.AddComponent<FMODEvents>();
-        Front.Make<InputController>("InputController");
-        var themes = Front.Make<DEThemeManager>("DEThemeManager");
-        themes.gameObject.SetActive(false);
-        Set(themes, "themes", Enum.GetValues(typeof(DEThemeId)).Cast<DEThemeId>()
-            .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList());
-        themes.gameObject.SetActive(true);
-        Front.Make<DEWindowManager>("DEWindowManager");
-        Host.SceneParts.NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
+        Front.Boot(DEScene.HalibutDesktop);
         TerminalCommands(commands, parameters ?? new List<TerminalParameterSO>());
 
         WindowController window = null;

@@ -28,13 +28,7 @@ namespace Tests;
 
 public class TitleAndLoginTests
 {
-    // Starts the game in a scene as the host builds it: the systems that live across scenes come up there.
-    private static void Boot(DEScene first)
-    {
-        Register();
-        DESceneUtils.LoadScene(first);
-        Assert.True(EngineLoop.RunUntil(() => SceneBootstrapper.HasBootstrapCompleted, 300), "the boot did not complete");
-    }
+    private static void Boot(DEScene first) => Front.Boot(first);
 
     private static bool In(DEScene scene) => SceneManager.GetActiveScene().name == DESceneUtils.GetSceneName(scene);
 
@@ -167,7 +161,7 @@ public class TitleAndLoginTests
         {
             FMODEvents.Instance.titleScreen = Front.Event("event:/BIOS/TitleScreen");
             FMODEvents.Instance.bios_bolero = Front.Event("event:/BIOS/Bolero");
-            Front.Make<SteamAchievementService>("SteamAchievementService"); // it comes with Steam's objects in the game
+            Host.SceneParts.NewObject<SteamAchievementService>("SteamAchievementService"); // it comes with Steam's objects in the game
         });
         Assert.True(AudioController.Instance.GetIsTrackPlaying(DETrackId.TitleScreenBootup));
         var keyboard = Keyboard.current;
