@@ -126,23 +126,6 @@ internal static class DataKit
     public static string File(string filename, string type, string data, string directory = FileSysConstants.DesktopDirectory, string more = "") =>
         $"{{\"filename\":\"{filename}\",\"type\":\"{type}\",\"parentDirectoryID\":\"{directory}\",\"author\":\"Halibut\",\"createdDate\":\"01/06/1998\",{more}\"data\":{data}}}";
 
-    /// <summary>The file factory with its icon assets, each sprite reference loadable from Addressables (what rendering a file needs).</summary>
-    public static FileFactory FileFactoryWithIcons() => NewObject<FileFactory>("FileFactory", factory =>
-    {
-        const System.Reflection.BindingFlags fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
-        foreach (var slot in typeof(FileFactory).GetFields(fields).Where(f => typeof(ScriptableObject).IsAssignableFrom(f.FieldType)))
-        {
-            var icons = ScriptableObject.CreateInstance(slot.FieldType);
-            foreach (var reference in slot.FieldType.GetFields(fields).Where(f => typeof(AssetReference).IsAssignableFrom(f.FieldType)))
-            {
-                var key = slot.FieldType.Name + "." + reference.Name;
-                Addressables.Register(key, Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero));
-                reference.SetValue(icons, Activator.CreateInstance(reference.FieldType, key));
-            }
-            slot.SetValue(factory, icons);
-        }
-    });
-
     /// <summary>What the session saves of a window's program.</summary>
     public static DEOpenSoftwareData SessionData(WindowController window) => (DEOpenSoftwareData)typeof(SoftwareController)
         .GetField("SoftwareSessionData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(window.GetComponent<SoftwareController>());
@@ -172,18 +155,14 @@ internal static class DataKit
         public void Dispose() => observer.DeleteSubscriber(this);
     }
 
-    /// <summary>The window services of a desktop: sounds, input, the themes, the window manager, the canvas, the music and the spawner with the host's window prefabs.</summary>
-    public static void OpenDesktop()
+    /// <summary>The window services of a desktop, from the host's prefabs (sounds, input, the themes, the window manager, the music,
+    /// the spawner with the host's window prefabs, and those named), and the canvas.</summary>
+    public static void OpenDesktop(params string[] more)
     {
-        NewObject<FMODEvents>("FMODEvents");
-        NewObject<InputController>("InputController");
-        var themes = Enum.GetValues<DEThemeId>()
-            .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList();
-        NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", themes));
-        NewObject<DEWindowManager>("DEWindowManager");
+        var prefabs = BuildPrefabs();
+        foreach (var prefab in new[] { "audioControllerPrefab", "inputControllerPrefab", "deThemeManager", "deWindowManager", "musicManager", "windowSpawnerController" }.Concat(more))
+            UnityEngine.Object.Instantiate(prefabs[prefab]);
         new GameObject("WindowCanvas").AddComponent<Canvas>();
-        NewObject<MusicManager>("MusicManager");
-        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
     }
 }
 

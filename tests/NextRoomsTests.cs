@@ -106,22 +106,16 @@ public class NextRoomsTests : IDisposable
         SceneManager.RegisterScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop), _ =>
         {
             NewObject<InputController>("InputController");
-            var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>();
+            var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>().transform;
             Child(canvas.gameObject, "ContextMenu").AddComponent<ContextMenuController>();
-            var taskbar = Child(canvas.gameObject, "Taskbar").AddComponent<TaskbarController>();
-            Set(taskbar, "tabPrefab", WindowPrefabs.Tab());
-            Set(taskbar, "tabContainer", Child(taskbar.gameObject, "Tabs").transform);
+            DesktopScene.BuildTaskbar(canvas, DesktopScene.BuildStartMenu(canvas));
             desktop?.Invoke();
         });
         SceneManager.LoadScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop));
         LoadSave();
-        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
-        NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<DEThemeId>()
-            .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList()));
-        NewObject<DEWindowManager>("DEWindowManager");
-        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
-        NewObject<MusicManager>("MusicManager");
-        NewObject<CutsceneController>("CutsceneController", c => Set(c, "playableDirector", c.gameObject.AddComponent<PlayableDirector>()));
+        var prefabs = BuildPrefabs();
+        foreach (var prefab in new[] { "audioControllerPrefab", "deThemeManager", "deWindowManager", "windowSpawnerController", "musicManager", "cutsceneController" })
+            Object.Instantiate(prefabs[prefab]);
         new GameObject("EventSystem").AddComponent<EventSystem>();
         EngineLoop.RunFrames(10);
     }
@@ -643,8 +637,7 @@ public class NextRoomsTests : IDisposable
         return doors;
     }
 
-    private static ClockDisplay TaskbarClock() =>
-        NewObject<ClockDisplay>("Clock", c => Set(c, "clockText", Child(c.gameObject, "Text").AddComponent<TextMeshProUGUI>()));
+    private static ClockDisplay TaskbarClock() => Object.FindObjectOfType<ClockDisplay>();
 
     private static void WalkThrough(TimeMazeTriggerZone door) =>
         Message(door, "OnTriggerEnter", Sections[DEScene.NextRoomTimeMaze].Player.GetComponent<CharacterController>());
@@ -868,30 +861,6 @@ public class NextRoomsTests : IDisposable
 
     // ---- A6 inventory ----
 
-    // The file factory's icon assets, each sprite reference loadable from Addressables.
-    private static void FileIcons(FileFactory factory)
-    {
-        const BindingFlags fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        foreach (var slot in typeof(FileFactory).GetFields(fields).Where(f => typeof(ScriptableObject).IsAssignableFrom(f.FieldType)))
-        {
-            var icons = ScriptableObject.CreateInstance(slot.FieldType);
-            foreach (var reference in slot.FieldType.GetFields(fields).Where(f => typeof(AssetReference).IsAssignableFrom(f.FieldType)))
-            {
-                var key = slot.FieldType.Name + "." + reference.Name;
-                Addressables.Register(key, NewSprite());
-                reference.SetValue(icons, Activator.CreateInstance(reference.FieldType, key));
-            }
-            slot.SetValue(factory, icons);
-        }
-    }
-
-    private static GameObject IconPrefab(string name)
-    {
-        var icon = EngineLoop.MarkAsPrefab(new GameObject(name));
-        Wire(icon.AddComponent<SelectableFile>());
-        return icon;
-    }
-
     private static string FileJson(string filename, string type, string directory, string data = "{}") =>
         $"{{\"filename\":\"{filename}\",\"type\":\"{type}\",\"parentDirectoryID\":\"{directory}\",\"data\":{data}}}";
 
@@ -904,14 +873,10 @@ public class NextRoomsTests : IDisposable
         {
             var fileRenderer = new GameObject("FileRenderer") { tag = "FileRenderer" };
             fileRenderer.AddComponent<FileRenderer>();
-            NewObject<SelectableIconPool>("SelectableIconPool", c =>
-            {
-                Set(c, "iconPoolSize", 4);
-                Set(c, "iconPrefab", IconPrefab("SelectableIcon"));
-                Set(c, "iconDialogPrefab", IconPrefab("DialogIcon"));
-            });
+            var prefabs = BuildPrefabs();
+            Object.Instantiate(prefabs["selectableIconPool"]);
+            Object.Instantiate(prefabs["fileFactory"]);
         });
-        NewObject<FileFactory>("FileFactory", FileIcons);
         WriteDirectory("nextRooms", FileJson("inventory", ".folder", "nextRooms") + "," + FileJson("chatlogs", ".folder", "nextRooms"));
         WriteDirectory("inventory", FileJson("membershipCard", ".npg", "inventory", "{\"text\":\"CJ\"}") + "," + FileJson("looseChange", ".npg", "inventory", "{\"text\":\"25c\"}"));
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");

@@ -108,14 +108,11 @@ public class ProgramTests : IDisposable
         foreach (IChapterPersistenceRepository repository in new IChapterPersistenceRepository[] { CavePersistenceRepository.Instance,
                      NextRoomsPersistenceRepository.Instance, TowerPersistenceRepository.Instance, GuppyPersistenceRepository.Instance })
             repository.ClearCache();
-        NewObject<FileFactory>("FileFactory");
-        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
-        NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<DEThemeId>()
-            .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList()));
-        NewObject<TaskbarController>("Taskbar", c => { Set(c, "tabPrefab", WindowPrefabs.Tab()); Wire(c); });
-        Run(NewObject<DEWindowManager>("DEWindowManager").Initialize());
-        new GameObject("WindowCanvas").AddComponent<Canvas>();
-        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
+        var prefabs = BuildPrefabs();
+        foreach (var prefab in new[] { "fileFactory", "audioControllerPrefab", "deThemeManager", "windowSpawnerController" }) Object.Instantiate(prefabs[prefab]);
+        var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>().transform;
+        DesktopScene.BuildTaskbar(canvas, DesktopScene.BuildStartMenu(canvas));
+        Run(((DEWindowManager)Object.Instantiate(prefabs["deWindowManager"])).Initialize());
     }
 
     // The input controller, without its Start (which binds the cursor to a desktop scene's canvas).

@@ -224,9 +224,8 @@ public class SaveDataTests : IDisposable
     // A desktop boot as far as the session needs it: files, their icons, the user, the windows, then the session read.
     private static SessionController BootDesktopSession()
     {
-        DataKit.FileFactoryWithIcons();
         DataKit.LogIn(DEUser.Halibut);
-        DataKit.OpenDesktop();
+        DataKit.OpenDesktop("fileFactory");
         var session = NewObject<SessionController>("SessionController");
         DataKit.Run(session.Initialize());
         return session;
