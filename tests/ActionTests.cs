@@ -9,6 +9,7 @@ using Progress.SaveData;
 using StringConstants;
 using UnityEngine;
 using Xunit;
+using static Host.SceneParts;
 using static Host.BootScene;
 using static Tests.ProgressTests;
 

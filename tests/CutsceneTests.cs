@@ -19,6 +19,7 @@ using UnityEngine.Timeline;
 using Utils;
 using Windows;
 using Xunit;
+using static Host.SceneParts;
 using Object = UnityEngine.Object;
 using static Host.BootScene;
 using static Tests.ProgressTests;

@@ -82,7 +82,6 @@ public class MiniGameTests : IDisposable
     private static T Get<T>(object obj, string field) => Parts.Get<T>(obj, field);
 
 
-    private static T Child<T>(GameObject parent, string name) where T : Component => SceneParts.Child(parent, name).AddComponent<T>();
 
     // ---- WormHole (SlowSpace) ----
 
@@ -202,7 +201,7 @@ public class MiniGameTests : IDisposable
     {
         var cameras = new GameObject("Cameras");
         cameras.SetActive(false);
-        var camera = Child<CinemachineVirtualCamera>(cameras, "RoomCam");
+        var camera = Part<CinemachineVirtualCamera>(cameras, "RoomCam");
         camera.transform.position = new Vector3(0, 0, -5);
         Set(cameras.AddComponent<CameraZoneManager>(), "camerasZones", new List<CameraZoneConfig>
             { new() { cameraName = "RoomCam", cameraType = CinemachineCameraType.Virtual, cinemachineCamera = camera } });

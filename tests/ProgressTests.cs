@@ -10,6 +10,7 @@ using StringConstants;
 using UnityEngine;
 using Utils;
 using Xunit;
+using static Host.SceneParts;
 using static Host.BootScene;
 
 namespace Tests;
@@ -33,16 +34,6 @@ public class ProgressTests
     // Each test keeps its save data and file system in a folder of its own.
     internal static void FreshDataFolder() =>
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("t-progress-").FullName);
-
-    internal static T NewObject<T>(string name, Action<T> wire = null) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        wire?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
 
     internal static void Run(UniTask task) => Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 600));
 

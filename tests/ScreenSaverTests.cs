@@ -17,6 +17,7 @@ using Progress.SaveData;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Host.SceneParts;
 using static Host.BootScene;
 using Object = UnityEngine.Object;
 
@@ -41,7 +42,7 @@ public class ScreenSaverTests
         var movement = go.AddComponent<MazePlayerMovementController>();
         var player = go.AddComponent<MazePlayerController>();
         Set(movement, "playerStateController", player);
-        Set(movement, "playerCamera", Parts.Child<Camera>(go.transform, "PlayerCamera"));
+        Set(movement, "playerCamera", Part<Camera>(go.transform.gameObject, "PlayerCamera"));
         go.SetActive(true);
         return player;
     }
@@ -86,8 +87,8 @@ public class ScreenSaverTests
         Parts.BootDesktop(DEScene.HalibutDesktop, () => SceneManager.RegisterScene(SceneOf(DEScreenSaver.Aquarium), _ =>
         {
             var aquarium = new GameObject("Aquarium").AddComponent<AquariumScreenSaverController>();
-            Set(aquarium, "mainScreenSaverGO", Parts.Child<Transform>(aquarium, "Content").gameObject);
-            Set(aquarium, "screenSaverCamera", Parts.Child<Camera>(aquarium, "Camera"));
+            Set(aquarium, "mainScreenSaverGO", Part<Transform>(aquarium.gameObject, "Content").gameObject);
+            Set(aquarium, "screenSaverCamera", Part<Camera>(aquarium.gameObject, "Camera"));
         }));
         Parts.Run(ControlPanelController.Instance.SetScreenSaver(DEScreenSaver.Aquarium));
         Parts.GiveEventIds(FMODEvents.Instance);
@@ -113,15 +114,15 @@ public class ScreenSaverTests
             var root = new GameObject("Maze");
             root.SetActive(false);
             var maze = root.AddComponent<MazeScreenSaverController>();
-            Set(maze, "mainScreenSaverGO", Parts.Child<Transform>(maze, "Content").gameObject);
-            Set(maze, "screenSaverCamera", Parts.Child<Camera>(maze, "Camera"));
-            walls = Parts.Child<Transform>(maze, "Walls");
+            Set(maze, "mainScreenSaverGO", Part<Transform>(maze.gameObject, "Content").gameObject);
+            Set(maze, "screenSaverCamera", Part<Camera>(maze.gameObject, "Camera"));
+            walls = Part<Transform>(maze.gameObject, "Walls");
             player = MazePlayer(root.transform);
             player.transform.position = new Vector3(1, 4, 1);
             Set(maze, "wallsPrefab", walls.gameObject);
             Set(maze, "playerPrefab", player.gameObject);
             Set(maze, "playerMovementController", player.GetComponent<MazePlayerMovementController>());
-            exit = Parts.Child<MazeDoorController>(maze, "ExitDoor");
+            exit = Part<MazeDoorController>(maze.gameObject, "ExitDoor");
             Set(exit, "mazeScreenSaverController", maze);
             Set(exit, "animator", exit.gameObject.AddComponent<Animator>());
             Set(exit, "playerTransform", player.transform);
@@ -164,9 +165,9 @@ public class ScreenSaverTests
         new GameObject("InputController").AddComponent<InputController>();
         var maze = new GameObject("Maze").transform;
         var player = MazePlayer(maze);
-        var key = Parts.Child<MazeKeyController>(maze, "Key");
+        var key = Part<MazeKeyController>(maze.gameObject, "Key");
         Set(key, "playerController", player);
-        var door = Parts.Child<Animator>(maze, "LockedDoor");
+        var door = Part<Animator>(maze.gameObject, "LockedDoor");
         var lockedDoor = door.gameObject.AddComponent<MazeLockedDoorController>();
         EngineLoop.RunFrames(2);
         var playerCollider = player.GetComponent<Collider>();

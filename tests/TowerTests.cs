@@ -29,6 +29,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Windows;
 using Xunit;
+using static Host.SceneParts;
 using static Host.BootScene;
 using Host;
 
@@ -49,23 +50,6 @@ public class TowerTests
         public readonly Dictionary<DETowerRoomName, List<TowerInteractableController>> Interactables = new();
         public readonly Dictionary<DETowerRoomName, TowerNodeTransformRegistry> Registries = new();
         public CinemachineVirtualCamera Camera;
-    }
-
-    private static T NewObject<T>(string name, Action<T> wire = null) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        wire?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
-
-    private static T Child<T>(Component parent, string name) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
     }
 
     private static void Run(UniTask task) => Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 600));
@@ -140,7 +124,7 @@ public class TowerTests
             var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>();
             canvas.worldCamera = camera;
-            Child<RectTransform>(canvas, "VirtualCursor").gameObject.tag = "VirtualCursor";
+            Part<RectTransform>(canvas.gameObject, "VirtualCursor").gameObject.tag = "VirtualCursor";
         });
         SceneManager.LoadScene("AdminDesktopScene");
         Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
@@ -174,12 +158,12 @@ public class TowerTests
         SceneManager.RegisterScene(SectionScene, _ =>
         {
             var section = new GameObject("TowerSection");
-            var brain = Child<CinemachineBrain>(section.transform, "RenderCamera");
+            var brain = Part<CinemachineBrain>(section.transform.gameObject, "RenderCamera");
             brain.gameObject.AddComponent<Camera>();
-            tower.Camera = Child<CinemachineVirtualCamera>(section.transform, "MainCamera");
+            tower.Camera = Part<CinemachineVirtualCamera>(section.transform.gameObject, "MainCamera");
             foreach (var room in rooms)
             {
-                tower.Registries[room.RoomName] = Child<TowerNodeTransformRegistry>(section.transform, room.RoomName + "Nodes");
+                tower.Registries[room.RoomName] = Part<TowerNodeTransformRegistry>(section.transform.gameObject, room.RoomName + "Nodes");
             }
             var sceneController = section.AddComponent<TowerSceneController>();
             Set(sceneController, "currentTowerSection", DETowerSection.FirstFloor);
@@ -227,7 +211,7 @@ public class TowerTests
 
     private static TowerInteractableController TurnInteractable(TowerIconButtonController button, TowerInteractableSO interactable)
     {
-        var controller = Child<TowerInteractableController>(button, interactable.interactableID);
+        var controller = Part<TowerInteractableController>(button.gameObject, interactable.interactableID);
         Set(controller, "towerInteractableSO", interactable);
         return controller;
     }
@@ -334,7 +318,7 @@ public class TowerTests
         Animator leverAnimator = null;
         var tower = OpenTower(new[] { outside }, buildScene: (t, section) =>
         {
-            lever = Child<LeverInteractableController>(section.transform, "Lever");
+            lever = Part<LeverInteractableController>(section.transform.gameObject, "Lever");
             lever.gameObject.AddComponent<BoxCollider>();
             leverAnimator = lever.gameObject.AddComponent<Animator>();
             Set(lever, "leverAnimator", leverAnimator);
