@@ -104,12 +104,7 @@ public class SettingsTests : IDisposable
             new GameObject("ScreenSaverTransitioner").AddComponent<ScreenSaverTransitioner>();
         });
         foreach (var screenSaver in Enum.GetValues<DEScreenSaver>())
-            SceneManager.RegisterScene(ScreenSaverScene(screenSaver), _ =>
-            {
-                var controller = new GameObject("ScreenSaverController").AddComponent<ScreenSaverController>();
-                Set(controller, "mainScreenSaverGO", Child(controller.gameObject, "ScreenSaver"));
-                Set(controller, "screenSaverCamera", Child(controller.gameObject, "ScreenSaverCamera").AddComponent<Camera>());
-            });
+            SceneManager.RegisterScene(ScreenSaverScene(screenSaver), _ => BuildScreenSaverScene());
         SceneManager.LoadScene(desktop);
     }
 

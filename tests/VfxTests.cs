@@ -75,22 +75,18 @@ public class VfxTests : IDisposable
         Assert.Equal((0f, 0f, false), (crt.chromaticOffset.value, crt.scanlineContrast.value, grain.active));
     }
 
-    // A screen saver scene with its own volume, as its SS_PostProcessingVFXController expects.
+    // The host's screen saver scene, with its own volume, as its SS_PostProcessingVFXController expects.
     private static SS_PostProcessingVFXController ScreenSaverScene()
     {
-        var root = new GameObject("ScreenSaverController");
-        root.SetActive(false);
-        var controller = root.AddComponent<ScreenSaverController>();
-        Set(controller, "mainScreenSaverGO", Child(root, "ScreenSaver"));
-        Set(controller, "screenSaverCamera", Child(root, "Camera").AddComponent<Camera>());
-        var volume = root.AddComponent<Volume>();
-        volume.profile.Add<CRTFilterVolume>();
-        volume.profile.Add<LensDistortion>();
-        volume.profile.Add<FilmGrain>();
-        var vfx = root.AddComponent<SS_PostProcessingVFXController>();
-        Set(vfx, "postProcessVolume", volume);
-        root.SetActive(true);
-        return vfx;
+        BuildScreenSaverScene();
+        return NewObject<SS_PostProcessingVFXController>("PostProcessing", vfx =>
+        {
+            var volume = vfx.gameObject.AddComponent<Volume>();
+            volume.profile.Add<CRTFilterVolume>();
+            volume.profile.Add<LensDistortion>();
+            volume.profile.Add<FilmGrain>();
+            Set(vfx, "postProcessVolume", volume);
+        });
     }
 
     [Fact]
