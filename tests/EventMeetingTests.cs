@@ -145,12 +145,7 @@ public class EventMeetingTests
     {
         EngineLoop.Reset();
         Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
-        NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", new List<DEThemeMetadata>
-            { new() { themeIdId = DEThemeId.Halibut, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() } }));
-        NewObject<DEWindowManager>("DEWindowManager");
-        new GameObject("WindowCanvas").AddComponent<Canvas>();
-        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
-        NewObject<NotificationController>("NotificationController");
+        DataKit.OpenDesktop("notificationController");
         EngineLoop.Step();
 
         DENotificationEvent.Sender.SendInfoAlert("InfoTitle", "InfoBody");
@@ -187,14 +182,8 @@ public class EventMeetingTests
     {
         EngineLoop.Reset();
         Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
-        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
-        NewObject<InputController>("InputController");
         new GameObject("EventSystem").AddComponent<EventSystem>();
-        NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", new List<DEThemeMetadata>
-            { new() { themeIdId = DEThemeId.Halibut, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() } }));
-        NewObject<DEWindowManager>("DEWindowManager");
-        new GameObject("WindowCanvas").AddComponent<Canvas>();
-        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
+        DataKit.OpenDesktop();
         var window = WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.Mall)).GetAwaiter().GetResult().GetComponent<NextRoomWindowController>();
         EngineLoop.Step();
 
