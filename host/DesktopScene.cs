@@ -1,7 +1,8 @@
 // What a desktop scene holds besides the icons' parts (BootScene.BuildDesktop): the event system and the virtual cursor, the
-// context menu's rows, the taskbar with its tabs and clock, the start menu with its program rows, and the Pizarro factory.
+// context menu's rows, the taskbar with its tabs and clock, the start menu with its program rows, and the Pizarro factory, the music track listener.
 using System.Linq;
 using OS;
+using OS.MusicManagement;
 using Program;
 using SODefinitions;
 using StartMenu;
@@ -37,6 +38,9 @@ namespace Host
             ContextMenuRows(canvas.Find("ContextMenu").GetComponent<ContextMenuController>());
             BuildTaskbar(canvas, BuildStartMenu(canvas));
             new GameObject("PizarroFactory").AddComponent<PizarroFactory>();
+            // The desktop's music: each user's tracks are assets, none shipped here.
+            NewObject<DesktopTrackListener>("DesktopTrackListener", listener =>
+                (listener.halibutDesktopTracks, listener.maxDesktopTracks, listener.adminDesktopTracks, listener.guppyDesktopTracks) = (new(), new(), new(), new()));
         }
 
         /// <summary>The context menu's rows, each calling its ContextMenuController method, as the scene's listeners do.</summary>

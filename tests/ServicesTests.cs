@@ -172,7 +172,7 @@ public class ServicesTests
         FMODEvents.Instance.titleScreen = Front.Event("event:/Music/TitleScreen");
         var locked = new DEPuzzleCompletedCondition();
         Host.BootScene.Set(locked, "requiredCompletedPuzzles", new List<Progress.Puzzles.DEPuzzleId> { Progress.Puzzles.DEPuzzleId.P1Inanna });
-        var listener = Host.SceneParts.NewObject<DesktopTrackListener>("DesktopTrackListener");
+        var listener = UnityEngine.Object.FindObjectOfType<DesktopTrackListener>();
         listener.halibutDesktopTracks = new List<DEDesktopTrack>
         {
             Track(DETrackId.GoIn, Conditions()),
