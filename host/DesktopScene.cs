@@ -1,5 +1,5 @@
 // What a desktop scene holds besides the icons' parts (BootScene.BuildDesktop): the event system and the virtual cursor, the
-// context menu's rows, the taskbar with its tabs and clock, the start menu with its program rows, and the Pizarro factory, the music track listener.
+// context menu's rows, the taskbar with its tabs and clock, the start menu with its program rows, the Pizarro factory and the music track listener.
 using System.Linq;
 using OS;
 using OS.MusicManagement;
