@@ -25,11 +25,9 @@ namespace Host
                 }
             }
 
-            BootScene.Register();
             string sceneName = BootScene.SceneName(scene);
             Debug.Log($"[Host] Loading {sceneName}, data in {Application.persistentDataPath}");
-            Utils.DESceneUtils.LoadSceneAsync(sceneName); // as the game loads a scene by name: the scene it leaves is noted
-            if (!EngineLoop.RunUntil(BootScene.IsBooted, 3600))
+            if (!BootScene.Boot(sceneName))
             {
                 Debug.LogWarning("[Host] The boot did not complete within 3600 frames");
             }

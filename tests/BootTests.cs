@@ -22,17 +22,15 @@ namespace Tests;
 
 public class BootTests
 {
-    private static int BootAndCountCompletions(string scene, Func<bool> booted)
+    private static int BootAndCountCompletions(DEScene scene)
     {
         EngineLoop.Reset();
-        BootScene.Register();
         int completions = 0;
         Action onComplete = () => completions++;
         SceneBootstrapper.OnBootstrapComplete += onComplete;
         try
         {
-            SceneManager.LoadScene(BootScene.SceneName(scene));
-            Assert.True(EngineLoop.RunUntil(booted, 600), "the boot did not complete");
+            Assert.True(BootScene.Boot(scene), "the boot did not complete");
             EngineLoop.RunFrames(5);
         }
         finally
@@ -45,7 +43,7 @@ public class BootTests
     [Fact]
     public void DesktopBootCreatesAndInitializesItsSystemsThenLoadsTheSession()
     {
-        Assert.Equal(1, BootAndCountCompletions(nameof(DEScene.HalibutDesktop), BootScene.IsBooted));
+        Assert.Equal(1, BootAndCountCompletions(DEScene.HalibutDesktop));
 
         Assert.True(SceneBootstrapper.HasBootstrapCompleted);
         Assert.True(BootScene.SessionLoaded);
@@ -82,7 +80,7 @@ public class BootTests
     [Fact]
     public void TitleScreenBootCreatesOnlyTheSystemsOfItsSceneType()
     {
-        Assert.Equal(1, BootAndCountCompletions(nameof(DEScene.TitleScreen), () => SceneBootstrapper.HasBootstrapCompleted));
+        Assert.Equal(1, BootAndCountCompletions(DEScene.TitleScreen));
 
         Assert.True(AudioController.Instance);
         Assert.True(SaveDataManager.Instance);

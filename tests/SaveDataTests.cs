@@ -221,22 +221,11 @@ public class SaveDataTests : IDisposable
         Assert.Equal("fr-FR", DESettingsProvider.SELECTED_LANGUAGE.GetValue());
     }
 
-    // A desktop boot as far as the session needs it: files, their icons, the user, the windows, then the session read.
-    private static SessionController BootDesktopSession()
-    {
-        DataKit.LogIn(DEUser.Halibut);
-        DataKit.OpenDesktop("fileFactory");
-        var session = NewObject<SessionController>("SessionController");
-        DataKit.Run(session.Initialize());
-        return session;
-    }
-
     [Fact]
     public void SessionSavedOnQuitReopensItsWindowsWhereTheyWereOnTheNextBoot()
     {
         EngineLoop.Reset();
-        DataKit.Run(FileSysBootstrap.Initialize());
-        BootDesktopSession();
+        Assert.True(Boot(DEScene.HalibutDesktop));
         Assert.Empty(DEWindowManager.Instance.GetAllWindows());
         var mines = DataKit.FileOf(DataKit.Read(FileSysConstants.DesktopDirectory), "mines");
         var window = DataKit.Run(mines.data.OpenFileAction(new WindowRecipe(mines.type.GetSoftwareType(), mines.GetFilepath())));
@@ -247,7 +236,7 @@ public class SaveDataTests : IDisposable
         EngineLoop.RunFrames(2);
         EngineLoop.Reset();
         using var osEvents = new DataKit.Recorder<DEOSEvent>(DEOSObserver.Instance);
-        BootDesktopSession();
+        Assert.True(Boot(DEScene.HalibutDesktop));
 
         var reopened = Assert.Single(DEWindowManager.Instance.GetAllWindows());
         Assert.Equal((DESoftwareType.MineSniffer, "soft_MineSniffer"), (reopened.softwareType, reopened.Filepath));

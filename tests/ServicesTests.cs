@@ -63,14 +63,6 @@ internal static class Front
         EngineLoop.Step();
     }
 
-    /// <summary>Starts the game in a scene as the host builds it (the systems that live across scenes come up there).</summary>
-    public static void Boot(DEScene scene)
-    {
-        Host.BootScene.Register();
-        DESceneUtils.LoadScene(scene);
-        Assert.True(EngineLoop.RunUntil(Host.BootScene.IsBooted, 300), "the boot did not complete");
-    }
-
     /// <summary>A SaveDataManager with its data loaded (a new save in the fresh folder).</summary>
     public static SaveDataManager Saves()
     {
@@ -123,7 +115,7 @@ public class ServicesTests
     public void KeyboardInputReachesTheOSOnlyInScenesThatBindIt()
     {
         Front.Fresh();
-        Front.Boot(DEScene.TitleScreen);
+        Assert.True(Host.BootScene.Boot(DEScene.TitleScreen));
         var input = InputController.Instance;
         var events = new OSEvents();
         DEOSObserver.Instance.AddSubscriber(events);
@@ -167,7 +159,7 @@ public class ServicesTests
     // that needs P1Inanna cleared and one (GoIn) that needs nothing.
     private static (MusicManager music, AudioController audio) Music()
     {
-        Front.Boot(DEScene.HalibutDesktop);
+        Assert.True(Host.BootScene.Boot(DEScene.HalibutDesktop));
         FMODEvents.Instance.hal_pzl_1_bgm_cave = Front.Event("event:/Music/GoIn");
         FMODEvents.Instance.titleScreen = Front.Event("event:/Music/TitleScreen");
         var locked = new DEPuzzleCompletedCondition();
@@ -255,7 +247,7 @@ public class ServicesTests
     public void DebugMenuStaysClosedInAReleaseBuild()
     {
         Front.Fresh();
-        Front.Boot(DEScene.TitleScreen);
+        Assert.True(Host.BootScene.Boot(DEScene.TitleScreen));
         var input = InputController.Instance;
 
         Assert.False(DEBuildConfig.IsBuildDevOrQa() || DEBuildConfig.IsDebugBuild() || BuildType.IsShowcase);

@@ -95,7 +95,7 @@ public class TerminalTests
     // Halibut's desktop as the host builds it, then the Terminal window spawned and set up as a .nsh file opens it.
     private static Terminal Open(List<TerminalCommandSO> commands, List<TerminalParameterSO> parameters = null)
     {
-        Front.Boot(DEScene.HalibutDesktop);
+        Assert.True(Host.BootScene.Boot(DEScene.HalibutDesktop));
         TerminalCommands(commands, parameters ?? new List<TerminalParameterSO>());
 
         WindowController window = null;

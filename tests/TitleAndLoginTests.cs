@@ -28,8 +28,6 @@ namespace Tests;
 
 public class TitleAndLoginTests
 {
-    private static void Boot(DEScene first) => Front.Boot(first);
-
     private static bool In(DEScene scene) => SceneManager.GetActiveScene().name == DESceneUtils.GetSceneName(scene);
 
     private static bool Reaches(DEScene scene, int frames = 300) => EngineLoop.RunUntil(() => In(scene), frames, 0.1f);
@@ -52,7 +50,7 @@ public class TitleAndLoginTests
     public void TitleCardsLeadToTheLanguagePickerOnTheFirstStartThenToTheTitleScreen()
     {
         Front.Fresh();
-        Boot(DEScene.IntroSequence);
+        Assert.True(Boot(DEScene.IntroSequence));
         Assert.True(DESettingsProvider.FIRST_TIME_STARTUP.GetValue()); // a fresh install
 
         Assert.True(Reaches(DEScene.LanguagePicker));
@@ -70,7 +68,7 @@ public class TitleAndLoginTests
     // Boots in the intro scene, then goes to the title screen and takes its buttons.
     private void ToTitleScreen(Action beforeTitle)
     {
-        Boot(DEScene.IntroSequence);
+        Assert.True(Boot(DEScene.IntroSequence));
         beforeTitle();
         DESceneUtils.LoadScene(DEScene.TitleScreen);
         Assert.True(EngineLoop.RunUntil(() => SceneBootstrapper.HasBootstrapCompleted && (title = Scene<TitleScreenController>())
@@ -212,7 +210,7 @@ public class TitleAndLoginTests
     public void BootUpGoesToTheSafeModeDesktopWhenStuckInSafeModeAndToMaxsInTheGuppyChapter()
     {
         Front.Fresh();
-        Boot(DEScene.IntroSequence);
+        Assert.True(Boot(DEScene.IntroSequence));
         GuppyPersistenceRepository.Instance.SetIsStuckInSafeMode(true);
         GuppyPersistenceRepository.Instance.SetGuppyChapterEnabled(true);
         DESceneUtils.LoadScene(DEScene.BootUp);
@@ -235,7 +233,7 @@ public class TitleAndLoginTests
     public void ThreeYearsLaterCountsDownThenOpensGuppysDesktop()
     {
         Front.Fresh();
-        Boot(DEScene.ThreeYearsLater);
+        Assert.True(Boot(DEScene.ThreeYearsLater));
         EngineLoop.RunFrames(20, 0.1f);
         Assert.True(In(DEScene.ThreeYearsLater));
 
@@ -254,7 +252,7 @@ public class TitleAndLoginTests
 
     private void ToLogin(Action beforeLogin = null)
     {
-        Boot(DEScene.IntroSequence);
+        Assert.True(Boot(DEScene.IntroSequence));
         beforeLogin?.Invoke();
         DESceneUtils.LoadScene(DEScene.Login);
         Assert.True(EngineLoop.RunUntil(() => SceneBootstrapper.HasBootstrapCompleted && (login = Scene<LoginController>()), 100));
@@ -349,7 +347,7 @@ public class TitleAndLoginTests
     public void LanguagePickerSelectsTheLocaleAndSavesItOnOk()
     {
         Front.Fresh();
-        Boot(DEScene.IntroSequence);
+        Assert.True(Boot(DEScene.IntroSequence));
         Locales();
         DESceneUtils.LoadScene(DEScene.LanguagePicker);
         EngineLoop.RunFrames(10, 0.1f);

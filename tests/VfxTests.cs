@@ -34,17 +34,6 @@ public class VfxTests : IDisposable
 
     public void Dispose() => DataKit.DropDataFolders(new[] { dataFolder }, resetSettings: true);
 
-    // Boots a desktop over the test's data folder; registerScenes replaces the host's blank scenes.
-    private static void Boot(DEScene desktop, Action registerScenes = null)
-    {
-        EngineLoop.Reset();
-        registerScenes?.Invoke();
-        Register();
-        SceneManager.LoadScene(SceneName(desktop.ToString()));
-        Assert.True(EngineLoop.RunUntil(IsBooted, 600), "the desktop did not boot");
-        EngineLoop.RunFrames(5);
-    }
-
     private static T Global<T>() where T : VolumeComponent =>
         Assert.IsAssignableFrom<T>(Parts.Get<Volume>(PostProcessingVFXController.Instance, "postProcessVolume").profile.components.Single(c => c is T));
 
@@ -53,8 +42,7 @@ public class VfxTests : IDisposable
     [Fact]
     public void DisplaySettingsSwitchTheCrtFilterWithItsLensDistortionAndFilmGrainOnTheGlobalVolume()
     {
-        EngineLoop.Reset();
-        Boot(DEScene.HalibutDesktop);
+        Parts.BootDesktop(DEScene.HalibutDesktop);
         var (crt, lens, grain) = (Global<CRTFilterVolume>(), Global<LensDistortion>(), Global<FilmGrain>());
         Assert.True(crt.active && lens.active && grain.active);
         Assert.Equal((0.0005f, 0.15f, 0.564f), (crt.chromaticOffset.value, crt.scanlineContrast.value, crt.curvature.value));
@@ -92,8 +80,7 @@ public class VfxTests : IDisposable
     [Fact]
     public void AScreenSaverSceneTakesTheDesktopsFilterSettingsWhenLoadedAndFollowsLaterChanges()
     {
-        EngineLoop.Reset();
-        Boot(DEScene.HalibutDesktop, registerScenes: () => SceneManager.RegisterScene("Screensaver_" + DEScreenSaver.Stardust, _ => ScreenSaverScene()));
+        Parts.BootDesktop(DEScene.HalibutDesktop, () => SceneManager.RegisterScene("Screensaver_" + DEScreenSaver.Stardust, _ => ScreenSaverScene()));
         var panel = ControlPanelController.Instance;
         Parts.Run(panel.SetScanlinesEnabled(false));
         Parts.Run(panel.SetFilmGrainEnabled(false));
@@ -115,8 +102,7 @@ public class VfxTests : IDisposable
     [Fact]
     public void AGlitchActionDistortsTheScreenForItsDurationAndTheTitleCanSwitchEveryGlitchOff()
     {
-        EngineLoop.Reset();
-        Boot(DEScene.HalibutDesktop);
+        Parts.BootDesktop(DEScene.HalibutDesktop);
         var (distortion, blur) = (Global<LimitlessGlitch8>(), Global<Limitless_Glitch1>());
         distortion.active = blur.active = false;
 
@@ -143,8 +129,7 @@ public class VfxTests : IDisposable
     [Fact]
     public void RippleAndSafeModeVolumesTakeTheirSettingsAndSwitch()
     {
-        EngineLoop.Reset();
-        Boot(DEScene.HalibutDesktop);
+        Parts.BootDesktop(DEScene.HalibutDesktop);
         var vfx = PostProcessingVFXController.Instance;
 
         vfx.SetRippleVolumeSettings(new Vector2(0.2f, 0.8f), 12f, 3f, 0.5f, Color.red);
@@ -203,8 +188,7 @@ public class VfxTests : IDisposable
     public void GuppysHalibutDesktopGlitchesItsWallpaperAtTheSavedLevelAndTheLevelCommandChangesIt()
     {
         // Guppy crosses from Max's desktop to Halibut's through its shortcut.
-        EngineLoop.Reset();
-        Boot(DEScene.MaxDesktop);
+        Parts.BootDesktop(DEScene.MaxDesktop);
         var sweaters = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
         LocalizationSettings.RegisterAsset("en-US", "ImageFiles", "wallpaper_sweaters", sweaters);
         var wallpaper = new Material((Shader)null);
@@ -265,11 +249,12 @@ public class VfxTests : IDisposable
     public void TheDaemonCountsEveryBootAcrossRestartsAndItsReportSaysHowMany()
     {
         EngineLoop.Reset();
-        Boot(DEScene.HalibutDesktop);
+        Assert.True(Boot(DEScene.HalibutDesktop));
         Assert.Equal(1, Convert.ToInt32(DaemonSystemDataController.GetData(DEDaemonMetric.TimesOSBootedUp)));
         AwaitDaemonFile("\"TimesOSBootedUp\":1");
 
-        Boot(DEScene.HalibutDesktop);
+        EngineLoop.Reset(); // the same data folder: the count goes on
+        Assert.True(Boot(DEScene.HalibutDesktop));
         Assert.Equal(2, Convert.ToInt32(DaemonSystemDataController.GetData(DEDaemonMetric.TimesOSBootedUp)));
         var report = Front.Log(() => Assert.True(DevConsole.RunCommand("dmp TimesOSBootedUp")));
         Assert.Contains("Booted up computer 2 times", report);
