@@ -52,22 +52,14 @@ public class MiniGameTests : IDisposable
     private static void GiveMembershipCard(MonoBehaviour runner) => DataKit.Run(
         new DEFileAddAction { filepathToAdd = "inventory_progress/arcadeCard.img", directoryID = "inventory" }.Execute().ToUniTask(runner));
 
-    // Maximus's desktop holding a shortcut to each given program, his empty inventory, and the window services.
+    // Maximus's desktop (the host's) holding a shortcut to each given program and his empty inventory.
     private static void MaxDesktop(params DESoftwareType[] programs)
     {
-        SceneManager.RegisterScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop), _ => { });
-        SceneManager.LoadScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop));
         DataKit.ShipDirectory(DEUser.Maximus, FileSysConstants.DesktopDirectory,
             programs.Select(s => DataKit.File(s.ToString(), "shortcut", $"{{\"shortcutSoftware\":\"{s}\"}}")).ToArray());
         DataKit.ShipDirectory(DEUser.Maximus, "inventory");
-        DataKit.Run(FileSysBootstrap.Initialize());
-        NewObject<FileFactory>("FileFactory");
-        DataKit.LogIn(DEUser.Maximus);
-        DataKit.OpenDesktop();
+        Assert.True(Boot(DEScene.MaxDesktop));
         Parts.GiveEventIds(FMODEvents.Instance);
-        SceneParts.Child(GameObject.Find("WindowCanvas"), "VirtualCursor").tag = "VirtualCursor";
-        new GameObject("EventSystem").AddComponent<EventSystem>();
-        EngineLoop.Step();
     }
 
     // Double-clicks the program's desktop shortcut.
