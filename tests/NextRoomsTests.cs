@@ -99,25 +99,12 @@ public class NextRoomsTests : IDisposable
         SaveDataManager.Instance.SetCurrentUser(DEUser.Maximus);
     }
 
-    // The desktop's services that the mall reaches, on Maximus's save data.
-    private static void StartDesktop(Action desktop = null)
+    // Maximus's desktop (the host's), where the mall opens; the mall's repository forgets what an earlier save held.
+    private static void StartDesktop()
     {
-        // The desktop scene holds the window canvas and the taskbar; the input controller is there before it loads, as the boot leaves it.
-        SceneManager.RegisterScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop), _ =>
-        {
-            NewObject<InputController>("InputController");
-            var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>().transform;
-            Child(canvas.gameObject, "ContextMenu").AddComponent<ContextMenuController>();
-            DesktopScene.BuildTaskbar(canvas, DesktopScene.BuildStartMenu(canvas));
-            desktop?.Invoke();
-        });
-        SceneManager.LoadScene(DESceneUtils.GetSceneName(DEScene.MaxDesktop));
-        LoadSave();
-        var prefabs = BuildPrefabs();
-        foreach (var prefab in new[] { "audioControllerPrefab", "deThemeManager", "deWindowManager", "windowSpawnerController", "musicManager", "cutsceneController" })
-            Object.Instantiate(prefabs[prefab]);
-        new GameObject("EventSystem").AddComponent<EventSystem>();
-        EngineLoop.RunFrames(10);
+        Assert.True(Boot(DEScene.MaxDesktop));
+        ((IChapterPersistenceRepository)NextRoomsPersistenceRepository.Instance).ClearCache();
+        EngineLoop.RunFrames(10); // past the music's state change cooldown
     }
 
     // ---- the section scenes ----
@@ -564,7 +551,6 @@ public class NextRoomsTests : IDisposable
             Wire(hazel);
         });
         StartDesktop();
-        NewObject<FileFactory>("FileFactory");
         WriteDirectory("chatlogs", "{\"filename\":\"Hazel\",\"type\":\".folder\",\"parentDirectoryID\":\"chatlogs\",\"data\":{}}");
         WriteDirectory("Hazel");
         LocalizationSettings.RegisterString(LocalizationSettings.DefaultLocaleCode, "nextrooms_dialogues", "RoomieName_Hazel", "Hazel");
@@ -869,14 +855,7 @@ public class NextRoomsTests : IDisposable
     {
         EngineLoop.Reset();
         RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
-        StartDesktop(() =>
-        {
-            var fileRenderer = new GameObject("FileRenderer") { tag = "FileRenderer" };
-            fileRenderer.AddComponent<FileRenderer>();
-            var prefabs = BuildPrefabs();
-            Object.Instantiate(prefabs["selectableIconPool"]);
-            Object.Instantiate(prefabs["fileFactory"]);
-        });
+        StartDesktop();
         WriteDirectory("nextRooms", FileJson("inventory", ".folder", "nextRooms") + "," + FileJson("chatlogs", ".folder", "nextRooms"));
         WriteDirectory("inventory", FileJson("membershipCard", ".npg", "inventory", "{\"text\":\"CJ\"}") + "," + FileJson("looseChange", ".npg", "inventory", "{\"text\":\"25c\"}"));
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
