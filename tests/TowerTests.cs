@@ -112,31 +112,15 @@ public class TowerTests
 
     private static T Get<T>(object obj, string field) => (T)obj.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(obj);
 
-    /// <summary>The globals, the tower window (wired further by <paramref name="wire"/>) and a section scene holding the rooms
+    /// <summary>Admin's desktop (the host's), the tower window (wired further by <paramref name="wire"/>) and a section scene holding the rooms
     /// (and what <paramref name="buildScene"/> adds); then SetupTower, which enters the first room.</summary>
     private static Tower OpenTower(DETowerRoomSO[] rooms, Action<Tower> wire = null, Action<Tower, GameObject> buildScene = null)
     {
         var dataPath = Directory.CreateTempSubdirectory("tower-tests-").FullName;
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
         EngineLoop.Reset();
-        SceneManager.RegisterScene("AdminDesktopScene", _ =>
-        {
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-            var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>();
-            canvas.worldCamera = camera;
-            Part<RectTransform>(canvas.gameObject, "VirtualCursor").gameObject.tag = "VirtualCursor";
-        });
-        SceneManager.LoadScene("AdminDesktopScene");
-        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
+        Assert.True(Boot(OS.DEScene.AdminDesktop));
         ((IChapterPersistenceRepository)TowerPersistenceRepository.Instance).ClearCache();
-        NewObject<AudioController>("AudioController", c => c.gameObject.AddComponent<FMODEvents>());
-        NewObject<InputController>("InputController");
-        new GameObject("EventSystem").AddComponent<EventSystem>();
-        NewObject<DEWindowManager>("DEWindowManager");
-
-        NewObject<OS.Themes.DEThemeManager>("DEThemeManager", c => Set(c, "themes", Enum.GetValues<OS.DEThemeId>()
-            .Select(id => new OS.DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<SODefinitions.Themes.DETheme>() }).ToList()));
-        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
         Set(WindowPrefabs.Of<TowerSceneNavigationController>(DESoftwareType.Tower), "AlltowerSections",
             new List<DETowerScene> { new() { sectionId = DETowerSection.FirstFloor, sceneName = SectionScene } });
         var window = WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.Tower, "soft_Tower", WindowSpawningType.Centered)).GetAwaiter().GetResult();
