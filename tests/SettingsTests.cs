@@ -92,48 +92,23 @@ public class SettingsTests : IDisposable
 
     private static string ScreenSaverScene(DEScreenSaver screenSaver) => "Screensaver_" + screenSaver;
 
-    // The Max desktop scene as the control panel finds it, and one scene for each screen saver.
-    private static void EnterMaxDesktop()
-    {
-        var desktop = DESceneUtils.GetSceneName(DEScene.MaxDesktop);
-        SceneManager.RegisterScene(desktop, _ =>
-        {
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-            new GameObject("WindowCanvas").AddComponent<Canvas>().worldCamera = camera;
-            new GameObject("BackgroundImage").AddComponent<Image>();
-            new GameObject("ScreenSaverTransitioner").AddComponent<ScreenSaverTransitioner>();
-        });
-        foreach (var screenSaver in Enum.GetValues<DEScreenSaver>())
-            SceneManager.RegisterScene(ScreenSaverScene(screenSaver), _ => BuildScreenSaverScene());
-        SceneManager.LoadScene(desktop);
-    }
-
     private static Color WallpaperColor(DEDesktopWallpaper wallpaper) => new((int)wallpaper / 100f, 0.5f, 0.5f);
 
     [Fact]
     public void DesktopShowsTheUsersStoredWallpaperThemeAndScreenSaverAndTakesNewOnes()
     {
         EngineLoop.Reset();
-        EnterMaxDesktop();
-        DataKit.Run(DESettingsProvider.LoadSettings());
-        DataKit.LogIn(DEUser.Maximus);
+        Assert.True(Boot(DEScene.MaxDesktop));
         DataKit.Run(DESettingsProvider.MAX_WALLPAPER.SetNewValue(DEDesktopWallpaper.Fishes));
         DataKit.Run(DESettingsProvider.MAX_SCREENSAVER.SetNewValue(DEScreenSaver.Pipes));
         DataKit.Run(DESettingsProvider.MAX_THEME.SetNewValue(DEThemeId.Sea));
-        var themes = Enum.GetValues<DEThemeId>()
-            .Select(id => new DEThemeMetadata { themeIdId = id, deThemeScriptableObject = ScriptableObject.CreateInstance<DETheme>() }).ToList();
-        NewObject<InputController>("InputController");
-        NewObject<DEThemeManager>("DEThemeManager", c => Set(c, "themes", themes));
-        var controlPanel = NewObject<ControlPanelController>("ControlPanelController", c =>
-        {
-            Set(c, "themes", themes);
-            Set(c, "screenSaverToSceneNameDict", Enum.GetValues<DEScreenSaver>().ToDictionary(s => s, s => new DEScreenSaverMetadata { sceneName = ScreenSaverScene(s) }));
-            Set(c, "wallpaperToScreenNameDict", Enum.GetValues<DEDesktopWallpaper>().ToDictionary(w => w, w => new DEWallpaperMetadata { isSolidColor = true, color = WallpaperColor(w) }));
-        });
+        // The host's control panel, its wallpapers each of a colour of its own.
+        var controlPanel = UnityEngine.Object.FindObjectOfType<ControlPanelController>();
+        Set(controlPanel, "wallpaperToScreenNameDict", Enum.GetValues<DEDesktopWallpaper>().ToDictionary(w => w, w => new DEWallpaperMetadata { isSolidColor = true, color = WallpaperColor(w) }));
+        var themes = Parts.Get<List<DEThemeMetadata>>(controlPanel, "themes");
         using var themeEvents = new DataKit.Recorder<DEThemeEvent>(DEThemeObserver.Instance);
         DETheme Theme(DEThemeId id) => themes.Single(t => t.themeIdId == id).deThemeScriptableObject;
         var background = GameObject.Find("BackgroundImage").GetComponent<Image>();
-        EngineLoop.Step();
 
         DataKit.Run(controlPanel.Initialize());
 
