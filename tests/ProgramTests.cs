@@ -96,27 +96,17 @@ public class ProgramTests : IDisposable
         SynchronizationContext.SetSynchronizationContext(loopContext);
     }
 
-    // What every window leans on: the save data, the sound events, the theme, the window manager and the canvas windows go under.
-    private static void Desktop()
+    // Halibut's desktop (the host's) over an empty data folder, with the assets a test registers first; the chapter repositories,
+    // static caches of the save data, read it afresh.
+    private static void Desktop(Action assets = null)
     {
         Reset();
-        SceneManager.RegisterScene("HalibutDesktopScene", _ => { });
-        SceneManager.LoadScene("HalibutDesktopScene");
-        Run(NewObject<SaveDataManager>("SaveDataManager").Initialize());
-        SaveDataManager.Instance.SetCurrentUser(DEUser.Halibut);
-        // The chapter repositories are static caches of the save data: they read the new save afresh.
+        assets?.Invoke();
+        Assert.True(Boot(DEScene.HalibutDesktop));
         foreach (IChapterPersistenceRepository repository in new IChapterPersistenceRepository[] { CavePersistenceRepository.Instance,
                      NextRoomsPersistenceRepository.Instance, TowerPersistenceRepository.Instance, GuppyPersistenceRepository.Instance })
             repository.ClearCache();
-        var prefabs = BuildPrefabs();
-        foreach (var prefab in new[] { "fileFactory", "audioControllerPrefab", "deThemeManager", "windowSpawnerController" }) Object.Instantiate(prefabs[prefab]);
-        var canvas = new GameObject("WindowCanvas").AddComponent<Canvas>().transform;
-        DesktopScene.BuildTaskbar(canvas, DesktopScene.BuildStartMenu(canvas));
-        Run(((DEWindowManager)Object.Instantiate(prefabs["deWindowManager"])).Initialize());
     }
-
-    // The input controller, without its Start (which binds the cursor to a desktop scene's canvas).
-    private static void Input() => NewObject<InputController>("InputController", c => c.enabled = false);
 
     // Halibut's directory on disk, holding the files given as JSON.
     private static void WriteDirectory(string id, params string[] files)
@@ -203,18 +193,6 @@ public class ProgramTests : IDisposable
 
     private const string PizarroTable = "pizarro_dialogue_contents";
 
-    // The desktop parts Pizarro talks to, his factory, and his window prefab: a speech bubble typed by the typewriter and a reply bubble of buttons.
-    private static void PizarroDesktop()
-    {
-        Desktop();
-        Input();
-        NewObject<ControlPanelController>("ControlPanelController", c => c.enabled = false); // its Start applies display settings
-        NewObject<Cutscene.CutsceneController>("CutsceneController",
-            c => Set(c, "playableDirector", c.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>()));
-        NewObject<PizarroFactory>("PizarroFactory");
-        EngineLoop.Step();
-    }
-
     private static TMP_Text SpeechText(WindowController pizarro) => pizarro.GetComponentInChildren<Febucci.UI.TypewriterByCharacter>()?.GetComponent<TMP_Text>();
 
     private static PizarroReplyButtonController[] Replies(WindowController pizarro) =>
@@ -227,7 +205,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void PizarroTypesAMessageInHisWindowThenItsReplyButtonClosesTheBubble()
     {
-        PizarroDesktop();
+        Desktop();
         LocalizationSettings.RegisterString("en-US", PizarroTable, "Test_Hello", "Hello there, friend.");
         var finished = new Listener<DEOSEvent>();
         DEOSObserver.Instance.AddSubscriber(finished);
@@ -259,7 +237,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void PizarrosLightbulbOffersATipWhoseReplyGivesTheNextTip()
     {
-        PizarroDesktop();
+        Desktop();
         LocalizationSettings.RegisterString("en-US", PizarroTable, "Tip_A", "Tip A.");
         LocalizationSettings.RegisterString("en-US", PizarroTable, "Tip_B", "Tip B.");
         SaveDataManager.Instance.SetAvailableSystemTipDialogues(new List<DEPizarroSystemTipDialogue>
@@ -293,7 +271,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void PizarrosTalkToMeLinesAreUsedUpThenHeFallsBackOnTheUsersExhaustedLines()
     {
-        PizarroDesktop();
+        Desktop();
         SaveDataManager.Instance.AddAvailableTalkToMeDialogues(new DEPizarroTalkToMeDialogue("TalkToMe_1"));
         DEPizarroEvent.Sender.SendSimpleMessageEvent("Test_Hello", DEPizarroAnimation.Sassy);
         EngineLoop.RunFrames(3);
@@ -320,7 +298,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void PizarrosBlockingMessageHoldsTheInputUntilItIsShownAndAClickSkipsTheTyping()
     {
-        PizarroDesktop();
+        Desktop();
         LocalizationSettings.RegisterString("en-US", PizarroTable, "Test_Long", "A long message that takes a while to type out.");
         DEPizarroEvent.Sender.SendBlockingMessageEvent("Test_Long", DEPizarroAnimation.Sassy);
         EngineLoop.RunFrames(3);
@@ -337,17 +315,10 @@ public class ProgramTests : IDisposable
 
     // ---- StoryTeller+ ----
 
-    private static void StorytellerDesktop()
-    {
-        Desktop();
-        Input();
-    }
-
     [Fact]
     public void StoryTellerOpensAStoryTypesItThenSaysItHasShownIt()
     {
-        StorytellerDesktop();
-        Run(FileSysBootstrap.Initialize());
+        Desktop();
         var events = new Listener<DEOSEvent>();
         DEOSObserver.Instance.AddSubscriber(events);
         try
@@ -375,7 +346,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void StoryTellerShowsTheLocalizedStoryWithoutItsAuthorsCommentsAndStripsAFloodOfEffectTags()
     {
-        StorytellerDesktop();
+        Desktop();
         LocalizationSettings.RegisterString("en-US", "stp_contents", "Stp_Tale", "Hello <b>reader</b>.<?-- author note --> The end.");
         var window = Open(DESoftwareType.Storyteller);
         var reader = window.GetComponent<StoryReaderController>();
@@ -397,11 +368,6 @@ public class ProgramTests : IDisposable
 
     private static ChronologController OpenChronolog()
     {
-        Input();
-        NewObject<MusicManager>("MusicManager");
-        NewObject<SteamAchievementService>("SteamAchievementService");
-        NewObject<Cutscene.CutsceneController>("CutsceneController",
-            c => Set(c, "playableDirector", c.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>()));
         return Open(DESoftwareType.Chronolog).GetComponent<ChronologController>();
     }
 
@@ -524,7 +490,6 @@ public class ProgramTests : IDisposable
     // The browser window, its page prefabs linked as the test asks.
     private static WebSurferController OpenWebSurfer(Action<WebSurferController> linkPages = null)
     {
-        NewObject<SteamAchievementService>("SteamAchievementService");
         linkPages?.Invoke(WindowPrefabs.Of<WebSurferController>(DESoftwareType.Browser));
         return Open(DESoftwareType.Browser, "soft_WebSurfer").GetComponent<WebSurferController>();
     }
@@ -619,15 +584,9 @@ public class ProgramTests : IDisposable
 
     private static readonly string SketchyFolder = Path.Combine(FileSysConstants.GameDataFileSysPath, nameof(DEUser.Halibut), StringConstants.FileSysConstants.SketchyDataPath);
 
-    // The Sketchy window, the virtual cursor and the event system to point with.
+    // The Sketchy window, to point at with the desktop's virtual cursor.
     private static SketchyController OpenSketchy(string filename)
     {
-        Input();
-        _ = new GameObject("VirtualCursor") { tag = "VirtualCursor" };
-        InputController.Instance.ResetVirtualCursor();
-        InputController.Instance.PlayerControls.Gameplay.Click.Enable();
-        new GameObject("EventSystem").AddComponent<EventSystem>();
-        GameObject.Find("WindowCanvas").AddComponent<GraphicRaycaster>();
         Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, SketchyFolder));
         var sketchy = OpenFile("desktop/" + filename, DESoftwareType.Sketchy).GetComponent<SketchyController>();
         Assert.True(EngineLoop.RunUntil(() => IsShown(sketchy), 60));
@@ -663,8 +622,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void SketchyFillsTheDrawingWhereItIsClickedAndSavesIt()
     {
-        Desktop();
-        Run(FileSysBootstrap.Initialize());
+        Desktop(() => Resources.Register("Sketchy/picture_tex", Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), Vector2.zero)));
         var sketchy = OpenSketchy("picture.skt");
         var window = sketchy.GetComponent<WindowController>();
         Assert.Equal("picture", window.GetWindowTitle());
@@ -720,12 +678,6 @@ public class ProgramTests : IDisposable
         return sprite;
     }
 
-    private static void ImageViewerDesktop()
-    {
-        Desktop();
-        Input();
-    }
-
     private static ImageViewerController OpenImage(string filepath)
     {
         return OpenFile(filepath, DESoftwareType.ImageViewer).GetComponent<ImageViewerController>();
@@ -734,9 +686,8 @@ public class ProgramTests : IDisposable
     [Fact]
     public void ImageViewerShowsTheImageOfTheFileItOpensSizedToIt()
     {
-        ImageViewerDesktop();
-        var sprite = RegisterImage("cave/torch", 64, 48);
-        Run(FileSysBootstrap.Initialize());
+        Sprite sprite = null;
+        Desktop(() => sprite = RegisterImage("cave/torch", 64, 48));
 
         var viewer = OpenImage("desktop/torch.img");
 
@@ -752,7 +703,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void ImageViewerCollidersReportImagesMovedOntoAndOffEachOther()
     {
-        ImageViewerDesktop();
+        Desktop();
         RegisterImage("cave/rubicon", 64, 64);
         RegisterImage("cave/torch", 64, 64);
         string Image(string name, string tag) => FileJson(name, ".img",
@@ -789,14 +740,6 @@ public class ProgramTests : IDisposable
 
     // ---- ColorLens ----
 
-    // The window canvas seen through a camera, for the lens to lens it.
-    private static void LensCamera()
-    {
-        var camera = new GameObject("MainCamera").AddComponent<Camera>();
-        camera.transform.position = new Vector3(0f, 0f, -1000f);
-        GameObject.Find("WindowCanvas").GetComponent<Canvas>().worldCamera = camera;
-    }
-
     private static ColorLensController OpenColorLens()
     {
         var colorLens = Open(DESoftwareType.ColorLens).GetComponent<ColorLensController>();
@@ -811,11 +754,9 @@ public class ProgramTests : IDisposable
     public void ColorLensRedFilterIsSentAndLensesOnlyTheRedLayerOfOpenImages()
     {
         Desktop();
-        Input();
         RegisterImage("cave/wall", 64, 64);
         RegisterImage("cave/wall_red", 64, 64);
         WriteDirectory("desktop", FileJson("wall", ".img", "{\"imagePath\":\"cave/wall\",\"redMaskedImagePath\":\"cave/wall_red\"}"));
-        LensCamera();
         var viewer = OpenImage("desktop/wall.img");
         var events = new Listener<DEColorLensEvent>();
         DEColorLensObserver.Instance.AddSubscriber(events);
@@ -849,9 +790,6 @@ public class ProgramTests : IDisposable
     public void ColorLensDiscoversTheFakeWallOnlyThroughTheFilterItNeeds()
     {
         Desktop();
-        Input();
-        new GameObject("EventSystem").AddComponent<EventSystem>();
-        LensCamera();
         // The mall's cameras: the detector renders through the zone manager's brain (its Instance is set anew here, not left from another test).
         var cameras = new GameObject("Cameras");
         cameras.SetActive(false);
@@ -889,9 +827,6 @@ public class ProgramTests : IDisposable
     private static void InstallerDesktop()
     {
         Desktop();
-        Input();
-        NewObject<Cutscene.CutsceneController>("CutsceneController",
-            c => Set(c, "playableDirector", c.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>()));
         var copperBox = ScriptableObject.CreateInstance<InstallerSO>();
         copperBox.installerTitleLocKey = "CopperBox_Installer_Title";
         copperBox.installersLocKeys = new List<string> { "Installer_Step1", "Installer_Step2" };
@@ -958,8 +893,6 @@ public class ProgramTests : IDisposable
 
     private static NoteReaderController OpenNote(string filepath)
     {
-        Input();
-        new GameObject("EventSystem").AddComponent<EventSystem>();
         var note = OpenFile(filepath, DESoftwareType.NotePage).GetComponent<NoteReaderController>();
         EngineLoop.RunFrames(2);
         return note;
@@ -1098,7 +1031,6 @@ public class ProgramTests : IDisposable
 
     private static NextSocialController NextSocialPage()
     {
-        Input();
         LocalizationSettings.RegisterString("en-US", "Websurfer_contents", "NextSoc_Typing", "Max is typing{0}");
         LocalizationSettings.RegisterString("en-US", "Websurfer_contents", "NextSoc_GupMessage4", "I miss you");
         return NewObject<NextSocialController>("NextSocialChat", c => ((TMP_Text)Get(Wire(c), "typingStatusLabel")).gameObject.SetActive(false));
