@@ -141,8 +141,7 @@ public class CutsceneTests
         EngineLoop.Reset();
         NewSaveData(DEUser.NotSet);
         Run(DESettingsProvider.HAS_BEATEN_GAME.SetNewValue(hasBeatenGame));
-        Register();
-        DESceneUtils.LoadScene(DEScene.Credits);
+        Assert.True(Boot(DEScene.Credits));
         return Object.FindObjectOfType<EndCreditsController>();
     }
 
