@@ -474,7 +474,7 @@ namespace Host
             return line;
         }
 
-        private static TerminalCommandSO Command(TerminalCommandType type, string name)
+        public static TerminalCommandSO Command(TerminalCommandType type, string name)
         {
             var command = ScriptableObject.CreateInstance<TerminalCommandSO>();
             command.commandType = type;

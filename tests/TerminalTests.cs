@@ -68,12 +68,7 @@ public class TerminalTests
 
     private static TerminalCommandSO Command(TerminalCommandType type, string name, ActionContainer actions = null)
     {
-        var command = ScriptableObject.CreateInstance<TerminalCommandSO>();
-        command.commandType = type;
-        command.cmdStringLocId = "CMD_" + name;
-        command.cmdAliasLocId = "CMD_" + name + "_Aliases";
-        command.emptyArgumentOutputID = "CMD_" + name + "_Empty";
-        command.wrongArgumentOutputID = "CMD_" + name + "_Wrong";
+        var command = WindowPrefabs.Command(type, name);
         command.commandActionContainer = actions;
         LocalizationSettings.RegisterString("en-US", CommandTable, command.cmdStringLocId, name);
         return command;
