@@ -217,22 +217,6 @@ public class NextRoomsTests : IDisposable
 
     private static string Text(NextRoomsUIButtonController option) => option.transform.Find("nextRoomsButtonText").GetComponent<TMP_Text>().text;
 
-    /// <summary>Records what an event observer sends while it lives.</summary>
-    private sealed class Recorder<T> : IDESubscriber<T>, IDisposable where T : DEEvent
-    {
-        private readonly IDEObserver<T> observer;
-        public readonly List<T> Received = new();
-
-        public Recorder(IDEObserver<T> observer)
-        {
-            this.observer = observer;
-            observer.AddSubscriber(this);
-        }
-
-        public void ReceiveMessage(T message) => Received.Add(message);
-        public void Dispose() => observer.DeleteSubscriber(this);
-    }
-
     private static DENextRoomsDialogue Line(string id, params string[] options) => new() { dialogueId = id, dialogueLocKeys = new[] { id }, options = options };
 
     private static DENextRoomsDialogue Option(string id, string locKey) => new() { dialogueId = id, dialogueLocKeys = new[] { locKey }, actionBinding = id };
@@ -283,7 +267,7 @@ public class NextRoomsTests : IDisposable
         var username = mall.transform.Find("usernameInputField").GetComponent<TMP_InputField>();
         var password = mall.transform.Find("passwordInputField").GetComponent<TMP_InputField>();
 
-        using var warnings = new Recorder<DENotificationEvent>(DENotificationObserver.Instance);
+        using var warnings = new DataKit.Recorder<DENotificationEvent>(DENotificationObserver.Instance);
         username.text = "MAX";
         password.text = "password";
         password.onSubmit.Invoke(password.text);
@@ -400,8 +384,8 @@ public class NextRoomsTests : IDisposable
 
     // ---- A5 interact with an object, its dialogue, an option's action ----
 
-    [Fact]
-    public void InteractingWithAnObjectShowsItsDialogueAndAnOptionRunsItsAction()
+    // The mall at the hallway's door, the player standing by the Hazel plushie (its dialogue: inspect or leave) until it is the interactable.
+    private static (NextRoomWindowController mall, GameObject player, HazelPlushieController plushie) MallBesideHazelPlushie()
     {
         EngineLoop.Reset();
         ShipDialogues(FileSysConstants.InteractableDialoguePath, "XArcade_HazelPlushie", Line("Arcade_HazelDoll", "Inspect", "Leave"),
@@ -418,6 +402,13 @@ public class NextRoomsTests : IDisposable
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
         var player = Sections[DEScene.NextRoomHallway].Player;
         Assert.True(EngineLoop.RunUntil(() => ReferenceEquals(player.GetComponent<PlayerInteractionController>().GetCurrentInteractable(), plushie), 60));
+        return (mall, player, plushie);
+    }
+
+    [Fact]
+    public void InteractingWithAnObjectShowsItsDialogueAndAnOptionRunsItsAction()
+    {
+        var (mall, player, plushie) = MallBesideHazelPlushie();
         Assert.True(mall.transform.Find("pressToInteract").gameObject.activeSelf);
 
         Controls.MallPlayer.Interact.Trigger();
@@ -471,7 +462,7 @@ public class NextRoomsTests : IDisposable
         Options(mall).Single().OnPointerDown();
         EngineLoop.RunFrames(2);
 
-        using var warnings = new Recorder<DENotificationEvent>(DENotificationObserver.Instance);
+        using var warnings = new DataKit.Recorder<DENotificationEvent>(DENotificationObserver.Instance);
         InviteRoomie(mall, "nicole2297");
         Assert.Equal("OS_NextRooms_DuplicatedRoomie", Assert.Single(warnings.Received).AlertDescriptionStringId);
         Assert.False(mall.HasActiveConversation);
@@ -497,7 +488,7 @@ public class NextRoomsTests : IDisposable
         });
         StartDesktop();
         SaveDataManager.Instance.SetPuzzleCleared(DEPuzzleId.M_XArtStore);
-        using var cutscene = new Recorder<DENextRoomCutsceneEvent>(DENextRoomCutsceneObserver.Instance);
+        using var cutscene = new DataKit.Recorder<DENextRoomCutsceneEvent>(DENextRoomCutsceneObserver.Instance);
 
         OpenMallAt(DEScene.NextRoomJanitorCloset, "Door");
         var closet = Sections[DEScene.NextRoomJanitorCloset];
@@ -763,21 +754,7 @@ public class NextRoomsTests : IDisposable
     [Fact]
     public void EscapeLeavesAConversationByItsLeaveOptionAndInteractWaitsAMomentAfter()
     {
-        EngineLoop.Reset();
-        ShipDialogues(FileSysConstants.InteractableDialoguePath, "XArcade_HazelPlushie", Line("Arcade_HazelDoll", "Inspect", "Leave"),
-            Option("Inspect", "Arcade_HazelDoll_Inspect"), Option("Leave", "Generic_Leave_Option"), Option("JustOk", "Generic_Ok_Option"));
-        HazelPlushieController plushie = null;
-        RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway, (section, root) =>
-        {
-            plushie = Child(root, "HazelPlushie").AddComponent<HazelPlushieController>();
-            plushie.gameObject.AddComponent<BoxCollider>();
-            plushie.transform.position = new Vector3(4, 0, 6);
-            Set(plushie, "playerInteractionController", section.Player.GetComponent<PlayerInteractionController>());
-        });
-        StartDesktop();
-        var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
-        var player = Sections[DEScene.NextRoomHallway].Player;
-        Assert.True(EngineLoop.RunUntil(() => ReferenceEquals(player.GetComponent<PlayerInteractionController>().GetCurrentInteractable(), plushie), 60));
+        var (mall, player, plushie) = MallBesideHazelPlushie();
         Controls.MallPlayer.Interact.Trigger();
         EngineLoop.RunFrames(2);
         Assert.True(mall.HasActiveConversation);

@@ -54,12 +54,6 @@ public class ProgramTests : IDisposable
 
     public void Dispose() => SynchronizationContext.SetSynchronizationContext(previousContext);
 
-    private class Listener<T> : IDESubscriber<T> where T : DEEvent
-    {
-        public readonly List<T> Received = new();
-        public void ReceiveMessage(T message) => Received.Add(message);
-    }
-
     private static void Run(UniTask task)
     {
         Assert.True(EngineLoop.RunUntil(() => task.Status != UniTaskStatus.Pending, 600));
@@ -207,31 +201,23 @@ public class ProgramTests : IDisposable
     {
         Desktop();
         LocalizationSettings.RegisterString("en-US", PizarroTable, "Test_Hello", "Hello there, friend.");
-        var finished = new Listener<DEOSEvent>();
-        DEOSObserver.Instance.AddSubscriber(finished);
-        try
-        {
-            DEPizarroEvent.Sender.SendSimpleMessageEvent("Test_Hello", DEPizarroAnimation.Sassy);
-            EngineLoop.RunFrames(3);
+        using var finished = new DataKit.Recorder<DEOSEvent>(DEOSObserver.Instance);
+        DEPizarroEvent.Sender.SendSimpleMessageEvent("Test_Hello", DEPizarroAnimation.Sassy);
+        EngineLoop.RunFrames(3);
 
-            var window = Assert.Single(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.Pizarro));
-            Assert.Equal("Pizarro_Title", window.GetWindowTitle());
-            var text = SpeechText(window);
-            Assert.Equal("Hello there, friend.", text.text);
-            Assert.InRange(text.maxVisibleCharacters, 1, 10);
-            Assert.Empty(Replies(window));
+        var window = Assert.Single(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.Pizarro));
+        Assert.Equal("Pizarro_Title", window.GetWindowTitle());
+        var text = SpeechText(window);
+        Assert.Equal("Hello there, friend.", text.text);
+        Assert.InRange(text.maxVisibleCharacters, 1, 10);
+        Assert.Empty(Replies(window));
 
-            Assert.True(EngineLoop.RunUntil(() => Replies(window).Length > 0, 300));
-            Assert.Contains(finished.Received, e => e.OSEventType == DEOSEventType.PizarroDialogueFinished);
-            Assert.Equal(new[] { PizarroConstants.DialogReplyGenericDialogLocKey }, ReplyTexts(window));
+        Assert.True(EngineLoop.RunUntil(() => Replies(window).Length > 0, 300));
+        Assert.Contains(finished.Received, e => e.OSEventType == DEOSEventType.PizarroDialogueFinished);
+        Assert.Equal(new[] { PizarroConstants.DialogReplyGenericDialogLocKey }, ReplyTexts(window));
 
-            Press(Replies(window)[0]);
-            Assert.True(EngineLoop.RunUntil(() => SpeechText(window) == null, 60));
-        }
-        finally
-        {
-            DEOSObserver.Instance.DeleteSubscriber(finished);
-        }
+        Press(Replies(window)[0]);
+        Assert.True(EngineLoop.RunUntil(() => SpeechText(window) == null, 60));
     }
 
     [Fact]
@@ -319,28 +305,20 @@ public class ProgramTests : IDisposable
     public void StoryTellerOpensAStoryTypesItThenSaysItHasShownIt()
     {
         Desktop();
-        var events = new Listener<DEOSEvent>();
-        DEOSObserver.Instance.AddSubscriber(events);
-        try
-        {
-            var window = OpenFile("desktop/tale.stp", DESoftwareType.Storyteller);
-            var reader = window.GetComponent<StoryReaderController>();
-            var text = (TMP_Text)Get(reader, "textField");
-            Assert.Equal("tale", window.GetWindowTitle());
-            Assert.Equal("desktop/tale.stp", window.Filepath);
-            Assert.Equal("Once upon a time.", text.text);
-            Assert.False(reader.HasTextShown);
-            Assert.DoesNotContain(events.Received, e => e.OSEventType == DEOSEventType.StorytellerTypewriterFinished);
+        using var events = new DataKit.Recorder<DEOSEvent>(DEOSObserver.Instance);
+        var window = OpenFile("desktop/tale.stp", DESoftwareType.Storyteller);
+        var reader = window.GetComponent<StoryReaderController>();
+        var text = (TMP_Text)Get(reader, "textField");
+        Assert.Equal("tale", window.GetWindowTitle());
+        Assert.Equal("desktop/tale.stp", window.Filepath);
+        Assert.Equal("Once upon a time.", text.text);
+        Assert.False(reader.HasTextShown);
+        Assert.DoesNotContain(events.Received, e => e.OSEventType == DEOSEventType.StorytellerTypewriterFinished);
 
-            Assert.True(EngineLoop.RunUntil(() => reader.HasTextShown, 300));
-            var shown = Assert.Single(events.Received, e => e.OSEventType == DEOSEventType.StorytellerTypewriterFinished);
-            Assert.Equal("desktop/tale.stp", shown.FileData.file.GetFilepath());
-            Assert.Contains(events.Received, e => e.OSEventType == DEOSEventType.ProgressEval);
-        }
-        finally
-        {
-            DEOSObserver.Instance.DeleteSubscriber(events);
-        }
+        Assert.True(EngineLoop.RunUntil(() => reader.HasTextShown, 300));
+        var shown = Assert.Single(events.Received, e => e.OSEventType == DEOSEventType.StorytellerTypewriterFinished);
+        Assert.Equal("desktop/tale.stp", shown.FileData.file.GetFilepath());
+        Assert.Contains(events.Received, e => e.OSEventType == DEOSEventType.ProgressEval);
     }
 
     [Fact]
@@ -394,33 +372,25 @@ public class ProgramTests : IDisposable
             new DEChronologEntry { filepath = "chrono/second.res", content = "The second day.", date = "03-04-1999" });
         WriteChronolog(ChronologUser.Maximus);
         WriteChronolog(ChronologUser.Admin);
-        var selected = new Listener<DEChronologEvent>();
-        DEChronologObserver.Instance.AddSubscriber(selected);
-        try
-        {
-            var chronolog = OpenChronolog();
-            chronolog.ConfigureDefaultState();
-            Assert.True(EngineLoop.RunUntil(() => IsShown(chronolog), 120));
+        using var selected = new DataKit.Recorder<DEChronologEvent>(DEChronologObserver.Instance);
+        var chronolog = OpenChronolog();
+        chronolog.ConfigureDefaultState();
+        Assert.True(EngineLoop.RunUntil(() => IsShown(chronolog), 120));
 
-            var window = chronolog.GetComponent<WindowController>();
-            Assert.Equal("Chronolog_Title", window.GetWindowTitle());
-            Assert.Equal(new[] { true, true, false, false }, chronolog.GetComponentsInChildren<JournalTabController>(true).Select(t => t.gameObject.activeSelf));
-            Assert.Equal(new[] { "01-02-1999", "03-04-1999" }, Entries(chronolog).Select(EntryTitle));
-            var journal = (TMP_Text)Get(chronolog, "journalSectionText");
-            Assert.Equal("Chronolog_DefaultText", journal.text);
+        var window = chronolog.GetComponent<WindowController>();
+        Assert.Equal("Chronolog_Title", window.GetWindowTitle());
+        Assert.Equal(new[] { true, true, false, false }, chronolog.GetComponentsInChildren<JournalTabController>(true).Select(t => t.gameObject.activeSelf));
+        Assert.Equal(new[] { "01-02-1999", "03-04-1999" }, Entries(chronolog).Select(EntryTitle));
+        var journal = (TMP_Text)Get(chronolog, "journalSectionText");
+        Assert.Equal("Chronolog_DefaultText", journal.text);
 
-            ((Button)Get(Entries(chronolog)[1], "entryButton")).onClick.Invoke();
+        ((Button)Get(Entries(chronolog)[1], "entryButton")).onClick.Invoke();
 
-            Assert.Equal("The second day.", journal.text);
-            var entrySelected = Assert.Single(selected.Received, e => e.Type == DEChronologEventType.EntrySelected);
-            Assert.Equal("chrono/second.res", entrySelected.SelectedEntryFilepath);
-            Assert.Equal(ChronologUser.Halibut, entrySelected.ChronoUser);
-            Assert.True(((GameObject)Get(Entries(chronolog)[1], "selectedIndicator")).activeSelf);
-        }
-        finally
-        {
-            DEChronologObserver.Instance.DeleteSubscriber(selected);
-        }
+        Assert.Equal("The second day.", journal.text);
+        var entrySelected = Assert.Single(selected.Received, e => e.Type == DEChronologEventType.EntrySelected);
+        Assert.Equal("chrono/second.res", entrySelected.SelectedEntryFilepath);
+        Assert.Equal(ChronologUser.Halibut, entrySelected.ChronoUser);
+        Assert.True(((GameObject)Get(Entries(chronolog)[1], "selectedIndicator")).activeSelf);
     }
 
     [Fact]
@@ -430,31 +400,21 @@ public class ProgramTests : IDisposable
         WriteChronolog(ChronologUser.Halibut, new DEChronologEntry { filepath = "chrono/torn.res", date = "01-02-1999" });
         WriteChronolog(ChronologUser.Maximus);
         WriteChronolog(ChronologUser.Admin);
-        var notifications = new Listener<DENotificationEvent>();
-        var chronologEvents = new Listener<DEChronologEvent>();
-        DENotificationObserver.Instance.AddSubscriber(notifications);
-        DEChronologObserver.Instance.AddSubscriber(chronologEvents);
-        try
-        {
-            var chronolog = OpenChronolog();
-            chronolog.ConfigureDefaultState();
-            Assert.True(EngineLoop.RunUntil(() => IsShown(chronolog), 120));
-            var torn = Entries(chronolog)[0];
-            Assert.Equal("??-??-????", EntryTitle(torn));
+        using var notifications = new DataKit.Recorder<DENotificationEvent>(DENotificationObserver.Instance);
+        using var chronologEvents = new DataKit.Recorder<DEChronologEvent>(DEChronologObserver.Instance);
+        var chronolog = OpenChronolog();
+        chronolog.ConfigureDefaultState();
+        Assert.True(EngineLoop.RunUntil(() => IsShown(chronolog), 120));
+        var torn = Entries(chronolog)[0];
+        Assert.Equal("??-??-????", EntryTitle(torn));
 
-            ((Button)Get(torn, "entryButton")).onClick.Invoke();
+        ((Button)Get(torn, "entryButton")).onClick.Invoke();
 
-            var warning = Assert.Single(notifications.Received);
-            Assert.Equal(DENotificationEventType.Warning, warning.NotificationEventType);
-            Assert.Equal("ChronologDataCorruptionBody", warning.AlertDescriptionStringId);
-            Assert.DoesNotContain(chronologEvents.Received, e => e.Type == DEChronologEventType.EntrySelected);
-            Assert.False(((GameObject)Get(torn, "selectedIndicator")).activeSelf);
-        }
-        finally
-        {
-            DENotificationObserver.Instance.DeleteSubscriber(notifications);
-            DEChronologObserver.Instance.DeleteSubscriber(chronologEvents);
-        }
+        var warning = Assert.Single(notifications.Received);
+        Assert.Equal(DENotificationEventType.Warning, warning.NotificationEventType);
+        Assert.Equal("ChronologDataCorruptionBody", warning.AlertDescriptionStringId);
+        Assert.DoesNotContain(chronologEvents.Received, e => e.Type == DEChronologEventType.EntrySelected);
+        Assert.False(((GameObject)Get(torn, "selectedIndicator")).activeSelf);
     }
 
     [Fact]
@@ -503,31 +463,21 @@ public class ProgramTests : IDisposable
     public void WebSurferNavigatesToAPageShowsItsAddressAndRecordsTheVisit()
     {
         Desktop();
-        var webEvents = new Listener<DEWebSurferEvent>();
-        var osEvents = new Listener<DEOSEvent>();
-        DEWebSurferObserver.Instance.AddSubscriber(webEvents);
-        DEOSObserver.Instance.AddSubscriber(osEvents);
-        try
-        {
-            var webSurfer = OpenWebSurfer();
+        using var webEvents = new DataKit.Recorder<DEWebSurferEvent>(DEWebSurferObserver.Instance);
+        using var osEvents = new DataKit.Recorder<DEOSEvent>(DEOSObserver.Instance);
+        var webSurfer = OpenWebSurfer();
 
-            Run(webSurfer.DidNavigate("www.HelpUsFind.com/021299mfs/"));
-            EngineLoop.Step();
+        Run(webSurfer.DidNavigate("www.HelpUsFind.com/021299mfs/"));
+        EngineLoop.Step();
 
-            Assert.Equal("helpUsFindWebpage", ShownPage(webSurfer));
-            Assert.Equal("http://helpusfind.com/021299mfs", AddressBar(webSurfer));
-            Assert.True(CavePersistenceRepository.Instance.GetWebSurferHistory()["http://helpusfind.com/021299mfs"].hasBeenVisited);
-            Assert.Contains(osEvents.Received, e => e.OSEventType == DEOSEventType.WebsiteVisited);
-            var navigated = Assert.Single(webEvents.Received);
-            Assert.Equal(DEWebSurferEventType.DidNavigateToUrl, navigated.Type);
-            Assert.Equal("www.HelpUsFind.com/021299mfs/", navigated.Url);
-            Assert.True(IsShown(webSurfer));
-        }
-        finally
-        {
-            DEWebSurferObserver.Instance.DeleteSubscriber(webEvents);
-            DEOSObserver.Instance.DeleteSubscriber(osEvents);
-        }
+        Assert.Equal("helpUsFindWebpage", ShownPage(webSurfer));
+        Assert.Equal("http://helpusfind.com/021299mfs", AddressBar(webSurfer));
+        Assert.True(CavePersistenceRepository.Instance.GetWebSurferHistory()["http://helpusfind.com/021299mfs"].hasBeenVisited);
+        Assert.Contains(osEvents.Received, e => e.OSEventType == DEOSEventType.WebsiteVisited);
+        var navigated = Assert.Single(webEvents.Received);
+        Assert.Equal(DEWebSurferEventType.DidNavigateToUrl, navigated.Type);
+        Assert.Equal("www.HelpUsFind.com/021299mfs/", navigated.Url);
+        Assert.True(IsShown(webSurfer));
     }
 
     [Fact]
@@ -648,25 +598,17 @@ public class ProgramTests : IDisposable
                 mask.SetPixel(x, y, x < 50 ? Color.black : Color.white);
         Resources.Register("Sketchy/mannequin_mask", Sprite.Create(mask, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f)));
         WriteDirectory("desktop", FileJson("mannequin", ".skt", "{\"texturePath\":\"mannequin\",\"textureMask\":\"mannequin_mask\",\"sketchyMode\":5}"));
-        var events = new Listener<DESketchyEvent>();
-        DESketchyObserver.Instance.AddSubscriber(events);
-        try
-        {
-            var sketchy = OpenSketchy("mannequin.skt");
-            var copy = ((DESketchy)Result(FileIO.ReadFileFromFilePath("desktop/mannequin.skt")).data).texturePath;
-            Assert.NotEqual("mannequin", copy);
+        using var events = new DataKit.Recorder<DESketchyEvent>(DESketchyObserver.Instance);
+        var sketchy = OpenSketchy("mannequin.skt");
+        var copy = ((DESketchy)Result(FileIO.ReadFileFromFilePath("desktop/mannequin.skt")).data).texturePath;
+        Assert.NotEqual("mannequin", copy);
 
-            FillAt(sketchy, 20, 20);
-            Assert.Empty(events.Received);
+        FillAt(sketchy, 20, 20);
+        Assert.Empty(events.Received);
 
-            FillAt(sketchy, 80, 20);
-            Assert.Equal(DESketchyEventType.MannequinUpdate, Assert.Single(events.Received).EventType);
-            Assert.Equal((Color32)Color.red, PixelFromTop(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, SketchyFolder, copy + ".png")), 80, 20));
-        }
-        finally
-        {
-            DESketchyObserver.Instance.DeleteSubscriber(events);
-        }
+        FillAt(sketchy, 80, 20);
+        Assert.Equal(DESketchyEventType.MannequinUpdate, Assert.Single(events.Received).EventType);
+        Assert.Equal((Color32)Color.red, PixelFromTop(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, SketchyFolder, copy + ".png")), 80, 20));
     }
 
     // ---- Image viewer ----
@@ -709,33 +651,25 @@ public class ProgramTests : IDisposable
         string Image(string name, string tag) => FileJson(name, ".img",
             $"{{\"imagePath\":\"cave/{name}\",\"colliderType\":\"Box\",\"colliders\":[{{\"tag\":\"{tag}\",\"x\":64,\"y\":64}}]}}");
         WriteDirectory("desktop", Image("rubicon", "newRubiconBMP"), Image("torch", "Torch_On"));
-        var events = new Listener<DEImageColliderEvent>();
-        DEImageColliderObserver.Instance.AddSubscriber(events);
-        try
-        {
-            OpenImage("desktop/rubicon.img");
-            var torch = OpenImage("desktop/torch.img");
-            EngineLoop.RunFrames(2);
+        using var events = new DataKit.Recorder<DEImageColliderEvent>(DEImageColliderObserver.Instance);
+        OpenImage("desktop/rubicon.img");
+        var torch = OpenImage("desktop/torch.img");
+        EngineLoop.RunFrames(2);
 
-            var start = events.Received.First();
-            Assert.Equal(DEImageColliderEventType.Start, start.ImageColliderEventType);
-            Assert.All(events.Received.Skip(1), e => Assert.Equal(DEImageColliderEventType.Stay, e.ImageColliderEventType));
-            Assert.Equal(("desktop/torch.img", "Torch_On"), (start.TopImageFilePath, start.TopImageTag));
-            Assert.Equal(("desktop/rubicon.img", "newRubiconBMP"), (start.BottomImageFilePath, start.BottomImageTag));
-            Assert.InRange(start.NormalizedOverlap, 0.01f, 1f);
+        var start = events.Received.First();
+        Assert.Equal(DEImageColliderEventType.Start, start.ImageColliderEventType);
+        Assert.All(events.Received.Skip(1), e => Assert.Equal(DEImageColliderEventType.Stay, e.ImageColliderEventType));
+        Assert.Equal(("desktop/torch.img", "Torch_On"), (start.TopImageFilePath, start.TopImageTag));
+        Assert.Equal(("desktop/rubicon.img", "newRubiconBMP"), (start.BottomImageFilePath, start.BottomImageTag));
+        Assert.InRange(start.NormalizedOverlap, 0.01f, 1f);
 
-            torch.transform.position += new Vector3(500f, 0f, 0f);
-            EngineLoop.RunFrames(2);
+        torch.transform.position += new Vector3(500f, 0f, 0f);
+        EngineLoop.RunFrames(2);
 
-            var exit = events.Received.Last();
-            Assert.Equal(DEImageColliderEventType.Exit, exit.ImageColliderEventType);
-            Assert.Equal("Torch_On", exit.TopImageTag);
-            Assert.DoesNotContain(events.Received.Skip(1), e => e.ImageColliderEventType == DEImageColliderEventType.Start);
-        }
-        finally
-        {
-            DEImageColliderObserver.Instance.DeleteSubscriber(events);
-        }
+        var exit = events.Received.Last();
+        Assert.Equal(DEImageColliderEventType.Exit, exit.ImageColliderEventType);
+        Assert.Equal("Torch_On", exit.TopImageTag);
+        Assert.DoesNotContain(events.Received.Skip(1), e => e.ImageColliderEventType == DEImageColliderEventType.Start);
     }
 
     // ---- ColorLens ----
@@ -758,32 +692,24 @@ public class ProgramTests : IDisposable
         RegisterImage("cave/wall_red", 64, 64);
         WriteDirectory("desktop", FileJson("wall", ".img", "{\"imagePath\":\"cave/wall\",\"redMaskedImagePath\":\"cave/wall_red\"}"));
         var viewer = OpenImage("desktop/wall.img");
-        var events = new Listener<DEColorLensEvent>();
-        DEColorLensObserver.Instance.AddSubscriber(events);
-        try
-        {
-            var colorLens = OpenColorLens();
-            var redLayer = viewer.GetColorLensImage(ColorLensFilter.Red);
-            Assert.StartsWith("Lens_Instance_", redLayer.material.name);
-            Assert.True(IsToggled(colorLens, "CL_Filter_None"));
-            events.Received.Clear();
+        using var events = new DataKit.Recorder<DEColorLensEvent>(DEColorLensObserver.Instance);
+        var colorLens = OpenColorLens();
+        var redLayer = viewer.GetColorLensImage(ColorLensFilter.Red);
+        Assert.StartsWith("Lens_Instance_", redLayer.material.name);
+        Assert.True(IsToggled(colorLens, "CL_Filter_None"));
+        events.Received.Clear();
 
-            colorLens.SwitchLensFilter("Red");
-            EngineLoop.Step();
+        colorLens.SwitchLensFilter("Red");
+        EngineLoop.Step();
 
-            var sent = Assert.Single(events.Received);
-            Assert.Equal((ColorLensEventType.UpdatedFilter, ColorLensFilter.Red), (sent.ColorLensEventType, sent.FilterColor));
-            Assert.Same(((Dictionary<ColorLensFilter, Sprite>)Get(colorLens, "lensImages"))[ColorLensFilter.Red], ((Image)Get(colorLens, "lensImage")).sprite);
-            Assert.Equal(2, GameObject.Find("WindowCanvas").GetComponent<Canvas>().worldCamera.cullingMask);
-            Assert.True(IsToggled(colorLens, "CL_Filter_Red"));
-            Assert.False(IsToggled(colorLens, "CL_Filter_None"));
-            Assert.NotEqual(new Vector4(-1f, -1f, 0f, 0f), redLayer.material.GetVector(Shader.PropertyToID("_LensCenter")));
-            Assert.Equal(new Vector4(-1f, -1f, 0f, 0f), viewer.GetColorLensImage(ColorLensFilter.Blue).material.GetVector(Shader.PropertyToID("_LensCenter")));
-        }
-        finally
-        {
-            DEColorLensObserver.Instance.DeleteSubscriber(events);
-        }
+        var sent = Assert.Single(events.Received);
+        Assert.Equal((ColorLensEventType.UpdatedFilter, ColorLensFilter.Red), (sent.ColorLensEventType, sent.FilterColor));
+        Assert.Same(((Dictionary<ColorLensFilter, Sprite>)Get(colorLens, "lensImages"))[ColorLensFilter.Red], ((Image)Get(colorLens, "lensImage")).sprite);
+        Assert.Equal(2, GameObject.Find("WindowCanvas").GetComponent<Canvas>().worldCamera.cullingMask);
+        Assert.True(IsToggled(colorLens, "CL_Filter_Red"));
+        Assert.False(IsToggled(colorLens, "CL_Filter_None"));
+        Assert.NotEqual(new Vector4(-1f, -1f, 0f, 0f), redLayer.material.GetVector(Shader.PropertyToID("_LensCenter")));
+        Assert.Equal(new Vector4(-1f, -1f, 0f, 0f), viewer.GetColorLensImage(ColorLensFilter.Blue).material.GetVector(Shader.PropertyToID("_LensCenter")));
     }
 
     [Fact]
@@ -839,30 +765,22 @@ public class ProgramTests : IDisposable
     {
         InstallerDesktop();
         LocalizationSettings.RegisterString("en-US", "OS_misc_contents", "Installer_Step1", "Copying files");
-        var events = new Listener<DEOSEvent>();
-        DEOSObserver.Instance.AddSubscriber(events);
-        try
-        {
-            var installer = OpenFile("inventory/CopperBox_Installer.exe", DESoftwareType.DEInstaller);
-            EngineLoop.Step();
-            Assert.Equal("CopperBox_Installer_Title", installer.GetWindowTitle());
-            var controller = installer.GetComponent<InstallerController>();
-            Assert.Equal("Copying files", ((TMP_Text)Get(controller, "flavorText")).text);
-            Assert.Matches("^[0-9]+%$", ((TMP_Text)Get(controller, "percentageText")).text);
-            Assert.DoesNotContain(DESoftwareType.CopperBox, SaveDataManager.Instance.GetSoftwareInstalled());
+        using var events = new DataKit.Recorder<DEOSEvent>(DEOSObserver.Instance);
+        var installer = OpenFile("inventory/CopperBox_Installer.exe", DESoftwareType.DEInstaller);
+        EngineLoop.Step();
+        Assert.Equal("CopperBox_Installer_Title", installer.GetWindowTitle());
+        var controller = installer.GetComponent<InstallerController>();
+        Assert.Equal("Copying files", ((TMP_Text)Get(controller, "flavorText")).text);
+        Assert.Matches("^[0-9]+%$", ((TMP_Text)Get(controller, "percentageText")).text);
+        Assert.DoesNotContain(DESoftwareType.CopperBox, SaveDataManager.Instance.GetSoftwareInstalled());
 
-            Assert.True(EngineLoop.RunUntil(() => events.Received.Any(e => e.OSEventType == DEOSEventType.ProgramInstalled), 20, 0.5f));
+        Assert.True(EngineLoop.RunUntil(() => events.Received.Any(e => e.OSEventType == DEOSEventType.ProgramInstalled), 20, 0.5f));
 
-            Assert.Equal(DESoftwareType.CopperBox, events.Received.Single(e => e.OSEventType == DEOSEventType.ProgramInstalled).SoftwareType);
-            Assert.Contains(DESoftwareType.CopperBox, SaveDataManager.Instance.GetSoftwareInstalled());
-            Assert.False(Result(FileIO.FileExists("inventory/CopperBox_Installer.exe")));
-            EngineLoop.RunFrames(60);
-            Assert.Empty(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.DEInstaller));
-        }
-        finally
-        {
-            DEOSObserver.Instance.DeleteSubscriber(events);
-        }
+        Assert.Equal(DESoftwareType.CopperBox, events.Received.Single(e => e.OSEventType == DEOSEventType.ProgramInstalled).SoftwareType);
+        Assert.Contains(DESoftwareType.CopperBox, SaveDataManager.Instance.GetSoftwareInstalled());
+        Assert.False(Result(FileIO.FileExists("inventory/CopperBox_Installer.exe")));
+        EngineLoop.RunFrames(60);
+        Assert.Empty(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.DEInstaller));
     }
 
     [Fact]
@@ -871,22 +789,14 @@ public class ProgramTests : IDisposable
         InstallerDesktop();
         SaveDataManager.Instance.SetSoftwareInstalled(DESoftwareType.HalibutDesktopExplorer);
         WriteDirectory("desktop", FileJson("DE_Installer", ".exe", $"{{\"softwareInstallType\":\"{DESoftwareType.HalibutDesktopExplorer}\"}}"));
-        var notifications = new Listener<DENotificationEvent>();
-        DENotificationObserver.Instance.AddSubscriber(notifications);
-        try
-        {
-            Assert.Null(OpenFile("desktop/DE_Installer.exe", DESoftwareType.DEInstaller));
-            Assert.True(Result(FileIO.FileExists("desktop/desktopExplorer.folder")));
-            Assert.Empty(notifications.Received);
+        using var notifications = new DataKit.Recorder<DENotificationEvent>(DENotificationObserver.Instance);
+        Assert.Null(OpenFile("desktop/DE_Installer.exe", DESoftwareType.DEInstaller));
+        Assert.True(Result(FileIO.FileExists("desktop/desktopExplorer.folder")));
+        Assert.Empty(notifications.Received);
 
-            Assert.Null(OpenFile("desktop/DE_Installer.exe", DESoftwareType.DEInstaller));
-            Assert.Equal("InstallerDEExistingInstallationAlertBody", Assert.Single(notifications.Received).AlertDescriptionStringId);
-            Assert.Empty(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.DEInstaller));
-        }
-        finally
-        {
-            DENotificationObserver.Instance.DeleteSubscriber(notifications);
-        }
+        Assert.Null(OpenFile("desktop/DE_Installer.exe", DESoftwareType.DEInstaller));
+        Assert.Equal("InstallerDEExistingInstallationAlertBody", Assert.Single(notifications.Received).AlertDescriptionStringId);
+        Assert.Empty(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.DEInstaller));
     }
 
     // ---- Notepage ----
@@ -926,30 +836,22 @@ public class ProgramTests : IDisposable
         var note = OpenNote("desktop/letter.npg");
         var window = note.GetComponent<WindowController>();
         var field = (TMP_InputField)Get(note, "textField");
-        var notifications = new Listener<DENotificationEvent>();
-        DENotificationObserver.Instance.AddSubscriber(notifications);
-        try
-        {
-            Assert.True(Result(window.OnBeforeCloseCheck()));
-            Assert.Empty(notifications.Received);
+        using var notifications = new DataKit.Recorder<DENotificationEvent>(DENotificationObserver.Instance);
+        Assert.True(Result(window.OnBeforeCloseCheck()));
+        Assert.Empty(notifications.Received);
 
-            field.text = "Dear Leila, wait.";
-            var check = window.OnBeforeCloseCheck();
-            EngineLoop.Step();
-            var confirm = Assert.Single(notifications.Received);
-            Assert.Equal((DENotificationEventType.ConfirmAction, "UnsavedChangesBody"), (confirm.NotificationEventType, confirm.AlertDescriptionStringId));
-            confirm.DeclineAction();
-            Assert.False(Result(check));
+        field.text = "Dear Leila, wait.";
+        var check = window.OnBeforeCloseCheck();
+        EngineLoop.Step();
+        var confirm = Assert.Single(notifications.Received);
+        Assert.Equal((DENotificationEventType.ConfirmAction, "UnsavedChangesBody"), (confirm.NotificationEventType, confirm.AlertDescriptionStringId));
+        confirm.DeclineAction();
+        Assert.False(Result(check));
 
-            field.text = "Dear Leila,";
-            Assert.Equal("letter", window.GetWindowTitle());
-            Assert.True(Result(window.OnBeforeCloseCheck()));
-            Assert.Single(notifications.Received);
-        }
-        finally
-        {
-            DENotificationObserver.Instance.DeleteSubscriber(notifications);
-        }
+        field.text = "Dear Leila,";
+        Assert.Equal("letter", window.GetWindowTitle());
+        Assert.True(Result(window.OnBeforeCloseCheck()));
+        Assert.Single(notifications.Received);
     }
 
     // ---- Playtest feedback ----
@@ -1045,35 +947,27 @@ public class ProgramTests : IDisposable
         var chat = NextSocialPage();
         var typingStatus = (TMP_Text)Get(chat, "typingStatusLabel");
         var typing = (TMP_Text)Get(chat, "typingLabel");
-        var clicks = new Listener<DEWebSurferEvent>();
-        DEWebSurferObserver.Instance.AddSubscriber(clicks);
-        try
-        {
-            EngineLoop.Step();
-            Assert.False(IsActive(chat, "maxMessageContainer"));
+        using var clicks = new DataKit.Recorder<DEWebSurferEvent>(DEWebSurferObserver.Instance);
+        EngineLoop.Step();
+        Assert.False(IsActive(chat, "maxMessageContainer"));
 
-            var conversation = chat.StartMaxConversation();
-            Assert.False(InputController.Instance.GetInputInteractivity());
-            Assert.True(EngineLoop.RunUntil(() => typingStatus.gameObject.activeSelf && typingStatus.text.StartsWith("Max is typing"), 100, 0.1f));
-            Assert.True(EngineLoop.RunUntil(() => IsActive(chat, "maxMessageContainer"), 200, 0.1f));
-            Assert.False(typingStatus.gameObject.activeSelf);
-            Assert.True(IsActive(chat, "todayMarker"));
+        var conversation = chat.StartMaxConversation();
+        Assert.False(InputController.Instance.GetInputInteractivity());
+        Assert.True(EngineLoop.RunUntil(() => typingStatus.gameObject.activeSelf && typingStatus.text.StartsWith("Max is typing"), 100, 0.1f));
+        Assert.True(EngineLoop.RunUntil(() => IsActive(chat, "maxMessageContainer"), 200, 0.1f));
+        Assert.False(typingStatus.gameObject.activeSelf);
+        Assert.True(IsActive(chat, "todayMarker"));
 
-            Run(conversation);
-            Assert.Equal("I miss you", typing.text);
-            Assert.True(GuppyPersistenceRepository.Instance.HasWrittenNextSocialMessage());
-            Assert.True(InputController.Instance.GetInputInteractivity());
+        Run(conversation);
+        Assert.Equal("I miss you", typing.text);
+        Assert.True(GuppyPersistenceRepository.Instance.HasWrittenNextSocialMessage());
+        Assert.True(InputController.Instance.GetInputInteractivity());
 
-            chat.OnSendButtonClicked();
-            Assert.Equal("", typing.text);
-            Assert.True(IsActive(chat, "guppyMessageContainer"));
-            var send = Assert.Single(clicks.Received);
-            Assert.Equal((DEWebSurferEventType.DidClickOnHyperlink, "gameend"), (send.Type, send.Url));
-        }
-        finally
-        {
-            DEWebSurferObserver.Instance.DeleteSubscriber(clicks);
-        }
+        chat.OnSendButtonClicked();
+        Assert.Equal("", typing.text);
+        Assert.True(IsActive(chat, "guppyMessageContainer"));
+        var send = Assert.Single(clicks.Received);
+        Assert.Equal((DEWebSurferEventType.DidClickOnHyperlink, "gameend"), (send.Type, send.Url));
     }
 
     [Fact]
