@@ -128,7 +128,10 @@ public class MiniGameTests : IDisposable
     {
         EngineLoop.Reset();
         MaxDesktop(DESoftwareType.SlowSpace);
-        var wormHole = OpenShortcut<SlowSpaceWindowController>(DESoftwareType.SlowSpace);
+        Assert.True(DevConsole.RunCommand("sp"));
+        EngineLoop.RunFrames(2);
+        var wormHole = Assert.Single(DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.SlowSpace)).GetComponent<SlowSpaceWindowController>();
+        Assert.True(Get<CanvasGroup>(wormHole.GetComponent<WindowController>(), "canvasGroup").interactable);
         var rows = Get<List<TMP_Text>>(wormHole, "leaderboardLabels");
         var indicator = Get<RectTransform>(wormHole, "newHighScoreShipIndicator");
 

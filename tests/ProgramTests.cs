@@ -1,6 +1,7 @@
 using System.Reflection;
 using Audio;
 using Cysharp.Threading.Tasks;
+using DavidFDev.DevConsole;
 using DEInput;
 using Event;
 using Event.Chronolog;
@@ -484,17 +485,16 @@ public class ProgramTests : IDisposable
     public void WebSurferAddressBarAndHyperlinksBuildTheBackAndForwardHistory()
     {
         Desktop();
-        var webSurfer = OpenWebSurfer(prefab =>
-        {
-            var page = (GameObject)Get(prefab, "storytellerWebpage");
-            var link = Child(page, "Link");
-            link.AddComponent<Image>();
-            Set(page.GetComponent<WebsiteController>(), "websiteButtonInitialDictionary",
-                new Dictionary<Button, string> { [link.AddComponent<Button>()] = "cmaa.com/mainpage" });
-        });
+        var page = (GameObject)Get(WindowPrefabs.Of<WebSurferController>(DESoftwareType.Browser), "storytellerWebpage");
+        var link = Child(page, "Link");
+        link.AddComponent<Image>();
+        Set(page.GetComponent<WebsiteController>(), "websiteButtonInitialDictionary",
+            new Dictionary<Button, string> { [link.AddComponent<Button>()] = "cmaa.com/mainpage" });
+        // Opening the browser shows its home page, with nothing to go back to.
+        var webSurfer = OpenFile("desktop/webSurfer.browser", DESoftwareType.Browser).GetComponent<WebSurferController>();
         var back = (Button)Get(webSurfer, "backButton");
         var forward = (Button)Get(webSurfer, "forwardButton");
-        Run(webSurfer.DidNavigate("storytellerplus.com/about"));
+        Assert.Equal("storytellerWebpage", ShownPage(webSurfer));
         Assert.False(back.interactable);
 
         ((ToolbarAddressController)Get(webSurfer, "toolbarAddressBar")).addressBarInput.onSubmit.Invoke("helpusfind.com/021299mfs");
@@ -864,9 +864,10 @@ public class ProgramTests : IDisposable
         Set(form, "notionApiKey", "test-key");
         Set(form, "databaseId", "test-db");
         Set(form, "categoryOptions", new List<string> { "Bug", "Idea" });
-        var feedback = Open(DESoftwareType.PlaytestFeedbackForm).GetComponent<PlaytestFeedbackController>();
-        feedback.ConfigureDefaultState();
-        EngineLoop.Step();
+        Assert.True(DevConsole.RunCommand("pr"));
+        EngineLoop.RunFrames(2);
+        var feedback = DEWindowManager.Instance.GetCurrentFocusedWindow().GetComponent<PlaytestFeedbackController>();
+        Assert.True(IsShown(feedback));
         var error = (TMP_Text)Get(feedback, "errorLabel");
         var title = (TMP_InputField)Get(feedback, "feedbackTitleInputField");
         var summary = (TMP_InputField)Get(feedback, "feedbackSummaryInputField");

@@ -349,6 +349,13 @@ public class TitleAndLoginTests
         Front.Fresh();
         Assert.True(Boot(DEScene.IntroSequence));
         Locales();
+        // OK with the starting language unchanged saves it.
+        DESceneUtils.LoadScene(DEScene.LanguagePicker);
+        EngineLoop.RunFrames(10, 0.1f);
+        Click(Part<Button>(Scene<LanguagePickerController>(), "okButton"));
+        Assert.True(Reaches(DEScene.TitleScreen));
+        Assert.Equal("en-US", DESettingsProvider.SELECTED_LANGUAGE.GetValue());
+
         DESceneUtils.LoadScene(DEScene.LanguagePicker);
         EngineLoop.RunFrames(10, 0.1f);
         var picker = Scene<LanguagePickerController>();

@@ -218,6 +218,7 @@ namespace Program.WebSurfer
             addressInputField = toolbarAddressBar.addressBarInput;
             addressInputField.onSubmit.AddListener(BrowserSubmit);
             addressInputField.text = defaultWebAddress;
+            currentWebsite = defaultWebAddress;
         }
 
         public void BrowserRefresh()

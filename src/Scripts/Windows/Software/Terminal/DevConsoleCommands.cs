@@ -243,7 +243,7 @@ namespace DEDevConsole
         {
             WindowRecipe slidingTileWindow =
                 new WindowRecipe(DESoftwareType.SlowSpace, "", WindowSpawningType.OSDriven);
-            await WindowSpawnerController.SpawnWindow(slidingTileWindow);
+            (await WindowSpawnerController.SpawnWindow(slidingTileWindow)).GetComponent<SoftwareController>().ConfigureDefaultState();
         }
 
         [DevConsoleCommand("playtest-report", "pr", "Open Playtest Report")]
@@ -251,7 +251,7 @@ namespace DEDevConsole
         {
             WindowRecipe playtestFeedbackFormWindow =
                 new WindowRecipe(DESoftwareType.PlaytestFeedbackForm, "", WindowSpawningType.OSDriven);
-            await WindowSpawnerController.SpawnWindow(playtestFeedbackFormWindow);
+            (await WindowSpawnerController.SpawnWindow(playtestFeedbackFormWindow)).GetComponent<SoftwareController>().ConfigureDefaultState();
         }
 
         [DevConsoleCommand("toggle-mouse-interaction", "tmi", "Toggles the interactivity of the mouse")]

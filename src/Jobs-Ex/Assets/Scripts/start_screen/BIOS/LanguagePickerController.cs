@@ -83,6 +83,7 @@ namespace StartBIOS
             // Initialize with available options using the current selected locale
             int currentIndex = sortedLocales.IndexOf(UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale);
             if (currentIndex == -1) currentIndex = 0;
+            selectedLocale = sortedLocales[currentIndex].Identifier.Code;
 
             languagePicker.InitializeOptions(languageNames, currentIndex);
         }
