@@ -824,17 +824,12 @@ public class NextRoomsTests : IDisposable
 
     // ---- A6 inventory ----
 
-    private static string FileJson(string filename, string type, string directory, string data = "{}") =>
-        $"{{\"filename\":\"{filename}\",\"type\":\"{type}\",\"parentDirectoryID\":\"{directory}\",\"data\":{data}}}";
-
     [Fact]
     public void TheInventoryButtonOpensTheInventoryFolderBesideTheMall()
     {
         EngineLoop.Reset();
         RegisterSection(DEScene.NextRoomHallway, DENextRoomSection.Hallway);
         StartDesktop();
-        WriteDirectory("nextRooms", FileJson("inventory", ".folder", "nextRooms") + "," + FileJson("chatlogs", ".folder", "nextRooms"));
-        WriteDirectory("inventory", FileJson("membershipCard", ".npg", "inventory", "{\"text\":\"CJ\"}") + "," + FileJson("looseChange", ".npg", "inventory", "{\"text\":\"25c\"}"));
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
         var inventoryButton = mall.GetNavigationButton(DENextRoomUIMenuButtonType.Inventory);
         // The button's click, as the window prefab wires it.
@@ -843,8 +838,8 @@ public class NextRoomsTests : IDisposable
         inventoryButton.OnSimpleButtonPointerEvent();
         Assert.True(EngineLoop.RunUntil(() => mall.GetInventoryInstance(), 300));
         var inventory = mall.GetInventoryInstance();
-        Assert.True(EngineLoop.RunUntil(() => inventory.transform.Find("iconLayout").childCount == 2, 300));
-        Assert.Equal(new[] { "membershipCard", "looseChange" },
+        Assert.True(EngineLoop.RunUntil(() => inventory.transform.Find("iconLayout").childCount == 1, 300));
+        Assert.Equal(new[] { "CopperBox_Installer" },
             inventory.GetComponent<FileExplorerController>().SelectableFiles.Select(f => f.GetSelectableFileDEFile().filename));
         Assert.Equal((DESoftwareType.FileExplorer, DESoftwareType.Mall), (inventory.softwareType, inventory.DependsOnWindow));
         Assert.Same(inventory, DEWindowManager.Instance.GetCurrentFocusedWindow());
