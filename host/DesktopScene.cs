@@ -36,6 +36,9 @@ namespace Host
             cursor.tag = "VirtualCursor";
             ((RectTransform)cursor.transform).anchorMin = ((RectTransform)cursor.transform).anchorMax = new Vector2(0, 1);
             ContextMenuRows(canvas.Find("ContextMenu").GetComponent<ContextMenuController>());
+            // The context menu opens at the cursor's anchored position (from the screen's top-left), down and right of it.
+            var contextMenu = (RectTransform)canvas.Find("ContextMenu");
+            (contextMenu.anchorMin, contextMenu.anchorMax, contextMenu.pivot) = (new Vector2(0, 1), new Vector2(0, 1), new Vector2(0, 1));
             BuildTaskbar(canvas, BuildStartMenu(canvas));
             new GameObject("PizarroFactory").AddComponent<PizarroFactory>();
             // The desktop's music: each user's tracks are assets, none shipped here.
@@ -60,7 +63,9 @@ namespace Host
                 return new SubmenuAction { title = row.id.ToString(), action = action, submenuActionID = row.id.ToString() };
             }).ToList());
             var list = contextMenu.gameObject.AddComponent<ListMenuController>();
-            Set(list, "listMenuButtonGameObject", ListMenuRow());
+            var rowPrefab = ListMenuRow();
+            rowPrefab.layer = LayerMask.NameToLayer("ContextMenu"); // a click on it keeps the menu open for the row's button
+            Set(list, "listMenuButtonGameObject", rowPrefab);
             Wire(list);
         }
 
@@ -70,7 +75,9 @@ namespace Host
             row.AddComponent<LayoutElement>();
             row.AddComponent<Image>();
             var button = row.AddComponent<Button>();
-            Set(Wire(row.AddComponent<ListMenuRowController>()), "button", button);
+            var controller = row.AddComponent<ListMenuRowController>();
+            Set(controller, "button", button);
+            Wire(controller);
             return row;
         }
 

@@ -167,10 +167,11 @@ namespace Host
 
         // ---- mouse ----
 
-        // The pointer goes over the object, then its button goes down and up (twice for a double click), through the mouse device:
-        // the game's actions bound to the button see it. When the game's InputController handles the pointer (the scene has its
-        // virtual cursor) and the object is what the pointer hits, the InputController sends the pointer events; otherwise the
-        // start sends what Unity's input module sends: enter, down, up and click, to the object's handler of each.
+        // The pointer goes over the object (the centre of its rect, where the screen shows it: EventSystem.PointAt), then its button
+        // goes down and up (twice for a double click), through the mouse device: the game's actions bound to the button see it.
+        // When the game's InputController handles the pointer (the scene has its virtual cursor) and the object is what its pointer
+        // hits, the InputController sends the pointer events; otherwise the start sends what Unity's input module sends: enter, down,
+        // up and click, to the object's handler of each.
         private static void Click(string path, PointerEventData.InputButton button, int clicks)
         {
             GameObject target = null;
@@ -184,7 +185,8 @@ namespace Host
                     if (target == null) return;
                     var position = ScreenPoint(target);
                     Mouse.current.position.Set(position);
-                    byGame = GameTakesThePointer() && Hits(target, position);
+                    if (EventSystem.current) EventSystem.current.PointAt(target, position);
+                    Enter(target);
                 }
             };
             for (var click = 1; click <= clicks; click++)
@@ -193,6 +195,7 @@ namespace Host
                 steps.Add(() =>
                 {
                     if (target == null) return;
+                    if (count == 1) byGame = GameTakesThePointer() && Hits(target);
                     if (!byGame && target) SendClick(target, button, count);
                     if (byGame || !GameTakesThePointer()) control.Press();
                 });
@@ -201,11 +204,13 @@ namespace Host
             InFrames(steps.ToArray());
         }
 
+        // The centre of the object's rect on the screen.
         private static Vector2 ScreenPoint(GameObject target)
         {
             var canvas = target.GetComponentInParent<Canvas>();
             var camera = canvas == null || canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
-            return RectTransformUtility.WorldToScreenPoint(camera, target.transform.position);
+            var world = target.transform is RectTransform rect ? rect.TransformPoint(rect.rect.center) : target.transform.position;
+            return RectTransformUtility.WorldToScreenPoint(camera, world);
         }
 
         // The InputController follows the mouse with the scene's virtual cursor and raycasts from it.
@@ -215,13 +220,26 @@ namespace Host
             return InputController.Instance && InputController.Instance.isActiveAndEnabled && cursor && cursor.activeInHierarchy && EventSystem.current;
         }
 
-        // The first selectable under the pointer is the object, inside it or holds it.
-        private static bool Hits(GameObject target, Vector2 position)
+        // The virtual cursor stands where the mouse went (the frame after), and its raycast hits the object first, or, where the
+        // object takes no raycast (a title over an icon), its part on the same canvas that does.
+        private static bool Hits(GameObject target)
         {
+            var pointer = InputController.Instance.GetCurrentVirtualPointerData();
+            if ((pointer.position - Mouse.current.position.ReadValue()).sqrMagnitude >= 1f) return false;
             var results = new List<RaycastResult>();
-            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = position }, results);
-            var hit = results.Select(result => result.gameObject.GetComponentInParent<Selectable>()).FirstOrDefault(s => s != null);
-            return hit != null && (hit.transform == target.transform || hit.transform.IsChildOf(target.transform) || target.transform.IsChildOf(hit.transform));
+            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = pointer.position }, results);
+            return results.Count > 0 && target.transform.IsChildOf(results[0].gameObject.transform)
+                && results[0].gameObject.GetComponentInParent<Canvas>() == target.GetComponentInParent<Canvas>();
+        }
+
+        // What Unity's input module sends as the pointer moves over the object: exit to what it left, enter to the object.
+        private static void Enter(GameObject target)
+        {
+            if (entered == target) return;
+            var data = new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue(), pointerEnter = target };
+            if (entered) Send(entered, data, ExecuteEvents.pointerExitHandler);
+            Send(target, data, ExecuteEvents.pointerEnterHandler);
+            entered = target;
         }
 
         private static void SendClick(GameObject target, PointerEventData.InputButton button, int clickCount)
@@ -233,12 +251,6 @@ namespace Host
                 eligibleForClick = true, pointerEnter = target
             };
             data.pressPosition = data.position;
-            if (entered != target)
-            {
-                if (entered) Send(entered, data, ExecuteEvents.pointerExitHandler);
-                Send(target, data, ExecuteEvents.pointerEnterHandler);
-                entered = target;
-            }
             data.pointerPress = Send(target, data, ExecuteEvents.pointerDownHandler) ?? Handler<IPointerClickHandler>(target);
             if (eventSystem != null) eventSystem.SetSelectedGameObject(Handler<ISelectHandler>(target), data);
             Send(target, data, ExecuteEvents.pointerUpHandler);

@@ -174,7 +174,9 @@ namespace Host
         {
             var window = prefab.AddComponent<WindowController>();
             window.hasTaskbarTab = true;
+            prefab.tag = "SoftwareWindow"; // as the InputController finds the window a click hits
             window.localWindowCanvas = prefab.AddComponent<Canvas>();
+            window.localWindowCanvas.overrideSorting = true; // each window sorts by its own order, the focused one on top
             prefab.AddComponent<GraphicRaycaster>();
             var canvasGroup = prefab.AddComponent<CanvasGroup>();
             canvasGroup.alpha = 0f;
@@ -261,7 +263,7 @@ namespace Host
             var surface = Child(c.gameObject, "DrawSurface");
             var rect = (RectTransform)surface.transform;
             rect.pivot = new Vector2(0f, 1f);
-            rect.anchoredPosition = new Vector2(1000f, 1000f);
+            rect.anchoredPosition = new Vector2(1000f, -300f);
             var canvas = surface.AddComponent<SketchyCanvasController>();
             Set(canvas, "drawSurfaceRectTransform", rect);
             Set(canvas, "canvasImage", surface.AddComponent<RawImage>());

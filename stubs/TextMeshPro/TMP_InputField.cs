@@ -19,6 +19,7 @@ namespace TMPro
         [SerializeField] private Scrollbar m_VerticalScrollbar;
         [SerializeField] private string m_Text = "";
         [SerializeField] private int m_CharacterLimit;
+        [SerializeField] private bool m_OnFocusSelectAll = true;
         [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
@@ -61,11 +62,17 @@ namespace TMPro
             if (sendCallback) m_OnValueChanged.Invoke(m_Text);
         }
 
-        /// <summary>Gives the field keyboard focus (at once; Unity waits for the next frame).</summary>
+        /// <summary>Makes the field the EventSystem's selected object and gives it keyboard focus (at once; Unity waits for the next
+        /// frame): the focus selects all the text (m_OnFocusSelectAll) or puts the caret at its end.</summary>
         public void ActivateInputField()
         {
-            if (!IsInteractable()) return;
+            if (!IsInteractable() || m_HasFocus) return;
+            var system = EventSystem.current;
+            if (system != null && system.currentSelectedGameObject != gameObject && !system.alreadySelecting) system.SetSelectedGameObject(gameObject);
+            if (m_HasFocus) return; // the selection (OnSelect) gave it
             m_HasFocus = true;
+            m_AnchorPosition = m_OnFocusSelectAll ? 0 : m_Text.Length;
+            m_FocusPosition = m_Text.Length;
         }
 
         public void DeactivateInputField(bool clearSelection = false)

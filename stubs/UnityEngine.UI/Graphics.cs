@@ -56,13 +56,23 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Hits the active raycast-target graphics of this canvas whose rect holds the pointer, top-most (drawn last) first.</summary>
+        /// <summary>Hits the active raycast-target graphics of this canvas whose rect holds the pointer, top-most (drawn last) first;
+        /// where the pointer stands over an object (EventSystem.PointAt), that object and its ancestors of this canvas.</summary>
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
             var canvas = Canvas;
             if (canvas == null) return;
             var camera = eventCamera;
             var sortingOrder = SortingOrderOf(transform);
+            var pointed = EventSystem.current != null ? EventSystem.current.PointedAt(eventData.position) : null;
+            if (pointed != null)
+            {
+                if (!BlocksRaycasts(pointed.transform)) return;
+                for (var node = pointed.transform; node != null; node = node.parent)
+                    if (node.GetComponentInParent<Canvas>() == canvas && TakesRaycasts(node))
+                        resultAppendList.Add(new RaycastResult { gameObject = node.gameObject, module = this, sortingOrder = sortingOrder, screenPosition = eventData.position });
+                return;
+            }
             var drawn = new List<Graphic>();
             Collect(transform, canvas, drawn);
             for (int depth = drawn.Count - 1; depth >= 0; depth--)
@@ -102,6 +112,13 @@ namespace UnityEngine.UI
                 if (canvas.overrideSorting) break;
             }
             return found != null ? found.sortingOrder : 0;
+        }
+
+        // A part with no graphic stands for one that takes the pointer; a graphic takes it as a raycast target.
+        private static bool TakesRaycasts(Transform node)
+        {
+            var graphic = node.GetComponent<Graphic>();
+            return graphic == null || (graphic.raycastTarget && graphic.isActiveAndEnabled);
         }
 
         private static bool BlocksRaycasts(Transform node)

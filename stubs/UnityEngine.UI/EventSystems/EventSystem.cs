@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems' UIBehaviour, BaseRaycaster and EventSystem (selection and raycasts; no input module).
+// Stand-in for UnityEngine.EventSystems' UIBehaviour, BaseRaycaster and EventSystem (selection and raycasts; no input module; the object the host's pointer stands over).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -32,6 +32,8 @@ namespace UnityEngine.EventSystems
         private static readonly List<EventSystem> systems = new List<EventSystem>();
         private GameObject selected;
         private bool selecting;
+        private GameObject pointed;
+        private Vector2 pointedAt;
 
         internal bool alreadySelecting => selecting;
 
@@ -63,15 +65,34 @@ namespace UnityEngine.EventSystems
             finally { selecting = false; }
         }
 
-        /// <summary>Asks every active raycaster and sorts the hits top-most first.</summary>
+        /// <summary>Stand-in only: the pointer stands over this object at this screen point, as a screen shows it there above
+        /// all else (the host lays no parts out): a raycast at that point hits the object, then its ancestors, and nothing else.</summary>
+        public void PointAt(GameObject target, Vector2 screenPoint) => (pointed, pointedAt) = (target, screenPoint);
+
+        /// <summary>The object the pointer stands over at this point (within a pixel), if any.</summary>
+        internal GameObject PointedAt(Vector2 position) =>
+            pointed != null && pointed.activeInHierarchy && (position - pointedAt).sqrMagnitude < 1f ? pointed : null;
+
+        /// <summary>Asks every active raycaster and sorts the hits top-most first (where the pointer stands over an object: it, then its ancestors).</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
             foreach (var module in BaseRaycaster.active.ToArray())
                 if (module != null && module.IsActive()) module.Raycast(eventData, raycastResults);
-            var sorted = raycastResults.OrderByDescending(r => r.sortingOrder).ThenByDescending(r => r.depth).ToList();
+            var pointedObject = PointedAt(eventData.position);
+            var sorted = pointedObject != null
+                ? raycastResults.OrderBy(r => Height(pointedObject.transform, r.gameObject.transform)).ToList()
+                : raycastResults.OrderByDescending(r => r.sortingOrder).ThenByDescending(r => r.depth).ToList();
             raycastResults.Clear();
             raycastResults.AddRange(sorted);
+        }
+
+        // How many levels the ancestor stands above the node.
+        private static int Height(Transform node, Transform ancestor)
+        {
+            var height = 0;
+            for (var t = node; t != null && t != ancestor; t = t.parent) height++;
+            return height;
         }
     }
 }
