@@ -1,10 +1,14 @@
 // What a desktop scene holds besides the icons' parts (BootScene.BuildDesktop): the event system and the virtual cursor, the
 // context menu's rows, the taskbar with its tabs and clock, the start menu with its program rows, the Pizarro factory and the music track listener.
+using System;
 using System.Linq;
+using Desktop;
+using DEInput;
 using OS;
 using OS.MusicManagement;
 using Program;
 using SODefinitions;
+using SODefinitions.Cursor;
 using StartMenu;
 using UnityEngine;
 using UnityEngine.Events;
@@ -35,12 +39,40 @@ namespace Host
             var cursor = Child(canvas.gameObject, "VirtualCursor");
             cursor.tag = "VirtualCursor";
             ((RectTransform)cursor.transform).anchorMin = ((RectTransform)cursor.transform).anchorMax = new Vector2(0, 1);
+            VirtualMouse(cursor);
             ContextMenuRows(canvas.Find("ContextMenu").GetComponent<ContextMenuController>());
             BuildTaskbar(canvas, BuildStartMenu(canvas));
             new GameObject("PizarroFactory").AddComponent<PizarroFactory>();
             // The desktop's music: each user's tracks are assets, none shipped here.
             NewObject<DesktopTrackListener>("DesktopTrackListener", listener =>
                 (listener.halibutDesktopTracks, listener.maxDesktopTracks, listener.adminDesktopTracks, listener.guppyDesktopTracks) = (new(), new(), new(), new()));
+        }
+
+        // The virtual cursor's controller: a cursor asset for each DECursor, the image that shows it (no raycast target, as the pointer
+        // must not hit it), its sizes and the trail's prefab.
+        private static void VirtualMouse(GameObject cursor)
+        {
+            cursor.SetActive(false);
+            var mouse = cursor.AddComponent<VirtualMouseController>();
+            Set(mouse, "animator", cursor.AddComponent<Animator>());
+            var image = Child(cursor, "virtualMouseCursorImage").AddComponent<Image>();
+            image.raycastTarget = false;
+            Set(mouse, "virtualMouseCursorImage", image);
+            Set(mouse, "virtualMouseImageRectTransform", image.rectTransform);
+            Set(mouse, "cursorRectTransform", (RectTransform)cursor.transform);
+            Set(mouse, "cursorScriptableObjects", Enum.GetValues(typeof(DECursor)).Cast<DECursor>().Select(type =>
+            {
+                var asset = ScriptableObject.CreateInstance<CursorSO>();
+                Set(asset, "cursor", type);
+                Set(asset, "cursorSprite", NewSprite(type.ToString()));
+                return asset;
+            }).ToList());
+            foreach (var size in new[] { "defaultCursorSize", "towerCursorSize", "biosCursorSize" }) Set(mouse, size, new Vector2(32, 32));
+            var trail = EngineLoop.MarkAsPrefab(new GameObject("CursorTrail"));
+            trail.AddComponent<Image>().raycastTarget = false;
+            Set(mouse, "trailPrefab", trail);
+            Wire(mouse);
+            cursor.SetActive(true);
         }
 
         /// <summary>The context menu's rows, each calling its ContextMenuController method, as the scene's listeners do.</summary>
@@ -107,14 +139,22 @@ namespace Host
             var menuObject = Child(canvas.gameObject, "StartMenu");
             menuObject.SetActive(false);
             var menu = menuObject.AddComponent<StartMenuController>();
-            Set(menu, "programsDrawerController", Wire(Child(menu.gameObject, "programsDrawerController").AddComponent<StartMenuRowController>()));
+            var drawerRow = StartMenuRow(menu.gameObject, "programsDrawerController");
+            Set(menu, "programsDrawerController", drawerRow);
             var drawer = Child(menu.gameObject, "programsDrawer");
             Set(menu, "programsDrawer", drawer);
+            // The drawer row opens the drawer while the pointer is over it or over the drawer.
+            Set(drawerRow, "isDrawer", true);
+            Set(drawerRow, "listMenuObject", drawer);
+            foreach (var field in new[] { "settingsButton", "chronologButton", "documentsButton" })
+                Set(menu, field, StartMenuRow(menu.gameObject, field).GetComponent<Button>());
             Set(menu, "programsSubmenuLayout", Child(drawer, "programsSubmenuLayout").AddComponent<VerticalLayoutGroup>());
             Set(menu, "defaultProgramRows", DefaultPrograms.Select(software =>
             {
                 var row = Child(drawer, software.ToString());
+                row.layer = LayerMask.NameToLayer("StartMenuRow");
                 row.AddComponent<Image>();
+                row.AddComponent<ChildPointerHandler>().parentController = drawerRow;
                 return (row.AddComponent<Button>(), software);
             }).ToList());
             Set(menu, "unlockableStartMenuRows", UnlockablePrograms.Select(software =>
@@ -125,9 +165,31 @@ namespace Host
                 return row;
             }).ToList());
             var programRow = ListMenuRow();
+            programRow.layer = LayerMask.NameToLayer("StartMenuRow");
             programRow.AddComponent<ChildPointerHandler>();
             Set(menu, "listMenuRowPrefab", programRow);
-            return Wire(menu);
+            Wire(menu);
+            foreach (var row in new[] { "shutDownButton", "logOffButton" }) menu.transform.Find(row).gameObject.layer = LayerMask.NameToLayer("StartMenuRow");
+            // The desktop scene hands its start menu to the InputController, which dismisses it, once the scene's systems are up.
+            Action handOver = null;
+            handOver = () =>
+            {
+                SceneBootstrapper.OnBootstrapComplete -= handOver;
+                InputController.Instance.SetStartMenuReference(menu);
+            };
+            SceneBootstrapper.OnBootstrapComplete += handOver;
+            return menu;
+        }
+
+        // A start menu row (layer StartMenuRow, which the InputController keeps the menu open for): its button and row controller.
+        private static StartMenuRowController StartMenuRow(GameObject menu, string name)
+        {
+            var row = Child(menu, name);
+            row.layer = LayerMask.NameToLayer("StartMenuRow");
+            row.AddComponent<Image>();
+            var controller = row.AddComponent<StartMenuRowController>();
+            Set(controller, "button", row.AddComponent<Button>());
+            return Wire(controller);
         }
     }
 }

@@ -15,7 +15,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
-using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -98,20 +97,12 @@ public class TitleAndLoginTests
         Assert.Equal(DESettingsProvider.SELECTED_LANGUAGE.GetValue(), DESettingsProvider.GAMEFILE_LANGUAGE.GetValue());
     }
 
-    // The locales the game ships (blank ones here).
-    private static void Locales()
-    {
-        foreach (var code in DesktopExplorerUtils.OrderedSupportedLocaleCodes)
-            LocalizationSettings.AvailableLocales.AddLocale(Locale.CreateLocale(code));
-    }
-
     [Fact]
     public void ContinuingASaveMadeInAnotherLanguageAsksFirstThenBootsUpInTheSavesLanguage()
     {
         Front.Fresh();
         ToTitleScreen(() =>
         {
-            Locales();
             SaveDataManager.Instance.SetPuzzleCleared(Progress.Puzzles.DEPuzzleId.P1Inanna);
             Front.Await(DESettingsProvider.SELECTED_LANGUAGE.SetNewValue("en-US"));
             Front.Await(DESettingsProvider.GAMEFILE_LANGUAGE.SetNewValue("es-MX"));
@@ -348,7 +339,6 @@ public class TitleAndLoginTests
     {
         Front.Fresh();
         Assert.True(Boot(DEScene.IntroSequence));
-        Locales();
         DESceneUtils.LoadScene(DEScene.LanguagePicker);
         EngineLoop.RunFrames(10, 0.1f);
         var picker = Scene<LanguagePickerController>();
@@ -366,7 +356,7 @@ public class TitleAndLoginTests
 
     private void ToSettings()
     {
-        ToTitleScreen(Locales);
+        ToTitleScreen(() => { });
         Click(options);
         Assert.True(Reaches(DEScene.BIOSSettings));
         EngineLoop.RunFrames(5);

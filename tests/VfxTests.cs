@@ -176,12 +176,6 @@ public class VfxTests : IDisposable
 
     // ---- the desktop glitch ----
 
-    private static DesktopGlitchProfileSO.GlitchLevelConfig Level(int level, float materialValue, DesktopGlitchVFX? vfx = null) => new()
-    {
-        level = level, materialGlitchValue = materialValue, intervalRange = new Vector2(0.1f, 0.1f),
-        vfxPool = vfx is { } v ? new() { new() { vfx = v, activationTimeRange = new Vector2(0.3f, 0.3f) } } : new()
-    };
-
     private static float GlitchValue(Material material) => material.GetFloat(Shader.PropertyToID("_GlitchLevel"));
 
     [Fact]
@@ -189,51 +183,32 @@ public class VfxTests : IDisposable
     {
         // Guppy crosses from Max's desktop to Halibut's through its shortcut.
         Parts.BootDesktop(DEScene.MaxDesktop);
-        var sweaters = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-        LocalizationSettings.RegisterAsset("en-US", "ImageFiles", "wallpaper_sweaters", sweaters);
-        var wallpaper = new Material((Shader)null);
-        wallpaper.SetFloat("_GlitchLevel", 0f);
-        var profile = ScriptableObject.CreateInstance<DesktopGlitchProfileSO>();
-        Set(profile, "levels", new List<DesktopGlitchProfileSO.GlitchLevelConfig>
-        {
-            Level(0, 0.1f), Level(2, 0.5f, DesktopGlitchVFX.StaticDistortion6), Level(3, 0.9f, DesktopGlitchVFX.ErraticChromaticAberration7)
-        });
-        UnityEngine.Events.UnityAction<Scene, LoadSceneMode> giveAssets = (_, _) =>
-        {
-            var desktop = Object.FindObjectOfType<DesktopBootstrapper>();
-            Set(desktop, "gHalibutWallpaperMaterial", wallpaper);
-            Set(desktop, "glitchProfile", profile);
-        };
-        SceneManager.sceneLoaded += giveAssets;
-        try
-        {
-            GuppyPersistenceRepository.Instance.SetDesktopGlitchLevel(2);
-            var shortcut = new DEShortcut(DESoftwareType.HalibutDesktop);
-            shortcut.file = new DEFile { filename = "Halibut", type = DEFileType.shortcut, parentDirectoryID = FileSysConstants.DesktopDirectory, data = shortcut };
-            DataKit.InFrame(() => shortcut.OpenFileAction(new WindowRecipe(DESoftwareType.HalibutDesktop)));
-            Assert.True(EngineLoop.RunUntil(() => DesktopGlitchController.Current && DesktopGlitchController.Current.GetComponent<DesktopBootstrapper>(), 600),
-                "the glitched desktop did not start its glitch");
-        }
-        finally
-        {
-            SceneManager.sceneLoaded -= giveAssets;
-        }
+        GuppyPersistenceRepository.Instance.SetDesktopGlitchLevel(2);
+        var shortcut = new DEShortcut(DESoftwareType.HalibutDesktop);
+        shortcut.file = new DEFile { filename = "Halibut", type = DEFileType.shortcut, parentDirectoryID = FileSysConstants.DesktopDirectory, data = shortcut };
+        DataKit.InFrame(() => shortcut.OpenFileAction(new WindowRecipe(DESoftwareType.HalibutDesktop)));
+        Assert.True(EngineLoop.RunUntil(() => DesktopGlitchController.Current && DesktopGlitchController.Current.GetComponent<DesktopBootstrapper>(), 600),
+            "the glitched desktop did not start its glitch");
         Assert.Equal(DEUser.GHalibut, SaveDataManager.Instance.GetCurrentUser());
-        var shown = Object.FindObjectOfType<DesktopBootstrapper>().GetComponentInParent<Canvas>().transform.Find("BackgroundImage").GetComponent<UnityEngine.UI.Image>().material;
+        // The host's wallpaper material, glitch profile and localized wallpaper.
+        var desktop = Object.FindObjectOfType<DesktopBootstrapper>();
+        var (wallpaper, profile) = (Parts.Get<Material>(desktop, "gHalibutWallpaperMaterial"), Parts.Get<DesktopGlitchProfileSO>(desktop, "glitchProfile"));
+        var sweaters = LocalizationSettings.AssetDatabase.GetLocalizedAssetAsync<Sprite>("ImageFiles", "wallpaper_sweaters").Result;
+        var shown = desktop.GetComponentInParent<Canvas>().transform.Find("BackgroundImage").GetComponent<UnityEngine.UI.Image>().material;
         Assert.NotSame(wallpaper, shown);
-        Assert.Equal(0.5f, GlitchValue(shown));
+        Assert.Equal(profile.GetConfig(2).materialGlitchValue, GlitchValue(shown));
         Assert.Same(sweaters.texture, shown.GetTexture(Shader.PropertyToID("_Wallpaper_2")));
         var (staticDistortion, chromatic) = (Global<LimitlessGlitch6>(), Global<LimitlessGlitch7>());
-        Assert.True(EngineLoop.RunUntil(() => staticDistortion.active, 30), "no glitch popped at level 2");
-        Assert.True(EngineLoop.RunUntil(() => !staticDistortion.active, 30), "the glitch did not end");
+        Assert.True(EngineLoop.RunUntil(() => staticDistortion.active, 120), "no glitch popped at level 2");
+        Assert.True(EngineLoop.RunUntil(() => !staticDistortion.active, 60), "the glitch did not end");
 
         Assert.True(DevConsole.RunCommand("setdeskglitch 7"));
-        Assert.Equal((0.9f, 3), (GlitchValue(shown), GuppyPersistenceRepository.Instance.GetDesktopGlitchLevel()));
-        Assert.True(EngineLoop.RunUntil(() => chromatic.active, 30), "no glitch popped at level 3");
+        Assert.Equal((profile.GetConfig(3).materialGlitchValue, 3), (GlitchValue(shown), GuppyPersistenceRepository.Instance.GetDesktopGlitchLevel()));
+        Assert.True(EngineLoop.RunUntil(() => chromatic.active, 120), "no glitch popped at level 3");
         Assert.False(staticDistortion.active);
 
         Assert.True(DevConsole.RunCommand("setdeskglitch 0"));
-        Assert.Equal(0.1f, GlitchValue(shown));
+        Assert.Equal(profile.GetConfig(0).materialGlitchValue, GlitchValue(shown));
         EngineLoop.RunFrames(60);
         Assert.False(chromatic.active || staticDistortion.active);
     }
