@@ -34,7 +34,9 @@ namespace Host
             Debug.Log($"[Host] Ready at frame {Time.frameCount}; type developer console commands");
 
             string line;
-            while ((line = Console.ReadLine()) != null)
+            // Until the input ends or the game quits (Application.Quit).
+            var quit = Application.exitCancellationToken;
+            while (!quit.IsCancellationRequested && (line = Console.ReadLine()) != null)
             {
                 if (line.Trim().Length == 0) continue;
                 Console.WriteLine("> " + line);
@@ -42,6 +44,11 @@ namespace Host
                 EngineLoop.RunFrames(30);
             }
 
+            if (quit.IsCancellationRequested)
+            {
+                Debug.Log("[Host] The game quit");
+                return 0;
+            }
             Application.Quit();
             EngineLoop.RunFrames(30);
             return 0;

@@ -187,7 +187,7 @@ namespace Host
             var text = EngineLoop.MarkAsPrefab(new GameObject("CreditText")).AddComponent<TextMeshProUGUI>();
             Set(c, "sectionPrefab", (TMP_Text)text);
             Set(c, "titlePrefab", (TMP_Text)text);
-            Set(c, "skipAction", InputActionReference.Create(new InputAction("Skip")));
+            Set(c, "skipAction", InputActionReference.Create(new InputAction("Skip", binding: "<Keyboard>/escape")));
             Set(c, "fastForwardAction", InputActionReference.Create(new InputAction("FastForward")));
             Wire(c);
             ((RectTransform)c.transform.Find("contentRoot")).sizeDelta = new Vector2(800, 300);
