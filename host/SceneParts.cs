@@ -31,6 +31,16 @@ namespace Host
         /// <summary>A child object holding a component of the given type.</summary>
         public static T Part<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
 
+        /// <summary>Makes the object a button whose click calls the target's method (with the argument set with it), as a listener
+        /// set in the editor does.</summary>
+        public static Button ButtonCalling(GameObject go, Object target, string method, object argument = null)
+        {
+            go.AddComponent<Image>();
+            var button = go.AddComponent<Button>();
+            button.onClick.AddPersistentListener(target, method, argument);
+            return button;
+        }
+
         // Gives each empty serialized reference to a GameObject or an engine component a child object of its own, as the prefab would.
         public static T Wire<T>(T component) where T : Component
         {

@@ -244,22 +244,21 @@ namespace Host
             return go.AddComponent<Button>();
         }
 
-        // A BIOS setting picker: its value, title and button; a volume picker also its level bar and arrow buttons (hidden until selected).
+        // A BIOS setting picker: its value, title, button and arrow buttons (hidden until selected); a volume picker also its level bar.
         private static SettingSelectorController Picker(GameObject parent, string name, bool volume = false)
         {
             var picker = Child(parent, name).AddComponent<SettingSelectorController>();
             Set(picker, "settingButton", picker.gameObject.AddComponent<Button>());
-            if (volume)
+            if (volume) Set(picker, "isVolumePicker", true);
+            // Its arrows (shown while it is selected), each stepping through its options as the prefab's listener does.
+            foreach (var (side, method) in new[] { ("leftButton", "NavigateLeft"), ("rightButton", "NavigateRight") })
             {
-                Set(picker, "isVolumePicker", true);
-                foreach (var side in new[] { "leftButton", "rightButton" })
-                {
-                    var button = Child(picker.gameObject, side).AddComponent<SettingSelectorAdjustButtonController>();
-                    button.image = button.gameObject.AddComponent<Image>();
-                    button.buttonText = Child(button.gameObject, "buttonText").AddComponent<TextMeshProUGUI>();
-                    button.gameObject.SetActive(false);
-                    Set(picker, side, button);
-                }
+                var button = Child(picker.gameObject, side).AddComponent<SettingSelectorAdjustButtonController>();
+                ButtonCalling(button.gameObject, picker, method);
+                button.image = button.GetComponent<Image>();
+                button.buttonText = Child(button.gameObject, "buttonText").AddComponent<TextMeshProUGUI>();
+                button.gameObject.SetActive(false);
+                Set(picker, side, button);
             }
             return Wire(picker);
         }

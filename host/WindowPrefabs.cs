@@ -40,7 +40,9 @@ using Program.Tower.Interactables;
 using Program.Tower.Navigation;
 using Program.Tower.UI;
 using Program.WebSurfer;
+using Progress.Actions.Tower.CommandActions.RoomNavigation;
 using SODefinitions;
+using SODefinitions.Puzzle;
 using SODefinitions.TerminalSO;
 using SODefinitions.Tower;
 using StartBIOS;
@@ -96,30 +98,44 @@ namespace Host
                 var text = Child(c.gameObject, "textField");
                 Set(c, "textField", text.AddComponent<TextMeshProUGUI>());
                 Set(c, "typewriter", text.AddComponent<TypewriterByCharacter>());
-            }, menuRows: new[] { "STP_ZoomIn", "STP_ZoomOut" }),
+            }, menuRows: new[]
+            {
+                Row("File", "", "OpenSourceCode"), Row("Edit", "STP_ZoomIn", "EditZoomInAction"), Row("Edit", "STP_ZoomOut", "EditZoomOutAction")
+            }),
             [DESoftwareType.Browser] = WebSurfer(),
             [DESoftwareType.VolumeMixer] = Window<VolumeMixerController>(DESoftwareType.VolumeMixer, "VolumeMixer",
                 c => Set(c, "volumeMixerElementPrefab", VolumeMixerElement()), uniqueInstance: true),
             [DESoftwareType.Properties] = Window<PropertiesController>(DESoftwareType.Properties, "Properties"),
-            [DESoftwareType.WarningDialog] = Window<WarningDialogController>(DESoftwareType.WarningDialog, "WarningDialog"),
-            [DESoftwareType.WarningDialogSingleton] = Window<WarningDialogController>(DESoftwareType.WarningDialogSingleton, "WarningDialogSingleton"),
-            [DESoftwareType.BlockingWarningDialog] = Window<WarningDialogController>(DESoftwareType.BlockingWarningDialog, "BlockingWarningDialog"),
+            [DESoftwareType.WarningDialog] = WarningDialog(DESoftwareType.WarningDialog, "WarningDialog"),
+            [DESoftwareType.WarningDialogSingleton] = WarningDialog(DESoftwareType.WarningDialogSingleton, "WarningDialogSingleton"),
+            [DESoftwareType.BlockingWarningDialog] = WarningDialog(DESoftwareType.BlockingWarningDialog, "BlockingWarningDialog"),
             [DESoftwareType.TwoButtonDialog] = Window<TwoButtonDialogController>(DESoftwareType.TwoButtonDialog, "TwoButtonDialog", c =>
             {
-                Set(c, "dismissButton", Part<DEButtonController>(c.gameObject, "dismissButton"));
-                Set(c, "confirmButton", Part<DEButtonController>(c.gameObject, "confirmButton"));
+                // Its buttons decline and accept, as the prefab's listeners do.
+                foreach (var (field, method) in new[] { ("dismissButton", "Decline"), ("confirmButton", "Accept") })
+                {
+                    var button = Part<DEButtonController>(c.gameObject, field);
+                    ButtonCalling(button.gameObject, c, method);
+                    Set(c, field, button);
+                }
             }),
             [DESoftwareType.InputDialog] = Window<InputDialogController>(DESoftwareType.InputDialog, "InputDialog", c => Set(c, "inputField", InputField(c.gameObject, "inputField"))),
             [DESoftwareType.FileDialog] = Window<FileDialogController>(DESoftwareType.FileDialog, "FileDialog", c =>
             {
                 foreach (var field in new[] { "directoryInputField", "fileNameInputField", "inputField" }) Set(c, field, InputField(c.gameObject, field));
                 Set(c, "upNavigationButton", ToolbarButton(c.gameObject, "upNavigationButton").button);
+                ButtonCalling(Child(c.gameObject, "cancelButton"), c, "DidPressCancelButton");
             }),
             [DESoftwareType.Pizarro] = Pizarro(),
             [DESoftwareType.ColorLens] = ColorLens(),
             [DESoftwareType.About] = Window<AboutController>(DESoftwareType.About, "About"),
             [DESoftwareType.WasteBin] = Window<WasteBinController>(DESoftwareType.WasteBin, "WasteBin", uniqueInstance: true, menuRows: new[]
-                { "WB_Empty", "WB_Properties", "WB_RestoreFile", "WB_SortDate", "WB_SortName", "WB_SortSize", "WB_SortType", "WB_Toolbar" }),
+            {
+                Row("File", "WB_Properties", "FilePropertiesAction"), Row("Edit", "WB_Empty", "EditEmptyAction"),
+                Row("Edit", "WB_RestoreFile", "EditRestoreFileAction"), Row("View", "WB_Toolbar", "ViewToolbarAction"),
+                Row("View", "WB_SortName", "ViewSortByNameAction"), Row("View", "WB_SortType", "ViewSortByTypeAction"),
+                Row("View", "WB_SortSize", "ViewSortBySizeAction"), Row("View", "WB_SortDate", "ViewSortByCreatedDateAction")
+            }),
             [DESoftwareType.TimeSettings] = Window<TimeSettingsController>(DESoftwareType.TimeSettings, "TimeSettings", c =>
                 Set(c, "clockSettingsController", Wire(Set(Part<ClockSettingsController>(c.gameObject, "clockSettingsController"), "moonPhaseSprites",
                     Enum.GetValues(typeof(DEMoonPhase)).Cast<DEMoonPhase>().ToDictionary(phase => phase, phase => NewSprite(phase.ToString()))))),
@@ -137,7 +153,7 @@ namespace Host
             [DESoftwareType.Terminal] = Window<TerminalController>(DESoftwareType.Terminal, "Terminal", Terminal),
             [DESoftwareType.Mall] = Mall(),
             [DESoftwareType.Tower] = Tower(),
-            [DESoftwareType.Calculator] = Window<CalculatorController>(DESoftwareType.Calculator, "NextSum"),
+            [DESoftwareType.Calculator] = Calculator(),
             [DESoftwareType.SlidingTile] = SlidingTile(),
             [DESoftwareType.SlowSpace] = WormHole(),
             [DESoftwareType.PlaytestFeedbackForm] = Window<PlaytestFeedbackController>(DESoftwareType.PlaytestFeedbackForm, "Feedback", c =>
@@ -170,7 +186,7 @@ namespace Host
         // ---- the window ----
 
         // The parts of a window that WindowController reaches; hidden and not interactable until its program finalizes it.
-        private static GameObject WindowParts(GameObject prefab, params string[] menuRows)
+        private static GameObject WindowParts(GameObject prefab)
         {
             var window = prefab.AddComponent<WindowController>();
             window.hasTaskbarTab = true;
@@ -182,8 +198,8 @@ namespace Host
             Set(window, "canvasGroup", canvasGroup);
             Set(window, "isMinimizable", true);
             Set(window, "menuGameObject", MenuButton());
-            Set(window, "menus", menuRows.Length == 0 ? new List<Menu>() : new List<Menu> { new() { title = "Menu", submenus = menuRows
-                .Select(id => new SubmenuAction { title = id, submenuActionID = id, action = new UnityEvent() }).ToList() } });
+            Set(window, "menus", new List<Menu>());
+            Set(window, "appWindow", prefab); // what minimizing hides
             Wire(window);
             ((GameObject)Field(window, "menuBarContainer")).AddComponent<MenuBarController>();
             return prefab;
@@ -196,27 +212,49 @@ namespace Host
             DESoftwareType.Sketchy, DESoftwareType.Storyteller, DESoftwareType.StorytellerSourceCode
         };
 
-        // A program's window: the window parts, its About asset and the program's controller (wired further by wire, then filled by Wire).
-        private static GameObject Window<T>(DESoftwareType softwareType, string name, Action<T> wire = null, bool uniqueInstance = false, string[] menuRows = null)
-            where T : Component
+        // A program's window: the window parts, its close and minimize buttons, its About asset and the program's controller (wired
+        // further by wire, then filled by Wire), then its menus (an About row for the programs with an About).
+        private static GameObject Window<T>(DESoftwareType softwareType, string name, Action<T> wire = null, bool uniqueInstance = false,
+            (string menu, string id, string method, object argument)[] menuRows = null) where T : Component
         {
-            var prefab = WindowParts(Prefab(name), menuRows ?? Array.Empty<string>());
+            var prefab = WindowParts(Prefab(name));
             var window = prefab.GetComponent<WindowController>();
             Set(window, "uniqueInstance", uniqueInstance);
+            foreach (var (button, method) in new[] { ("closeButton", "OnClosePress"), ("minimizeButton", "OnMinimizePress") })
+                ButtonCalling((GameObject)Field(window, button), window, method);
+            var rows = menuRows ?? Array.Empty<(string, string, string, object)>();
             if (WithAbout.Contains(softwareType))
             {
                 var about = ScriptableObject.CreateInstance<AboutSO>();
                 about.SoftwareType = softwareType;
                 about.AboutIcon = NewSprite(softwareType + "_About");
                 Set(window, "AboutSo", about);
+                rows = rows.Append(Row("Help", "", "WindowController.ShowAbout")).ToArray();
             }
             var program = prefab.AddComponent<T>();
             if (typeof(T).GetField("windowController", BindingFlags.Instance | BindingFlags.NonPublic)?.FieldType == typeof(WindowController))
                 Set(program, "windowController", window);
             wire?.Invoke(program);
             Wire(program);
+            Set(window, "menus", Menus(program, rows));
             return prefab;
         }
+
+        // A row of a window's menu: the menu it is in, the id its program finds it by ("" if none), the method its click calls (the
+        // program controller's, or "Component.Method" for another component of the window) and the argument set with it.
+        private static (string menu, string id, string method, object argument) Row(string menu, string id, string method, object argument = null) =>
+            (menu, id, method, argument);
+
+        // The window's menus, in the order of their rows; each row's action calls its method, as the listener set in the prefab does.
+        private static List<Menu> Menus(Component program, IEnumerable<(string menu, string id, string method, object argument)> rows) =>
+            rows.GroupBy(row => row.menu).Select(menu => new Menu { title = menu.Key, submenus = menu.Select(row =>
+            {
+                var dot = row.method.IndexOf('.');
+                var target = dot < 0 ? program : program.GetComponentsInChildren<Component>(true).First(c => c.GetType().Name == row.method.Substring(0, dot));
+                var action = new UnityEvent();
+                action.AddPersistentListener(target, row.method.Substring(dot + 1), row.argument);
+                return new SubmenuAction { title = row.id == "" ? row.method.Substring(dot + 1) : row.id, submenuActionID = row.id, action = action };
+            }).ToList() }).ToList();
 
         // A window that shows from its first frame (an overlay with no content to load).
         private static void Shown(GameObject prefab)
@@ -226,34 +264,70 @@ namespace Host
             canvasGroup.interactable = true;
         }
 
-        // A menu button of a window's menu bar, with its list of rows.
+        // A menu button of a window's menu bar (on the layer the InputController keeps its list open by; its click opens or closes
+        // the list), with its list of rows (on the context menu's layer; a row's click dismisses the list after its action).
         private static GameObject MenuButton()
         {
             var row = Prefab("MenuRow");
+            row.layer = LayerMask.NameToLayer("ContextMenu");
             row.AddComponent<LayoutElement>();
-            Wire(row.AddComponent<ListMenuRowController>());
+            var rowController = row.AddComponent<ListMenuRowController>();
+            ((UnityEvent)Field(rowController, "dismissAction")).AddPersistentListener(rowController, "DismissAction");
+            row.AddComponent<Image>();
+            Set(rowController, "button", row.AddComponent<Button>());
+            Wire(rowController);
             var button = Prefab("MenuButton");
+            button.layer = LayerMask.NameToLayer("MenuButton");
             button.AddComponent<LayoutElement>();
             var list = Child(button, "ListMenu");
             list.SetActive(false); // shown by the button's click
             Set(list.AddComponent<ListMenuController>(), "listMenuButtonGameObject", row);
             Wire(list.GetComponent<ListMenuController>());
-            Set(button.AddComponent<MenuButtonController>(), "listMenuGameObject", list);
-            Wire(button.GetComponent<MenuButtonController>());
+            var menuButton = button.AddComponent<MenuButtonController>();
+            Set(menuButton, "listMenuGameObject", list);
+            Set(menuButton, "menuButton", ButtonCalling(button, menuButton, "OnClick"));
+            Wire(menuButton);
             return button;
         }
 
         // ---- the programs ----
 
+        // Its dismiss button closes it, as the prefab's listener does.
+        private static GameObject WarningDialog(DESoftwareType softwareType, string name) => Window<WarningDialogController>(softwareType, name,
+            c => Set(c, "dismissButton", ButtonCalling(Child(c.gameObject, "dismissButton"), c, "Dismiss")));
+
+        // NextSum's keys, each calling the controller's method for it with the key's value, as the prefab's listeners do.
+        private static GameObject Calculator() => Window<CalculatorController>(DESoftwareType.Calculator, "NextSum", c =>
+        {
+            for (var digit = 0; digit < 10; digit++) ButtonCalling(Child(c.gameObject, "button" + digit), c, "OnNumberButtonPressed", digit.ToString());
+            foreach (var (key, op) in new[] { ("Plus", "+"), ("Minus", "-"), ("Times", "*"), ("Divide", "/") })
+                ButtonCalling(Child(c.gameObject, "button" + key), c, "OnOperatorButtonPressed", op);
+            ButtonCalling(Child(c.gameObject, "buttonPoint"), c, "OnDecimalPointPressed");
+            ButtonCalling(Child(c.gameObject, "buttonEquals"), c, "OnEqualsButtonPressed");
+            ButtonCalling(Child(c.gameObject, "buttonClear"), c, "OnClearButtonPressed", true);
+            ButtonCalling(Child(c.gameObject, "buttonE"), c, "OnEButtonPressed");
+        });
+
         private static GameObject FileExplorer() => Window<FileExplorerController>(DESoftwareType.FileExplorer, "FileExplorer",
             c => Set(c, "navigationController", c.gameObject.AddComponent<NavigationController>()), menuRows: new[]
             {
-                "FE_Back", "FE_DeleteFile", "FE_Forward", "FE_HiddenFiles", "FE_NewWindow", "FE_Properties", "FE_RenameFile", "FE_ToDocuments",
-                "FE_Toolbar", "FE_Up", "FE_sortDate", "FE_sortName", "FE_sortSize", "FE_sortType"
+                Row("File", "FE_NewWindow", "FileNewWindowAction"), Row("File", "FE_Properties", "FilePropertiesAction"),
+                Row("Edit", "FE_DeleteFile", "EditDeleteFileAction"), Row("Edit", "FE_RenameFile", "EditRenameFileAction"),
+                Row("View", "FE_Toolbar", "ViewToolbarAction"), Row("View", "FE_HiddenFiles", "ViewHiddenFilesAction"),
+                Row("View", "FE_sortName", "ViewSortByNameAction"), Row("View", "FE_sortType", "ViewSortByTypeAction"),
+                Row("View", "FE_sortSize", "ViewSortBySizeAction"), Row("View", "FE_sortDate", "ViewSortByCreatedDateAction"),
+                Row("Go", "FE_Back", "GoBackAction"), Row("Go", "FE_Forward", "GoForwardAction"), Row("Go", "FE_Up", "GoUpAction"),
+                Row("Go", "FE_ToDocuments", "GoToDocumentsAction")
             });
 
+        // Its save rows save the note, or the story for the source view of a story.
         private static GameObject Notepage(DESoftwareType softwareType, string name) => Window<NoteReaderController>(softwareType, name,
-            c => Set(c, "textField", InputField(c.gameObject, "textField")), menuRows: new[] { "NP_WordWrap", "NP_SaveSource", "NP_SaveSourceAs", "NP_ZoomIn", "NP_ZoomOut" });
+            c => Set(c, "textField", InputField(c.gameObject, "textField")), menuRows: new[]
+            {
+                Row("File", "NP_SaveSource", softwareType == DESoftwareType.NotePage ? "FileSaveMenuAction" : "FileSaveSourceMenuAction"),
+                Row("File", "NP_SaveSourceAs", softwareType == DESoftwareType.NotePage ? "FileSaveAsMenuAction" : "FileSaveSourceAsMenuAction"),
+                Row("Edit", "NP_ZoomIn", "EditZoomInAction"), Row("Edit", "NP_ZoomOut", "EditZoomOutAction"), Row("View", "NP_WordWrap", "ToggleWordWrap")
+            });
 
         // The toolbox (tools and colour buttons) and the drawing surface (a 100x100 RawImage, top-left pivot, off to the side).
         private static GameObject Sketchy() => Window<SketchyController>(DESoftwareType.Sketchy, "Sketchy", c =>
@@ -281,7 +355,7 @@ namespace Host
             Wire(canvas);
             Set(c, "canvasController", canvas);
             Set(c, "toolboxController", toolbox);
-        }, menuRows: new[] { "SK_ClearAll" });
+        }, menuRows: new[] { Row("File", "", "FileSaveMenuAction"), Row("Edit", "SK_ClearAll", "SketchyCanvasController.ClearAll") });
 
         // A tab group of the four users' journal tabs (Halibut's shown) and the entry prefab of the list.
         private static GameObject Chronolog() => Window<ChronologController>(DESoftwareType.Chronolog, "Chronolog", c =>
@@ -306,7 +380,11 @@ namespace Host
             }
             Set(group, "tabs", tabs);
             Set(c, "tabGroupController", Wire(group));
-        }, menuRows: new[] { "CHR_ascending_sort", "CHR_descending_sort", "CHR_sort_obtained_date_asc", "CHR_sort_obtained_date_desc" });
+        }, menuRows: new[]
+        {
+            Row("View", "CHR_ascending_sort", "SortOrderByCreationDate", true), Row("View", "CHR_descending_sort", "SortOrderByCreationDate", false),
+            Row("View", "CHR_sort_obtained_date_asc", "SortOrderByObtainedDate", true), Row("View", "CHR_sort_obtained_date_desc", "SortOrderByObtainedDate", false)
+        });
 
         // A page prefab (a WebsiteController) for each website, back and forward buttons of its own toolbar, the address bar.
         private static GameObject WebSurfer() => Window<WebSurferController>(DESoftwareType.Browser, "WebSurfer", c =>
@@ -329,7 +407,7 @@ namespace Host
             var addressBar = Part<ToolbarAddressController>(c.gameObject, "toolbarAddressBar");
             addressBar.addressBarInput = InputField(addressBar.gameObject, "addressBarInput");
             Set(c, "toolbarAddressBar", Wire(addressBar));
-        }, menuRows: new[] { "WS_Back", "WS_Forward" });
+        }, menuRows: new[] { Row("Go", "WS_Back", "GoBackAction"), Row("Go", "WS_Forward", "GoForwardAction") });
 
         private static ToolbarButtonController ToolbarButton(GameObject parent, string name)
         {
@@ -364,6 +442,7 @@ namespace Host
             Wire(replies);
             Set(c, "speechBubblePrefab", speechBubble);
             Set(c, "replySpeechBubblePrefab", replyBubble);
+            Set(c, "windowCloseButton", ((GameObject)Field(c.GetComponent<WindowController>(), "closeButton")).GetComponent<Button>());
             Set(c, "normalSpeechSpeed", 1f);
         }, uniqueInstance: true);
 
@@ -379,7 +458,7 @@ namespace Host
             var lens = (RectTransform)Child(c.gameObject, "lensRect").transform;
             Set(c, "lensRect", lens);
             Set(c.gameObject.AddComponent<ColorLensOverlapDetector>(), "lensRectTransform", lens);
-        }, uniqueInstance: true, menuRows: new[] { "CL_Filter_None", "CL_Filter_Red", "CL_Filter_Yellow", "CL_Filter_Blue" });
+        }, uniqueInstance: true, menuRows: new[] { "None", "Red", "Yellow", "Blue" }.Select(filter => Row("Filter", "CL_Filter_" + filter, "SwitchLensFilter", filter)).ToArray());
 
         // The Settings tabs (general, screen saver, display) over their areas.
         private static GameObject Settings() => Window<SettingsController>(DESoftwareType.Settings, "Settings", c =>
@@ -504,16 +583,21 @@ namespace Host
             loading.gameObject.SetActive(false);
             Set(c, "loadingScreenController", loading);
             Set(c, "navigationUIButtons", Enum.GetValues(typeof(DENextRoomUIMenuButtonType)).Cast<DENextRoomUIMenuButtonType>()
-                .Select(type => NavigationButton(c.gameObject, type)).ToList());
+                .Select(type => NavigationButton(c, type)).ToList());
         });
 
-        private static NextRoomButtonController NavigationButton(GameObject window, DENextRoomUIMenuButtonType type)
+        // A navigation button: its click is the button's pointer event, which the Inventory and Chatlogs buttons follow by opening
+        // their folder, as the prefab's listeners do.
+        private static NextRoomButtonController NavigationButton(NextRoomWindowController window, DENextRoomUIMenuButtonType type)
         {
             var option = Prefab("Option");
             option.AddComponent<HorizontalLayoutGroup>();
             Wire(option.AddComponent<NextRoomOptionController>());
-            var button = Part<NextRoomButtonController>(window, type + "Button");
+            var button = Part<NextRoomButtonController>(window.gameObject, type + "Button");
             button.buttonType = type;
+            Set(button, "selectableComponent", ButtonCalling(Child(button.gameObject, "selectableComponent"), button, "OnSimpleButtonPointerEvent"));
+            var opens = type switch { DENextRoomUIMenuButtonType.Inventory => "OpenInventoryFromButton", DENextRoomUIMenuButtonType.Chatlogs => "OpenChatlogs", _ => null };
+            if (opens != null) ((UnityEvent)Field(button, "simpleButtonEvent")).AddPersistentListener(window, opens);
             Set(button, "listController", Part<NextRoomOptionListController>(button.gameObject, "Options"));
             Set(button, "optionButtonPrefab", option);
             Set(button, "nextRoomsDividerPrefab", Prefab("Divider"));
@@ -532,8 +616,10 @@ namespace Host
             var beacon = window.AddComponent<TerminalTowerBeacon>();
             Set(beacon, "defaultParameters", new List<TerminalParameterSO>());
             Set(beacon, "towerRoomNavigationController", roomNavigation);
-            Set(beacon, "leftNavigationParam", Parameter("left", "TURN_left"));
-            Set(beacon, "rightNavigationParam", Parameter("right", "TURN_right"));
+            var left = Parameter("left", "TURN_left", DERoomNavigationDirection.Left);
+            var right = Parameter("right", "TURN_right", DERoomNavigationDirection.Right);
+            Set(beacon, "leftNavigationParam", left);
+            Set(beacon, "rightNavigationParam", right);
             var listener = window.AddComponent<TowerInteractableListener>();
             var raycaster = window.AddComponent<RenderTextureRaycaster>();
             Set(listener, "towerCursorController", window.AddComponent<TowerCursorController>());
@@ -555,6 +641,9 @@ namespace Host
             Set(tower, "fadeController", fade);
             Set(tower, "commandButtonPrefab", IconButton(Prefab("CommandButton")));
             foreach (var button in new[] { "turnLeftButton", "turnRightButton", "forwardButton" }) Set(tower, button, IconButton(Child(window, button)));
+            // The turn buttons point at turn interactables, whose parameters are the navigation ones.
+            Set(Field(tower, "turnLeftButton"), "leftTurn", TurnInteractable((TowerIconButtonController)Field(tower, "turnLeftButton"), "turn_left", left));
+            Set(Field(tower, "turnRightButton"), "rightTurn", TurnInteractable((TowerIconButtonController)Field(tower, "turnRightButton"), "turn_right", right));
             Set(tower, "commandButtonContainer", Child(window, "commandButtonContainer").transform);
             Set(tower, "towerInteractableListener", listener);
         });
@@ -568,12 +657,26 @@ namespace Host
             return icon;
         }
 
-        private static TerminalParameterSO Parameter(string id, string output)
+        // A turn parameter: its output, and the turn its action makes.
+        private static TerminalParameterSO Parameter(string id, string output, DERoomNavigationDirection direction)
         {
             var parameter = ScriptableObject.CreateInstance<TerminalParameterSO>();
             parameter.parameterID = id;
             parameter.CommandOutputs = new Dictionary<TerminalCommandType, string> { [TerminalCommandType.Turn] = output };
+            var turn = ScriptableObject.CreateInstance<ActionContainer>();
+            turn.actions.Add(Set(new DETowerRoomNavigationAction(), "direction", direction));
+            parameter.CommandActions = new Dictionary<TerminalCommandType, ActionContainer> { [TerminalCommandType.Turn] = turn };
             return parameter;
+        }
+
+        private static TowerInteractableController TurnInteractable(TowerIconButtonController button, string id, TerminalParameterSO parameter)
+        {
+            var interactable = ScriptableObject.CreateInstance<TowerInteractableSO>();
+            interactable.interactableID = id;
+            interactable.parameterLocId = parameter.parameterID;
+            interactable.interactableStates = new List<TowerInteractableState> { new() { stateID = "default", stateParameter = parameter } };
+            Set(interactable, "defaultTerminalParameterSO", parameter);
+            return Set(Part<TowerInteractableController>(button.gameObject, id), "towerInteractableSO", interactable);
         }
 
         // A 3x3 grid of 50-pixel cells, a tile prefab (button, number label, picture) and the picture's slices.

@@ -837,10 +837,8 @@ public class NextRoomsTests : IDisposable
         WriteDirectory("inventory", FileJson("membershipCard", ".npg", "inventory", "{\"text\":\"CJ\"}") + "," + FileJson("looseChange", ".npg", "inventory", "{\"text\":\"25c\"}"));
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
         var inventoryButton = mall.GetNavigationButton(DENextRoomUIMenuButtonType.Inventory);
-        // The button's click, as the window prefab wires it.
-        Get<UnityEngine.Events.UnityEvent>(inventoryButton, "simpleButtonEvent").AddListener(mall.OpenInventoryFromButton);
 
-        inventoryButton.OnSimpleButtonPointerEvent();
+        ((UnityEngine.UI.Button)Get<UnityEngine.UI.Selectable>(inventoryButton, "selectableComponent")).onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => mall.GetInventoryInstance(), 300));
         var inventory = mall.GetInventoryInstance();
         Assert.True(EngineLoop.RunUntil(() => inventory.transform.Find("iconLayout").childCount == 2, 300));

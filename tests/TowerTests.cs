@@ -193,13 +193,6 @@ public class TowerTests
     private static Button ButtonOf(TowerIconButtonController icon) =>
         (Button)typeof(TowerIconButtonController).GetField("button", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icon);
 
-    private static TowerInteractableController TurnInteractable(TowerIconButtonController button, TowerInteractableSO interactable)
-    {
-        var controller = Part<TowerInteractableController>(button.gameObject, interactable.interactableID);
-        Set(controller, "towerInteractableSO", interactable);
-        return controller;
-    }
-
     private static string LastTerminalOutput(Tower tower) =>
         tower.Controller.GetComponentsInChildren<TerminalOutputController>().LastOrDefault()?
             .transform.Find("Output").GetComponent<TMP_Text>().text;
@@ -235,10 +228,6 @@ public class TowerTests
     {
         var turn = Command(TerminalCommandType.Turn, "turn");
         var go = Command(TerminalCommandType.Go, "go");
-        var left = Parameter("left", new() { [TerminalCommandType.Turn] = "TURN_left" },
-            new() { [TerminalCommandType.Turn] = Actions(WithField(new DETowerRoomNavigationAction(), "direction", DERoomNavigationDirection.Left)) });
-        var right = Parameter("right", new() { [TerminalCommandType.Turn] = "TURN_right" },
-            new() { [TerminalCommandType.Turn] = Actions(WithField(new DETowerRoomNavigationAction(), "direction", DERoomNavigationDirection.Right)) });
         var north = Parameter("north", new() { [TerminalCommandType.Go] = "GO_north" },
             new() { [TerminalCommandType.Go] = Actions(WithField(new DETowerNavigateToRoomAction(), "direction", "north")) });
         var back = Parameter("back", new() { [TerminalCommandType.Go] = "GO_back" },
@@ -251,15 +240,9 @@ public class TowerTests
         hall.AdjacentRooms["north"] = orbRoom;
         hall.RoomTransitionPositions[DETowerRoomName.F1OrbRoom] = new DETowerNavigationState("hall", DETowerDirection.South);
 
-        var tower = OpenTower(new[] { hall, orbRoom }, t =>
-        {
-            Set(t.Beacon, "leftNavigationParam", left);
-            Set(t.Beacon, "rightNavigationParam", right);
-            Set(t.Beacon, "defaultParameters", new List<TerminalParameterSO> { north, back });
-            // The turn buttons point at turn interactables, whose parameters are the navigation ones.
-            Set(t.Left, "leftTurn", TurnInteractable(t.Left, Interactable("turn_left", left)));
-            Set(t.Right, "rightTurn", TurnInteractable(t.Right, Interactable("turn_right", right)));
-        }, (t, section) => Set(t.Registries[DETowerRoomName.F1MainHall], "nodeTransforms",
+        // The window's turn buttons point at the turn interactables of its navigation parameters.
+        var tower = OpenTower(new[] { hall, orbRoom }, t => Set(t.Beacon, "defaultParameters", new List<TerminalParameterSO> { north, back }),
+            (t, section) => Set(t.Registries[DETowerRoomName.F1MainHall], "nodeTransforms",
             new[] { DETowerDirection.North, DETowerDirection.West, DETowerDirection.East }.Select(direction =>
             {
                 var node = new GameObject("hall_" + direction).transform;

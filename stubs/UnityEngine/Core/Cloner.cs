@@ -123,6 +123,9 @@ namespace UnityEngine
             if (v is null || v is string) return v;
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
             var t = v.GetType();
+            // A serializable struct of the project gets its references mapped too (the boxed value is already a copy).
+            if (t.IsValueType && depth <= 8 && t.Assembly != s_Stubs && t.Assembly != typeof(object).Assembly && t.IsDefined(typeof(SerializableAttribute), false))
+                foreach (var f in Fields(t)) f.SetValue(v, Map(f.GetValue(v), map, depth + 1));
             if (t.IsValueType || v is Delegate || depth > 8) return v;
             if (v is Array a)
             {
