@@ -832,10 +832,8 @@ public class NextRoomsTests : IDisposable
         StartDesktop();
         var mall = OpenMallAt(DEScene.NextRoomHallway, "Door");
         var inventoryButton = mall.GetNavigationButton(DENextRoomUIMenuButtonType.Inventory);
-        // The button's click, as the window prefab wires it.
-        Get<UnityEngine.Events.UnityEvent>(inventoryButton, "simpleButtonEvent").AddListener(mall.OpenInventoryFromButton);
 
-        inventoryButton.OnSimpleButtonPointerEvent();
+        ((UnityEngine.UI.Button)Get<UnityEngine.UI.Selectable>(inventoryButton, "selectableComponent")).onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => mall.GetInventoryInstance(), 300));
         var inventory = mall.GetInventoryInstance();
         Assert.True(EngineLoop.RunUntil(() => inventory.transform.Find("iconLayout").childCount == 1, 300));
