@@ -5,10 +5,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Desktop;
 using Febucci.UI;
 using Models.NextRooms;
 using OS;
+using OS.ScreenSaver;
 using OS.UI;
+using OS.UI.Dropdown;
 using Program;
 using Program.Chronolog;
 using Program.Colorlens;
@@ -43,6 +46,7 @@ using Program.WebSurfer;
 using SODefinitions;
 using SODefinitions.TerminalSO;
 using SODefinitions.Tower;
+using Settings;
 using StartBIOS;
 using Taskbar;
 using TMPro;
@@ -381,13 +385,13 @@ namespace Host
             Set(c.gameObject.AddComponent<ColorLensOverlapDetector>(), "lensRectTransform", lens);
         }, uniqueInstance: true, menuRows: new[] { "CL_Filter_None", "CL_Filter_Red", "CL_Filter_Yellow", "CL_Filter_Blue" });
 
-        // The Settings tabs (general, screen saver, display) over their areas.
+        // The Settings tabs (general, screen saver, cursor) over their areas, each area holding its controller.
         private static GameObject Settings() => Window<SettingsController>(DESoftwareType.Settings, "Settings", c =>
         {
             var group = Part<TabGroupController>(c.gameObject, "tabGroupController");
             var tabs = new List<TabButtonController>();
             var areas = new List<GameObject>();
-            foreach (var area in new[] { "General", "ScreenSaver", "Display" })
+            foreach (var area in new[] { "General", "ScreenSaver", "Cursor" })
             {
                 var button = Wire(Part<TabButtonController>(group.gameObject, area + "Tab"));
                 button.tabGroup = group;
@@ -397,7 +401,86 @@ namespace Host
             Set(group, "tabs", tabs);
             Set(c, "tabGroupController", Wire(group));
             Set(c, "areaGroup", areas);
+            var window = c.GetComponent<WindowController>();
+            GeneralSettings(areas[0], window);
+            ScreenSaverSettings(areas[1], window);
+            CursorSettings(areas[2], window);
         }, uniqueInstance: true);
+
+        // The General area: the theme, resolution, display mode, anti-aliasing and wallpaper dropdowns, the CRT toggles, apply and cancel.
+        private static void GeneralSettings(GameObject area, WindowController window)
+        {
+            var general = area.AddComponent<GeneralSettingsController>();
+            foreach (var dropdown in new[] { "themeDropdown", "screenResolutionDropdown", "displayModeDropdown", "antiAliasingDropdown", "wallpaperDropdown" })
+                Set(general, dropdown, Dropdown(area, dropdown));
+            Set(general, "settingsWindow", window);
+            Set(general, "wallpapersDenyList", new List<DEDesktopWallpaper>());
+            Set(general, "themesDenyList", new List<DEThemeId>());
+            Wire(general);
+            SettingsButtons(area, general, "GeneralSettings");
+        }
+
+        // The ScreenSaver area: the screen saver and wait time dropdowns (1 or 5 minutes, or never), the preview, apply and cancel.
+        private static void ScreenSaverSettings(GameObject area, WindowController window)
+        {
+            var screenSaver = area.AddComponent<ScreenSaverSettingsController>();
+            Set(screenSaver, "screenSaverSelectionDropdown", Dropdown(area, "screenSaverSelectionDropdown"));
+            Set(screenSaver, "screenSaverWaitTimeDropdown", Dropdown(area, "screenSaverWaitTimeDropdown"));
+            Set(screenSaver, "settingsWindow", window);
+            Set(screenSaver, "waitTimeOptions", new List<string> { "ScreenSaver_WaitTime_1", "ScreenSaver_WaitTime_5", "ScreenSaver_WaitTime_Never" });
+            Set(screenSaver, "waitTimeValues", new List<float> { 60f, 300f, 1e+17f });
+            Set(screenSaver, "screenSaversDenyList", new List<DEScreenSaver>
+                { DEScreenSaver.MaxFullScreenSequence, DEScreenSaver.AdminInterludeFullScreenSequence, DEScreenSaver.SafeModeFullScreenSequence });
+            Wire(screenSaver);
+            ((Button)Field(screenSaver, "previewButton")).onClick.AddPersistentListener(screenSaver, "PreviewScreenSaver");
+            SettingsButtons(area, screenSaver, "ScreenSaverSettings");
+        }
+
+        // The cursor area: an entry (a button) for each cursor in its list, the trail toggle, the preview, apply and cancel.
+        private static void CursorSettings(GameObject area, WindowController window)
+        {
+            var entry = Prefab("CursorEntry");
+            entry.AddComponent<Image>();
+            var item = entry.AddComponent<CursorSettingsItemController>();
+            foreach (var border in new[] { "selectionBorder", "lockedBorder", "unlockedBorder" }) Set(item, border, NewSprite(border));
+            Wire(item);
+            entry.AddComponent<Button>().onClick.AddPersistentListener(item, "OnCursorSelection");
+            var cursor = area.AddComponent<CursorSettingsController>();
+            Set(cursor, "cursorEntryPrefab", entry);
+            Set(cursor, "virtualMouseDenyList", new List<DECursor>());
+            Set(cursor, "settingsWindow", window);
+            Wire(cursor);
+            SettingsButtons(area, cursor, "CursorSettings");
+        }
+
+        // An area's apply and cancel buttons, bound to its controller's Apply<settings> and Cancel<settings>.
+        private static void SettingsButtons(GameObject area, Component controller, string settings)
+        {
+            foreach (var action in new[] { "Apply", "Cancel" })
+            {
+                var button = Part<Button>(area, action.ToLower() + "Button");
+                button.gameObject.AddComponent<Image>();
+                button.onClick.AddPersistentListener(controller, action + settings);
+            }
+        }
+
+        // A dropdown (DEDropdownController on its TMP dropdown) and the list it opens: an item for each option.
+        private static DEDropdownController Dropdown(GameObject parent, string name)
+        {
+            var dropdown = Part<DEDropdownController>(parent, name);
+            dropdown.gameObject.AddComponent<Image>();
+            var tmpDropdown = dropdown.gameObject.AddComponent<DETMPDropdown>();
+            var template = Child(dropdown.gameObject, "Template");
+            template.SetActive(false);
+            var item = Part<Toggle>(template, "Item");
+            item.gameObject.AddComponent<Image>();
+            Part<TextMeshProUGUI>(item.gameObject, "Item Label");
+            tmpDropdown.template = (RectTransform)template.transform;
+            tmpDropdown.captionText = Part<TextMeshProUGUI>(dropdown.gameObject, "Label");
+            dropdown.tmpDropdown = tmpDropdown;
+            Set(dropdown, "selectedLabel", tmpDropdown.captionText);
+            return Wire(dropdown);
+        }
 
         // Title, board, high score and secret screens, the side displays, Aiko, the menu buttons; a 9x9 board of 10 mines.
         private static GameObject MineSniffer() => Window<MineSnifferWindowController>(DESoftwareType.MineSniffer, "MineSniffer", c =>

@@ -5,6 +5,9 @@ using Newtonsoft.Json;
 using OS;
 using OS.ScreenSaver;
 using OS.Themes;
+using OS.UI;
+using Program;
+using Program.Settings;
 using Progress;
 using Settings;
 using SODefinitions.Themes;
@@ -13,6 +16,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Utils;
+using Windows;
 using Xunit;
 using static Host.BootScene;
 using static Host.SceneParts;
@@ -128,5 +132,46 @@ public class SettingsTests : IDisposable
         Assert.Equal(WallpaperColor(DEDesktopWallpaper.Shells), background.color);
         var maxSettings = Stored(FileSysConstants.GameDataFileSysPath, "Maximus", FileSysConstants.UserSettingsFilePath, FileSysConstants.UserSettingsFileID + ".json");
         Assert.Equal(("Aquarium", "Gothic"), (maxSettings["CurrentScreenSaver_1"], maxSettings["CurrentDETheme_1"]));
+    }
+
+    // Picks an option of a dropdown of the Settings window, as its list's item does.
+    private static void Choose(Transform settings, string dropdown, string option)
+    {
+        var tmpDropdown = settings.Find(dropdown).GetComponent<DEDropdownController>().tmpDropdown;
+        tmpDropdown.value = tmpDropdown.options.FindIndex(o => o.text == option);
+    }
+
+    private static void Apply(Transform settings, string area)
+    {
+        Front.InFrame(() => settings.Find(area + "/applyButton").GetComponent<Button>().onClick.Invoke());
+        EngineLoop.RunFrames(10);
+    }
+
+    [Fact]
+    public void SettingsAreasApplyTheThemeWallpaperAndScreenSaverChosenInThem()
+    {
+        EngineLoop.Reset();
+        Assert.True(Boot(DEScene.HalibutDesktop));
+        WindowController window = null;
+        Front.InFrame(async () =>
+        {
+            window = await WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.Settings, "soft_Settings"));
+            window.GetComponent<SettingsController>().ConfigureDefaultState();
+        });
+        EngineLoop.RunFrames(10);
+        var settings = window.transform;
+
+        Choose(settings, "GeneralArea/themeDropdown", "Theme_Sea");
+        Choose(settings, "GeneralArea/wallpaperDropdown", "Wallpaper_Fishies");
+        Apply(settings, "GeneralArea");
+        Front.Await(window.GetComponent<SettingsController>().SetSettingsTabs(1));
+        EngineLoop.RunFrames(10);
+        Choose(settings, "ScreenSaverArea/screenSaverSelectionDropdown", "ScreenSaver_Aquarium");
+        Choose(settings, "ScreenSaverArea/screenSaverWaitTimeDropdown", "ScreenSaver_WaitTime_1");
+        Apply(settings, "ScreenSaverArea");
+
+        var halibutSettings = Stored(FileSysConstants.GameDataFileSysPath, "Halibut", FileSysConstants.UserSettingsFilePath, FileSysConstants.UserSettingsFileID + ".json");
+        Assert.Equal(("Sea", "Fishes", "Aquarium", "60"), (halibutSettings["CurrentDETheme_1"], halibutSettings["DesktopWallpaper_1"],
+            halibutSettings["CurrentScreenSaver_1"], halibutSettings["ScreenSaverWaitTime_1"]));
     }
 }

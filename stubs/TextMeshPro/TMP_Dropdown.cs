@@ -82,7 +82,30 @@ namespace TMPro
             {
                 m_Dropdown.transform.SetParent(m_Template.parent, false);
                 m_Dropdown.SetActive(true);
+                AddItems(m_Dropdown.GetComponentInChildren<Toggle>(true));
             }
+        }
+
+        // As the dropdown's list does: a copy of the template's item (a toggle) for each option, labelled with it; choosing one
+        // selects that option and closes the list.
+        private void AddItems(Toggle item)
+        {
+            if (item == null) return;
+            for (var i = 0; i < m_Options.Count; i++)
+            {
+                var index = i;
+                var toggle = Instantiate(item, item.transform.parent);
+                toggle.gameObject.name = $"Item {i}: {m_Options[i].text}";
+                toggle.SetIsOnWithoutNotify(i == m_Value);
+                var label = toggle.GetComponentInChildren<TMP_Text>(true);
+                if (label != null) label.text = m_Options[i].text;
+                toggle.onValueChanged.AddListener(_ =>
+                {
+                    value = index;
+                    Hide();
+                });
+            }
+            item.gameObject.SetActive(false);
         }
 
         public void Hide()
