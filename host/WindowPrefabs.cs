@@ -200,6 +200,15 @@ namespace Host
             DESoftwareType.Sketchy, DESoftwareType.Storyteller, DESoftwareType.StorytellerSourceCode
         };
 
+        // The software's name in its localization keys, as LocalizationUtils.GetLocalizedSoftwareName names its title ("NotePage_Title").
+        private static string AboutName(DESoftwareType softwareType) => softwareType switch
+        {
+            DESoftwareType.Browser => "WebSurfer",
+            DESoftwareType.Storyteller => "StoryTeller",
+            DESoftwareType.StorytellerSourceCode => "NotePage",
+            _ => softwareType.ToString()
+        };
+
         // A program's window: the window parts, its About asset and the program's controller (wired further by wire, then filled by Wire).
         private static GameObject Window<T>(DESoftwareType softwareType, string name, Action<T> wire = null, bool uniqueInstance = false, string[] menuRows = null)
             where T : Component
@@ -212,6 +221,11 @@ namespace Host
                 var about = ScriptableObject.CreateInstance<AboutSO>();
                 about.SoftwareType = softwareType;
                 about.AboutIcon = NewSprite(softwareType + "_About");
+                var software = AboutName(softwareType);
+                about.SoftwareDescriptionLocKey = software + "_Description";
+                about.SoftwareCopyrightLocKey = software + "_Copyright";
+                about.SoftwareVersionLocKey = software + "_Version";
+                about.SoftwareProductLocKey = software + "_Product";
                 Set(window, "AboutSo", about);
             }
             var program = prefab.AddComponent<T>();
@@ -287,12 +301,17 @@ namespace Host
             Set(c, "toolboxController", toolbox);
         }, menuRows: new[] { "SK_ClearAll" });
 
-        // A tab group of the four users' journal tabs (Halibut's shown) and the entry prefab of the list.
+        // A tab group of the four users' journal tabs (Halibut's shown), the entry prefab and the list's scroll view (the entries its content).
         private static GameObject Chronolog() => Window<ChronologController>(DESoftwareType.Chronolog, "Chronolog", c =>
         {
             var entry = Prefab("Entry");
             Wire(entry.AddComponent<EntryController>());
             Set(c, "entryPrefab", entry);
+            var scrollRect = Part<ScrollRect>(c.gameObject, "entryScrollRect");
+            scrollRect.viewport = (RectTransform)Child(scrollRect.gameObject, "Viewport").transform;
+            scrollRect.content = (RectTransform)Child(scrollRect.viewport.gameObject, "entryList").transform;
+            Set(c, "entryScrollRect", scrollRect);
+            Set(c, "entryList", scrollRect.content.gameObject);
             var group = Part<TabGroupController>(c.gameObject, "Tabs");
             var tabs = new List<TabButtonController>();
             foreach (var user in new[] { ChronologUser.Halibut, ChronologUser.Maximus, ChronologUser.Admin, ChronologUser.Guppy })
@@ -321,6 +340,7 @@ namespace Host
                 page.AddComponent<WebsiteController>();
                 f.SetValue(c, page);
             }
+            HistoryPage((GameObject)Field(c, "historyWebpage"));
             var navigation = c.gameObject.AddComponent<NavigationController>();
             Set(navigation, "isCustomToolbar", true);
             foreach (var name in new[] { "back", "forward" })
@@ -334,6 +354,24 @@ namespace Host
             addressBar.addressBarInput = InputField(addressBar.gameObject, "addressBarInput");
             Set(c, "toolbarAddressBar", Wire(addressBar));
         }, menuRows: new[] { "WS_Back", "WS_Forward" });
+
+        // The history page: a section (its domain's title and a link for each site) for each domain visited, under the page's list.
+        private static void HistoryPage(GameObject page)
+        {
+            var website = page.GetComponent<WebsiteController>();
+            Set(website, "websiteButtonInitialDictionary", new Dictionary<Button, string>());
+            var link = Prefab("HistoryLink");
+            var hyperLink = link.AddComponent<WebSurferHistoryLink>();
+            Set(hyperLink, "hyperLinkLabel", Part<TextMeshProUGUI>(link, "hyperLinkLabel"));
+            Set(hyperLink, "hyperLinkButton", link.AddComponent<Button>());
+            link.AddComponent<Image>();
+            var section = Prefab("HistorySection");
+            Wire(Set(section.AddComponent<WebSurferHistorySectionController>(), "hyperLinkPrefab", link));
+            var history = page.AddComponent<WebSurferHistoryController>();
+            Set(history, "historySectionPrefab", section);
+            Set(history, "websiteController", website);
+            Wire(history);
+        }
 
         private static ToolbarButtonController ToolbarButton(GameObject parent, string name)
         {
