@@ -52,6 +52,7 @@ using Taskbar;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
 using Windows;
 using Windows.Notifications;
@@ -580,7 +581,22 @@ namespace Host
             Set(terminal, "morehelpCommandSO", Command(TerminalCommandType.Morehelp, "morehelp"));
             Set(terminal, "currentTerminalCommands", new List<TerminalCommandSO>());
             Set(terminal, "currentTerminalParameters", new List<TerminalParameterSO>());
-            Set(terminal, "shellCommands", new List<TerminalCommandSO>());
+            Set(terminal, "shellCommands", new List<TerminalCommandSO>
+            {
+                ShellCommand(TerminalCommandType.Bootcopy, "bootcopy"), ShellCommand(TerminalCommandType.Help, "help"),
+                ShellCommand(TerminalCommandType.Morehelp, "morehelp"), ShellCommand(TerminalCommandType.Time, "time")
+            });
+        }
+
+        // A command a shell runs (its startup command) whose output the interpreter computes: its word, and its output as that
+        // computed text ("{0}"), in the string tables (the game's are not in the repository; every other string answers its key).
+        private static TerminalCommandSO ShellCommand(TerminalCommandType type, string name)
+        {
+            var command = Command(type, name);
+            LocalizationSettings.RegisterString("en-US", "TerminalCommandOutput", command.cmdStringLocId, name);
+            var outputTable = type is TerminalCommandType.Help or TerminalCommandType.Morehelp ? "TerminalHelpCommandOutput" : "TerminalCommandOutput";
+            LocalizationSettings.RegisterString("en-US", outputTable, command.emptyArgumentOutputID, "{0}");
+            return command;
         }
 
         // A printed line of the terminal: the prompt and the text, sized by its layout element.

@@ -572,7 +572,7 @@ public class ProgramTests : IDisposable
     [Fact]
     public void SketchyFillsTheDrawingWhereItIsClickedAndSavesIt()
     {
-        Desktop(() => Resources.Register("Sketchy/picture_tex", Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), Vector2.zero)));
+        Desktop();
         var sketchy = OpenSketchy("picture.skt");
         var window = sketchy.GetComponent<WindowController>();
         Assert.Equal("picture", window.GetWindowTitle());
