@@ -5,10 +5,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Desktop;
 using Febucci.UI;
 using Models.NextRooms;
 using OS;
+using OS.ScreenSaver;
 using OS.UI;
+using OS.UI.Dropdown;
 using Program;
 using Program.Chronolog;
 using Program.Colorlens;
@@ -45,11 +48,13 @@ using SODefinitions;
 using SODefinitions.Puzzle;
 using SODefinitions.TerminalSO;
 using SODefinitions.Tower;
+using Settings;
 using StartBIOS;
 using Taskbar;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
 using Windows;
 using Windows.Notifications;
@@ -214,6 +219,15 @@ namespace Host
             DESoftwareType.Sketchy, DESoftwareType.Storyteller, DESoftwareType.StorytellerSourceCode
         };
 
+        // The software's name in its localization keys, as LocalizationUtils.GetLocalizedSoftwareName names its title ("NotePage_Title").
+        private static string AboutName(DESoftwareType softwareType) => softwareType switch
+        {
+            DESoftwareType.Browser => "WebSurfer",
+            DESoftwareType.Storyteller => "StoryTeller",
+            DESoftwareType.StorytellerSourceCode => "NotePage",
+            _ => softwareType.ToString()
+        };
+
         // A program's window: the window parts, its close and minimize buttons, its About asset and the program's controller (wired
         // further by wire, then filled by Wire), then its menus (an About row for the programs with an About).
         private static GameObject Window<T>(DESoftwareType softwareType, string name, Action<T> wire = null, bool uniqueInstance = false,
@@ -230,6 +244,11 @@ namespace Host
                 var about = ScriptableObject.CreateInstance<AboutSO>();
                 about.SoftwareType = softwareType;
                 about.AboutIcon = NewSprite(softwareType + "_About");
+                var software = AboutName(softwareType);
+                about.SoftwareDescriptionLocKey = software + "_Description";
+                about.SoftwareCopyrightLocKey = software + "_Copyright";
+                about.SoftwareVersionLocKey = software + "_Version";
+                about.SoftwareProductLocKey = software + "_Product";
                 Set(window, "AboutSo", about);
                 rows = rows.Append(Row("Help", "", "WindowController.ShowAbout")).ToArray();
             }
@@ -359,12 +378,17 @@ namespace Host
             Set(c, "toolboxController", toolbox);
         }, menuRows: new[] { Row("File", "", "FileSaveMenuAction"), Row("Edit", "SK_ClearAll", "SketchyCanvasController.ClearAll") });
 
-        // A tab group of the four users' journal tabs (Halibut's shown) and the entry prefab of the list.
+        // A tab group of the four users' journal tabs (Halibut's shown), the entry prefab and the list's scroll view (the entries its content).
         private static GameObject Chronolog() => Window<ChronologController>(DESoftwareType.Chronolog, "Chronolog", c =>
         {
             var entry = Prefab("Entry");
             Wire(entry.AddComponent<EntryController>());
             Set(c, "entryPrefab", entry);
+            var scrollRect = Part<ScrollRect>(c.gameObject, "entryScrollRect");
+            scrollRect.viewport = (RectTransform)Child(scrollRect.gameObject, "Viewport").transform;
+            scrollRect.content = (RectTransform)Child(scrollRect.viewport.gameObject, "entryList").transform;
+            Set(c, "entryScrollRect", scrollRect);
+            Set(c, "entryList", scrollRect.content.gameObject);
             var group = Part<TabGroupController>(c.gameObject, "Tabs");
             var tabs = new List<TabButtonController>();
             foreach (var user in new[] { ChronologUser.Halibut, ChronologUser.Maximus, ChronologUser.Admin, ChronologUser.Guppy })
@@ -397,6 +421,7 @@ namespace Host
                 page.AddComponent<WebsiteController>();
                 f.SetValue(c, page);
             }
+            HistoryPage((GameObject)Field(c, "historyWebpage"));
             var navigation = c.gameObject.AddComponent<NavigationController>();
             Set(navigation, "isCustomToolbar", true);
             foreach (var name in new[] { "back", "forward" })
@@ -410,6 +435,24 @@ namespace Host
             addressBar.addressBarInput = InputField(addressBar.gameObject, "addressBarInput");
             Set(c, "toolbarAddressBar", Wire(addressBar));
         }, menuRows: new[] { Row("Go", "WS_Back", "GoBackAction"), Row("Go", "WS_Forward", "GoForwardAction") });
+
+        // The history page: a section (its domain's title and a link for each site) for each domain visited, under the page's list.
+        private static void HistoryPage(GameObject page)
+        {
+            var website = page.GetComponent<WebsiteController>();
+            Set(website, "websiteButtonInitialDictionary", new Dictionary<Button, string>());
+            var link = Prefab("HistoryLink");
+            var hyperLink = link.AddComponent<WebSurferHistoryLink>();
+            Set(hyperLink, "hyperLinkLabel", Part<TextMeshProUGUI>(link, "hyperLinkLabel"));
+            Set(hyperLink, "hyperLinkButton", link.AddComponent<Button>());
+            link.AddComponent<Image>();
+            var section = Prefab("HistorySection");
+            Wire(Set(section.AddComponent<WebSurferHistorySectionController>(), "hyperLinkPrefab", link));
+            var history = page.AddComponent<WebSurferHistoryController>();
+            Set(history, "historySectionPrefab", section);
+            Set(history, "websiteController", website);
+            Wire(history);
+        }
 
         private static ToolbarButtonController ToolbarButton(GameObject parent, string name)
         {
@@ -462,13 +505,13 @@ namespace Host
             Set(c.gameObject.AddComponent<ColorLensOverlapDetector>(), "lensRectTransform", lens);
         }, uniqueInstance: true, menuRows: new[] { "None", "Red", "Yellow", "Blue" }.Select(filter => Row("Filter", "CL_Filter_" + filter, "SwitchLensFilter", filter)).ToArray());
 
-        // The Settings tabs (general, screen saver, display) over their areas.
+        // The Settings tabs (general, screen saver, cursor) over their areas, each area holding its controller.
         private static GameObject Settings() => Window<SettingsController>(DESoftwareType.Settings, "Settings", c =>
         {
             var group = Part<TabGroupController>(c.gameObject, "tabGroupController");
             var tabs = new List<TabButtonController>();
             var areas = new List<GameObject>();
-            foreach (var area in new[] { "General", "ScreenSaver", "Display" })
+            foreach (var area in new[] { "General", "ScreenSaver", "Cursor" })
             {
                 var button = Wire(Part<TabButtonController>(group.gameObject, area + "Tab"));
                 button.tabGroup = group;
@@ -478,7 +521,86 @@ namespace Host
             Set(group, "tabs", tabs);
             Set(c, "tabGroupController", Wire(group));
             Set(c, "areaGroup", areas);
+            var window = c.GetComponent<WindowController>();
+            GeneralSettings(areas[0], window);
+            ScreenSaverSettings(areas[1], window);
+            CursorSettings(areas[2], window);
         }, uniqueInstance: true);
+
+        // The General area: the theme, resolution, display mode, anti-aliasing and wallpaper dropdowns, the CRT toggles, apply and cancel.
+        private static void GeneralSettings(GameObject area, WindowController window)
+        {
+            var general = area.AddComponent<GeneralSettingsController>();
+            foreach (var dropdown in new[] { "themeDropdown", "screenResolutionDropdown", "displayModeDropdown", "antiAliasingDropdown", "wallpaperDropdown" })
+                Set(general, dropdown, Dropdown(area, dropdown));
+            Set(general, "settingsWindow", window);
+            Set(general, "wallpapersDenyList", new List<DEDesktopWallpaper>());
+            Set(general, "themesDenyList", new List<DEThemeId>());
+            Wire(general);
+            SettingsButtons(area, general, "GeneralSettings");
+        }
+
+        // The ScreenSaver area: the screen saver and wait time dropdowns (1 or 5 minutes, or never), the preview, apply and cancel.
+        private static void ScreenSaverSettings(GameObject area, WindowController window)
+        {
+            var screenSaver = area.AddComponent<ScreenSaverSettingsController>();
+            Set(screenSaver, "screenSaverSelectionDropdown", Dropdown(area, "screenSaverSelectionDropdown"));
+            Set(screenSaver, "screenSaverWaitTimeDropdown", Dropdown(area, "screenSaverWaitTimeDropdown"));
+            Set(screenSaver, "settingsWindow", window);
+            Set(screenSaver, "waitTimeOptions", new List<string> { "ScreenSaver_WaitTime_1", "ScreenSaver_WaitTime_5", "ScreenSaver_WaitTime_Never" });
+            Set(screenSaver, "waitTimeValues", new List<float> { 60f, 300f, 1e+17f });
+            Set(screenSaver, "screenSaversDenyList", new List<DEScreenSaver>
+                { DEScreenSaver.MaxFullScreenSequence, DEScreenSaver.AdminInterludeFullScreenSequence, DEScreenSaver.SafeModeFullScreenSequence });
+            Wire(screenSaver);
+            ((Button)Field(screenSaver, "previewButton")).onClick.AddPersistentListener(screenSaver, "PreviewScreenSaver");
+            SettingsButtons(area, screenSaver, "ScreenSaverSettings");
+        }
+
+        // The cursor area: an entry (a button) for each cursor in its list, the trail toggle, the preview, apply and cancel.
+        private static void CursorSettings(GameObject area, WindowController window)
+        {
+            var entry = Prefab("CursorEntry");
+            entry.AddComponent<Image>();
+            var item = entry.AddComponent<CursorSettingsItemController>();
+            foreach (var border in new[] { "selectionBorder", "lockedBorder", "unlockedBorder" }) Set(item, border, NewSprite(border));
+            Wire(item);
+            entry.AddComponent<Button>().onClick.AddPersistentListener(item, "OnCursorSelection");
+            var cursor = area.AddComponent<CursorSettingsController>();
+            Set(cursor, "cursorEntryPrefab", entry);
+            Set(cursor, "virtualMouseDenyList", new List<DECursor>());
+            Set(cursor, "settingsWindow", window);
+            Wire(cursor);
+            SettingsButtons(area, cursor, "CursorSettings");
+        }
+
+        // An area's apply and cancel buttons, bound to its controller's Apply<settings> and Cancel<settings>.
+        private static void SettingsButtons(GameObject area, Component controller, string settings)
+        {
+            foreach (var action in new[] { "Apply", "Cancel" })
+            {
+                var button = Part<Button>(area, action.ToLower() + "Button");
+                button.gameObject.AddComponent<Image>();
+                button.onClick.AddPersistentListener(controller, action + settings);
+            }
+        }
+
+        // A dropdown (DEDropdownController on its TMP dropdown) and the list it opens: an item for each option.
+        private static DEDropdownController Dropdown(GameObject parent, string name)
+        {
+            var dropdown = Part<DEDropdownController>(parent, name);
+            dropdown.gameObject.AddComponent<Image>();
+            var tmpDropdown = dropdown.gameObject.AddComponent<DETMPDropdown>();
+            var template = Child(dropdown.gameObject, "Template");
+            template.SetActive(false);
+            var item = Part<Toggle>(template, "Item");
+            item.gameObject.AddComponent<Image>();
+            Part<TextMeshProUGUI>(item.gameObject, "Item Label");
+            tmpDropdown.template = (RectTransform)template.transform;
+            tmpDropdown.captionText = Part<TextMeshProUGUI>(dropdown.gameObject, "Label");
+            dropdown.tmpDropdown = tmpDropdown;
+            Set(dropdown, "selectedLabel", tmpDropdown.captionText);
+            return Wire(dropdown);
+        }
 
         // Title, board, high score and secret screens, the side displays, Aiko, the menu buttons; a 9x9 board of 10 mines.
         private static GameObject MineSniffer() => Window<MineSnifferWindowController>(DESoftwareType.MineSniffer, "MineSniffer", c =>
@@ -540,7 +662,22 @@ namespace Host
             Set(terminal, "morehelpCommandSO", Command(TerminalCommandType.Morehelp, "morehelp"));
             Set(terminal, "currentTerminalCommands", new List<TerminalCommandSO>());
             Set(terminal, "currentTerminalParameters", new List<TerminalParameterSO>());
-            Set(terminal, "shellCommands", new List<TerminalCommandSO>());
+            Set(terminal, "shellCommands", new List<TerminalCommandSO>
+            {
+                ShellCommand(TerminalCommandType.Bootcopy, "bootcopy"), ShellCommand(TerminalCommandType.Help, "help"),
+                ShellCommand(TerminalCommandType.Morehelp, "morehelp"), ShellCommand(TerminalCommandType.Time, "time")
+            });
+        }
+
+        // A command a shell runs (its startup command) whose output the interpreter computes: its word, and its output as that
+        // computed text ("{0}"), in the string tables (the game's are not in the repository; every other string answers its key).
+        private static TerminalCommandSO ShellCommand(TerminalCommandType type, string name)
+        {
+            var command = Command(type, name);
+            LocalizationSettings.RegisterString("en-US", "TerminalCommandOutput", command.cmdStringLocId, name);
+            var outputTable = type is TerminalCommandType.Help or TerminalCommandType.Morehelp ? "TerminalHelpCommandOutput" : "TerminalCommandOutput";
+            LocalizationSettings.RegisterString("en-US", outputTable, command.emptyArgumentOutputID, "{0}");
+            return command;
         }
 
         // A printed line of the terminal: the prompt and the text, sized by its layout element.
