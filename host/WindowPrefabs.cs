@@ -167,6 +167,7 @@ namespace Host
                 var dropdown = Part<DEDropdownController>(c.gameObject, "feedbackCategoryDropdown");
                 dropdown.tmpDropdown = dropdown.gameObject.AddComponent<TMP_Dropdown>();
                 Set(c, "feedbackCategoryDropdown", Wire(dropdown));
+                Set(c, "sendFeedbackButton", ButtonCalling(Child(c.gameObject, "sendFeedbackButton"), c, "SendIntakeForm"));
             }),
         };
 
@@ -869,6 +870,20 @@ namespace Host
             Set(c, "leaderboardLabels", Enumerable.Range(1, 7).Select(i => (TMP_Text)Part<TextMeshProUGUI>(prefab, "Row" + i)).ToList());
             Set(c, "spaceshipController", spaceship);
             Set(c, "gameManager", game);
+            // The main menu's, the leaderboard's and the instructions' buttons, each calling its controller method.
+            var menu = Child(prefab, "maineMenuUI");
+            var leaderboard = Child(prefab, "leaderboardUI");
+            var instructions = Child(prefab, "instructionsUI");
+            foreach (var (button, method) in new[] { ("startButton", "StartGame"), ("leaderboardButton", "OpenLeaderBoards"), ("instructionsButton", "OpenInstructions") })
+                ButtonCalling(Child(menu, button), c, method);
+            ButtonCalling(Child(instructions, "backButton"), c, "OpenMainMenu");
+            leaderboard.SetActive(false); // shown from the menu or at the end of a run
+            instructions.SetActive(false);
+            Set(c, "maineMenuUI", menu);
+            Set(c, "leaderboardUI", leaderboard);
+            Set(c, "instructionsUI", instructions);
+            Set(c, "retryButton", ButtonCalling(Child(leaderboard, "retryButton"), c, "StartGame").gameObject);
+            Set(c, "backToMainMenuButton", ButtonCalling(Child(leaderboard, "backToMainMenuButton"), c, "OpenMainMenu").gameObject);
         });
 
         // ---- blank parts ----
