@@ -97,6 +97,10 @@ namespace Host
             var list = contextMenu.gameObject.AddComponent<ListMenuController>();
             var rowPrefab = ListMenuRow();
             rowPrefab.layer = LayerMask.NameToLayer("ContextMenu"); // a click on it keeps the menu open for the row's button
+            var rowController = rowPrefab.GetComponent<ListMenuRowController>();
+            var dismiss = new UnityEvent();
+            dismiss.AddPersistentListener(rowController, "DismissAction"); // after its action, the row's click closes the menu
+            Set(rowController, "dismissAction", dismiss);
             Set(list, "listMenuButtonGameObject", rowPrefab);
             Wire(list);
         }
@@ -121,12 +125,14 @@ namespace Host
             var start = Child(taskbar.gameObject, "startButton").AddComponent<StartButtonBehavior>();
             start.gameObject.AddComponent<Image>();
             var startButton = start.gameObject.AddComponent<Button>();
-            startButton.onClick.AddListener(start.OnButtonPress);
+            startButton.onClick.AddPersistentListener(start, "OnButtonPress");
             Set(start, "startMenu", startMenu);
             Set(start, "startButton", startButton);
+            start.gameObject.layer = LayerMask.NameToLayer("StartMenuRow"); // a press on it leaves the start menu to its own toggle
             Wire(start);
             Set(taskbar, "tabPrefab", WindowPrefabs.Tab());
             Set(taskbar, "taskbarCanvas", taskbar.gameObject.AddComponent<Canvas>());
+            taskbar.gameObject.AddComponent<GraphicRaycaster>(); // its own canvas's parts take the pointer through their own raycaster
             Set(taskbar, "canvasGroup", taskbar.gameObject.AddComponent<CanvasGroup>());
             var clock = Child(taskbar.gameObject, "clockButton");
             clock.AddComponent<Image>();
