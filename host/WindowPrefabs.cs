@@ -134,7 +134,8 @@ namespace Host
             [DESoftwareType.Pizarro] = Pizarro(),
             [DESoftwareType.ColorLens] = ColorLens(),
             [DESoftwareType.About] = Window<AboutController>(DESoftwareType.About, "About"),
-            [DESoftwareType.WasteBin] = Window<WasteBinController>(DESoftwareType.WasteBin, "WasteBin", uniqueInstance: true, menuRows: new[]
+            [DESoftwareType.WasteBin] = Window<WasteBinController>(DESoftwareType.WasteBin, "WasteBin", c =>
+                Toolbar(c, Tool(ToolbarActionType.Restore, c, "DidPressRestore"), Tool(ToolbarActionType.Empty, c, "DidPressEmpty")), uniqueInstance: true, menuRows: new[]
             {
                 Row("File", "WB_Properties", "FilePropertiesAction"), Row("Edit", "WB_Empty", "EditEmptyAction"),
                 Row("Edit", "WB_RestoreFile", "EditRestoreFileAction"), Row("View", "WB_Toolbar", "ViewToolbarAction"),
@@ -206,6 +207,8 @@ namespace Host
             Set(window, "canvasGroup", canvasGroup);
             Set(window, "isMinimizable", true);
             Set(window, "menuGameObject", MenuButton());
+            Set(window, "toolbarButton", ToolbarButtonPrefab());
+            Set(window, "toolbarDividerPrefab", Prefab("ToolbarDivider"));
             Set(window, "menus", new List<Menu>());
             Set(window, "appWindow", prefab); // what minimizing hides
             Wire(window);
@@ -312,6 +315,30 @@ namespace Host
             return button;
         }
 
+        // The button a window's toolbar instantiates for each of its entries (its program sets it up with the entry's action), on the
+        // layer whose click keeps the selected files selected, as the InputController reads it.
+        private static GameObject ToolbarButtonPrefab()
+        {
+            var prefab = Prefab("ToolbarButton");
+            prefab.layer = LayerMask.NameToLayer("SelectableDependant");
+            prefab.AddComponent<Image>();
+            var toolbarButton = prefab.AddComponent<ToolbarButtonController>();
+            toolbarButton.button = prefab.AddComponent<Button>();
+            Wire(toolbarButton);
+            return prefab;
+        }
+
+        // A toolbar entry: its type and its action, calling the target's method for it (none for a divider), as the prefab's listener does.
+        private static ToolbarAction Tool(ToolbarActionType type, Component target = null, string method = null)
+        {
+            var action = new UnityEvent();
+            if (target) action.AddPersistentListener(target, method);
+            return new ToolbarAction { type = type, title = type.ToString(), toolbarSpriteStates = new ToolbarSpriteStates { sprite = NewSprite(type.ToString()) }, action = action };
+        }
+
+        private static void Toolbar(Component program, params ToolbarAction[] entries) =>
+            Set(program.GetComponent<WindowController>(), "toolbarComponents", entries.ToList());
+
         // ---- the programs ----
 
         // Its dismiss button closes it, as the prefab's listener does.
@@ -331,7 +358,7 @@ namespace Host
         });
 
         private static GameObject FileExplorer() => Window<FileExplorerController>(DESoftwareType.FileExplorer, "FileExplorer",
-            c => Set(c, "navigationController", c.gameObject.AddComponent<NavigationController>()), menuRows: new[]
+            c => FileExplorerToolbar(Set(c, "navigationController", c.gameObject.AddComponent<NavigationController>())), menuRows: new[]
             {
                 Row("File", "FE_NewWindow", "FileNewWindowAction"), Row("File", "FE_Properties", "FilePropertiesAction"),
                 Row("Edit", "FE_DeleteFile", "EditDeleteFileAction"), Row("Edit", "FE_RenameFile", "EditRenameFileAction"),
@@ -341,6 +368,18 @@ namespace Host
                 Row("Go", "FE_Back", "GoBackAction"), Row("Go", "FE_Forward", "GoForwardAction"), Row("Go", "FE_Up", "GoUpAction"),
                 Row("Go", "FE_ToDocuments", "GoToDocumentsAction")
             });
+
+        // Its toolbar: back, forward and up (its navigation's), a divider, then the buttons for the selection, each calling its method.
+        private static void FileExplorerToolbar(FileExplorerController c)
+        {
+            var navigation = (NavigationController)Field(c, "navigationController");
+            Toolbar(c, Tool(ToolbarActionType.Back, navigation, "DidPressBackNavigationButton"),
+                Tool(ToolbarActionType.Forward, navigation, "DidPressForwardNavigationButton"), Tool(ToolbarActionType.Up, navigation, "DidPressUpNavigationButton"),
+                Tool(ToolbarActionType.Separator), Tool(ToolbarActionType.Rename, c, "DidClickRenameToolbarButton"),
+                Tool(ToolbarActionType.Duplicate, c, "DidClickOnDuplicateToolbarButton"), Tool(ToolbarActionType.FileFlattener, c, "DidClickFileFlattenerToolbarButtn"),
+                Tool(ToolbarActionType.Properties, c, "DidClickPropertiesToolbarButton"),
+                Tool(ToolbarActionType.RestoreOriginal, c, "DidClickRestoreOriginalToolbarButton"), Tool(ToolbarActionType.Delete, c, "DidClickDeleteToolbarButton"));
+        }
 
         // Its save rows save the note, or the story for the source view of a story.
         private static GameObject Notepage(DESoftwareType softwareType, string name) => Window<NoteReaderController>(softwareType, name,
@@ -373,6 +412,9 @@ namespace Host
                 f.SetValue(toolbox, Wire(colorButton));
             }
             Wire(toolbox);
+            // Its undo and redo buttons, calling the canvas's methods for them.
+            ButtonCalling(Child(toolbox.gameObject, "undoButton"), canvas, "UndoThroughButton");
+            ButtonCalling(Child(toolbox.gameObject, "redoButton"), canvas, "RedoThroughButton");
             Set(canvas, "sketchyToolboxController", toolbox);
             Wire(canvas);
             Set(c, "canvasController", canvas);
@@ -480,6 +522,9 @@ namespace Host
             var text = Child(speechBubble, "Text");
             text.AddComponent<TextMeshProUGUI>();
             text.AddComponent<TypewriterByCharacter>();
+            // A click on the bubble skips to the end of its dialogue: the bubble, spawned under the window, sends the message up to
+            // the window's controller (a listener in the bubble's prefab can only reach the bubble itself).
+            ButtonCalling(speechBubble, speechBubble, "SendMessageUpwards", "OnClickPizarroSpeechBubble");
             var replyButton = Prefab("ReplyButton");
             Wire(replyButton.AddComponent<PizarroReplyButtonController>());
             var replyBubble = Prefab("ReplyBubble");

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject: components, active state, tag/layer, scene membership and the Find look-ups.
+// Stand-in for UnityEngine.GameObject: components, active state, tag/layer, scene membership, the Find look-ups and SendMessageUpwards.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,6 +99,13 @@ namespace UnityEngine
                 if (t.gameObject.activeInHierarchy)
                     foreach (var c in t.gameObject.m_Components) if (c is T found) return found;
             return default;
+        }
+
+        /// <summary>Calls the named method (public or private, no parameter) on every MonoBehaviour of this object and of its ancestors.</summary>
+        public void SendMessageUpwards(string methodName)
+        {
+            for (var t = transform; t is not null; t = t.m_Parent)
+                foreach (var c in t.gameObject.m_Components.OfType<MonoBehaviour>().ToArray()) EngineLoop.Send(c, methodName);
         }
 
         // This object and its descendants, depth first; inactive branches are skipped unless asked for.
