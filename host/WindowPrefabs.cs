@@ -121,6 +121,7 @@ namespace Host
                 {
                     var button = Part<DEButtonController>(c.gameObject, field);
                     ButtonCalling(button.gameObject, c, method);
+                    button.gameObject.layer = LayerMask.NameToLayer("SelectableDependant"); // the files it asks about stay selected
                     Set(c, field, button);
                 }
             }),

@@ -24,7 +24,7 @@ namespace TMPro
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
         private int m_AnchorPosition, m_FocusPosition;
-        private bool m_HasFocus;
+        private bool m_HasFocus, m_SelectOnLateUpdate;
 
         public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; ForceLabelUpdate(); } }
         public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => m_VerticalScrollbar = value; }
@@ -63,7 +63,8 @@ namespace TMPro
         }
 
         /// <summary>Makes the field the EventSystem's selected object and gives it keyboard focus (at once; Unity waits for the next
-        /// frame): the focus selects all the text (m_OnFocusSelectAll) or puts the caret at its end.</summary>
+        /// frame): at the frame's LateUpdate, as in Unity, the focus selects all the text then in it (m_OnFocusSelectAll) or puts the
+        /// caret at its end.</summary>
         public void ActivateInputField()
         {
             if (!IsInteractable() || m_HasFocus) return;
@@ -71,6 +72,13 @@ namespace TMPro
             if (system != null && system.currentSelectedGameObject != gameObject && !system.alreadySelecting) system.SetSelectedGameObject(gameObject);
             if (m_HasFocus) return; // the selection (OnSelect) gave it
             m_HasFocus = true;
+            m_SelectOnLateUpdate = true;
+        }
+
+        private void LateUpdate()
+        {
+            if (!m_SelectOnLateUpdate) return;
+            m_SelectOnLateUpdate = false;
             m_AnchorPosition = m_OnFocusSelectAll ? 0 : m_Text.Length;
             m_FocusPosition = m_Text.Length;
         }
