@@ -396,7 +396,7 @@ namespace Host
             {
                 var tab = Child(group.gameObject, user + "Tab");
                 tab.SetActive(user == ChronologUser.Halibut);
-                var button = Wire(tab.AddComponent<TabButtonController>());
+                var button = TabButton(tab);
                 button.tabGroup = group;
                 tabs.Add(button);
                 var journalTab = tab.AddComponent<JournalTabController>();
@@ -514,7 +514,7 @@ namespace Host
             var areas = new List<GameObject>();
             foreach (var area in new[] { "General", "ScreenSaver", "Cursor" })
             {
-                var button = Wire(Part<TabButtonController>(group.gameObject, area + "Tab"));
+                var button = TabButton(Child(group.gameObject, area + "Tab"));
                 button.tabGroup = group;
                 tabs.Add(button);
                 areas.Add(Child(c.gameObject, area + "Area"));
@@ -527,6 +527,15 @@ namespace Host
             ScreenSaverSettings(areas[1], window);
             CursorSettings(areas[2], window);
         }, uniqueInstance: true);
+
+        // A tab: its controller beside the tab's own button, on the object that the InputController sends the click to.
+        private static TabButtonController TabButton(GameObject tab)
+        {
+            tab.AddComponent<Image>();
+            var button = tab.AddComponent<TabButtonController>();
+            Set(button, "btn", tab.AddComponent<Button>());
+            return Wire(button);
+        }
 
         // The General area: the theme, resolution, display mode, anti-aliasing and wallpaper dropdowns, the CRT toggles, apply and cancel.
         private static void GeneralSettings(GameObject area, WindowController window)
