@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable
+    public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -121,6 +121,13 @@ namespace TMPro
         {
             m_AnchorPosition = m_FocusPosition = start + replacement.Length;
             SetText(m_Text.Substring(0, start) + replacement + m_Text.Substring(end), true);
+        }
+
+        /// <summary>A left click gives the field the keyboard focus, also when it is already selected (after a submit took the focus).</summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            ActivateInputField();
         }
 
         public override void OnSelect(BaseEventData eventData)
