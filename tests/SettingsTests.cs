@@ -1,4 +1,5 @@
 using DEInput;
+using Desktop;
 using Event;
 using Models;
 using Newtonsoft.Json;
@@ -12,6 +13,7 @@ using Progress;
 using Settings;
 using SODefinitions.Themes;
 using StringConstants;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -169,7 +171,14 @@ public class SettingsTests : IDisposable
         Choose(settings, "ScreenSaverArea/screenSaverSelectionDropdown", "ScreenSaver_Aquarium");
         Choose(settings, "ScreenSaverArea/screenSaverWaitTimeDropdown", "ScreenSaver_WaitTime_1");
         Apply(settings, "ScreenSaverArea");
+        Front.Await(window.GetComponent<SettingsController>().SetSettingsTabs(2));
+        EngineLoop.RunFrames(10);
+        var pen = settings.Find("CursorArea/entryListRef").Cast<Transform>().Single(e => e.Find("cursorLabel").GetComponent<TMP_Text>().text == "Pen");
+        Front.InFrame(() => pen.GetComponent<Button>().onClick.Invoke());
+        Apply(settings, "CursorArea");
 
+        Assert.Equal(DECursor.Pen, InputController.Instance.GetVirtualCursorImage());
+        Assert.Equal("Pen", Stored(FileSysConstants.SaveDataPath, FileSysConstants.GeneralSettingsDataFileId + ".json")["SelectedCursor_1"]);
         var halibutSettings = Stored(FileSysConstants.GameDataFileSysPath, "Halibut", FileSysConstants.UserSettingsFilePath, FileSysConstants.UserSettingsFileID + ".json");
         Assert.Equal(("Sea", "Fishes", "Aquarium", "60"), (halibutSettings["CurrentDETheme_1"], halibutSettings["DesktopWallpaper_1"],
             halibutSettings["CurrentScreenSaver_1"], halibutSettings["ScreenSaverWaitTime_1"]));
