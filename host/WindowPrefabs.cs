@@ -92,7 +92,8 @@ namespace Host
                 {
                     var installer = ScriptableObject.CreateInstance<InstallerSO>();
                     installer.installerTitleLocKey = f.Name;
-                    installer.installersLocKeys = new List<string> { f.Name };
+                    // Two steps (1 s, then 2 s): the install outlasts the window's first second, as the game's installers do.
+                    installer.installersLocKeys = new List<string> { f.Name, f.Name };
                     f.SetValue(c, installer);
                 }
                 Set(c, "progressBars", Enumerable.Range(0, 10).Select(i => Child(c.gameObject, "Bar" + i).AddComponent<Image>()).ToList());
