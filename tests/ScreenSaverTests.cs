@@ -54,7 +54,8 @@ public class ScreenSaverTests
         var controlPanel = ControlPanelController.Instance;
         Parts.Run(controlPanel.SetScreenSaverWaitTime(1f));
         Assert.True(EngineLoop.RunUntil(() => controlPanel.isScreenSaverShowing, 120));
-        Object.FindObjectOfType<ScreenSaverTransitioner>().ScreenSaverTransitionFinish();
+        var desktopCamera = Parts.Get<Camera>(controlPanel, "mainDesktopCamera").gameObject;
+        Assert.True(EngineLoop.RunUntil(() => !desktopCamera.activeSelf, 120));
         return Parts.Get<ScreenSaverController>(controlPanel, "currentScreenSaverController");
     }
 

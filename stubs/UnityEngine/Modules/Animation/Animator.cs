@@ -71,7 +71,15 @@ namespace UnityEngine
         public void Update(float deltaTime)
         {
             if (state == 0) return;
-            if (oneShot && stateTime >= StateLength(state)) { Enter(0, false); return; }
+            if (oneShot && stateTime >= StateLength(state))
+            {
+                var ended = NameIds.Name(state);
+                Enter(0, false);
+                // The state's clip ends with its animation event: the message goes to the animator's object.
+                if (ended != null && runtimeAnimatorController != null && runtimeAnimatorController.stateEndEvents.TryGetValue(ended, out var message))
+                    foreach (var c in gameObject.GetComponents<MonoBehaviour>()) EngineLoop.Send(c, message);
+                return;
+            }
             stateTime += deltaTime * speed;
         }
 
@@ -133,11 +141,13 @@ namespace UnityEngine
             hash != 0 && (NameIds.Get(name) == hash || name == "Base Layer." + NameIds.Name(hash));
     }
 
-    /// <summary>An animator controller asset. The host or a test fills in its state behaviours and state lengths.</summary>
+    /// <summary>An animator controller asset. The host or a test fills in its state behaviours, state lengths and the animation
+    /// events at the end of a state's clip (the method called on the animator's object).</summary>
     public class RuntimeAnimatorController : Object
     {
         public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
         public readonly Dictionary<string, float> stateLengths = new Dictionary<string, float>();
+        public readonly Dictionary<string, string> stateEndEvents = new Dictionary<string, string>();
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
