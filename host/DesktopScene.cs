@@ -95,14 +95,21 @@ namespace Host
                 return new SubmenuAction { title = row.id.ToString(), action = action, submenuActionID = row.id.ToString() };
             }).ToList());
             var list = contextMenu.gameObject.AddComponent<ListMenuController>();
-            var rowPrefab = ListMenuRow();
-            rowPrefab.layer = LayerMask.NameToLayer("ContextMenu"); // a click on it keeps the menu open for the row's button
-            var rowController = rowPrefab.GetComponent<ListMenuRowController>();
-            var dismiss = new UnityEvent();
-            dismiss.AddPersistentListener(rowController, "DismissAction"); // after its action, the row's click closes the menu
-            Set(rowController, "dismissAction", dismiss);
-            Set(list, "listMenuButtonGameObject", rowPrefab);
+            Set(list, "listMenuButtonGameObject", MenuRow());
             Wire(list);
+        }
+
+        /// <summary>A row of a context menu or a window's menu: on the layer a click keeps the menu open by, for the row's button;
+        /// after its action, the row's click closes the menu.</summary>
+        public static GameObject MenuRow()
+        {
+            var row = ListMenuRow();
+            row.layer = LayerMask.NameToLayer("ContextMenu");
+            var rowController = row.GetComponent<ListMenuRowController>();
+            var dismiss = new UnityEvent();
+            dismiss.AddPersistentListener(rowController, "DismissAction");
+            Set(rowController, "dismissAction", dismiss);
+            return row;
         }
 
         private static GameObject ListMenuRow()

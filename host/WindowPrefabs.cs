@@ -58,6 +58,7 @@ using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
 using Windows;
 using Windows.Notifications;
+using static Host.BootScene;
 using static Host.SceneParts;
 
 namespace Host
@@ -295,14 +296,7 @@ namespace Host
         // the list), with its list of rows (on the context menu's layer; a row's click dismisses the list after its action).
         private static GameObject MenuButton()
         {
-            var row = Prefab("MenuRow");
-            row.layer = LayerMask.NameToLayer("ContextMenu");
-            row.AddComponent<LayoutElement>();
-            var rowController = row.AddComponent<ListMenuRowController>();
-            ((UnityEvent)Field(rowController, "dismissAction")).AddPersistentListener(rowController, "DismissAction");
-            row.AddComponent<Image>();
-            Set(rowController, "button", row.AddComponent<Button>());
-            Wire(rowController);
+            var row = DesktopScene.MenuRow();
             var button = Prefab("MenuButton");
             button.layer = LayerMask.NameToLayer("MenuButton");
             button.AddComponent<LayoutElement>();
@@ -951,13 +945,6 @@ namespace Host
             var field = Part<TMP_InputField>(parent, name);
             field.textComponent = Part<TextMeshProUGUI>(field.gameObject, "Text");
             return field;
-        }
-
-        private static Sprite NewSprite(string name, int size = 1)
-        {
-            var sprite = Sprite.Create(new Texture2D(size, size), new Rect(0, 0, size, size), Vector2.zero);
-            sprite.name = name;
-            return sprite;
         }
 
         private static Sprite[] Sprites(int from, int count) => Enumerable.Range(from, count).Select(i => NewSprite(i.ToString())).ToArray();
