@@ -188,7 +188,7 @@ namespace Host
             Set(c, "sectionPrefab", (TMP_Text)text);
             Set(c, "titlePrefab", (TMP_Text)text);
             Set(c, "skipAction", InputActionReference.Create(new InputAction("Skip", binding: "<Keyboard>/escape")));
-            Set(c, "fastForwardAction", InputActionReference.Create(new InputAction("FastForward")));
+            Set(c, "fastForwardAction", InputActionReference.Create(new InputAction("FastForward", binding: "<Keyboard>/space")));
             Wire(c);
             ((RectTransform)c.transform.Find("contentRoot")).sizeDelta = new Vector2(800, 300);
             ((RectTransform)c.transform.Find("viewport")).sizeDelta = new Vector2(800, 200);

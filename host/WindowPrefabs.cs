@@ -132,6 +132,14 @@ namespace Host
             {
                 foreach (var field in new[] { "directoryInputField", "fileNameInputField", "inputField" }) Set(c, field, InputField(c.gameObject, field));
                 Set(c, "upNavigationButton", ToolbarButton(c.gameObject, "upNavigationButton").button);
+                // Save and Open are not interactable until a name is typed or a file selected.
+                foreach (var field in new[] { "saveButton", "openButton" })
+                {
+                    var button = Child(c.gameObject, field);
+                    button.AddComponent<Image>();
+                    Set(c, field, button.AddComponent<Button>());
+                    button.GetComponent<Button>().interactable = false;
+                }
                 ButtonCalling(Child(c.gameObject, "cancelButton"), c, "DidPressCancelButton");
             }),
             [DESoftwareType.Pizarro] = Pizarro(),
@@ -212,6 +220,7 @@ namespace Host
             Set(window, "menuGameObject", MenuButton());
             Set(window, "toolbarButton", ToolbarButtonPrefab());
             Set(window, "toolbarDividerPrefab", Prefab("ToolbarDivider"));
+            Set(window, "toolbarAddressBar", AddressBar(Prefab("ToolbarAddressBar")).gameObject); // the template of an address bar entry
             Set(window, "menus", new List<Menu>());
             Set(window, "appWindow", prefab); // what minimizing hides
             Wire(window);
@@ -428,6 +437,10 @@ namespace Host
             scrollRect.content = (RectTransform)Child(scrollRect.viewport.gameObject, "entryList").transform;
             Set(c, "entryScrollRect", scrollRect);
             Set(c, "entryList", scrollRect.content.gameObject);
+            // The journal's page: at the text's size, about 22 characters a line and 12 lines a page.
+            var journal = Part<TextMeshProUGUI>(c.gameObject, "journalSectionText");
+            ((RectTransform)journal.transform).sizeDelta = new Vector2(400, 520);
+            Set(c, "journalSectionText", journal);
             var group = Part<TabGroupController>(c.gameObject, "Tabs");
             var tabs = new List<TabButtonController>();
             foreach (var user in new[] { ChronologUser.Halibut, ChronologUser.Maximus, ChronologUser.Admin, ChronologUser.Guppy })
@@ -470,9 +483,10 @@ namespace Host
                 Set(c, name + "Button", toolbarButton.button);
             }
             Set(c, "navigationController", navigation);
-            var addressBar = Part<ToolbarAddressController>(c.gameObject, "toolbarAddressBar");
-            addressBar.addressBarInput = InputField(addressBar.gameObject, "addressBarInput");
-            Set(c, "toolbarAddressBar", Wire(addressBar));
+            // Its address bar, whose submit button is the browser's own.
+            var addressBar = AddressBar(Child(c.gameObject, "toolbarAddressBar"));
+            Set(c, "submitButton", Field(addressBar, "addressBarSubmit"));
+            Set(c, "toolbarAddressBar", addressBar);
         }, menuRows: new[] { Row("Go", "WS_Back", "GoBackAction"), Row("Go", "WS_Forward", "GoForwardAction") });
 
         // The history page: a section (its domain's title and a link for each site) for each domain visited, under the page's list.
@@ -491,6 +505,14 @@ namespace Host
             Set(history, "historySectionPrefab", section);
             Set(history, "websiteController", website);
             Wire(history);
+        }
+
+        // An address bar: its input field and its submit button.
+        private static ToolbarAddressController AddressBar(GameObject go)
+        {
+            var addressBar = go.AddComponent<ToolbarAddressController>();
+            addressBar.addressBarInput = InputField(go, "addressBarInput");
+            return Wire(addressBar);
         }
 
         private static ToolbarButtonController ToolbarButton(GameObject parent, string name)
@@ -658,6 +680,8 @@ namespace Host
         {
             var game = Part<MineSnifferGameLogic>(c.gameObject, "gameLogic");
             var cell = Prefab("Cell");
+            cell.AddComponent<Image>();
+            cell.AddComponent<Button>(); // the Selectable the InputController sends a press to
             var cellLogic = cell.AddComponent<MineSnifferCellV2>();
             foreach (var sprite in new[] { "revealed", "mine", "flag", "explode", "secretFound" }) Set(cellLogic, sprite + "Sprite", NewSprite(sprite));
             Set(cellLogic, "numberSprites", Sprites(1, 8));
@@ -711,6 +735,7 @@ namespace Host
             Set(terminal, "unknownCommandSO", Command(TerminalCommandType.Unknown, "unknown"));
             Set(terminal, "helpCommandSO", Command(TerminalCommandType.Help, "help"));
             Set(terminal, "morehelpCommandSO", Command(TerminalCommandType.Morehelp, "morehelp"));
+            Set(interpreter, "moreHelpCmdSO", Field(terminal, "morehelpCommandSO")); // help's last line when there are more commands than it lists
             Set(terminal, "currentTerminalCommands", new List<TerminalCommandSO>());
             Set(terminal, "currentTerminalParameters", new List<TerminalParameterSO>());
             Set(terminal, "shellCommands", new List<TerminalCommandSO>
@@ -751,6 +776,7 @@ namespace Host
             command.cmdAliasLocId = "CMD_" + name + "_Aliases";
             command.emptyArgumentOutputID = "CMD_" + name + "_Empty";
             command.wrongArgumentOutputID = "CMD_" + name + "_Wrong";
+            command.helpOutputID = "CMD_" + name + "_Help";
             return command;
         }
 

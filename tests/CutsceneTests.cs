@@ -166,6 +166,27 @@ public class CutsceneTests
     }
 
     [Fact]
+    public void HoldingSpaceRollsTheCreditsFourTimesAsFast()
+    {
+        var credits = Credits(hasBeatenGame: false);
+        var content = (RectTransform)credits.transform.Find("contentRoot");
+        EngineLoop.RunFrames(10, 0.1f);
+        float Rolled()
+        {
+            var from = content.anchoredPosition.y;
+            EngineLoop.RunFrames(5, 0.1f);
+            return content.anchoredPosition.y - from;
+        }
+
+        var normal = Rolled();
+        Assert.True(normal > 0);
+        Keyboard.current[Key.Space].Press();
+        Assert.Equal(4 * normal, Rolled(), 3);
+        Keyboard.current[Key.Space].Release();
+        Assert.Equal(normal, Rolled(), 3);
+    }
+
+    [Fact]
     public void PlayerWhoHasBeatenTheGameCanSkipTheCreditsOnceThePromptShows()
     {
         var credits = Credits(hasBeatenGame: true);

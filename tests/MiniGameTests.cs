@@ -274,8 +274,14 @@ public class MiniGameTests : IDisposable
 
     private static MineSnifferCellV2[,] Grid(MineSnifferGameLogic game) => Get<MineSnifferCellV2[,]>(game, "grid");
 
-    private static void Click(MineSnifferCellV2 cell, PointerEventData.InputButton button = PointerEventData.InputButton.Left) =>
-        ExecuteEvents.Execute(cell.gameObject, new PointerEventData(EventSystem.current) { button = button }, ExecuteEvents.pointerClickHandler);
+    // Clicks the cell as the host's click does: the pointer over it, then its button down and up, through the game's InputController.
+    private static void Click(MineSnifferCellV2 cell, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
+    {
+        var board = cell.transform.parent;
+        var n = Enumerable.Range(0, board.childCount).First(i => board.GetChild(i) == cell.transform) + 1;
+        Devices.RunNextFrame($"{(button == PointerEventData.InputButton.Left ? "click" : "right-click")} Cell(Clone)#{n}");
+        EngineLoop.RunFrames(4);
+    }
 
     private static string Icon(MineSnifferCellV2 cell)
     {

@@ -163,6 +163,24 @@ public class TerminalTests
     }
 
     [Fact]
+    public void HelpListsThreeCommandsThenMorehelpWhichListsTheRest()
+    {
+        Front.Fresh();
+        var terminal = Open(new[] { "chant", "sing", "hum", "whistle" }.Select(name =>
+        {
+            var command = Command(TerminalCommandType.Chant, name);
+            command.shouldAppearInHelpCommand = true;
+            command.helpOutputID = name + " (help)";
+            return command;
+        }).ToList());
+
+        Type(terminal, "help");
+        Assert.Equal(new[] { "help", "chant (help)\nsing (help)\nhum (help)\nCMD_morehelp_Help" }, terminal.Output());
+        Type(terminal, "morehelp");
+        Assert.Equal(new[] { "morehelp", "whistle (help)" }, terminal.Output().Skip(2));
+    }
+
+    [Fact]
     public void ParameterOutputsAndActionsRunOnlyForAKnownParameter()
     {
         Front.Fresh();
