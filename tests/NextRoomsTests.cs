@@ -186,15 +186,16 @@ public class NextRoomsTests : IDisposable
 
     private static NextRoomsPersistenceRepository Saved => NextRoomsPersistenceRepository.Instance;
 
-    /// <summary>Opens the mall file on the desktop as a double click does and waits for the window to be set up.</summary>
-    private static NextRoomWindowController OpenMall(DEScene startingScene = DEScene.NextRoomHallway)
+    /// <summary>Opens the shipped mall on Max's desktop (desktop/NextRooms.mall, starting in his room) as a double click does
+    /// (its icon's OpenFile) and waits for the window to be set up.</summary>
+    private static NextRoomWindowController OpenMall()
     {
-        var mall = new DEMall(startingScene);
-        mall.file = new DEFile { filename = "NextRooms", type = DEFileType.mall, parentDirectoryID = "desktop", data = mall };
-        var open = mall.OpenFileAction(new WindowRecipe(DESoftwareType.Mall));
-        var window = Run(open);
-        Assert.NotNull(window);
-        return window.GetComponent<NextRoomWindowController>();
+        var desktop = Object.FindObjectOfType<DesktopBootstrapper>();
+        Assert.True(EngineLoop.RunUntil(() => desktop.SelectableFiles is { Count: > 0 }, 60), "the desktop did not load");
+        desktop.SelectableFiles.Single(icon => icon.GetSelectableFileDEFile().GetFilepath() == "desktop/NextRooms.mall").OpenFile();
+        Assert.True(EngineLoop.RunUntil(() => DEWindowManager.Instance.GetWindow(DESoftwareType.Mall) is { softwareController: NextRoomWindowController }, 900),
+            "the mall did not open");
+        return DEWindowManager.Instance.GetWindow(DESoftwareType.Mall).GetComponent<NextRoomWindowController>();
     }
 
     private static NextRoomWindowController OpenMallAt(DEScene scene, string spawnPoint)
@@ -237,7 +238,7 @@ public class NextRoomsTests : IDisposable
         Saved.SetIsLoggedInIntoNextRooms(true);
         Saved.UpdateNavigationData(new DENextRoomsNavigationData(DEScene.NextRoomHallway, DENextRoomSection.Hallway, "DoorCam", "Door"));
 
-        var mall = OpenMall(DEScene.MaxRoom);
+        var mall = OpenMall();
 
         Assert.True(IsLoaded(DEScene.NextRoomHallway));
         Assert.False(IsLoaded(DEScene.MaxRoom));
@@ -260,7 +261,7 @@ public class NextRoomsTests : IDisposable
         EngineLoop.Reset();
         RegisterSection(DEScene.MaxRoom, DENextRoomSection.MaxRoom);
         StartDesktop();
-        var mall = OpenMall(DEScene.MaxRoom);
+        var mall = OpenMall();
         var logIn = mall.transform.Find("logInUI").gameObject;
         Assert.True(logIn.activeSelf);
         Assert.False(IsLoaded(DEScene.MaxRoom));
