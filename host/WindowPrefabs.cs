@@ -83,7 +83,14 @@ namespace Host
         public static Dictionary<DESoftwareType, GameObject> Build() => new()
         {
             [DESoftwareType.FileExplorer] = FileExplorer(),
-            [DESoftwareType.ImageViewer] = Window<ImageViewerController>(DESoftwareType.ImageViewer, "ImageViewer"),
+            [DESoftwareType.ImageViewer] = Window<ImageViewerController>(DESoftwareType.ImageViewer, "ImageViewer", c =>
+            {
+                // The subtitle's background and label sit in its container, which the viewer shows and hides.
+                var subtitle = Child(c.gameObject, "subtitleContainer");
+                Set(c, "subtitleContainer", subtitle);
+                Set(c, "subtitleBackground", Part<Image>(subtitle, "subtitleBackground"));
+                Set(c, "subtitleLabel", Part<TextMeshProUGUI>(subtitle, "subtitleLabel"));
+            }),
             [DESoftwareType.NotePage] = Notepage(DESoftwareType.NotePage, "Notepage"),
             [DESoftwareType.StorytellerSourceCode] = Notepage(DESoftwareType.StorytellerSourceCode, "StorytellerSourceCode"),
             [DESoftwareType.Sketchy] = Sketchy(),
@@ -127,7 +134,14 @@ namespace Host
                     Set(c, field, button);
                 }
             }),
-            [DESoftwareType.InputDialog] = Window<InputDialogController>(DESoftwareType.InputDialog, "InputDialog", c => Set(c, "inputField", InputField(c.gameObject, "inputField"))),
+            [DESoftwareType.InputDialog] = Window<InputDialogController>(DESoftwareType.InputDialog, "InputDialog", c =>
+            {
+                Set(c, "inputField", InputField(c.gameObject, "inputField"));
+                // The error shown after a refused input, holding its string key (a dialog given an error text shows that instead).
+                var errorLabel = Part<TextMeshProUGUI>(c.gameObject, "errorLabel");
+                errorLabel.text = "OS_InputDialog_Error";
+                Set(c, "errorLabel", errorLabel);
+            }),
             [DESoftwareType.FileDialog] = Window<FileDialogController>(DESoftwareType.FileDialog, "FileDialog", c =>
             {
                 foreach (var field in new[] { "directoryInputField", "fileNameInputField", "inputField" }) Set(c, field, InputField(c.gameObject, field));
@@ -677,6 +691,16 @@ namespace Host
                 Set(panel, "digitSprites", Sprites(0, 10));
                 Set(game, display, panel);
             }
+            // The title screen's buttons and the high-score screen's buttons and rows sit in their screens, which the game shows and
+            // hides (Aiko's button stays beside them: a click on her during a game starts a new one).
+            var titleScreen = Child(game.gameObject, "titleScreen");
+            var highScoreScreen = Child(game.gameObject, "highScoreScreen");
+            Set(game, "titleScreen", titleScreen);
+            Set(game, "highScoreScreen", highScoreScreen);
+            Set(game, "rowContainer", Child(highScoreScreen, "rowContainer").transform);
+            foreach (var button in new[] { "startGameButton", "highScoreButton", "instructionsButton" })
+                Set(c, button, Part<Image>(titleScreen, button).gameObject.AddComponent<Button>());
+            foreach (var button in new[] { "hsRetryButton", "hsMenuButton" }) Set(c, button, Part<Image>(highScoreScreen, button).gameObject.AddComponent<Button>());
             Set(game, "width", 9);
             Set(game, "height", 9);
             Set(game, "mineCount", 10);
@@ -754,9 +778,25 @@ namespace Host
             return command;
         }
 
-        // The mall's window: interaction buttons, labels, loading screen and the navigation buttons with their option lists.
+        // The mall's window: interaction buttons, labels, loading screen, the navigation buttons with their option lists, the login
+        // panel with its fields and the developer tools' panel (hidden) with its buttons, sliders and labels.
         private static GameObject Mall() => Window<NextRoomWindowController>(DESoftwareType.Mall, "NextRooms", c =>
         {
+            // The username and password fields sit in the login panel, hidden with it once the player is logged in.
+            var logIn = Child(c.gameObject, "logInUI");
+            Set(c, "logInUI", logIn);
+            foreach (var field in new[] { "usernameInputField", "passwordInputField" }) Set(c, field, Part<TMP_InputField>(logIn, field));
+            // The developer tools sit in their panel, which the debug menu shows.
+            var debugPanel = Child(c.gameObject, "DebugPanel");
+            debugPanel.SetActive(false);
+            Set(c, "DebugPanel", debugPanel);
+            foreach (var tool in new[] { "MovementTypeStandard", "MovementTypeTank", "MovementDirectionCamera", "MovementDirectionCardinalDirection",
+                         "InputChangeOnZoneSwitch", "InputChangeOnNewInput", "InputKillOnZoneSwitch" })
+                Set(c, tool, Part<Image>(debugPanel, tool).gameObject.AddComponent<Button>());
+            foreach (var slider in new[] { "movementSpeedSlider", "tankRotationSpeedSlider", "standardRotationSpeedSlider" })
+                Set(c, slider, Part<Image>(debugPanel, slider).gameObject.AddComponent<Slider>());
+            foreach (var label in new[] { "movementSpeedText", "tankRotationSpeedText", "standardRotationSpeedText", "movementX", "movementZ" })
+                Set(c, label, (TMP_Text)Part<TextMeshProUGUI>(debugPanel, label));
             var button = Prefab("InteractionButton");
             var style = ScriptableObject.CreateInstance<NextRoomsUIButtonStyleSheet>();
             Set(Wire(button.AddComponent<NextRoomsUIButtonController>()), "buttonStyleSheets",
@@ -917,7 +957,6 @@ namespace Host
             projectile.AddComponent<Animator>();
             projectile.AddComponent<StraightProjectile>();
             Set(pooler, "simpleProjectilePrefab", projectile);
-            Set(c, "leaderboardLabels", Enumerable.Range(1, 7).Select(i => (TMP_Text)Part<TextMeshProUGUI>(prefab, "Row" + i)).ToList());
             Set(c, "spaceshipController", spaceship);
             Set(c, "gameManager", game);
             // The main menu's, the leaderboard's and the instructions' buttons, each calling its controller method.
@@ -927,6 +966,8 @@ namespace Host
             foreach (var (button, method) in new[] { ("startButton", "StartGame"), ("leaderboardButton", "OpenLeaderBoards"), ("instructionsButton", "OpenInstructions") })
                 ButtonCalling(Child(menu, button), c, method);
             ButtonCalling(Child(instructions, "backButton"), c, "OpenMainMenu");
+            // The leaderboard's seven rows, shown and hidden with it.
+            Set(c, "leaderboardLabels", Enumerable.Range(1, 7).Select(i => (TMP_Text)Part<TextMeshProUGUI>(leaderboard, "Row" + i)).ToList());
             leaderboard.SetActive(false); // shown from the menu or at the end of a run
             instructions.SetActive(false);
             Set(c, "maineMenuUI", menu);

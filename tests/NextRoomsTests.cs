@@ -264,8 +264,8 @@ public class NextRoomsTests : IDisposable
         var logIn = mall.transform.Find("logInUI").gameObject;
         Assert.True(logIn.activeSelf);
         Assert.False(IsLoaded(DEScene.MaxRoom));
-        var username = mall.transform.Find("usernameInputField").GetComponent<TMP_InputField>();
-        var password = mall.transform.Find("passwordInputField").GetComponent<TMP_InputField>();
+        var username = logIn.transform.Find("usernameInputField").GetComponent<TMP_InputField>();
+        var password = logIn.transform.Find("passwordInputField").GetComponent<TMP_InputField>();
 
         using var warnings = new DataKit.Recorder<DENotificationEvent>(DENotificationObserver.Instance);
         username.text = "MAX";
@@ -278,6 +278,7 @@ public class NextRoomsTests : IDisposable
         password.onSubmit.Invoke(password.text);
         Assert.True(Saved.IsLoggedInIntoNextRooms());
         Assert.False(logIn.activeSelf);
+        Assert.False(username.gameObject.activeInHierarchy || password.gameObject.activeInHierarchy);
         Assert.True(EngineLoop.RunUntil(() => mall.HasActiveConversation, 900));
 
         Assert.Same(Sections[DEScene.MaxRoom].Controller, mall.NextRoomsSceneController);
