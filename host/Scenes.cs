@@ -158,6 +158,14 @@ namespace Host
                 var passwordContainer = Child(login.gameObject, "passwordContainer");
                 Set(login, "passwordContainer", passwordContainer);
                 Set(login, "passwordInputField", Child(passwordContainer, "passwordInputField").AddComponent<TMP_InputField>());
+                // The text shown after a refused password, holding its string key.
+                var incorrectPassword = Part<TextMeshProUGUI>(login.gameObject, "incorrectPasswordText");
+                incorrectPassword.text = "Login_IncorrectPassword";
+                Set(login, "incorrectPasswordText", incorrectPassword);
+                // The forgot-password button sits in its layout, which the code shows for Max's security questions.
+                var forgotPassword = Child(login.gameObject, "forgotPasswordLayout");
+                Set(login, "forgotPasswordLayout", forgotPassword);
+                Set(login, "forgotPasswordButton", ButtonChild(forgotPassword, "forgotPasswordButton"));
                 Set(login, "mainCanvasGroup", login.gameObject.AddComponent<CanvasGroup>());
                 Set(login, "highlightNewSecurityQuestionBadge",
                     Wire(Child(login.gameObject, "highlightNewSecurityQuestionBadge").AddComponent<NewSecurityQuestionBadgeController>()));
@@ -192,6 +200,7 @@ namespace Host
             Wire(c);
             ((RectTransform)c.transform.Find("contentRoot")).sizeDelta = new Vector2(800, 300);
             ((RectTransform)c.transform.Find("viewport")).sizeDelta = new Vector2(800, 200);
+            c.transform.Find("escapeLabel").gameObject.AddComponent<TextMeshProUGUI>().text = "Credits_PressEscape"; // the escape prompt's key
             foreach (var part in new[] { "finalContent", "escapeLabel", "fastScrollLabel" }) c.transform.Find(part).gameObject.SetActive(false);
         });
 
@@ -208,6 +217,7 @@ namespace Host
         /// <summary>Halibut's crash (EndSequenceController): the countdown, then "press any key" (hidden until then).</summary>
         public static EndSequenceController HalibutPSOD() => NewObject<EndSequenceController>("EndSequence", c =>
         {
+            CrashLayouts(c, "OS_HalibutPSOD_PressAnyKey");
             Set(Wire(c), "countdownDuration", 5);
             c.transform.Find("pressAnyKeyLayout").gameObject.SetActive(false);
             c.transform.Find("rawImage").gameObject.SetActive(false);
@@ -215,9 +225,22 @@ namespace Host
 
         public static GuppyPSODController GuppyPSOD() => NewObject<GuppyPSODController>("GuppyPSOD", c =>
         {
+            CrashLayouts(c, "OS_GuppyPSOD_PressAnyKey");
             Set(Wire(c), "countdownDuration", 5);
             c.transform.Find("pressAnyKeyLayout").gameObject.SetActive(false);
         });
+
+        // A crash screen's countdown text inside its layout, and the "press any key" prompt (its string key) and caret inside theirs.
+        private static void CrashLayouts(Component crash, string pressAnyKey)
+        {
+            var countdownLayout = Child(crash.gameObject, "countdownLayout");
+            Set(crash, "countdownLayout", countdownLayout);
+            Set(crash, "countdownText", Part<TextMeshProUGUI>(countdownLayout, "countdownText"));
+            var pressAnyKeyLayout = Child(crash.gameObject, "pressAnyKeyLayout");
+            Set(crash, "pressAnyKeyLayout", pressAnyKeyLayout);
+            Part<TextMeshProUGUI>(pressAnyKeyLayout, "pressAnyKeyText").text = pressAnyKey;
+            Set(crash, "carat", Part<TextMeshProUGUI>(pressAnyKeyLayout, "carat"));
+        }
 
         /// <summary>The eye video after Admin's crash (IntroController): the video, then the login.</summary>
         public static IntroController EyeBSOD() => NewObject<IntroController>("EyeBSOD", c =>

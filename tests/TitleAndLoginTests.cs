@@ -311,7 +311,7 @@ public class TitleAndLoginTests
         });
 
         Assert.True(passwordContainer.activeSelf); // Max is chosen: he has a new security question
-        Click(Part<Button>(login, "forgotPasswordButton"));
+        Click(Part<Button>(login, "forgotPasswordLayout/forgotPasswordButton"));
         EngineLoop.RunFrames(5);
         Assert.True(CavePersistenceRepository.Instance.GetHasSeenMaxSecurityQuestions());
 
