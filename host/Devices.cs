@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using DEInput;
+using OS;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -62,10 +63,13 @@ namespace Host
 
         // ---- screen ----
 
-        // The active scene, then what the canvases show outside the windows, then each window, the focused one first.
+        // The active scene, the screen saver while one shows (it covers the desktop, on no canvas), then what the canvases show
+        // outside the windows, then each window, the focused one first.
         private static void ShowScreen()
         {
             Console.WriteLine($"scene {SceneManager.GetActiveScene().name}");
+            var controlPanel = Object.FindObjectOfType<ControlPanelController>();
+            if (controlPanel && controlPanel.isScreenSaverShowing) Console.WriteLine($"screen saver {controlPanel.GetCurrentScreenSaver()}");
             var windows = DEWindowManager.Instance ? DEWindowManager.Instance.GetAllWindows() : new List<WindowController>();
             var focused = DEWindowManager.Instance ? DEWindowManager.Instance.GetCurrentFocusedWindow() : null;
             foreach (var root in Roots()) Show(root, windows);
