@@ -201,6 +201,7 @@ namespace Host
             ((RectTransform)c.transform.Find("contentRoot")).sizeDelta = new Vector2(800, 300);
             ((RectTransform)c.transform.Find("viewport")).sizeDelta = new Vector2(800, 200);
             c.transform.Find("escapeLabel").gameObject.AddComponent<TextMeshProUGUI>().text = "Credits_PressEscape"; // the escape prompt's key
+            c.transform.Find("fastScrollLabel").gameObject.AddComponent<TextMeshProUGUI>().text = "Credits_HoldToFastForward"; // the fast-forward prompt's key
             foreach (var part in new[] { "finalContent", "escapeLabel", "fastScrollLabel" }) c.transform.Find(part).gameObject.SetActive(false);
         });
 
