@@ -31,6 +31,14 @@ namespace Host
         /// <summary>A child object holding a component of the given type.</summary>
         public static T Part<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
 
+        /// <summary>A child object that is a button (its Image the graphic a click hits).</summary>
+        public static Button ButtonChild(GameObject parent, string name)
+        {
+            var go = Child(parent, name);
+            go.AddComponent<Image>();
+            return go.AddComponent<Button>();
+        }
+
         /// <summary>Makes the object a button whose click calls the target's method (with the argument set with it), as a listener
         /// set in the editor does.</summary>
         public static Button ButtonCalling(GameObject go, Object target, string method, object argument = null)

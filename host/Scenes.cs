@@ -261,13 +261,6 @@ namespace Host
             return dialog;
         }
 
-        private static Button ButtonChild(GameObject parent, string name)
-        {
-            var go = Child(parent, name);
-            go.AddComponent<Image>();
-            return go.AddComponent<Button>();
-        }
-
         // A BIOS setting picker: its value, title, button and arrow buttons (hidden until selected); a volume picker also its level bar.
         private static SettingSelectorController Picker(GameObject parent, string name, bool volume = false)
         {

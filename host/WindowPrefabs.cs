@@ -149,10 +149,9 @@ namespace Host
                 // Save and Open are not interactable until a name is typed or a file selected.
                 foreach (var field in new[] { "saveButton", "openButton" })
                 {
-                    var button = Child(c.gameObject, field);
-                    button.AddComponent<Image>();
-                    Set(c, field, button.AddComponent<Button>());
-                    button.GetComponent<Button>().interactable = false;
+                    var button = ButtonChild(c.gameObject, field);
+                    button.interactable = false;
+                    Set(c, field, button);
                 }
                 ButtonCalling(Child(c.gameObject, "cancelButton"), c, "DidPressCancelButton");
             }),
@@ -723,8 +722,8 @@ namespace Host
             Set(game, "highScoreScreen", highScoreScreen);
             Set(game, "rowContainer", Child(highScoreScreen, "rowContainer").transform);
             foreach (var button in new[] { "startGameButton", "highScoreButton", "instructionsButton" })
-                Set(c, button, Part<Image>(titleScreen, button).gameObject.AddComponent<Button>());
-            foreach (var button in new[] { "hsRetryButton", "hsMenuButton" }) Set(c, button, Part<Image>(highScoreScreen, button).gameObject.AddComponent<Button>());
+                Set(c, button, ButtonChild(titleScreen, button));
+            foreach (var button in new[] { "hsRetryButton", "hsMenuButton" }) Set(c, button, ButtonChild(highScoreScreen, button));
             Set(game, "width", 9);
             Set(game, "height", 9);
             Set(game, "mineCount", 10);
@@ -818,7 +817,7 @@ namespace Host
             Set(c, "DebugPanel", debugPanel);
             foreach (var tool in new[] { "MovementTypeStandard", "MovementTypeTank", "MovementDirectionCamera", "MovementDirectionCardinalDirection",
                          "InputChangeOnZoneSwitch", "InputChangeOnNewInput", "InputKillOnZoneSwitch" })
-                Set(c, tool, Part<Image>(debugPanel, tool).gameObject.AddComponent<Button>());
+                Set(c, tool, ButtonChild(debugPanel, tool));
             foreach (var slider in new[] { "movementSpeedSlider", "tankRotationSpeedSlider", "standardRotationSpeedSlider" })
                 Set(c, slider, Part<Image>(debugPanel, slider).gameObject.AddComponent<Slider>());
             foreach (var label in new[] { "movementSpeedText", "tankRotationSpeedText", "standardRotationSpeedText", "movementX", "movementZ" })
