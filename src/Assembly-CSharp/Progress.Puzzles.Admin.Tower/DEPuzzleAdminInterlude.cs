@@ -232,6 +232,7 @@ namespace Progress.Puzzles.Admin.Tower
             }
             
             interactionCounter = 0;
+            turnIntIds.Clear();
 
             if (!Progress.SaveData.Tower.TowerPersistenceRepository.Instance.HasShownTowerTopPizarroMessage())
             {
