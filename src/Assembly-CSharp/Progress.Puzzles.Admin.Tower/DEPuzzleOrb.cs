@@ -294,11 +294,11 @@ namespace Progress.Puzzles.Admin.Tower
             var leftLeverState = Progress.SaveData.Tower.TowerPersistenceRepository.Instance.GetInteractableState(LeftRoomLeverIdentifier);
             leverController = (LeverInteractableController) roomNavController.GetInteractableFromId(LeftRoomLeverIdentifier);
 
-            b1.SetIsInteractableEnabled(false);
-            middleBannerInteractable.SetIsInteractableEnabled(false);
-            b3.SetIsInteractableEnabled(false);
+            if (b1) b1.SetIsInteractableEnabled(false);
+            if (middleBannerInteractable) middleBannerInteractable.SetIsInteractableEnabled(false);
+            if (b3) b3.SetIsInteractableEnabled(false);
 
-            leverController.SetIsInteractableEnabled(leftLeverState == "active");
+            if (leverController) leverController.SetIsInteractableEnabled(leftLeverState == "active");
             
             if (b1)
             {
