@@ -8,11 +8,11 @@ namespace DG.Tweening
     {
         public static Sequence Sequence() => new Sequence();
 
-        /// <summary>Kills the playing top-level tweens whose target is <paramref name="targetOrId"/>; returns how many.</summary>
+        /// <summary>Kills the playing top-level tweens whose target or id is <paramref name="targetOrId"/>; returns how many.</summary>
         public static int Kill(object targetOrId, bool complete = false)
         {
             int n = 0;
-            foreach (var t in TweenManager.Active.Where(t => Equals(t.target, targetOrId)).ToArray())
+            foreach (var t in TweenManager.Active.Where(t => Equals(t.target, targetOrId) || Equals(t.id, targetOrId)).ToArray())
             {
                 t.DoKill(complete);
                 n++;
@@ -53,6 +53,8 @@ namespace DG.Tweening
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.unscaled = isIndependentUpdate; return t; }
         /// <summary>The tween is killed when <paramref name="gameObject"/> is destroyed.</summary>
         public static T SetLink<T>(this T t, GameObject gameObject) where T : Tween { t.link = gameObject; return t; }
+        /// <summary>An id that DOTween.Kill(id) finds the tween by.</summary>
+        public static T SetId<T>(this T t, object objectId) where T : Tween { t.id = objectId; return t; }
 
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }

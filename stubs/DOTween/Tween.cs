@@ -37,6 +37,7 @@ namespace DG.Tweening
         internal float overshoot = 1.70158f;
         internal bool autoKill = true, relative, unscaled;
         internal object target;
+        internal object id;
         internal GameObject link;
         internal Sequence owner;
         internal TweenCallback onComplete, onKill;

@@ -58,6 +58,7 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => Coroutine.Stop(this, routine);
 
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
+        public void CancelInvoke(string methodName) => EngineLoop.s_Invokes.RemoveAll(i => ReferenceEquals(i.target, this) && i.method == methodName);
     }
 
     public class ScriptableObject : Object

@@ -58,6 +58,19 @@ namespace OS.ScreenSaver.Text {
         }
 
         public void OnDisable() {
+            CancelInvoke(nameof(SpawnFallingText));
+            if (stardustCoroutine != null) {
+                StopCoroutine(stardustCoroutine);
+                stardustCoroutine = null;
+            }
+            DOTween.Kill(this, true);
+            if (activeStars != null) {
+                foreach (Star star in activeStars) {
+                    if (star.gameObject != null)
+                        Destroy(star.gameObject);
+                }
+                activeStars = null;
+            }
             while (pool.Count > 0) {
                 var obj = pool.Dequeue();
                 if (obj != null)
@@ -146,6 +159,7 @@ namespace OS.ScreenSaver.Text {
             // Animate with DOTween
             textGO.transform.DOMoveY(fallY, duration)
                     .SetEase(Ease.Linear)
+                    .SetId(this)
                     .OnComplete(() => ReturnToPool(textGO));
         }
 
