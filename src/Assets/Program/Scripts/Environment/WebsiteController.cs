@@ -22,7 +22,7 @@ public class WebsiteController : SerializedMonoBehaviour {
     public void Initialize(WebSurferController webSurferController) {
         webSurfer = webSurferController;
 
-        websiteButtonDict = websiteButtonInitialDictionary;
+        websiteButtonDict = websiteButtonInitialDictionary ?? new Dictionary<Button, string>();
 
         SetWebsiteBackground();
 
