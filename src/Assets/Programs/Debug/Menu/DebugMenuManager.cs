@@ -32,6 +32,7 @@ namespace DebugMenu
             if (Instance && Instance != this)
             {
                 Destroy(gameObject);
+                return;
             }
             else
             {
