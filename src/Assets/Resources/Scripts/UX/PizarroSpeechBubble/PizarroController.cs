@@ -461,7 +461,7 @@ namespace Program
                             {
                                 var shouldPlaySound = false;
                                 // Send events depending on what type of message this dialogue is
-                                if (currentPizarroSpeechInstance.NextDialogueIdOnAccept.Contains("Tip"))
+                                if (currentPizarroSpeechInstance.NextDialogueIdOnAccept?.Contains("Tip") == true)
                                 {
                                     // Shall be added for maintenance / QAing purposes
                                     OnSystemTipRequested?.Invoke(currentPizarroSpeechInstance.NextDialogueIdOnAccept);
@@ -469,7 +469,7 @@ namespace Program
                                 }
                                 else
                                 {
-                                    if (currentPizarroSpeechInstance.NextDialogueIdOnAccept.Contains("TalkToMe"))
+                                    if (currentPizarroSpeechInstance.NextDialogueIdOnAccept?.Contains("TalkToMe") == true)
                                     {
                                         // Shall be added for maintenance / QAing purposes
                                         OnTalkToMeRequested?.Invoke(
@@ -504,7 +504,7 @@ namespace Program
                                 var shouldPlaySound = false;
 
                                 // Send events depending on what type of message this dialogue is
-                                if (currentPizarroSpeechInstance.NextDialogueIdOnReject.Contains("Tip"))
+                                if (currentPizarroSpeechInstance.NextDialogueIdOnReject?.Contains("Tip") == true)
                                 {
                                     // Shall be added for maintenance / QAing purposes
                                     OnSystemTipRequested?.Invoke(currentPizarroSpeechInstance.NextDialogueIdOnReject);
@@ -512,7 +512,7 @@ namespace Program
                                 }
                                 else
                                 {
-                                    if (currentPizarroSpeechInstance.NextDialogueIdOnReject.Contains("TalkToMe"))
+                                    if (currentPizarroSpeechInstance.NextDialogueIdOnReject?.Contains("TalkToMe") == true)
                                     {
                                         // Shall be added for maintenance / QAing purposes
                                         OnTalkToMeRequested?.Invoke(
