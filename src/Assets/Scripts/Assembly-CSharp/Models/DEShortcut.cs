@@ -75,7 +75,7 @@ namespace Models
                         safeModeSequenceRef = DECoroutineRunner.Instance.StartCoroutine(StartSafeModeFullScreenCutscene());
                         return null;
                     }
-                    break;
+                    return null;
                 default:
                     spawnWindowTitle = "Shortcut_Title";
                     spawnWindowFilepath = "soft_Shortcut";
