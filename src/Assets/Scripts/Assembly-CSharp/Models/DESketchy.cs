@@ -81,7 +81,7 @@ namespace Models
                 AudioController.PlayOneShot(FMODEvents.Instance.FileDuplicated, 0.1f);
                 string prevTexturePath = this.texturePath;
                 DEFile sketchyFile = file.DuplicateFile();
-                DESketchy sketchyData = (DESketchy)file.data;
+                DESketchy sketchyData = new DESketchy(texturePath, backgroundImagePath, defaultTextureMask, textureMask, originalTexture, sketchyMode, brokenCircuitsColors == null ? null : new List<Color>(brokenCircuitsColors), hasCopiedTexture, backgroundImageLocalizedKey);
                 sketchyData.texturePath = Guid.NewGuid().ToString();
                 sketchyData.backgroundImagePath = backgroundImagePath;
                 sketchyData.backgroundImageLocalizedKey = backgroundImageLocalizedKey;
