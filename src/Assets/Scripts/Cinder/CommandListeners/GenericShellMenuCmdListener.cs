@@ -500,7 +500,8 @@ namespace Program.Terminal.CommandListeners
 	        navigationStack.Push(nodeId);
 	        currentNode = nextNode;
 			
-	        if (currentNode.onSelectActions)
+	        if (currentNode.onSelectActions && currentNode.nodeType != MenuNodeType.YesNo &&
+	            currentNode.nodeType != MenuNodeType.QuittableOutput)
 	        {
 		        var onSelectTasks = currentNode.onSelectActions.actions
 			        .Select(action => action.Execute().ToUniTask(DECoroutineRunner.Instance))
@@ -522,7 +523,8 @@ namespace Program.Terminal.CommandListeners
 	        // Keep on popping the stack until its hit the current yN tree root
 	        while (navigationStack.Count > 0)
 	        {
-		        if (navigationStack.Pop() == ynTreeRootNodeId) break;
+		        if (navigationStack.Peek() == ynTreeRootNodeId) break;
+		        navigationStack.Pop();
 	        }
 	        if (navigationStack.Count == 0) navigationStack.Push(ynTreeRootNodeId);
 		        
@@ -540,7 +542,7 @@ namespace Program.Terminal.CommandListeners
         {
 	        // special case
 	        var cNodeType = currentNode.nodeType;
-	        if (cNodeType is MenuNodeType.YesNo or MenuNodeType.Password)
+	        if (cNodeType is MenuNodeType.YesNo or MenuNodeType.Password && !string.IsNullOrEmpty(ynTreeRootNodeId))
 	        {
 		        return await ExitYesNoTree();
 	        }
