@@ -119,7 +119,7 @@ namespace Progress.Puzzles.Guppy
             switch (deEvent.Type)
             {
                 case DEWebSurferEventType.DidNavigateToUrl:
-                    if ("http://nextsocial.com/chats/id/m4xl0v3l4c3".Contains(deEvent.Url))
+                    if (deEvent.Url.Contains("nextsocial.com/chats/id/m4xl0v3l4c3", System.StringComparison.OrdinalIgnoreCase))
                     {
                         List<WindowController> browserWindows =
                             DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.Browser);
