@@ -151,7 +151,7 @@ namespace Files
             {
                 DEFile file = directory.fileList[i];
                 DEFile? result = await PrepareFileForRender(file);
-                if (result != null)
+                if (result != null && result.Value.data != null)
                 {
                     directory.fileList[i] = result.Value;
                     directory.fileList[i].data.file = directory.fileList[i];
