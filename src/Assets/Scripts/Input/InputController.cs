@@ -543,8 +543,11 @@ namespace DEInput
         private void OnSceneLoad(Scene scene, LoadSceneMode sceneMode)
         {
             TryBindWindowCanvas(scene);
-            windowCanvasRect = windowCanvas.GetComponent<RectTransform>();
-            mainCamera = windowCanvas.worldCamera;
+            if (windowCanvas)
+            {
+                windowCanvasRect = windowCanvas.GetComponent<RectTransform>();
+                mainCamera = windowCanvas.worldCamera;
+            }
 
             ConfigureInputModule();
             CleanupSceneControlBindings();
@@ -1261,7 +1264,13 @@ namespace DEInput
             AudioController.PlayOneShot(FMODEvents.Instance.mouseUpClick, 0.1f);
 
             virtualCursorController?.Release();
-            if (!isInputInteractable) return;
+            if (!isInputInteractable)
+            {
+                isLeftClickHold = false;
+                timeHoldingClickInMillis = 0f;
+                clickedObject = null;
+                return;
+            }
             SendMouseEvent(DEOSEventType.MouseUp);
             isLeftClickHold = false;
             selectedWindowController = null;
