@@ -78,6 +78,7 @@ namespace Localization
 
         private void OnHighlightedSpriteChanged(Texture texture)
         {
+            if (texture == null) return;
             Sprite sprite = Sprite.Create(
                 (Texture2D)texture,
                 new Rect(0, 0, texture.width, texture.height),
@@ -89,6 +90,7 @@ namespace Localization
 
         private void OnPressedSpriteChanged(Texture texture)
         {
+            if (texture == null) return;
             Sprite sprite = Sprite.Create(
                 (Texture2D)texture,
                 new Rect(0, 0, texture.width, texture.height),
@@ -100,6 +102,7 @@ namespace Localization
 
         private void OnSelectedSpriteChanged(Texture texture)
         {
+            if (texture == null) return;
             Sprite sprite = Sprite.Create(
                 (Texture2D)texture,
                 new Rect(0, 0, texture.width, texture.height),
@@ -111,6 +114,7 @@ namespace Localization
 
         private void OnDisabledSpriteChanged(Texture texture)
         {
+            if (texture == null) return;
             Sprite sprite = Sprite.Create(
                 (Texture2D)texture,
                 new Rect(0, 0, texture.width, texture.height),
