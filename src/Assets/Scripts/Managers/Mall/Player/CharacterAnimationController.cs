@@ -118,7 +118,7 @@ namespace Program.NextRooms.Player
 
             await playerAnimator.SetBoolAndWaitForAnimation("GetItem", true);
 
-            var currentItemRef = itemReferences[item];
+            itemReferences.TryGetValue(item, out var currentItemRef);
             
             if (currentItemRef)
             {
