@@ -229,7 +229,11 @@ namespace Program.NextRooms.Player
                 waitForNoInputToResumeMoving = false;
             }
             
-            if (waitForNoInputToResumeMoving) return;
+            if (waitForNoInputToResumeMoving)
+            {
+                animator.SetFloat(WalkAnimation, 0f);
+                return;
+            }
 
             if (isTankControls)
             {
