@@ -248,7 +248,7 @@ namespace Program
             if (day + change >= 1 && day + change <= daysInInputMonth)
                 return day + change;
 
-            return day + change >= 1 ? 1 : daysInInputMonth;
+            return change != 0 && day + change >= 1 ? 1 : daysInInputMonth;
         }
 
         private void HourStepperChange(int change)
