@@ -128,7 +128,7 @@ namespace Program.Tower.Interactables.ChessRoom
             }
             
             InitializeBoardPositions();
-            ValidateBoardPieces(withNoSFX: true);
+            await ValidateBoardPiecesAsync(withNoSFX: true);
             
             if (state == "int_GChessRoom_chessboard_checkmate")
             {
@@ -199,7 +199,12 @@ namespace Program.Tower.Interactables.ChessRoom
             };
         }
 
-        public async void ValidateBoardPieces(bool withNoSFX = false)
+        public void ValidateBoardPieces(bool withNoSFX = false)
+        {
+            ValidateBoardPiecesAsync(withNoSFX).Forget();
+        }
+
+        private async UniTask ValidateBoardPiecesAsync(bool withNoSFX = false)
         {
             var fileSystem = await Files.FileIO.ReadDirectoryFromIDAsync(StringConstants.FileSysConstants.GAdmin.ChessboardFileDirectory, DEUser.NotSet);
             var allFiles = fileSystem.fileList;
