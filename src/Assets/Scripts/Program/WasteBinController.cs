@@ -420,7 +420,7 @@ namespace Program
                 WindowController.SetSubmenuActionState("WB_Properties", true);
                 WindowController.SetSubmenuActionState("WB_RestoreFile", true);
                 WindowController.SetToolbarActionState(ToolbarActionType.Restore, true);
-                WindowController.SetToolbarActionState(ToolbarActionType.Empty, true);
+                WindowController.SetToolbarActionState(ToolbarActionType.Empty, !GuppyPersistenceRepository.Instance.IsGuppyTrashCanFull());
             }
         }
         public void FileDeselectCallback() => ResetFileSelection();
