@@ -549,7 +549,10 @@ namespace Program.Notepage
 
             if (start == end) return;
 
-            textField.text = textField.text.Remove(start, end - start);
+            int rawStart = GetRawIndexFromVisibleIndex(start);
+            int rawEnd = GetRawIndexFromVisibleIndex(end);
+
+            textField.text = textField.text.Remove(rawStart, rawEnd - rawStart);
             textField.ActivateInputField();
             textField.selectionAnchorPosition = textField.selectionFocusPosition = start;
         }
