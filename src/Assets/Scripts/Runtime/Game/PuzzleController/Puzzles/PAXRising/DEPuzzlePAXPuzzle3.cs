@@ -69,6 +69,7 @@ namespace Progress.Puzzles.PAXRising
             private bool hasMazeStarted;
             private bool hasTriggeredPizarroJumpscare;
             private bool isOnStartZone;
+            private bool hasMergedMazeFragments;
             private Dictionary<string, bool> areMazeFragmentsInPosition = new ();
             private BoxCollider2D startCollider;
 
@@ -231,6 +232,7 @@ namespace Progress.Puzzles.PAXRising
                 hasMazeStarted = false;
                 isOnStartZone = false;
                 didYellAbsent = false;
+                hasMergedMazeFragments = false;
                 areMazeFragmentsInPosition = new Dictionary<string, bool>
                 {
                     { MazeFragment1, false },
@@ -291,8 +293,9 @@ namespace Progress.Puzzles.PAXRising
 
             private void CheckFragments()
             {
-                if (areMazeFragmentsInPosition.Values.All(value => value))
+                if (!hasMergedMazeFragments && areMazeFragmentsInPosition.Values.All(value => value))
                 {
+                    hasMergedMazeFragments = true;
                     DECoroutineRunner.Run(MergingMazeFragments());
                 }
             }
