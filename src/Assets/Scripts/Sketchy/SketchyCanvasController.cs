@@ -243,7 +243,13 @@ namespace Program.Sketchy
                         shouldCaptureInitialPoint = false;
                     }
                     
+                    bool hadDrawn = didDraw;
                     DrawCircle(localPointerPosition, currentSelectedTool);
+                    if (!isDrawing && hadDrawn)
+                    {
+                        drawSurfaceTexture.Apply();
+                        break;
+                    }
                     didDraw = true;
 
 
@@ -277,7 +283,7 @@ namespace Program.Sketchy
                         int currentDotIndex = 1;
                         float currentDotLerp = 0f;
 
-                        while (currentDotLerp < 1)
+                        while (currentDotLerp < 1 && isDrawing)
                         {
                             currentDotLerp = currentDotIndex / totalDotsLerp;
 
@@ -286,6 +292,12 @@ namespace Program.Sketchy
                             DrawCircle(localPointerPosition, currentSelectedTool);
 
                             currentDotIndex++;
+                        }
+
+                        if (!isDrawing)
+                        {
+                            drawSurfaceTexture.Apply();
+                            break;
                         }
                     }
 
