@@ -372,7 +372,7 @@ namespace Program
                         Material materialToDestroy = label.fontMaterial;
                         if (materialToDestroy && materialToDestroy != tmpMaterial)
                         {
-                            label.fontMaterial = tmpMaterial;
+                            label.fontSharedMaterial = label.font && label.font.material ? label.font.material : tmpMaterial;
                             DestroyImmediate(materialToDestroy);
                         }
                     }
