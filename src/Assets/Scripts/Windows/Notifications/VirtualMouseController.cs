@@ -112,7 +112,8 @@ namespace Desktop
         private IEnumerator FadeAndDestroy(UnityEngine.UI.Image img)
         {
             float time = 0f;
-            var mat = new Material(img.material);
+            var originalMaterial = img.material;
+            var mat = new Material(originalMaterial);
             img.material = mat;
             while (time < trailLifetime)
             {
@@ -122,6 +123,8 @@ namespace Desktop
                 yield return null;
             }
 
+            img.material = originalMaterial;
+            Destroy(mat);
             ReturnToPool(img.gameObject);
         }
 
