@@ -35,7 +35,7 @@ namespace OS.FullScreenSequence.MaxPostMall
 		        .SetEase(Ease.InOutQuad));
 
 		    minimizeSequence.Join(windowRectTransform
-		        .DOLocalMove(originalPosition, minimizeAnimationDuration)
+		        .DOAnchorPos3D(originalPosition, minimizeAnimationDuration)
 		        .SetEase(Ease.InOutQuad));
 		}
 
