@@ -35,6 +35,7 @@ namespace UnityEngine.Playables
         public IPlayableBehaviour behaviour;
         public Type type;
         public readonly List<PlayableNode> inputs = new List<PlayableNode>();
+        public PlayableNode output; // the node this one feeds (a clip's track mixer, a mixer's timeline root)
         public double time, duration = double.PositiveInfinity, speed = 1, start;
         public Object track;
         public int phase; // clips: 0 before, 1 inside, 2 after
@@ -50,6 +51,7 @@ namespace UnityEngine.Playables
         public readonly List<PlayableNode> nodes = new List<PlayableNode>();
         public readonly List<PlayableNode> clips = new List<PlayableNode>();
         public readonly List<Object> outputs = new List<Object>();
+        public readonly List<PlayableNode> outputMixers = new List<PlayableNode>(); // beside outputs: each track's mixer
 
         public PlayableNode AddNode(IPlayableBehaviour behaviour, Type type)
         {
@@ -68,13 +70,17 @@ namespace UnityEngine.Playables
         public IExposedPropertyTable GetResolver() => data?.resolver;
         public Playable GetRootPlayable(int index) => IsValid() && index == 0 && data.root != null ? data.root.AsPlayable : Playable.Null;
         public int GetOutputCount() => IsValid() ? data.outputs.Count : 0;
-        public PlayableOutput GetOutput(int index) => new PlayableOutput { reference = data.outputs[index] };
+        public PlayableOutput GetOutput(int index) => new PlayableOutput { reference = data.outputs[index], mixer = data.outputMixers[index] };
     }
 
     public struct PlayableOutput
     {
         internal Object reference;
+        internal PlayableNode mixer;
         public Object GetReferenceObject() => reference;
+        // As Timeline wires a track's output: its source is the timeline root, at the port where the track's mixer comes in.
+        public Playable GetSourcePlayable() => mixer?.output != null ? mixer.output.AsPlayable : Playable.Null;
+        public int GetSourceOutputPort() => mixer?.output != null ? mixer.output.inputs.IndexOf(mixer) : -1;
     }
 
     public struct Playable : IPlayable
@@ -109,6 +115,7 @@ namespace UnityEngine.Playables
         public static void SetSpeed(this Playable playable, double speed) { if (playable.node != null) playable.node.speed = speed; }
         public static int GetInputCount(this Playable playable) => playable.node?.inputs.Count ?? 0;
         public static Playable GetInput(this Playable playable, int index) => playable.node.inputs[index].AsPlayable;
+        public static Playable GetOutput(this Playable playable, int index) => index == 0 && playable.node?.output != null ? playable.node.output.AsPlayable : Playable.Null;
         public static PlayState GetPlayState(this Playable playable) => playable.node != null && playable.node.phase == 1 ? PlayState.Playing : PlayState.Paused;
     }
 }

@@ -71,6 +71,7 @@ namespace UnityEngine.Timeline
             var mixer = data.AddNode(null, null);
             mixer.duration = duration;
             data.outputs.Add(this);
+            data.outputMixers.Add(mixer);
             foreach (var clip in clips.OrderBy(c => c.start))
             {
                 if (!(clip.asset is IPlayableAsset asset)) continue;
@@ -78,6 +79,7 @@ namespace UnityEngine.Timeline
                 node.start = clip.start;
                 node.duration = clip.duration;
                 node.track = this;
+                node.output = mixer;
                 mixer.inputs.Add(node);
                 data.clips.Add(node);
             }
@@ -109,7 +111,11 @@ namespace UnityEngine.Timeline
             var root = graph.data.AddNode(null, null);
             root.duration = duration;
             foreach (var track in tracks.Where(t => !t.muted))
-                root.inputs.Add(track.CreatePlayable(graph, owner).node);
+            {
+                var mixer = track.CreatePlayable(graph, owner).node;
+                mixer.output = root;
+                root.inputs.Add(mixer);
+            }
             return root.AsPlayable;
         }
     }

@@ -51,9 +51,10 @@ namespace Cutscene.Animation
 
             for (int i = 0; i < trackCount; i++)
             {
-                var track = graph.GetOutput(i).GetReferenceObject() as AnimatorBoolTrack;
+                var output = graph.GetOutput(i);
+                var track = output.GetReferenceObject() as AnimatorBoolTrack;
 
-                if (track != null)
+                if (track != null && output.GetSourcePlayable().GetInput(output.GetSourceOutputPort()).Equals(playable.GetOutput(0)))
                 {
                     boundAnimator = director.GetGenericBinding(track) as Animator;
                     break;
