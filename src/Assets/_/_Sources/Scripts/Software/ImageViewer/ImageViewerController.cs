@@ -276,7 +276,8 @@ namespace Windows
                         {
                             Debug.LogWarning("ImageViewerController.SetMaskedLabels: masked subtitle locId '" +
                                              label.localizedText + "' not found.");
-                            return;
+                            Destroy(maskedLabelGO);
+                            continue;
                         }
 
                         text = loc;
@@ -318,7 +319,10 @@ namespace Windows
                     _ => ColorLensFilter.None
                 };
 
-                currentMaskedLabels[maskedFilter].Add(tmp);
+                if (currentMaskedLabels.TryGetValue(maskedFilter, out var filterLabels))
+                    filterLabels.Add(tmp);
+                else
+                    Destroy(maskedLabelGO);
             }
 
             

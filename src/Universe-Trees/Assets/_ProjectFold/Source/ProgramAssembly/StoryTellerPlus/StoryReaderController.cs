@@ -227,7 +227,8 @@ namespace Program.StoryTellerPlus
                     "R" => ColorLensFilter.Red,
                     _ => ColorLensFilter.None
                 };
-                currentMaskedLabels[colorLensFilter].Add(subtitleColorLensImage[colorLensFilter]);
+                if (currentMaskedLabels.TryGetValue(colorLensFilter, out var filterLabels))
+                    filterLabels.Add(subtitleColorLensImage[colorLensFilter]);
                 var colorLens = DEWindowManager.Instance.GetWindow(DESoftwareType.ColorLens);
                 if (colorLens != null)
                 {
