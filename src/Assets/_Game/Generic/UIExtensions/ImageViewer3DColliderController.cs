@@ -126,10 +126,21 @@ namespace Windows
                         }
                         else
                         {
+                            if (current3dDiscoveredObject)
+                            {
+                                DEImage3DColliderEvent.Sender.SendExit3DCollision(imageFilePath, current3dDiscoveredObject.GetImageViewerCollisionId(), current3dDiscoveredCollider);
+                            }
+
                             current3dDiscoveredObject = newDiscoveredObject;
                             current3dDiscoveredCollider = raycastHit.collider;
                             DEImage3DColliderEvent.Sender.SendStart3DCollision(imageFilePath, current3dDiscoveredObject.GetImageViewerCollisionId(), current3dDiscoveredCollider);
                         }
+                    }
+                    else if (current3dDiscoveredObject)
+                    {
+                        DEImage3DColliderEvent.Sender.SendExit3DCollision(imageFilePath, current3dDiscoveredObject.GetImageViewerCollisionId(), current3dDiscoveredCollider);
+                        current3dDiscoveredObject = null;
+                        current3dDiscoveredCollider = null;
                     }
                 }
                 else
@@ -140,6 +151,15 @@ namespace Windows
                         current3dDiscoveredObject = null;
                         current3dDiscoveredCollider = null;
                     }
+                }
+            }
+            else
+            {
+                if (current3dDiscoveredObject)
+                {
+                    DEImage3DColliderEvent.Sender.SendExit3DCollision(imageFilePath, current3dDiscoveredObject.GetImageViewerCollisionId(), current3dDiscoveredCollider);
+                    current3dDiscoveredObject = null;
+                    current3dDiscoveredCollider = null;
                 }
             }
         }
