@@ -108,10 +108,15 @@ namespace Windows
                         }
                         else
                         {
+                            ExitCurrent3DCollision();
                             current3dDiscoveredObject = newDiscoveredObject;
                             current3dDiscoveredCollider = raycastHit.collider;
                             DEImage3DColliderEvent.Sender.SendStart3DCollision(imageFilePath, current3dDiscoveredObject.GetImageViewerCollisionId(), current3dDiscoveredCollider);
                         }
+                    }
+                    else
+                    {
+                        ExitCurrent3DCollision();
                     }
                 }
                 else
@@ -123,6 +128,20 @@ namespace Windows
                         current3dDiscoveredCollider = null;
                     }
                 }
+            }
+            else
+            {
+                ExitCurrent3DCollision();
+            }
+        }
+
+        private void ExitCurrent3DCollision()
+        {
+            if (current3dDiscoveredObject)
+            {
+                DEImage3DColliderEvent.Sender.SendExit3DCollision(imageFilePath, current3dDiscoveredObject.GetImageViewerCollisionId(), current3dDiscoveredCollider);
+                current3dDiscoveredObject = null;
+                current3dDiscoveredCollider = null;
             }
         }
 
