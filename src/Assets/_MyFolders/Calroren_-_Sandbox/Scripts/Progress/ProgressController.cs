@@ -488,8 +488,9 @@ namespace Progress
 					((DEPuzzleCompletedCondition)condition).GetRequiredPuzzles()
 						.ForEach(puzzleId => puzzleStack.Push(GetPuzzle(puzzleId)));
 
-				// add current puzzle to path (only if it isn't added, or else redundancy may be reached)
-				if (puzzlePath.All(puzzle => puzzle.puzzleId != currentPuzzle.puzzleId)) puzzlePath.Add(currentPuzzle);
+				// add current puzzle to path (moving it to the end if already added, so it precedes its dependents after reversal)
+				puzzlePath.RemoveAll(puzzle => puzzle.puzzleId == currentPuzzle.puzzleId);
+				puzzlePath.Add(currentPuzzle);
 			}
 
 			// reversed the path so the very first puzzle is completed first
