@@ -588,10 +588,11 @@ namespace Windows
 
                 if (closeActions.IsOneTimeExecutable)
                     closeActions.DeleteActionIdFromFile(Filepath);
+                closeActions = null;
             }
 
             DEWindowObserver.Instance.SendMessage(new DEWindowEvent(DEWindowEventType.WindowClose, Filepath));
-            CloseWindow(closeAnimation);
+            CloseWindow(closeAnimation, silentNoEventClose: true);
         }
 
         public void AddDependantWindow(WindowController windowController)
@@ -633,7 +634,9 @@ namespace Windows
         {
             while (dependentWindows.Count > 0)
             {
-                dependentWindows[0].CloseWindow();
+                var window = dependentWindows[0];
+                if (window) window.CloseWindow();
+                dependentWindows.Remove(window);
             }
         }
 
