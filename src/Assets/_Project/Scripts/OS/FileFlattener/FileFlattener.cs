@@ -119,7 +119,7 @@ namespace OS
             
                 // Fetch data
                 var extractedFiles = FileIO.ReadFlattenedDirectory(ffile.filesLocation);
-                var workingDirectoryData = await FileIO.ReadDirectoryFromIDAsync(extractedFiles.fileList.First().parentDirectoryID);
+                var workingDirectoryData = await FileIO.ReadDirectoryFromIDAsync(ffile.file.parentDirectoryID);
                 if (workingDirectoryData.fileList.Count >= StringConstants.FileSysConstants.MaxFilesInDirectory)
                 {
                     DENotificationEvent.Sender.SendWarning(
@@ -142,6 +142,7 @@ namespace OS
                 foreach (var extractedFile in extractedFiles.fileList)
                 {
                     var file = extractedFile;
+                    file.parentDirectoryID = ffile.file.parentDirectoryID;
                     file.filename = FileIO.GetUniqueFileName(file.filename, file.type, workingDirectoryData);
                     file.data.file = file;
                     workingDirectoryData.fileList.Add(file);
