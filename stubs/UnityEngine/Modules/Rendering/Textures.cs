@@ -55,10 +55,16 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             format = textureFormat;
+            hasMipChain = mipChain;
             Resize(width, height);
         }
 
+        readonly bool hasMipChain;
+
         public TextureFormat format { get; private set; }
+
+        // 1 without a mip chain; with one, a level for each halving of the larger side down to 1 pixel.
+        public int mipmapCount => hasMipChain ? 1 + System.Numerics.BitOperations.Log2((uint)Math.Max(1, Math.Max(width, height))) : 1;
 
         // Coordinates out of range repeat, as under the default wrap mode (Repeat).
         public Color GetPixel(int x, int y) => width == 0 || height == 0 ? default(Color)

@@ -231,7 +231,7 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.PetStore
         private void ApplyRawTextureData(NativeArray<byte> rawPixels, int width, int height)
         {
             if (!cachedDustTexture || cachedDustTexture.width != width || cachedDustTexture.height != height ||
-                cachedDustTexture.format != TextureFormat.RGBA32)
+                cachedDustTexture.format != TextureFormat.RGBA32 || cachedDustTexture.mipmapCount != 1)
             {
                 if (cachedDustTexture)
                 {

@@ -144,7 +144,8 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.General
             if (!cachedMuralTexture ||
                 cachedMuralTexture.width != width ||
                 cachedMuralTexture.height != height ||
-                cachedMuralTexture.format != TextureFormat.RGBA32)
+                cachedMuralTexture.format != TextureFormat.RGBA32 ||
+                cachedMuralTexture.mipmapCount != 1)
             {
                 if (cachedMuralTexture)
                 {
