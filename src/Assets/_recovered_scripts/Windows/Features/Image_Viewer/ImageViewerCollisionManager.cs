@@ -429,8 +429,8 @@ namespace Windows.Collision
             Vector2 overlapMin = Vector2.Max(min1, min2);
             Vector2 overlapSize = overlapMax - overlapMin;
 
-            float area1 = collider1.size.x * collider1.size.y;
-            float area2 = collider2.size.x * collider2.size.y;
+            float area1 = bounds1.size.x * bounds1.size.y;
+            float area2 = bounds2.size.x * bounds2.size.y;
             float smallerArea = Mathf.Min(area1, area2);
 
             if (smallerArea <= 0f) return 0f;
