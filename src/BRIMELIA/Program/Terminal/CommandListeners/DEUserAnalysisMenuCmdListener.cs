@@ -462,6 +462,7 @@ namespace Program.Terminal.CommandListeners
                             if (option.inputKeywordLocId == Play2DisplayHalibut)
                             {
                                 DateTime halibutDate = SaveDataManager.Instance.GetInGameStartedTime();
+                                replacements.Clear();
                                 replacements.Add(halibutDate.ToString("dd-MM-yyyy"));
                                 
                                 await TerminalController.PrintOutput($"  - {option.GetInputKeywordWithReplacement(replacements)}");
@@ -474,6 +475,7 @@ namespace Program.Terminal.CommandListeners
                                 DateTime halibutDate = SaveDataManager.Instance.GetInGameStartedTime();
                                 float maxDuration = SaveDataManager.Instance.GetTimeDifferenceBetweenPuzzles(DEPuzzleId.H_GuppyIntro, DEPuzzleId.M_DE_Install_Intro, true);
                                 DateTime maxDate = halibutDate.AddMilliseconds(maxDuration);
+                                replacements.Clear();
                                 replacements.Add(maxDate.ToString("dd-MM-yyyy"));
                                 
                                 await TerminalController.PrintOutput($"  - {option.GetInputKeywordWithReplacement(replacements)}");
