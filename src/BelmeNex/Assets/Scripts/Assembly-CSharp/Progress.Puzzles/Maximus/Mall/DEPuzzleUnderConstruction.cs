@@ -216,8 +216,8 @@ namespace Progress.Puzzles.Maximus.Mall {
                     cachedSelectedSlotCollider = imageColliderEvent.DiscoverableColliderRef;
                     cachedStickerImageFilePath = imageColliderEvent.ImageFilePath;
                 } else if (imageColliderEvent.ImageColliderEventType == DEImageColliderEventType.Exit) {
-                    if (currentDoorState.ContainsKey(cachedOverlappingString)) {
-                        currentDoorState[cachedOverlappingString] = false;
+                    if (currentDoorState.ContainsKey(overlappingString)) {
+                        currentDoorState[overlappingString] = false;
                     }
 
                     filledDoorSlots.Remove(imageColliderEvent.DiscoverableColliderId);
