@@ -84,7 +84,7 @@ namespace Program.NextRooms.Player
             navMeshAgent.enabled = false;
             navMeshAgent.isStopped = true;
             navMeshAgent.ResetPath();
-            while (Vector3.Distance(transform.position, location) > 0.1f)
+            while (Vector3.Distance(new Vector3(transform.position.x, location.y, transform.position.z), location) > 0.1f)
             {
                 Vector3 direction = location - transform.position;
                 direction.y = 0;
