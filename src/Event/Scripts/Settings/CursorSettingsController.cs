@@ -52,6 +52,7 @@ namespace Settings
 
             selectedCursorSetting = DESettingsProvider.GetSettingFromKey<DECursor>(DESettingKey.SelectedCursor, DEUser.NotSet) as EnumDESetting<DECursor>;
             currentSelectedCursor = selectedCursorSetting.GetValue();
+            initialSelectedCursor = currentSelectedCursor;
 
             cursorTrailEnabledSetting = DESettingsProvider.GetSettingFromKey<bool>(DESettingKey.VirtualMouseTrail, DEUser.NotSet) as BoolDESetting;
             trailEnabledToggle.isOn = cursorTrailEnabledSetting.GetValue();
