@@ -84,7 +84,7 @@ namespace Files.Converter {
                 }
 
                 return new DEStoryteller(setting, textLocKey, text, textColor, customWidth, customHeight, redMaskedImagePath, yellowMaskedImagePath,
-                             blueMaskedImagePath, labels, false);
+                             blueMaskedImagePath, labels, jsonObject["disableResize"]?.Value<bool>() ?? false);
             }
 
             return null;
