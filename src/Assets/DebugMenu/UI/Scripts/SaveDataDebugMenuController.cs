@@ -55,6 +55,14 @@ namespace DebugMenu
             setSaveDataButton.onClick.AddListener(OnSetValuePressed);
         }
 
+        private void OnDisable()
+        {
+            valueToSetInputField.onSelect.RemoveAllListeners();
+            valueToSetInputField.onValueChanged.RemoveAllListeners();
+            boolValueToggle.onValueChanged.RemoveAllListeners();
+            setSaveDataButton.onClick.RemoveListener(OnSetValuePressed);
+        }
+
         private void SetUpValueTypeDropdown()
         {
             List<string> valueTypes = new()

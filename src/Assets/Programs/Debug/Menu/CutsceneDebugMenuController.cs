@@ -66,6 +66,12 @@ namespace DebugMenu
             pizarroSysDialoguesLabel.text = string.Join(", ", systemTipsList) ?? "";
         }
 
+        private void OnDisable()
+        {
+            startCutsceneButton.onClick.RemoveListener(OnStartCutsceneButtonPressed);
+            nextRoomsCutsceneButton.onClick.RemoveListener(OnStartNextRoomCutsceneButtonPressed);
+        }
+
         private void SetupCutsceneDropdown()
         {
             List<string> cutscenes = Enum.GetNames(typeof(DECutscene)).ToList();

@@ -429,6 +429,22 @@ namespace DebugMenu
             overridePizarroToggle.onValueChanged.RemoveAllListeners();
             disablePizarroReplyBubbleToggle.onValueChanged.RemoveAllListeners();
             customPizarroInputField.onValueChanged.RemoveAllListeners();
+            getStuckInMazeToggle.onValueChanged.RemoveAllListeners();
+            isLoggedInIntoNextRoomsToggle.onValueChanged.RemoveAllListeners();
+            debugFloorMenuInNextRoomsToggle.onValueChanged.RemoveAllListeners();
+            disableLoadingScreenInNextRoomsToggle.onValueChanged.RemoveAllListeners();
+            guppyNextRoomsToggle.onValueChanged.RemoveAllListeners();
+            postCrashSequenceButton.onClick.RemoveAllListeners();
+            adminInterludeSequenceButton.onClick.RemoveAllListeners();
+            safeModeSequenceButton.onClick.RemoveAllListeners();
+            startPizarroAnimation.onClick.RemoveAllListeners();
+            stopPizarroAnimation.onClick.RemoveAllListeners();
+            unlockAllRoomiesButton.onClick.RemoveAllListeners();
+            unlockAllRoomieConversationsButton.onClick.RemoveAllListeners();
+            unlockAllChronologEntries.onClick.RemoveAllListeners();
+            unlockGuppyVariant1Button.onClick.RemoveAllListeners();
+            unlockGuppyVariant2Button.onClick.RemoveAllListeners();
+            unlockGuppyVariant3Button.onClick.RemoveAllListeners();
         }
 
         private void SetupCustomPizarroControls()
