@@ -91,7 +91,7 @@ namespace Program.NextRooms.InteractableObjects
             if (string.IsNullOrEmpty(fileFilepath) || !fileFilepath.Contains(looseChangeFolderId))
                 return;
             
-            if (IsInteracting)
+            if (IsInteracting && isFundsDialogueActive)
                 RefreshFundsDialogue().Forget();
         }
         private async UniTask RefreshFundsDialogue()
