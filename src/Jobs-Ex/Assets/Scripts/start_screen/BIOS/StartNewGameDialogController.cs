@@ -20,6 +20,8 @@ namespace StartBIOS
 
             titleScreenController = titleScreen;
 
+            startOverButton.onClick.RemoveListener(DidClickNewGame);
+            backButton.onClick.RemoveListener(DidClickCancel);
             startOverButton.onClick.AddListener(DidClickNewGame);
             backButton.onClick.AddListener(DidClickCancel);
 
