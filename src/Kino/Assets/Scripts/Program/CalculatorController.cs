@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Audio;
 using Event;
 using SODefinitions;
@@ -89,6 +90,7 @@ namespace Program
                 {
                     currentResult = ParseInput(currentInput.ToString());
                     currentInput.Clear();
+                    eMode = false;
                 }
                 currentOperator = op;
                 isNewInput = true;
@@ -167,7 +169,7 @@ namespace Program
             }
             
             currentInput.Clear();
-            currentInput.Append(currentResult.ToString());
+            currentInput.Append(currentResult.ToString(CultureInfo.InvariantCulture));
             eMode = false; // Reset E mode after calculation
             UpdateDisplay();
         }
@@ -177,14 +179,14 @@ namespace Program
             if (input.Contains("E"))
             {
                 var parts = input.Split('E');
-                if (parts.Length == 2 && double.TryParse(parts[0], out double mantissa) && double.TryParse(parts[1], out double exponent))
+                if (parts.Length == 2 && double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double mantissa) && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double exponent))
                 {
                     return mantissa * Mathf.Pow(10, (float)exponent);
                 }
                 return 0;
             }
             
-            if (double.TryParse(input, out double result))
+            if (double.TryParse(input, NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
             {
                 return result;
             }
@@ -200,7 +202,7 @@ namespace Program
             }
             else
             {
-                displayText.text = TruncateTo8Characters(currentResult.ToString());
+                displayText.text = TruncateTo8Characters(currentResult.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -209,17 +211,23 @@ namespace Program
             if (input.Length <= 8)
                 return input;
             
-            if (double.TryParse(input, out double value))
+            if (double.TryParse(input, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
             {
                 if (Mathf.Abs((float)value) >= 1e8f || Mathf.Abs((float)value) < 0.0001f)
                 {
                     // Use scientific notation for very large or very small numbers
-                    return value.ToString("0.#####E+0").Substring(0, Mathf.Min(8, value.ToString("0.#####E+0").Length));
+                    string sci = value.ToString("0.#####E+0", CultureInfo.InvariantCulture);
+                    int ePos = sci.IndexOf('E');
+                    if (ePos < 0)
+                        return sci.Substring(0, Mathf.Min(8, sci.Length));
+                    string exp = sci.Substring(ePos);
+                    string mant = sci.Substring(0, ePos);
+                    return mant.Substring(0, Mathf.Max(1, Mathf.Min(mant.Length, 8 - exp.Length))).TrimEnd('.') + exp;
                 }
                 else
                 {
                     // Format with limited decimal places
-                    string formatted = value.ToString("0.#######");
+                    string formatted = value.ToString("0.#######", CultureInfo.InvariantCulture);
                     return formatted.Substring(0, Mathf.Min(8, formatted.Length));
                 }
             }
