@@ -655,14 +655,14 @@ namespace OS
 
         public void ShowScreenSaver()
         {
-            TriggerSS();
             isScreenSaverShowing = true;
+            TriggerSS();
         }
 
         public void TriggerFSSScreenImmediate() 
         {
-            TriggerSS();
             isScreenSaverShowing = true;
+            TriggerSS();
         }
 
         public void ResetTimeElapsedSinceInteraction()
