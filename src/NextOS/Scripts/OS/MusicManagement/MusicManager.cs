@@ -184,7 +184,7 @@ namespace OS.MusicManagement
             {
                 if (playingTrack.TrackType == DETrackType.Software && playingTrack.SoftwareType == softwareType)
                 {
-                    StopSoftwareTrack(softwareType);
+                    StopPlayingTrack(playingTrack);
                 }
                 else
                 {
@@ -431,16 +431,17 @@ namespace OS.MusicManagement
             var localizedTrackName =
                 await LocalizationUtils.GetLocalizedFileNamesString(track.TrackName);
 
-            await UniTask.WaitUntil(() => taskbarController);
+            var taskbarReady = await TryWaitForTaskbar();
+            if (playingTrack != track) return;
 
             DETrackChangeEvent.Sender.SendPlayTrackEvent(
-                playingTrack.TrackId,
-                playingTrack.TrackName,
+                track.TrackId,
+                track.TrackName,
                 trackDuration,
                 softwareType,
                 state);
 
-            if (!await TryWaitForTaskbar()) return;
+            if (!taskbarReady) return;
 
             taskbarController.ShowMusicPlayerNotification(localizedBodySuffix +
                                                          localizedTrackName +
