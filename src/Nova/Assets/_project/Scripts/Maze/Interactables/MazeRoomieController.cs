@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Program.NextRooms.Player;
 using Cysharp.Threading.Tasks;
 using OS.ScreenSaver.Maze.Player;
@@ -16,12 +17,22 @@ namespace OS.ScreenSaver.Maze.Interactables {
         [SerializeField] private Transform headTransform;
         [SerializeField] private NextRoomsCharacterAnimationController animationController;
 
+        private CancellationTokenSource interactionCts;
+
         private void OnEnable() {
+            interactionCts = new CancellationTokenSource();
             KeepInteraction();
         }
 
+        private void OnDisable() {
+            interactionCts?.Cancel();
+            interactionCts?.Dispose();
+            interactionCts = null;
+        }
+
         private async void KeepInteraction() {
-            while (true) {
+            CancellationToken token = interactionCts.Token;
+            while (!token.IsCancellationRequested) {
                 await animationController.PlayAnimationAndWait(DENextRoomsPlayerAnimation.Interact);
             }
         }
