@@ -49,7 +49,11 @@ namespace Progress.SaveData.ShowcaseDemo
             var availableCommandParameters = GetCurrentCustomAvailableCommandsPersistence();
             foreach (var commandPair in commandAndParameters)
             {
-                if(availableCommandParameters.ContainsKey(commandPair.Key.ToString())) continue;
+                if(availableCommandParameters.TryGetValue(commandPair.Key.ToString(), out var existingParameters))
+                {
+                    existingParameters.CommandParameterIds.UnionWith(commandPair.Value);
+                    continue;
+                }
                 
                 
                 availableCommandParameters[commandPair.Key.ToString()] = 
