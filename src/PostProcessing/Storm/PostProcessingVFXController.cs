@@ -223,11 +223,11 @@ namespace OS.Daemon
 		public void SetRippleVolumeSettings(Vector2 rippleCenter, float rippleAmount, float rippleSpeed, float rippleStrength,
 			Color rippleTint)
 		{
-			rippleVolume.rippleAmount = new FloatParameter(rippleAmount);
-			rippleVolume.rippleSpeed = new FloatParameter(rippleSpeed);
-			rippleVolume.rippleStrength = new FloatParameter(rippleStrength);
-			rippleVolume.rippleCenter = new Vector2Parameter(rippleCenter);
-			rippleVolume.tintColor = new ColorParameter(rippleTint);
+			rippleVolume.rippleAmount.Override(rippleAmount);
+			rippleVolume.rippleSpeed.Override(rippleSpeed);
+			rippleVolume.rippleStrength.Override(rippleStrength);
+			rippleVolume.rippleCenter.Override(rippleCenter);
+			rippleVolume.tintColor.Override(rippleTint);
 		}
 		// Safe mode
 		public void SetSafeModeVolumeSettings(float colorFuckUpStrength, float colorFuckUpSpeed,float screenTearStrength, Vector2 xyMultiplier, float screenTearSpeed,  Vector2 screenTearOffset)
