@@ -243,8 +243,8 @@ namespace Program.Minigames.SlowSpace
                 var leaderboard = loadedLeaderboards[i];
                 if (leaderboard.score < roundScore)
                 {
-                    leaderboard.score = roundScore;
-                    leaderboard.gamertag = "MAX";
+                    loadedLeaderboards.Insert(i, new NextRoomsWormHoleLeaderboardEntry("MAX", roundScore));
+                    loadedLeaderboards.RemoveAt(loadedLeaderboards.Count - 1);
                     _newHighScore = true;
                     _newHighScoreIndex = i;
                     break;
