@@ -1,10 +1,11 @@
-// Stand-in for UniTask's extension methods: Forget, cancellation and timeouts, ToCoroutine, ContinueWith, Task and AsyncOperation bridges.
+// Stand-in for UniTask's extension methods: Forget, cancellation and timeouts, ToCoroutine, ContinueWith, Task, AsyncOperation and web request bridges.
 using System;
 using System.Collections;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace Cysharp.Threading.Tasks
 {
@@ -134,6 +135,19 @@ namespace Cysharp.Threading.Tasks
         // UnityEngine.AsyncOperation (scene loads, web requests...): done when isDone. ----------------
 
         public static UniTask.Awaiter GetAwaiter(this AsyncOperation asyncOperation) => asyncOperation.ToUniTask().GetAwaiter();
+
+        /// <summary>As UniTask: awaiting a web request gives the request, or throws UnityWebRequestException when it failed.</summary>
+        public static UniTask<UnityWebRequest>.Awaiter GetAwaiter(this UnityWebRequestAsyncOperation asyncOperation)
+        {
+            var promise = new Promise<UnityWebRequest>();
+            ((AsyncOperation)asyncOperation).ToUniTask().OnDone(() =>
+            {
+                var request = asyncOperation.webRequest;
+                if (request.result == UnityWebRequest.Result.Success) promise.TrySetResult(request);
+                else promise.TrySetException(new UnityWebRequestException(request));
+            });
+            return new UniTask<UnityWebRequest>(promise).GetAwaiter();
+        }
 
         public static UniTask ToUniTask(this AsyncOperation asyncOperation, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
         {

@@ -211,7 +211,8 @@ namespace Program.Playtest
             request.SetRequestHeader("Content-Type", "application/json");
             request.SetRequestHeader("Notion-Version", "2022-06-28");
 
-            await request.SendWebRequest();
+            try { await request.SendWebRequest(); }
+            catch (UnityWebRequestException) { }
 
             if (request.result == UnityWebRequest.Result.Success)
             {
