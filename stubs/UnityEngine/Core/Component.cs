@@ -56,6 +56,7 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_Done = true; }
         public void StopCoroutine(IEnumerator routine) => Coroutine.Stop(this, routine);
+        public void StopAllCoroutines() => Coroutine.Stop(this, null);
 
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke(string methodName) => EngineLoop.s_Invokes.RemoveAll(i => ReferenceEquals(i.target, this) && i.method == methodName);

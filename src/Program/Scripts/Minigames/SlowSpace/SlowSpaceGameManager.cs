@@ -341,6 +341,8 @@ namespace Program.Minigames.SlowSpace
                 spawnMobCoroutine = null;
             }
 
+            StopAllCoroutines();
+
             SlowSpaceObjectPooler.Instance.ReturnAllToPool();
 
             foreach (Transform child in projectilesRoot)
