@@ -183,6 +183,8 @@ namespace Program.Tower.Navigation
             if (currentPosition == null || !currentPosition.CanTurnLeft)
             {
                 Debug.LogWarning("Cannot turn left from current position");
+                towerController.SetNavigating(false);
+                towerController.EnableInteraction();
                 return;
             }
             var fromDirection = currentNavigationState.currentDirection;
@@ -192,6 +194,8 @@ namespace Program.Tower.Navigation
             if (newPosition == null)
             {
                 Debug.Log("im turning to a non existent position!");
+                towerController.SetNavigating(false);
+                towerController.EnableInteraction();
                 return;
             }
             navigationStateStack.Push(new DETowerNavigationState(currentNavigationState.currentNodeId, currentNavigationState.currentDirection));
@@ -218,6 +222,8 @@ namespace Program.Tower.Navigation
             if (currentPosition == null || !currentPosition.CanTurnRight)
             {
                 Debug.LogWarning("Cannot turn right from current position");
+                towerController.SetNavigating(false);
+                towerController.EnableInteraction();
                 return;
             }
             navigationStateStack.Push(new DETowerNavigationState(currentNavigationState.currentNodeId, currentNavigationState.currentDirection));
@@ -249,6 +255,8 @@ namespace Program.Tower.Navigation
             if (currentPosition == null || !currentPosition.CanMoveForward)
             {
                 Debug.LogWarning("Cannot move forward from current position");
+                towerController.SetNavigating(false);
+                towerController.EnableInteraction();
                 return;
             }
             
@@ -256,6 +264,8 @@ namespace Program.Tower.Navigation
             if (targetNode == null)
             {
                 Debug.LogError($"Target node {currentPosition.ForwardNodeId} not found");
+                towerController.SetNavigating(false);
+                towerController.EnableInteraction();
                 return;
             }
             
