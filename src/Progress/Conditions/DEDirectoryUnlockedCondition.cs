@@ -56,7 +56,7 @@ namespace Progress
                 string[] filepathParams = unlockedFilepath.Split("/");
                 string parentDirId = filepathParams[0];
                 string directoryID = parentDirId + "_progress";
-                string folderFilepath = directoryID + filepathParams[1];
+                string folderFilepath = directoryID + "/" + filepathParams[1];
 
                 bool exists = false;
                 yield return FileIO.FileExists(folderFilepath, DEUser.NotSet)
