@@ -44,13 +44,13 @@ namespace Progress
                         yield return ForceInstallHalibutDE().ToCoroutine();
                         break;
                     case DESoftwareType.MaxDesktopExplorer:
-                        ForceInstallMaxDE().ToCoroutine();
+                        yield return ForceInstallMaxDE().ToCoroutine();
                         break;
                     case DESoftwareType.ColorLens:
                         ForceInstallColorLens();
                         break;
                     case DESoftwareType.AdminDesktopExplorer:
-                        ForceInstallAdminDE().ToCoroutine();
+                        yield return ForceInstallAdminDE().ToCoroutine();
                         break;
                 }
             }
