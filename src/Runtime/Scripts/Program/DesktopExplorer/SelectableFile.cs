@@ -261,7 +261,7 @@ namespace Files
             {
                 return;
             }
-            StopStateCoroutine();
+            CleanupStateCoroutine();
             this.selectableFileState = selectableFileState;
             switch (this.selectableFileState)
             {
@@ -459,6 +459,7 @@ namespace Files
 
             if (file.iconState is DEIconState.Glitched or DEIconState.Corrupted)
             {
+                selectableFileState = DESelectableFileState.Glitching;
                 selectableFileStateCoroutineRef = DECoroutineRunner.Run(GlitchFile());
             }
 
@@ -511,14 +512,15 @@ namespace Files
         {
             StopStateCoroutine();
 
-            if (selectableFileState != DESelectableFileState.Normal &&
-                selectableFileState != DESelectableFileState.Regenerating)
+            if (selectableFileState != DESelectableFileState.Normal)
             {
                 var itemMaterialInstance = iconImage.material;
                 iconImage.material = null;
                 if (itemMaterialInstance)
                     Destroy(itemMaterialInstance);
             }
+            if (isRegenerating)
+                IsInteractable = true;
             isRegenerating = false;
             selectableFileState = DESelectableFileState.Normal;
         }
