@@ -34,13 +34,13 @@ namespace OS.ScreenSaver
             if (Mathf.Abs(transform.position.y) > Camera.main.orthographicSize)
             {
                 // Reverse the velocity of the GameObject to make it bounce back
-                rb.velocity = new Vector2(rb.velocity.x, -rb.velocity.y); // Reverse the velocity in the y direction
+                rb.velocity = new Vector2(rb.velocity.x, -Mathf.Sign(transform.position.y) * Mathf.Abs(rb.velocity.y)); // Point the y velocity back toward the screen
                 return;
             }
 
             if (Mathf.Abs(transform.position.x) > Camera.main.orthographicSize * Camera.main.aspect)
             {
-                rb.velocity = new Vector2(-rb.velocity.x, rb.velocity.y);
+                rb.velocity = new Vector2(-Mathf.Sign(transform.position.x) * Mathf.Abs(rb.velocity.x), rb.velocity.y);
             }
         }
     }
