@@ -19,7 +19,8 @@ namespace OS.ScreenSaver
 
         private void Start()
         {
-            _sequenceRef = fullScreenSequenceManager.PlaySequence(postMallSequence);
+            if (_sequenceRef.Status != UniTaskStatus.Pending)
+                _sequenceRef = fullScreenSequenceManager.PlaySequence(postMallSequence);
         }
 
         public async UniTask EscapeFullScreenSequence(InputAction.CallbackContext callbackContext)
@@ -47,7 +48,8 @@ namespace OS.ScreenSaver
         public override void ActivateScreenSaver()
         {
             base.ActivateScreenSaver();
-            _sequenceRef = fullScreenSequenceManager.PlaySequence(postMallSequence);
+            if (_sequenceRef.Status != UniTaskStatus.Pending)
+                _sequenceRef = fullScreenSequenceManager.PlaySequence(postMallSequence);
             var musicTrack = Audio.FMODEvents.Instance.GetTrackIdByMusicFilename(StringConstants.BGMTrackConstants.nr_postNextRoomsFSSBMG);
             OS.MusicManagement.MusicManager.Instance.PlaySoftwareMusicTrack(Program.DESoftwareType.AquariumScreenSaver, musicTrack, StringConstants.BGMTrackConstants.nr_postNextRoomsFSSBMG);
         }
