@@ -182,6 +182,7 @@ namespace Audio {
 				if (alreadyExists) {
 					whiteNoiseAmbienceEventInstance.stop(STOP_MODE.ALLOWFADEOUT);
 					whiteNoiseAmbienceEventInstance.release();
+					ambientEventInstances.Remove(whiteNoiseAmbienceEventInstance);
 				} else {
 					Debug.LogWarning("AudioController - Stopping Ambience White Noise before creating it");
 				}
@@ -421,7 +422,7 @@ namespace Audio {
 
 		public void PrepareGlobalSnapshots(bool isEnabled)
 		{
-			foreach (KeyValuePair<DETrackId, EventInstance> eventPair in GlobalSnapshots)
+			foreach (KeyValuePair<DETrackId, EventInstance> eventPair in GlobalSnapshots.ToList())
 			{
 				var eventInstance = eventPair.Value;
 				var alreadyExists = ambientEventInstances.Contains(eventInstance);
@@ -429,6 +430,7 @@ namespace Audio {
 				if (isEnabled) {
 					if (!alreadyExists) {
 						eventInstance = CreateTrackEventInstance(DEEventInstanceType.Ambient, eventPair.Key);
+						GlobalSnapshots[eventPair.Key] = eventInstance;
 					}
 
 					Debug.Log($"arming high pass snapshot event");
@@ -439,6 +441,7 @@ namespace Audio {
 					if (alreadyExists) {
 						eventInstance.stop(STOP_MODE.ALLOWFADEOUT);
 						eventInstance.release();
+						ambientEventInstances.Remove(eventInstance);
 					}
 					else {
 						Debug.LogWarning($"AudioController - Stopping highPassFilterSnapshot before creating it");
@@ -695,6 +698,7 @@ namespace Audio {
 		public void HandleUserLogOff(DEUser user)
 		{
 			CleanUp(user);
+			InitializeStartingAmbience();
 		}
 
 		EventInstance CreateTrackEventInstance(DEEventInstanceType eventInstanceType, DETrackId trackId)
@@ -775,8 +779,6 @@ namespace Audio {
 					userEventInstances.Clear();
 					break;
 			}
-
-			InitializeStartingAmbience();
 		}
 
 		//called when exiting play mode in scene, making sure all fmod events stop
