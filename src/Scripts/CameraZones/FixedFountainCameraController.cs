@@ -30,7 +30,12 @@ namespace Program.NextRooms.CameraZones
                 cameraComponent = Camera.main;
             }
 
-            if (player == null && vcam.LookAt != null)
+            if (vcam == null)
+            {
+                vcam = GetComponent<Cinemachine.CinemachineVirtualCamera>();
+            }
+
+            if (player == null && vcam != null && vcam.LookAt != null)
             {
                 player = vcam.LookAt;
             }
