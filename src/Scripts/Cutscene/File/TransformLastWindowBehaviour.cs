@@ -44,7 +44,7 @@ namespace Cutscene.File
                            new Vector2(rectTransform.rect.width / 2, -1 * (rectTransform.rect.height / 2));
 
             var demoCurve = AnimationCurve.EaseInOut(0, 0, 1, 1f);
-            DECoroutineRunner.Run(ChunkyMoveToPositionWithEase(rectTransform, dest, 3.5f, 20f, demoCurve));
+            DECoroutineRunner.Run(ChunkyMoveToPositionWithEase(rectTransform, dest, AnimationDuration, 20f, demoCurve));
         }
 
         // ReSharper disable Unity.PerformanceAnalysis
