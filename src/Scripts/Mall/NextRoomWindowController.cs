@@ -103,6 +103,8 @@ namespace Program.Mall
         };
 
         private readonly RenderTextureBootstrapper renderTextureBootstrapper = new();
+        private RenderTextureBootstrapper colorLensRenderTextureBootstrapper;
+        private RenderTextureBootstrapper interactionUIRenderTextureBootstrapper;
         #endregion
 
         #region NextRoom Scene Properties
@@ -348,6 +350,8 @@ namespace Program.Mall
             if (CurrentActiveNextRoomScene != DEScene.None && DESceneUtils.IsSceneLoaded(CurrentActiveNextRoomScene)) DESceneUtils.UnloadScene(CurrentActiveNextRoomScene);
             NextRoomsSceneController?.DestroyAudioEmitters();
             AudioController.Instance.CleanupNextRooms3DInstances();
+            colorLensRenderTextureBootstrapper?.ReleaseRenderTexture();
+            interactionUIRenderTextureBootstrapper?.ReleaseRenderTexture();
         }
 
         public async void ReceiveMessage(DEMallEvent mallEvent)
@@ -566,6 +570,8 @@ namespace Program.Mall
 
                 SetNextRoomsInputsState(true);
                 renderTextureBootstrapper.SetupRenderTexture(mainRawImage, renderTextureWidth, renderTextureHeight);
+                colorLensRenderTextureBootstrapper?.ReleaseRenderTexture();
+                interactionUIRenderTextureBootstrapper?.ReleaseRenderTexture();
                 var colorLensCamera = DESceneUtils
                     .FindObjectInScene(currentActiveSceneName, "ColorlensCamera")
                     .GetComponent<Camera>();
@@ -578,6 +584,8 @@ namespace Program.Mall
                 var interactionUIBootstrapper = new RenderTextureBootstrapper();
                 interactionUIBootstrapper.SetupRenderTexture(uiRawImage, renderTextureWidth, renderTextureHeight,
                     interactionUICamera);
+                colorLensRenderTextureBootstrapper = colorLensBootstrapper;
+                interactionUIRenderTextureBootstrapper = interactionUIBootstrapper;
                 colorLensBlender = colorLensRawImage.GetComponent<NextRoomColorLensBlender>();
                 if (colorLensBlender)
                 {
@@ -699,6 +707,8 @@ namespace Program.Mall
                 BindNextRoomPlayer();
                 RenderConversationUI();
                 renderTextureBootstrapper.SetupRenderTexture(mainRawImage, renderTextureWidth, renderTextureHeight);
+                colorLensRenderTextureBootstrapper?.ReleaseRenderTexture();
+                interactionUIRenderTextureBootstrapper?.ReleaseRenderTexture();
                 var colorLensCamera = DESceneUtils
                     .FindObjectInScene(currentActiveSceneName, "ColorlensCamera")
                     .GetComponent<Camera>();
@@ -711,6 +721,8 @@ namespace Program.Mall
                 var interactionUIBootstrapper = new RenderTextureBootstrapper();
                 interactionUIBootstrapper.SetupRenderTexture(uiRawImage, renderTextureWidth, renderTextureHeight,
                     interactionUICamera);
+                colorLensRenderTextureBootstrapper = colorLensBootstrapper;
+                interactionUIRenderTextureBootstrapper = interactionUIBootstrapper;
                 renderTextureBootstrapper.SetupRenderTexture(mainRawImage, renderTextureWidth, renderTextureHeight);
                 colorLensBlender = colorLensRawImage.GetComponent<NextRoomColorLensBlender>();
                 if (colorLensBlender)
@@ -1109,8 +1121,9 @@ namespace Program.Mall
             {
                 var dialogueId = dialogue.dialogueLocKeys[i];
                 if (dialogueId == "Conversation_NextRooms_EndChat") continue;
-                var loadRepKey = GetReplacementsForLocKey(dialogueId);
-                var dialogueText = await currentDialogue.GetLocalizedDialogueText(i, loadRepKey);
+                var loadRepKey = mallEvent.Replacements?.FirstOrDefault(replacement =>
+                    replacement.Item1 == dialogueId).Item2?.ToList();
+                var dialogueText = await dialogue.GetLocalizedDialogueText(i, loadRepKey);
                 chatLogText += dialogueText + "\n";
             }
             
