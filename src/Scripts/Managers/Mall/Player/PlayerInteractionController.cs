@@ -135,7 +135,11 @@ namespace Program.NextRooms.Player
                         if (currentNextRoomsInteractable == interactable) break;
 
                         currentNextRoomsInteractable?.ToggleInteractionShader(false);
-                        if (!interactable.IsEnabled) break;
+                        if (!interactable.IsEnabled)
+                        {
+                            foundInteractableInCheck = false;
+                            break;
+                        }
                         currentNextRoomsInteractable = interactable;
                         currentNextRoomsInteractable.ToggleInteractionShader(true);
                         MallUIListener?.EnableInteractionUI();
