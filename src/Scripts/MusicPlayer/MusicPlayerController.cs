@@ -173,6 +173,7 @@ namespace Program.MusicPlayer
 
         private void RotateTapeSpinners()
         {
+            StopTapeSpinners();
             spinners.ForEach(spin =>
             {
                 Tweener rotationTween = spin.transform.DORotate(new Vector3(0, 0, -360), 2f, RotateMode.FastBeyond360)
@@ -186,10 +187,7 @@ namespace Program.MusicPlayer
         {
             rotationTweeners.ForEach(tween =>
             {
-                if (tween.IsPlaying())
-                {
-                    tween.Pause();
-                }
+                tween.Kill();
             });
             rotationTweeners.Clear();
         }
