@@ -359,6 +359,10 @@ namespace Settings
             initialSelectedWallpaper = currentSelectedWallpaper;
             initialSelectedScreenScreenResolution = currentSelectedScreenScreenResolution;
             initialCRTFilter = crtFilterToggle.isOn;
+            initialScanlines = scanlinesToggle.isOn;
+            initialLensDistortion = lensDistortionToggle.isOn;
+            initialChromaticOffset = chromaticOffsetToggle.isOn;
+            initialFilmGrain = filmGrainToggle.isOn;
         }
 
         public async void CancelGeneralSettings()
