@@ -283,7 +283,9 @@ namespace Program.NextRooms.CameraZones
                 return false;
             }
 
-            return cameraZoneConfig.cinemachineCamera == (CinemachineVirtualCamera)activeCamera;
+            return cameraZoneConfig.cameraType == CinemachineCameraType.FreeLook
+                ? cameraZoneConfig.cinemachineFreeLook == (activeCamera as CinemachineFreeLook)
+                : cameraZoneConfig.cinemachineCamera == (activeCamera as CinemachineVirtualCamera);
         }
         
         public CameraZoneConfig RemoveLastCameraFromStack()
