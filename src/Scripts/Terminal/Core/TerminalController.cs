@@ -660,7 +660,8 @@ namespace Program.Terminal
                 var childObjectTransform = terminalLineLayoutRectTransform.GetChild(i);
 
                 // Check if the child is not the prompt object
-                if (!promptInputRows.Contains(childObjectTransform.gameObject))
+                if (!promptInputRows.Contains(childObjectTransform.gameObject)
+                    && childObjectTransform.gameObject != terminalPromptText.gameObject)
                 {
                     Destroy(childObjectTransform.gameObject);
                 }
