@@ -67,7 +67,8 @@ namespace DEDevConsole
             "name corresponding to trackID", "name of parameter to change", "parameter value to set")]
         private static void TriggerTrackParameter(string trackId, string paramName, int paramValue)
         {
-            MusicManager.Instance.SetPlayingBGMParameter(new DEMusicTrack(DETrackId.P9HanoiAltar, "triggerTableOfTruth", 1));
+            Enum.TryParse(trackId, true, out DETrackId enumTrackId);
+            MusicManager.Instance.SetPlayingBGMParameter(new DEMusicTrack(enumTrackId, paramName, paramValue));
         }
 
         [DevConsoleCommand("open-merge-stones", "openStones", "Opens the components required for merging stones")]
