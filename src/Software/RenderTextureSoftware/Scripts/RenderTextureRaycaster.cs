@@ -77,7 +77,7 @@ namespace Program.RenderTextureSoftware
 
             if (TryGetRayFromScreenPoint(pointerData, out var ray))
             {
-                if (Physics.Raycast(ray, out var hit))
+                if (Physics.Raycast(ray, out var hit, Mathf.Infinity, layerMask & Physics.DefaultRaycastLayers))
                 {
                     var obj = hit.collider.gameObject;
 
@@ -151,7 +151,7 @@ namespace Program.RenderTextureSoftware
                 return;
             }
 
-            if (Physics.Raycast(ray, out var hit))
+            if (Physics.Raycast(ray, out var hit, Mathf.Infinity, layerMask & Physics.DefaultRaycastLayers))
             {
                 listener.DidClickOnAnObject(hit.collider.gameObject);
             }
