@@ -64,8 +64,9 @@ namespace Utils
             await UniTask.Yield();
 
             // Wait until the animation starts
+            float startTime = Time.time;
             await UniTask.WaitUntil(() =>
-                animator &&
+                !animator || Time.time - startTime >= 5f ||
                 animator.GetCurrentAnimatorStateInfo(0).IsName(animationName));
 
 
@@ -73,10 +74,11 @@ namespace Utils
             await UniTask.WaitUntil(() =>
             {
                 if (animator)
-                    return animator.GetCurrentAnimatorStateInfo(0).IsName(animationName) &&
-                           animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f;
+                    return (animator.GetCurrentAnimatorStateInfo(0).IsName(animationName) &&
+                           animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f) ||
+                           (!animator.GetCurrentAnimatorStateInfo(0).IsName(animationName) && !animator.IsInTransition(0));
 
-                return false;
+                return true;
             }
             );
         }
@@ -90,8 +92,9 @@ namespace Utils
 
             // Wait until the animation starts
 
+            float startTime = Time.time;
             await UniTask.WaitUntil(() =>
-                animator &&
+                !animator || Time.time - startTime >= 5f ||
                 animator.GetCurrentAnimatorStateInfo(0).IsName(animationName));
 
 
@@ -99,10 +102,11 @@ namespace Utils
             await UniTask.WaitUntil(() =>
             {
                 if (animator)
-                    return animator.GetCurrentAnimatorStateInfo(0).IsName(animationName) &&
-                           animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f;
+                    return (animator.GetCurrentAnimatorStateInfo(0).IsName(animationName) &&
+                           animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f) ||
+                           (!animator.GetCurrentAnimatorStateInfo(0).IsName(animationName) && !animator.IsInTransition(0));
 
-                return false;
+                return true;
             }
             );
         }
