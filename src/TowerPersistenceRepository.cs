@@ -292,7 +292,7 @@ namespace Progress.SaveData.Tower
 
         public bool GetHasReadRoomStp(DETowerRoomName room)
         {
-            return GetTowerRoomStpPersistence()[room.ToString()].hasReadStp;
+            return GetTowerRoomStpPersistence().TryGetValue(room.ToString(), out TowerRoomPersistence towerRoomPersistence) && towerRoomPersistence.hasReadStp;
         }
 
         public void UpdateUnlockedCommandInRoom(bool didUnlock, DETowerRoomName roomName, TerminalSO.TerminalCommandType unlockedCommand)
