@@ -138,7 +138,7 @@ namespace Program.Tower.Navigation
 
             var sceneName = GetSceneNameForTowerSection(section);
 
-            for (int i = 0; i < SceneManager.sceneCount; i++)
+            for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
             {
                 Scene scene = SceneManager.GetSceneAt(i);
                 if (scene.IsTowerScene() && scene.name != sceneName)
