@@ -240,9 +240,9 @@ namespace Program.NextRooms.Section
                 var validSegments = validPath.Split(pathDelimiter);
 
                 // Check that validPath has exactly the same number of segments
-                // and that the last segments match
+                // and that all segments match
                 if (validSegments.Length == numberOfInputSegments &&
-                    validSegments[numberOfInputSegments - 1] == pathSegments[numberOfInputSegments - 1])
+                    validSegments.SequenceEqual(pathSegments))
                 {
                     return true;
                 }
