@@ -38,6 +38,8 @@ namespace Settings
                 EventSystem.current.SetSelectedGameObject(settingsHeaders.First().gameObject);
                 currentPanelIndex = 0;
                 currentHeaderIndex = 0;
+                isHeaderSelected = true;
+                ShowPanel(settingsPanels[currentHeaderIndex]);
             }
         }
 
