@@ -320,7 +320,7 @@ namespace Windows
 				result = taskbarController.GetUniqueInstanceWindowFromTaskbar(softwareType, filepath);
 			}
 
-			if (softwareType == DESoftwareType.Storyteller)
+			if (softwareType == DESoftwareType.Storyteller && taskbarController)
 			{
 				var taskbarStorytellerWindow = taskbarController.GetAllUniqueInstanceWindowsWithTypeFromTaskbar(DESoftwareType.Storyteller).FirstOrDefault();
 				if (taskbarStorytellerWindow)
