@@ -37,8 +37,9 @@ namespace Progress
                     .ContinueWith(result => afterProgressDirectory = result)
                     .ToCoroutine();
 
-                var afterProgressFile = afterProgressDirectory?.fileList.FirstOrDefault(file =>
-                    file.requiredFileId == afterProgressRequireFileId || file.GetFilepath() == afterProgressFilepath);
+                var afterProgressFile = afterProgressDirectory?.fileList.Where(file =>
+                    file.requiredFileId == afterProgressRequireFileId || file.GetFilepath() == afterProgressFilepath)
+                    .Select(file => (Models.DEFile?)file).FirstOrDefault();
 
                 if (afterProgressFile != null && refreshedFile != null)
                 {
