@@ -403,6 +403,7 @@ public class FileDialogController : MonoBehaviour, IFileContainer, IThemeable, I
                 var existingFile = nullableFile.Value;
                 savedFile = await existingFile.SaveChanges(dataToSave, inputFileName, currentDirectory);
                 inputFileName = savedFile.filename;
+                saveableWindow?.DidSaveFile();
             }
             else
             {
