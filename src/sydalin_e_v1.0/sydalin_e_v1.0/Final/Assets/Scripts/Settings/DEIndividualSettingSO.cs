@@ -186,7 +186,7 @@ namespace Settings
 			return value;
 		}
 
-		public Dictionary<string, string> DisplayValueMap { get; }
+		public Dictionary<string, string> DisplayValueMap => new() { { value ?? string.Empty, value } };
 
 		public async UniTask SetNewValue(string newValue)
 		{
