@@ -178,6 +178,8 @@ public class ProgramTests : IDisposable
         Assert.Equal("14", display.text);
         Press("C2E3+.5=");
         Assert.Equal("2000.5", display.text);
+        Press("C2E3+4E2=");
+        Assert.Equal("2400", display.text);
         Press("C7/0=");
         Assert.Equal("0", display.text);
         Press("C1/3=");
@@ -852,6 +854,30 @@ public class ProgramTests : IDisposable
         Assert.Equal("letter", window.GetWindowTitle());
         Assert.True(Result(window.OnBeforeCloseCheck()));
         Assert.Single(notifications.Received);
+    }
+
+    [Fact]
+    public void NotepageSavedAsOverItsOwnFileInTheFileDialogNoLongerHasUnsavedEdits()
+    {
+        Desktop();
+        var note = OpenNote("desktop/notes.npg");
+        var window = note.GetComponent<WindowController>();
+        ((TMP_InputField)Get(note, "textField")).text = "buy milk and eggs";
+        using var notifications = new DataKit.Recorder<DENotificationEvent>(DENotificationObserver.Instance);
+
+        note.FileSaveAsMenuAction();
+        Assert.True(EngineLoop.RunUntil(() => DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.FileDialog).Count == 1, 60));
+        var dialog = DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.FileDialog)[0].GetComponent<FileDialogController>();
+        EngineLoop.RunFrames(5);
+        ((TMP_InputField)Get(dialog, "fileNameInputField")).text = "notes";
+        ((Button)Get(dialog, "saveButton")).onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => !dialog, 120));
+
+        Assert.Equal("buy milk and eggs", ((DENotepage)Result(FileIO.ReadFileFromFilePath("desktop/notes.npg")).data).text);
+        var check = window.OnBeforeCloseCheck();
+        EngineLoop.Step();
+        Assert.Empty(notifications.Received);
+        Assert.True(Result(check));
     }
 
     // ---- Playtest feedback ----

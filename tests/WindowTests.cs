@@ -185,6 +185,31 @@ public class WindowTests
     }
 
     [Fact]
+    public void ClearingDependantsEndsWhenADependantClosedWithoutItsCallback()
+    {
+        BootWith();
+        var note = Spawn(new WindowRecipe(DESoftwareType.NotePage));
+        var about = Spawn(new WindowRecipe(DESoftwareType.About, dependantSoftware: DESoftwareType.NotePage));
+        about.CloseWindow(DEWindowCloseAnimation.None, skipWindowCallback: true); // as the mall's rooms close their Storyteller windows
+        EngineLoop.RunFrames(2);
+
+        Assert.True(Task.Run(note.ClearDependantWindows).Wait(TimeSpan.FromSeconds(10)), "ClearDependantWindows never returned");
+        Assert.Empty(note.GetDependantWindows());
+    }
+
+    [Fact]
+    public void ClosingWithACustomAnimationSendsOneWindowClose()
+    {
+        BootWith();
+        var note = Spawn(new WindowRecipe(DESoftwareType.NotePage));
+        using var events = new DataKit.Recorder<DEWindowEvent>(DEWindowObserver.Instance);
+
+        note.OnClosePressWithCustomAnimation(DEWindowCloseAnimation.CenterAnimation);
+        Assert.Single(events.Received, e => e.WindowEventType == DEWindowEventType.WindowClose);
+        Assert.True(EngineLoop.RunUntil(() => !note, 60));
+    }
+
+    [Fact]
     public void MinimizingSendsTheWindowToItsTabAndClickingTheTabRestoresIt()
     {
         BootWith();
