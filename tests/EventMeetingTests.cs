@@ -29,6 +29,7 @@ using Progress;
 using Progress.Actions.Cutscene;
 using Progress.Puzzles;
 using Progress.Puzzles.Admin.Tower;
+using Progress.Puzzles.Guppy;
 using Progress.Puzzles.Maximus.Mall;
 using Progress.SaveData;
 using SODefinitions.Puzzle;
@@ -236,6 +237,34 @@ public class EventMeetingTests
 
             DEWebSurferEvent.Sender.SendDidNavigateToUrlEvent("helpusfind.com/021299mfs");
             Assert.True(CavePersistenceRepository.Instance.GetHasVisitedHelpUsFind());
+        }
+        finally
+        {
+            puzzle.OnDestroy();
+        }
+    }
+
+    [Fact]
+    public void OnlyTheChatAddressLocksTheBrowserInTheEpilogue()
+    {
+        EngineLoop.Reset();
+        Assert.True(Boot(DEScene.GuppyDesktop));
+        var puzzle = StartPuzzle<DEPuzzleEpilogue>(DEPuzzleId.G_Epilogue);
+        try
+        {
+            var browser = WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.Browser)).GetAwaiter().GetResult();
+            EngineLoop.Step();
+            var address = browser.GetComponentInChildren<ToolbarAddressController>().addressBarInput;
+
+            address.text = "";
+            address.onSubmit.Invoke(address.text);
+            EngineLoop.Step();
+            Assert.True(browser.IsClosable);
+
+            address.text = "nextsocial.com/chats/id/m4xl0v3l4c3";
+            address.onSubmit.Invoke(address.text);
+            EngineLoop.Step();
+            Assert.False(browser.IsClosable);
         }
         finally
         {

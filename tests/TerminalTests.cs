@@ -5,6 +5,7 @@ using OS;
 using OS.Themes;
 using Program;
 using Program.Terminal;
+using Program.Terminal.CommandListeners;
 using Program.Terminal.InputPrompt;
 using Progress;
 using Progress.SaveData.Tower;
@@ -231,6 +232,33 @@ public class TerminalTests
         var analysis = Command(TerminalCommandType.DEAnalysis, "deanalysis", Actions(activate));
         analysis.emptyArgumentOutputID = "";
         return Open(new List<TerminalCommandSO> { analysis });
+    }
+
+    [Fact]
+    public void BackAtAPasswordReachedFromAMenuReturnsToTheMenu()
+    {
+        Front.Fresh();
+        var pwd = new MenuNode { nodeId = "PWD", nodeType = MenuNodeType.Password, outputLocalizationId = "UN_Pwd" };
+        var root = new MenuNode { nodeId = "ROOT", nodeType = MenuNodeType.Menu, outputLocalizationId = "UN_Root" };
+        root.options.Add(new MenuNode.MenuOption { inputKeywordLocId = "UN_Unlock", nextNodeId = "PWD" });
+        var listener = ScriptableObject.CreateInstance<DEUninstallerCmdListenerSO>();
+        Set(listener, "menuNodes", new List<MenuNode> { root, pwd });
+        Set(listener, "terminalInstanceFilepath", TerminalPath);
+        var activate = new DETerminalActivateListenerAction();
+        Set(activate, "listenerConfig", listener);
+        Say("UN_Root", "Uninstaller");
+        Say("UN_Pwd", "Password:");
+        Say("UN_Unlock", "unlock");
+        Say("CMD_GenericShellMenu_Back", "back");
+        var terminal = Open(new List<TerminalCommandSO> { Command(TerminalCommandType.Uninstall, "uninstall", Actions(activate)) });
+        Type(terminal, "uninstall");
+        Type(terminal, "unlock");
+        Assert.Equal("Password:", terminal.Output().Last());
+
+        Type(terminal, "back");
+        Assert.Equal(new[] { "back", "Uninstaller" }, terminal.Output().SkipWhile(line => line != "back").Take(2));
+        Type(terminal, "unlock");
+        Assert.Equal("Password:", terminal.Output().Last());
     }
 
     [Fact]
