@@ -587,8 +587,9 @@ public class NextRoomsTests : IDisposable
         [6] = new[] { TimeMazeDirection.South, TimeMazeDirection.East, TimeMazeDirection.North, TimeMazeDirection.West },
     };
 
-    private static TimeMazeTriggerZone[] TimeMaze()
+    private static TimeMazeTriggerZone[] TimeMaze(params string[] paths)
     {
+        if (paths.Length == 0) paths = new[] { "North-East" };
         var doors = new TimeMazeTriggerZone[4];
         RegisterSection(DEScene.NextRoomTimeMaze, DENextRoomSection.TimeMaze, (section, root) =>
         {
@@ -603,8 +604,8 @@ public class NextRoomsTests : IDisposable
                 Set(doors[i], "exitPointTransform", root.transform.Find("RoomEntranceStart"));
                 Set(doors[i], "playerMovementController", movement);
             }
-            Set(maze, "correctPaths", new HashSet<string> { "North-East" });
-            Set(maze, "pathToScene", new Dictionary<string, DEScene> { ["North-East"] = DEScene.NextRoomArtStore });
+            Set(maze, "correctPaths", paths.ToHashSet());
+            Set(maze, "pathToScene", paths.ToDictionary(p => p, _ => DEScene.NextRoomArtStore));
             Set(maze, "southEntranceSpawnPoint", root.transform.Find("RoomEntranceStart"));
             Set(maze, "southEntranceEndWalkingPoint", root.transform.Find("RoomEntranceEnd"));
             Set(maze, "wrongPathTransform", root.transform.Find("LogInSpawnPoint"));
@@ -822,6 +823,28 @@ public class NextRoomsTests : IDisposable
         WalkThrough(doors[2]);
         Assert.True(EngineLoop.RunUntil(() => IsLoaded(DEScene.NextRoomHallway) && !IsLoaded(DEScene.NextRoomTimeMaze), 600));
         Assert.False(clock.IsTimeOverriden);
+    }
+
+    [Fact]
+    public void ARouteThatEndsLikeAnotherCorrectPathIsStillAWrongWay()
+    {
+        EngineLoop.Reset();
+        var doors = TimeMaze("North-East", "West-South");
+        RegisterSection(DEScene.NextRoomArtStore, DENextRoomSection.ArtStore);
+        StartDesktop();
+        var clock = TaskbarClock();
+        OpenMallAt(DEScene.NextRoomTimeMaze, "Door");
+        var maze = Sections[DEScene.NextRoomTimeMaze];
+
+        WalkThrough(doors[0]);
+        Assert.True(EngineLoop.RunUntil(() => clock.OverridenDateTime.Hour != 12 && !clock.IsAnimating, 300));
+        var hour = clock.OverridenDateTime.Hour;
+        Assert.True(EngineLoop.RunUntil(() => maze.Player.GetComponent<PlayerMovementController>().IsMovementEnabled(), 600));
+
+        WalkThrough(doors[Array.IndexOf(DoorsAt[hour], TimeMazeDirection.South)]);
+        Assert.True(EngineLoop.RunUntil(() => maze.Player.transform.position == new Vector3(-4, 0, 0), 300));
+        Assert.True(EngineLoop.RunUntil(() => !clock.IsAnimating && clock.OverridenDateTime.Hour == 12, 300));
+        Assert.False(IsLoaded(DEScene.NextRoomArtStore));
     }
 
     // ---- A6 inventory ----

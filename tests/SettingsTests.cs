@@ -143,14 +143,16 @@ public class SettingsTests : IDisposable
         tmpDropdown.value = tmpDropdown.options.FindIndex(o => o.text == option);
     }
 
-    private static void Apply(Transform settings, string area)
+    private static void Apply(Transform settings, string area) => Press(settings, area + "/applyButton");
+
+    private static void Press(Transform settings, string button)
     {
-        Front.InFrame(() => settings.Find(area + "/applyButton").GetComponent<Button>().onClick.Invoke());
+        Front.InFrame(() => settings.Find(button).GetComponent<Button>().onClick.Invoke());
         EngineLoop.RunFrames(10);
     }
 
-    [Fact]
-    public void SettingsAreasApplyTheThemeWallpaperAndScreenSaverChosenInThem()
+    // Boots the Halibut desktop and opens the Settings window on its first tab.
+    private static WindowController OpenSettings()
     {
         EngineLoop.Reset();
         Assert.True(Boot(DEScene.HalibutDesktop));
@@ -161,6 +163,13 @@ public class SettingsTests : IDisposable
             window.GetComponent<SettingsController>().ConfigureDefaultState();
         });
         EngineLoop.RunFrames(10);
+        return window;
+    }
+
+    [Fact]
+    public void SettingsAreasApplyTheThemeWallpaperAndScreenSaverChosenInThem()
+    {
+        var window = OpenSettings();
         var settings = window.transform;
 
         Choose(settings, "GeneralArea/themeDropdown", "Theme_Sea");
@@ -182,5 +191,29 @@ public class SettingsTests : IDisposable
         var halibutSettings = Stored(FileSysConstants.GameDataFileSysPath, "Halibut", FileSysConstants.UserSettingsFilePath, FileSysConstants.UserSettingsFileID + ".json");
         Assert.Equal(("Sea", "Fishes", "Aquarium", "60"), (halibutSettings["CurrentDETheme_1"], halibutSettings["DesktopWallpaper_1"],
             halibutSettings["CurrentScreenSaver_1"], halibutSettings["ScreenSaverWaitTime_1"]));
+    }
+
+    [Fact]
+    public void CancelAfterApplyKeepsTheAppliedScreenEffects()
+    {
+        var settings = OpenSettings().transform;
+        settings.Find("GeneralArea/scanlinesToggle").GetComponent<Toggle>().isOn = false;
+        Apply(settings, "GeneralArea");
+        Press(settings, "GeneralArea/cancelButton");
+
+        Assert.False(DESettingsProvider.SCANLINES.GetValue());
+    }
+
+    [Fact]
+    public void CancelInTheCursorAreaKeepsTheSavedCursor()
+    {
+        var window = OpenSettings();
+        // A cursor saved earlier; the cursor area reads it when its tab first shows.
+        DataKit.Run(DESettingsProvider.SELECTED_CURSOR.SetNewValue(DECursor.Pen));
+        Front.Await(window.GetComponent<SettingsController>().SetSettingsTabs(2));
+        EngineLoop.RunFrames(10);
+        Press(window.transform, "CursorArea/cancelButton");
+
+        Assert.Equal("Pen", Stored(FileSysConstants.SaveDataPath, FileSysConstants.GeneralSettingsDataFileId + ".json")["SelectedCursor_1"]);
     }
 }
