@@ -14,7 +14,7 @@ using Progress;
 
 namespace Audio {
 	/// <summary>
-	/// DE-1929 AudioController Script to handle all FMOD Audios used in DE
+	/// AudioController Script to handle all FMOD Audios used in DE
 	/// </summary>
 	public class AudioController : SceneBootstrappable {
 		public static AudioController Instance;
@@ -268,8 +268,7 @@ namespace Audio {
 		
 		private EventInstance CreateEventInstance(EventReference eventReference)
 		{
-			EventInstance newInstance = RuntimeManager.CreateInstance(eventReference);
-			return newInstance;
+			return RuntimeManager.CreateInstance(eventReference);
 		}
 
 		//interruptable event means the player cannot play any other event at the same time
