@@ -227,7 +227,7 @@ public class NextRoomsTests : IDisposable
         Resources.Register($"{FileSysConstants.NextRoomsDialoguePath}/{folder}/{owner}",
             new TextAsset(JsonConvert.SerializeObject(new DENextRoomsDialogueList { dialogueList = dialogues.ToList() })) { name = owner });
 
-    // ---- A1 open the app ----
+    // ---- open the app ----
 
     [Fact]
     public void OpeningTheMallLoadsTheSavedSectionAndPutsThePlayerAtItsSpawnPoint()
@@ -253,7 +253,7 @@ public class NextRoomsTests : IDisposable
         Assert.True(Saved.HasVisitedSection(DENextRoomSection.Hallway));
     }
 
-    // ---- A2 login ----
+    // ---- login ----
 
     [Fact]
     public void LoggingInWithMaxsAccountTakesThePlayerToHisRoomWhereTheTutorialStarts()
@@ -289,7 +289,7 @@ public class NextRoomsTests : IDisposable
         Assert.True(Saved.GetHasSeenNextRoomsTutorialDialog());
     }
 
-    // ---- A3 move the avatar ----
+    // ---- move the avatar ----
 
     [Fact]
     public void MovementInputWalksTheAvatarAlongTheLiveCamerasViewUntilReleased()
@@ -313,7 +313,7 @@ public class NextRoomsTests : IDisposable
         Assert.Equal(stopped, player.position);
     }
 
-    // ---- A4 camera zones ----
+    // ---- camera zones ----
 
     [Fact]
     public void EnteringACameraZoneSwitchesToItsCameraAndLeavingItGoesBack()
@@ -351,7 +351,7 @@ public class NextRoomsTests : IDisposable
         Assert.Equal((1, 10), (doorCamera.Priority, roomCamera.Priority));
     }
 
-    // ---- A7 move between scenes ----
+    // ---- move between scenes ----
 
     [Fact]
     public void WalkingIntoADoorVolumeUnloadsTheRoomAndLoadsTheNextAtItsSpawnPoint()
@@ -384,7 +384,7 @@ public class NextRoomsTests : IDisposable
         Assert.Contains("Generic_NewNavigation_Section", Label(mall));
     }
 
-    // ---- A5 interact with an object, its dialogue, an option's action ----
+    // ---- interact with an object, its dialogue, an option's action ----
 
     // The mall at the hallway's door, the player standing by the Hazel plushie (its dialogue: inspect or leave) until it is the interactable.
     private static (NextRoomWindowController mall, GameObject player, HazelPlushieController plushie) MallBesideHazelPlushie()
@@ -432,7 +432,7 @@ public class NextRoomsTests : IDisposable
         Assert.True(player.GetComponent<PlayerMovementController>().IsMovementEnabled());
     }
 
-    // ---- A6 roomie unlocks ----
+    // ---- roomie unlocks ----
 
     // The roomie menu's "+ invite" option, then the code typed into the dialog it opens.
     private static void InviteRoomie(NextRoomWindowController mall, string code)
@@ -470,7 +470,7 @@ public class NextRoomsTests : IDisposable
         Assert.False(mall.HasActiveConversation);
     }
 
-    // ---- A9 cutscenes ----
+    // ---- cutscenes ----
 
     [Fact]
     public void EnteringTheJanitorClosetAfterTheArtStorePuzzlePlaysTheCorpseCutscene()
@@ -507,7 +507,7 @@ public class NextRoomsTests : IDisposable
         Assert.True(Saved.GetHasSeenCorpseCutscene());
     }
 
-    // ---- A8 roomies ----
+    // ---- roomies ----
 
     // A directory of Maximus's file system as the save folder holds it.
     private static void WriteDirectory(string id, string files = "")
@@ -577,7 +577,7 @@ public class NextRoomsTests : IDisposable
         Assert.True(room.Player.GetComponent<PlayerMovementController>().IsMovementEnabled());
     }
 
-    // ---- A10 sections: the time maze ----
+    // ---- sections: the time maze ----
 
     // Which way each of the maze's four doors faces at each hour the clock can show (TimeMazeController.HourShifts).
     private static readonly Dictionary<int, TimeMazeDirection[]> DoorsAt = new()
@@ -646,7 +646,7 @@ public class NextRoomsTests : IDisposable
         Assert.False(clock.IsTimeOverriden);
     }
 
-    // ---- A11 persistence ----
+    // ---- persistence ----
 
     private static string SavedFile()
     {
@@ -847,7 +847,7 @@ public class NextRoomsTests : IDisposable
         Assert.False(IsLoaded(DEScene.NextRoomArtStore));
     }
 
-    // ---- A6 inventory ----
+    // ---- inventory ----
 
     [Fact]
     public void TheInventoryButtonOpensTheInventoryFolderBesideTheMall()
