@@ -193,8 +193,8 @@ namespace Host
             Set(c, "creditsConfig", credits);
             Set(c, "creditsCanvasGroup", c.gameObject.AddComponent<CanvasGroup>());
             var text = EngineLoop.MarkAsPrefab(new GameObject("CreditText")).AddComponent<TextMeshProUGUI>();
-            Set(c, "sectionPrefab", (TMP_Text)text);
-            Set(c, "titlePrefab", (TMP_Text)text);
+            Set(c, "sectionPrefab", text);
+            Set(c, "titlePrefab", text);
             Set(c, "skipAction", InputActionReference.Create(new InputAction("Skip", binding: "<Keyboard>/escape")));
             Set(c, "fastForwardAction", InputActionReference.Create(new InputAction("FastForward", binding: "<Keyboard>/space")));
             Wire(c);

@@ -821,7 +821,7 @@ namespace Host
             foreach (var slider in new[] { "movementSpeedSlider", "tankRotationSpeedSlider", "standardRotationSpeedSlider" })
                 Set(c, slider, Part<Image>(debugPanel, slider).gameObject.AddComponent<Slider>());
             foreach (var label in new[] { "movementSpeedText", "tankRotationSpeedText", "standardRotationSpeedText", "movementX", "movementZ" })
-                Set(c, label, (TMP_Text)Part<TextMeshProUGUI>(debugPanel, label));
+                Set(c, label, Part<TextMeshProUGUI>(debugPanel, label));
             var button = Prefab("InteractionButton");
             var style = ScriptableObject.CreateInstance<NextRoomsUIButtonStyleSheet>();
             Set(Wire(button.AddComponent<NextRoomsUIButtonController>()), "buttonStyleSheets",

@@ -140,7 +140,7 @@ namespace Cysharp.Threading.Tasks
         public static UniTask<UnityWebRequest>.Awaiter GetAwaiter(this UnityWebRequestAsyncOperation asyncOperation)
         {
             var promise = new Promise<UnityWebRequest>();
-            ((AsyncOperation)asyncOperation).ToUniTask().OnDone(() =>
+            asyncOperation.ToUniTask().OnDone(() =>
             {
                 var request = asyncOperation.webRequest;
                 if (request.result == UnityWebRequest.Result.Success) promise.TrySetResult(request);
