@@ -238,7 +238,7 @@ namespace Program
             AudioController.PlayOneShot(FMODEvents.Instance.wastebinRecover);
 
             // Nothing to open when the file belongs to the wastebin root.
-            if (file.parentDirectoryID == "wastebin")
+            if (file.parentDirectoryID == StringConstants.FileSysConstants.WasteBinDirectory)
                 return;
 
             var targetDir = await FileIO.ReadDirectoryFromIDAsync(file.parentDirectoryID, DEUser.NotSet);

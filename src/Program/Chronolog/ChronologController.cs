@@ -687,8 +687,7 @@ namespace Program.Chronolog
 
         private async UniTask AddEntry(DEChronologEntry newEntry, ChronologUser user)
         {
-            DEChronologEntries chronologEntries = await FileIO.ReadChronologEntriesForUserAsync(user);
-            currentUserEntryRegistry = chronologEntries;
+            currentUserEntryRegistry = await FileIO.ReadChronologEntriesForUserAsync(user);
             bool foundEntry = false;
             List<DEChronologEntry> entries = currentUserEntryRegistry.fileList.Select(entry =>
             {

@@ -41,7 +41,7 @@ namespace Program.FileExplorer
         
         [SerializeField] private string desktopID;
         [SerializeField] private GameObject iconLayout;
-        private DEDirectory directoryBuilder;
+        private DEDirectory desktopDirectory;
         private FileRenderer fileRenderer;
         
         [SerializeField]
@@ -185,9 +185,9 @@ namespace Program.FileExplorer
             // Determine which desktop to load
             CheckForDesktopOverride();
             CheckForceUnlockAdmin();
-            directoryBuilder = await FileIO.PrepareDirectoryForRender(desktopID).AttachExternalCancellation(ct);
+            desktopDirectory = await FileIO.PrepareDirectoryForRender(desktopID).AttachExternalCancellation(ct);
             ct.ThrowIfCancellationRequested();
-            SelectableFiles = fileRenderer.PopulateExplorerWithIcons(directoryBuilder, iconLayout, this);
+            SelectableFiles = fileRenderer.PopulateExplorerWithIcons(desktopDirectory, iconLayout, this);
             foreach (var _ in SelectableFiles)
                 ct.ThrowIfCancellationRequested();
             if (isFirstTimeLoad)

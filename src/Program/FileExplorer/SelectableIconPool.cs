@@ -123,8 +123,7 @@ namespace Program.FileExplorer
             }
 
             Debug.LogWarning("Exhausted pool of selectableIcons, creating new one");
-            var addedToPool = Instantiate(iconPrefab, selectableIconPoolRoot);
-            return addedToPool;
+            return Instantiate(iconPrefab, selectableIconPoolRoot);
         }
 
         public void ReturnDialogIconToPool(GameObject dialogIcon)
@@ -145,8 +144,7 @@ namespace Program.FileExplorer
             }
 
             Debug.LogWarning("Exhausted pool of dialogIcons, creating new one");
-            var addedToPool = Instantiate(iconDialogPrefab, selectableIconPoolRoot);
-            return addedToPool;
+            return Instantiate(iconDialogPrefab, selectableIconPoolRoot);
         }
         
         private void FlushAllPools()

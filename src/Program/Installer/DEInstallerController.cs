@@ -231,8 +231,8 @@ namespace Program.Installer {
             DEOSObserver.Instance.SendMessage(new DEOSEvent(DEOSEventType.ProgramInstalled, DESoftwareType.MaxDesktopExplorer));
             DaemonSystemDataController.CaptureData(DEDaemonMetric.MaximusDEInstalled, DesktopExplorerUtils.GetCurrentInGameDateTimeString());
 
-            var gameRunsCloseWindowsAction = new DECloseAllWindowsAction();
-            await gameRunsCloseWindowsAction.Execute().ToUniTask(DECoroutineRunner.Instance);
+            var closeAllWindowsAction = new DECloseAllWindowsAction();
+            await closeAllWindowsAction.Execute().ToUniTask(DECoroutineRunner.Instance);
             CutsceneController.Instance.PlayCutscene(DECutscene.MaxDEInstalled);
         }
 
@@ -255,8 +255,8 @@ namespace Program.Installer {
             await FileIO.WriteFileOnDirectoryByIDAsync(FileSysConstants.DesktopDirectory, desktopExplorerShell, DEOSFileOperationType.FileWritten);
             DEOSObserver.Instance.SendMessage(new DEOSEvent(DEOSEventType.ProgramInstalled, DESoftwareType.AdminDesktopExplorer));
 
-            var gameRunsCloseWindowsAction = new DECloseAllWindowsAction();
-            await gameRunsCloseWindowsAction.Execute().ToUniTask(DECoroutineRunner.Instance);
+            var closeAllWindowsAction = new DECloseAllWindowsAction();
+            await closeAllWindowsAction.Execute().ToUniTask(DECoroutineRunner.Instance);
             TowerPersistenceRepository.Instance.SetHasInstalledDE(true);
             CutsceneController.Instance.PlayCutscene(DECutscene.AdminDEInstalled);
         }
@@ -289,8 +289,8 @@ namespace Program.Installer {
             DEOSObserver.Instance.SendMessage(new DEOSEvent(DEOSEventType.ProgramInstalled, DESoftwareType.HalibutDesktopExplorer));
             DaemonSystemDataController.CaptureData(DEDaemonMetric.HalibutDEInstalled, DesktopExplorerUtils.GetCurrentInGameDateTimeString());
 
-            var gameRunsCloseWindowsAction = new DECloseAllWindowsAction();
-            await gameRunsCloseWindowsAction.Execute().ToUniTask(DECoroutineRunner.Instance);
+            var closeAllWindowsAction = new DECloseAllWindowsAction();
+            await closeAllWindowsAction.Execute().ToUniTask(DECoroutineRunner.Instance);
             CutsceneController.Instance.PlayCutscene(Utils.BuildType.IsShowcase
                     ? DECutscene.HalibutDESIShowcase
                     : DECutscene.HalibutDEInstalled);
@@ -317,7 +317,7 @@ namespace Program.Installer {
             
             var fileAddAction = new DEFileAddAction();
             fileAddAction.filepathToAdd = "desktop_progress/desktopExplorer.folder";
-            fileAddAction.directoryID = "desktop";
+            fileAddAction.directoryID = FileSysConstants.DesktopDirectory;
             DEOSObserver.Instance.SendMessage(new DEOSEvent(DEOSEventType.ProgramInstalled, DESoftwareType.HalibutDesktopExplorer));
             DECoroutineRunner.Run(fileAddAction.Execute());
         }

@@ -1036,11 +1036,11 @@ namespace Program.Mall
                 var fileExplorer = inventoryReference.GetComponent<FileExplorerController>();
                 if (isInstantPhotos)
                 {
-                    fileExplorer.RedirectToDirectory("instantPhotos");
+                    fileExplorer.RedirectToDirectory(FileSysConstants.Maximus.InstantPhotosDirectoryId);
                 }
                 else
                 {
-                    fileExplorer.RedirectToDirectory("inventory");
+                    fileExplorer.RedirectToDirectory(FileSysConstants.Maximus.InventoryFolderId);
                 }
                 inventoryReference.FocusWindow();
                 return;
@@ -1049,8 +1049,7 @@ namespace Program.Mall
             var file = await FileIO.ReadFileFromFilePath(filePath, DEUser.NotSet);
             var recipe = new WindowRecipe(DESoftwareType.FileExplorer, filePath, WindowSpawningType.OSDriven,
                 default, default, TaskbarTabType.User, dependantSoftware: DESoftwareType.Mall);
-            var windows = await file.data.OpenFileAction(recipe);
-            inventoryReference = windows;
+            inventoryReference = await file.data.OpenFileAction(recipe);
         }
 
         public async void OpenChatlogs()
@@ -1065,8 +1064,7 @@ namespace Program.Mall
             var file = await FileIO.ReadFileFromFilePath("nextRooms/chatlogs.folder", DEUser.NotSet);
             var recipe = new WindowRecipe(DESoftwareType.FileExplorer, "nextRooms/chatlogs.folder", WindowSpawningType.OSDriven,
                 default, default, TaskbarTabType.User, dependantSoftware: DESoftwareType.Mall);
-            var windows = await file.data.OpenFileAction(recipe);
-            chatLogsReference = windows;
+            chatLogsReference = await file.data.OpenFileAction(recipe);
         }
         private void CacheLastSelectedInteractButton(NextRoomsUIButtonController interactButton)
         {

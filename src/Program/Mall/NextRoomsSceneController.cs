@@ -285,7 +285,7 @@ namespace Program.Mall {
             }
             
             var vhsCleared = SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.M_XVhsStore);
-            var petClered = SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.M_XPetStore);
+            var petCleared = SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.M_XPetStore);
             var artStoreCleared = SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.M_XArtStore);
             var arcadeCleared = SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.M_Arcade);
             var constructionCleared = SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.M_UnderConstruction);
@@ -312,7 +312,7 @@ namespace Program.Mall {
                 await unlockConversationAction.Execute().ToUniTask(DECoroutineRunner.Instance);
             }
             // CJ conversations - Pet Store
-            else if (petClered && availableRoomies.Contains(DERoomie.CJ)
+            else if (petCleared && availableRoomies.Contains(DERoomie.CJ)
                                       && !NextRoomsPersistenceRepository.Instance.IsConversationAvailableForRoomie(DERoomie.CJ, 
                                           "CJPetStoreEndDialogue")
                                       && !NextRoomsPersistenceRepository.Instance.IsRoomieConversationFinished(DERoomie.CJ, 

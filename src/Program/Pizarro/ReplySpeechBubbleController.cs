@@ -24,12 +24,12 @@ namespace Program.Pizarro
             }
         }
 
-        public void ConfigureReplyButtonWithCustomFirstAction(DEPizarroSpeechInstance speech, UnityEngine.Events.UnityAction customFisrtAction, UnityEngine.Events.UnityAction defaultAction)
+        public void ConfigureReplyButtonWithCustomFirstAction(DEPizarroSpeechInstance speech, UnityEngine.Events.UnityAction customFirstAction, UnityEngine.Events.UnityAction defaultAction)
         {
             // Custom Option 1
             var button = Instantiate(replyButtonPrefab, replyButtonLayout.transform);
             button.GetComponent<PizarroReplyButtonController>()
-                .ConfigureReply(speech.customOption1Title ? speech.Option1SpeechBubbleButtonTitle : PizarroConstants.DialogReplyGenericDialogLocKey, customFisrtAction);
+                .ConfigureReply(speech.customOption1Title ? speech.Option1SpeechBubbleButtonTitle : PizarroConstants.DialogReplyGenericDialogLocKey, customFirstAction);
 
             // Default Option 2
             button = Instantiate(replyButtonPrefab, replyButtonLayout.transform);

@@ -119,8 +119,7 @@ namespace Program.RenderTextureSoftware
             {
                 if (Physics.Raycast(ray, out var hit, 100, layerMask))
                 {
-                    var val = hit.collider.gameObject;
-                    return val;
+                    return hit.collider.gameObject;
                 }
             }
 

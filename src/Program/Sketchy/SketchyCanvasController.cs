@@ -709,7 +709,7 @@ namespace Program.Sketchy
                 
                 if (sketchyMode == DESketchyMode.BrokenCircuits)
                 {
-                    if (IsValidaBrokenCircuitsStroke(currentSnapshot))
+                    if (IsValidBrokenCircuitsStroke(currentSnapshot))
                     {
                         // we want to exclude the stroke that has been completed to prevent the user
                         // from drawing the same circuit again.
@@ -873,7 +873,7 @@ namespace Program.Sketchy
             drawSurfaceTexture.Apply();
         }
 
-        private bool IsValidaBrokenCircuitsStroke(DESketchySnapshot lastStroke)
+        private bool IsValidBrokenCircuitsStroke(DESketchySnapshot lastStroke)
         {
             if (!brokenCircuitsColors.Contains(lastStroke.selectedColor))
                 return false;

@@ -231,12 +231,12 @@ namespace Program.Sketchy
                 StringConstants.FileSysConstants.GameDataFileSysPath,
                 currentUser.ToString(),
                 StringConstants.FileSysConstants.SketchyDataPath);
-            string origianlPath = Path.Combine(sketchyDataDirectory, originalTexturePath + ".png");
+            string originalPath = Path.Combine(sketchyDataDirectory, originalTexturePath + ".png");
 
             string newPath = Path.Combine(sketchyDataDirectory,
                 sketchyData.texturePath + ".png");
             
-            sketchyData.DuplicateSketchyFile(origianlPath, newPath);
+            sketchyData.DuplicateSketchyFile(originalPath, newPath);
             await sketchyData.UpdateFileData();
             canvasController.SetCurrentSketchyFile(sketchyData);
 

@@ -397,9 +397,9 @@ namespace Program.StoryTellerPlus
             sourceCode = defaultStoryText;
             await PopulateWithData(storytellerFile);
         
-            var newSoftwareTile = await LocalizationUtils.GetLocalizedSoftwareString("StoryTeller_Title");
+            var softwareTitle = await LocalizationUtils.GetLocalizedSoftwareString("StoryTeller_Title");
             // Populate the page w/ the story text + set the page title
-            WindowController.SetupAndFocusWindow(newSoftwareTile,
+            WindowController.SetupAndFocusWindow(softwareTitle,
                 DESoftwareType.Storyteller, "soft_Storyteller");
         }
 

@@ -67,9 +67,9 @@ namespace Program.WebSurfer
 
         private string ExtractDomain(string url)
         {
-            var domainMinusNewSite = url.Replace(WebSurferAddresses.AddressPrefix, "");
-            var indexOfPath = domainMinusNewSite.IndexOf('/');
-            return indexOfPath > 0 ? domainMinusNewSite.Substring(0, indexOfPath) : domainMinusNewSite;
+            var urlWithoutPrefix = url.Replace(WebSurferAddresses.AddressPrefix, "");
+            var indexOfPath = urlWithoutPrefix.IndexOf('/');
+            return indexOfPath > 0 ? urlWithoutPrefix.Substring(0, indexOfPath) : urlWithoutPrefix;
         }
 
         private void CreateDomainSection(string domain, List<WebsiteMetadata> websiteMetadata)

@@ -84,14 +84,14 @@ namespace Program.Mall.UI
 
         private bool hasFired = false;
         
-        public void SetupNextRoomsButton(NextRoomsUIBUttonState uibUttonState, string buttonText, Action clickAction,
+        public void SetupNextRoomsButton(NextRoomsUIBUttonState buttonState, string buttonText, Action clickAction,
             bool isSelected = false)
         {
             hasFired = false;
             
             nextRoomsButtonText.text = buttonText;
             this.clickAction = clickAction;
-            ButtonState = uibUttonState;
+            ButtonState = buttonState;
             styleSheet = buttonStyleSheets[ButtonState];
 
             if (isSelected)
@@ -105,7 +105,7 @@ namespace Program.Mall.UI
 
             interactImage.gameObject.SetActive(false);
 
-            escapeLabel.gameObject.SetActive(uibUttonState == NextRoomsUIBUttonState.Leave);
+            escapeLabel.gameObject.SetActive(buttonState == NextRoomsUIBUttonState.Leave);
         }
 
         public void OnPointerEnter()

@@ -44,8 +44,7 @@ namespace Program.Terminal.CommandListeners
         {
             TerminalController = terminal;
 
-            var wrongPwd = await LocalizationUtils.GetLocalizedTerminalString(TerminalSO.TerminalCommandType.DEAnalysisPwd, invalidInputOutputID);
-            wrongPasswordOutput = wrongPwd;
+            wrongPasswordOutput = await LocalizationUtils.GetLocalizedTerminalString(TerminalSO.TerminalCommandType.DEAnalysisPwd, invalidInputOutputID);
         }
 
         public void OnListenerDeactivated() { /* no cleanup needed */ }

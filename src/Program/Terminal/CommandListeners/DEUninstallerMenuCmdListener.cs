@@ -19,8 +19,7 @@ namespace Program.Terminal.CommandListeners
 
         public override async UniTask OnListenerActivated(TerminalController terminal)
         {
-            var promptResult = await Utils.LocalizationUtils.GetLocalizedTerminalString("CMD_Shell_Uninstall_PromptPrefix");
-            inputPromptPrefix = promptResult;
+            inputPromptPrefix = await Utils.LocalizationUtils.GetLocalizedTerminalString("CMD_Shell_Uninstall_PromptPrefix");
             
             await base.OnListenerActivated(terminal);
         }

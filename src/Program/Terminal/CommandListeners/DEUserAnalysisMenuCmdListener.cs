@@ -73,8 +73,7 @@ namespace Program.Terminal.CommandListeners
 
         public override async UniTask OnListenerActivated(TerminalController terminal)
         {
-            var inputPromptPrefix = await LocalizationUtils.GetLocalizedTerminalString(TerminalCommandType.DEAnalysis, "CMD_Shell_DEAnalysis_PromptPrefix", null);
-            this.inputPromptPrefix = inputPromptPrefix;
+            inputPromptPrefix = await LocalizationUtils.GetLocalizedTerminalString(TerminalCommandType.DEAnalysis, "CMD_Shell_DEAnalysis_PromptPrefix", null);
 
             await base.OnListenerActivated(terminal);
         }
@@ -215,11 +214,11 @@ namespace Program.Terminal.CommandListeners
                         replacements.Add(feelString);
                     }
                     
-                    var tempelWipe = GetInGameTimestampString(DEDaemonMetric.TempleClear, DEDaemonDateFormat.DateTime);
-                    replacements.Add(tempelWipe.ToString(CultureInfo.InvariantCulture));
+                    var templeClear = GetInGameTimestampString(DEDaemonMetric.TempleClear, DEDaemonDateFormat.DateTime);
+                    replacements.Add(templeClear.ToString(CultureInfo.InvariantCulture));
                     
-                    var haltileMinutes = GetDaemonDateDifferenceInMinutes(DEDaemonMetric.HalibutDEInstalled, DEDaemonMetric.TempleClear);
-                    replacements.Add(haltileMinutes);
+                    var halibutMinutes = GetDaemonDateDifferenceInMinutes(DEDaemonMetric.HalibutDEInstalled, DEDaemonMetric.TempleClear);
+                    replacements.Add(halibutMinutes);
                     
                     string maxInstalled = GetInGameTimestampString(DEDaemonMetric.MaximusDEInstalled, DEDaemonDateFormat.ShortDate);
                     replacements.Add(maxInstalled);
@@ -334,10 +333,10 @@ namespace Program.Terminal.CommandListeners
                     var localizedStore = await LocalizationUtils.GetLocalizedNextRoomsString(GetMetricAsString(DEDaemonMetric.FirstMallPuzzleSolved) ?? "SpaceName_Mall_VideoStore", null);
                     replacements.Add(localizedStore);
                     
-                    var skitchyCreated = GetMetricAsInt(DEDaemonMetric.MaxCreateSketchy);
-                    if (skitchyCreated.HasValue)
+                    var sketchyCreated = GetMetricAsInt(DEDaemonMetric.MaxCreateSketchy);
+                    if (sketchyCreated.HasValue)
                     {
-                        replacements.Add(skitchyCreated.Value.ToString());
+                        replacements.Add(sketchyCreated.Value.ToString());
                     }
                     else
                     {

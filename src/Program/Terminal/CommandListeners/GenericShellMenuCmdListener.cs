@@ -82,10 +82,10 @@ namespace Program.Terminal.CommandListeners
 			
 	        // gets a list of aliases for the back command
 	        var aliases = new List<string>();
-	        var temp = (await LocalizationUtils.GetLocalizedTerminalString(GenericShellMenuBackLocId))
+	        var splitAliases = (await LocalizationUtils.GetLocalizedTerminalString(GenericShellMenuBackLocId))
 		        .Split(AliasSeparator, StringSplitOptions.None);
 	        aliases.AddRange(
-		        temp.Select(alias => alias.Trim())
+		        splitAliases.Select(alias => alias.Trim())
 			        .Where(trimmed => !string.IsNullOrEmpty(trimmed))
 	        );
 	        genericShellMenuBackOptions = aliases;
@@ -210,8 +210,8 @@ namespace Program.Terminal.CommandListeners
 		        case MenuNodeType.YesNo:
 			        if (currentNode.onSelectActions)
 			        {
-				        var a = currentNode.onSelectActions.RunActionsAsUniTask();
-				        await UniTask.WhenAll(a);
+				        var onSelectTask = currentNode.onSelectActions.RunActionsAsUniTask();
+				        await UniTask.WhenAll(onSelectTask);
 			        }
 			        await TerminalController.PrintOutput(menuYesNoInstructionOutput);
 			        AudioController.PlayInterruptableEvent(FMODEvents.Instance.randomTerminalBeep);
@@ -220,8 +220,8 @@ namespace Program.Terminal.CommandListeners
 			        var quittableOutput = await LocalizationUtils.GetLocalizedTerminalString(currentNode.outputLocalizationId);
 			        if (currentNode.onSelectActions)
 			        {
-				        var a = currentNode.onSelectActions.RunActionsAsUniTask();
-				        await UniTask.WhenAll(a);
+				        var onSelectTask = currentNode.onSelectActions.RunActionsAsUniTask();
+				        await UniTask.WhenAll(onSelectTask);
 			        }
 			        if (!currentNode.isTypeToExit)
 			        {
@@ -236,15 +236,15 @@ namespace Program.Terminal.CommandListeners
 			        }
 			        break;
 		        case MenuNodeType.ConditionalOutput:
-			        bool output = await currentNode.nodeConditions.EvaluateAsync();
+			        bool conditionsMet = await currentNode.nodeConditions.EvaluateAsync();
 
-			        if (output)
+			        if (conditionsMet)
 			        {
 				        var successOutput = await LocalizationUtils.GetLocalizedTerminalString(currentNode.successOutputLocID);
 				        if (currentNode.onSuccessActions)
 				        {
-					        var a = currentNode.onSuccessActions.RunActionsAsUniTask();
-					        await UniTask.WhenAll(a);
+					        var onSuccessTask = currentNode.onSuccessActions.RunActionsAsUniTask();
+					        await UniTask.WhenAll(onSuccessTask);
 				        }
 				        await TerminalController.PrintOutput(successOutput);
 				        AudioController.PlayOneShot(FMODEvents.Instance.terminalSuccess);
@@ -278,8 +278,8 @@ namespace Program.Terminal.CommandListeners
 				        }
 				        else
 				        {
-						  var b = await LocalizationUtils.GetLocalizedTerminalString(currentNode.quittableOutputLocID);
-						  await TerminalController.PrintOutput(b);
+						  var quittableNodeOutput = await LocalizationUtils.GetLocalizedTerminalString(currentNode.quittableOutputLocID);
+						  await TerminalController.PrintOutput(quittableNodeOutput);
 						  AudioController.PlayInterruptableEvent(FMODEvents.Instance.randomTerminalBeep);
 						  playerControls.Terminal.PressAnyKey.performed += PressAnyKeyExitShellInput;
 				        }
@@ -435,8 +435,8 @@ namespace Program.Terminal.CommandListeners
 		        // Success OnSuccess Events
 		        if (currentNode.onSuccessActions)
 		        {
-			        var a = currentNode.onSuccessActions.RunActionsAsUniTask();
-			        await UniTask.WhenAll(a);
+			        var onSuccessTask = currentNode.onSuccessActions.RunActionsAsUniTask();
+			        await UniTask.WhenAll(onSuccessTask);
 		        }
 		        
 		        return await NavigateToNode("ROOT");
@@ -451,9 +451,9 @@ namespace Program.Terminal.CommandListeners
 
         private async UniTask<bool> HandleQuittableOutputInput(string input)
         {
-	        var a = await LocalizationUtils.GetLocalizedTerminalString(currentNode.expectedInput);
+	        var localizedExpectedInput = await LocalizationUtils.GetLocalizedTerminalString(currentNode.expectedInput);
 
-	        if (string.Equals(input, a, StringComparison.OrdinalIgnoreCase))
+	        if (string.Equals(input, localizedExpectedInput, StringComparison.OrdinalIgnoreCase))
 	        {
 		        TerminalController.GetComponent<WindowController>()
 			        .CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation);
@@ -608,10 +608,10 @@ namespace Program.Terminal.CommandListeners
 			public async UniTask<List<string>> GetInputKeyword()
 			{
 				var aliases = new List<string>();
-				var temp = (await LocalizationUtils.GetLocalizedTerminalString(inputKeywordLocId))
+				var splitAliases = (await LocalizationUtils.GetLocalizedTerminalString(inputKeywordLocId))
 					.Split(AliasSeparator, StringSplitOptions.None);
 				aliases.AddRange(
-					temp.Select(alias => alias.Trim())
+					splitAliases.Select(alias => alias.Trim())
 						.Where(trimmed => !string.IsNullOrEmpty(trimmed))
 					);
 				return aliases;

@@ -23,8 +23,7 @@ namespace Program.Terminal.CommandListeners
 
         public override async UniTask OnListenerActivated(TerminalController terminal)
         {
-	        var overrideLocalizedPrefix = await LocalizationUtils.GetLocalizedTerminalString(TerminalSO.TerminalCommandType.MaxAdminUnlock, "CMD_Shell_AdminUnlocked_PromptPrefix");
-	        inputPromptPrefix = overrideLocalizedPrefix;
+	        inputPromptPrefix = await LocalizationUtils.GetLocalizedTerminalString(TerminalSO.TerminalCommandType.MaxAdminUnlock, "CMD_Shell_AdminUnlocked_PromptPrefix");
             await base.OnListenerActivated(terminal);
         }
     }

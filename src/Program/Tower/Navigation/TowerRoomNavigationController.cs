@@ -91,8 +91,7 @@ namespace Program.Tower.Navigation
             if (previousRoomsStack.Contains(currentRoom) && previousRoom)
             {
                 var previousLocation = currentRoom.RoomTransitionPositions[previousRoom.RoomName];
-                var clone = previousLocation.Clone();
-                currentNavigationState = clone;
+                currentNavigationState = previousLocation.Clone();
                 nodeRegistry = TowerSceneNavigationController.Instance.GetTowerNodeRegistry(currentRoom.RoomName);
             }
             else

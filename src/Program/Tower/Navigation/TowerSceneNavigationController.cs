@@ -195,10 +195,10 @@ namespace Program.Tower.Navigation
             if (!loadingScene.IsValid() && !loadingScene.isLoaded)
             {
                 await DESceneUtils.LoadSceneAdditively(sceneName);
-                Scene testScene = SceneManager.GetSceneByName(sceneName);
-                if (testScene.IsValid())
+                Scene loadedScene = SceneManager.GetSceneByName(sceneName);
+                if (loadedScene.IsValid())
                 {
-                    DESceneUtils.DisableAllObjectsInScene(testScene);
+                    DESceneUtils.DisableAllObjectsInScene(loadedScene);
                 }
             }
             else

@@ -99,7 +99,7 @@ namespace Program.NextRooms.InteractableObjects.Femur
             noteParticles.Play();
             nextRoomsController.PauseBackgroundMusic();
             isCDSpeakerPlaying = true;
-            cdPlayerEventInstance = AudioController.Instance.PlayOneShotEventWithCallback(FMODEvents.Instance.nr_femurCDPlayerMusic, MaxCDPlayerCallback);
+            cdPlayerEventInstance = AudioController.Instance.PlayOneShotEventWithCallback(FMODEvents.Instance.nr_femurCDPlayerMusic, FemurCDPlayerCallback);
             DismissInteractable();
         }
 
@@ -123,7 +123,7 @@ namespace Program.NextRooms.InteractableObjects.Femur
         }
 
         [MonoPInvokeCallback(typeof(EVENT_CALLBACK))]
-        private FMOD.RESULT MaxCDPlayerCallback(EVENT_CALLBACK_TYPE type, IntPtr instancePtr, IntPtr parameterPtr)
+        private FMOD.RESULT FemurCDPlayerCallback(EVENT_CALLBACK_TYPE type, IntPtr instancePtr, IntPtr parameterPtr)
         {
             if (type == EVENT_CALLBACK_TYPE.STOPPED)
             {

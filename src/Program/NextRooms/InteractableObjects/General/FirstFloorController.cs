@@ -29,10 +29,10 @@ namespace Program.NextRooms.InteractableObjects.General
 
         private void Start()
         {
-            var bprChecker = Progress.SaveData.NextRoomsPersistenceRepository.Instance.GetHasSeenLightsOffCutscene();
+            var hasSeenLightsOffCutscene = Progress.SaveData.NextRoomsPersistenceRepository.Instance.GetHasSeenLightsOffCutscene();
             var puzzleChecker = Progress.SaveDataManager.Instance.IsPuzzleCleared(DEPuzzleId.BrokenCircuitsA);
             if (currentSection == DENextRoomSection.MallFirstFloor)
-                bakedLightsManager.SetLightMapsFromId(puzzleChecker && bprChecker ? onLightsId : offLightsId, false);
+                bakedLightsManager.SetLightMapsFromId(puzzleChecker && hasSeenLightsOffCutscene ? onLightsId : offLightsId, false);
             else
                 bakedLightsManager.SetLightMapsFromId(puzzleChecker ? onLightsId : offLightsId, false);
         }

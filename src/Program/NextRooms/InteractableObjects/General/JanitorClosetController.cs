@@ -121,9 +121,8 @@ namespace Program.NextRooms.InteractableObjects.General
         {
             try
             {
-                var windowController = await WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.InputDialog, ""));
+                pwdInstance = await WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.InputDialog, ""));
                 
-                pwdInstance = windowController;
                 var inputDialogController = pwdInstance.GetComponent<InputDialogController>();
                 
                 pwdInstance.SetupAndFocusWindow("", DESoftwareType.InputDialog, null, inputDialogController);

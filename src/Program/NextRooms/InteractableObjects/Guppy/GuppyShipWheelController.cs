@@ -25,13 +25,13 @@ namespace Program.NextRooms.InteractableObjects.Guppy
         [SerializeField]
         private UnityEngine.Vector3 rotationAxis = UnityEngine.Vector3.forward;
         [SerializeField]
-        private float rampUpDuration = 1.2f;
+        private float rampUpDuration = DefaultRampUpDuration;
         [SerializeField]
-        private float sustainDuration = 2.0f;
+        private float sustainDuration = DefaultSustainDuration;
         [SerializeField]
-        private float slowDownDuration = 3.0f;
+        private float slowDownDuration = DefaultSlowDownDuration;
         [SerializeField]
-        private float totalSpinDegrees = 720f;
+        private float totalSpinDegrees = DefaultSpinDegrees;
         [SerializeField]
         private GameObject shipWheelRef;
 

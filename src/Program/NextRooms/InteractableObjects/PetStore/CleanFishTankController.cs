@@ -77,11 +77,10 @@ namespace Program.NextRooms.InteractableObjects.PetStore
                 {
                     new("FishTank_PetInside", new object[] { fishTankAnimalsName })
                 };
-                var tvStackFileActions = interactKeys;
 
                 string dialogueId = petStoreAnimalToInitialDialogueId[petStoreAnimal];
                 DEMallEvent.Sender.SendConversationEvent(InteractableDialogues.GetDialogueById(dialogueId),
-                    dialogueActions, tvStackFileActions);
+                    dialogueActions, interactKeys);
             }
             else
             {

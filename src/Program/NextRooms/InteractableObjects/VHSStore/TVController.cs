@@ -173,8 +173,7 @@ namespace Program.NextRooms.InteractableObjects.VHSStore
                 return;
             }
 
-            var movieFoundInInventory = await GetMovieFromInventory();
-            movieInInventory = movieFoundInInventory;
+            movieInInventory = await GetMovieFromInventory();
             
             if (movieInInventory == DENextRoomVhsMovie.None)
             {

@@ -117,8 +117,8 @@ namespace Program.NextRooms.InteractableObjects.VHSStore
             DENextRoomsDialogue okDialogue = InteractableDialogues.GetDialogueById("Ok");
             dialogueActions.Add(okDialogue, GetVhs);
 
-            DENextRoomsDialogue okPickedALreadyDialogue = InteractableDialogues.GetDialogueById("Ok_previouslyPickedUp");
-            dialogueActions.Add(okPickedALreadyDialogue, DisplayGetItemsDialogue);
+            DENextRoomsDialogue okPickedAlreadyDialogue = InteractableDialogues.GetDialogueById("Ok_previouslyPickedUp");
+            dialogueActions.Add(okPickedAlreadyDialogue, DisplayGetItemsDialogue);
         }
 
         private async void GetVhs()
@@ -165,7 +165,7 @@ namespace Program.NextRooms.InteractableObjects.VHSStore
 
             //add new disk
             string movieFilePath = MovieFilePathLocations[nextRoomVhsMovie];
-            var tvStackFileActions = new List<(string, IList<object>)>();
+            var replacements = new List<(string, IList<object>)>();
             var fileAddAction = new DEFileAddAction
             {
                 filepathToAdd = movieFilePath,
@@ -189,14 +189,14 @@ namespace Program.NextRooms.InteractableObjects.VHSStore
                 tvController.StopPlayingMovieFromTV();
                 string pickedMovieName =
                     await LocalizationUtils.GetLocalizedFileNamesString(pickedMovie.Value.fileNameLocKey);
-                var notEnoughSpaceMessageKeys = new List<(string, IList<object>)>
+                var pickedMovieBeforeKeys = new List<(string, IList<object>)>
                 {
                     new(movieRackHasPickedMovieBeforeDialogueId, new object[] { pickedMovieName + ".img" })
                 };
-                tvStackFileActions = notEnoughSpaceMessageKeys;
+                replacements = pickedMovieBeforeKeys;
                 DEMallEvent.Sender.SendConversationEvent(
                     InteractableDialogues.GetDialogueById(movieRackHasPickedMovieBeforeDialogueId),
-                    dialogueActions, tvStackFileActions);
+                    dialogueActions, replacements);
             }
             else
             {
@@ -207,9 +207,9 @@ namespace Program.NextRooms.InteractableObjects.VHSStore
                 {
                     new(getItemDialogueId, new object[] { recentlyAddedMovieName + ".img" })
                 };
-                tvStackFileActions = getItemKeys;
+                replacements = getItemKeys;
                 DEMallEvent.Sender.SendConversationEvent(InteractableDialogues.GetDialogueById(getItemDialogueId),
-                    dialogueActions, tvStackFileActions);
+                    dialogueActions, replacements);
             }
         }
 
@@ -224,9 +224,8 @@ namespace Program.NextRooms.InteractableObjects.VHSStore
             {
                 new(getItemDialogueId, new object[] { recentlyAddedMovieName + ".img" })
             };
-            List<(string, IList<object>)> tvStackFileActions = getItemKeys;
             DEMallEvent.Sender.SendConversationEvent(InteractableDialogues.GetDialogueById(getItemDialogueId),
-                dialogueActions, tvStackFileActions);
+                dialogueActions, getItemKeys);
         }
 
         private void OpenMovieInInventory()

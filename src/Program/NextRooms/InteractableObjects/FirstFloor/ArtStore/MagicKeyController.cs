@@ -41,8 +41,8 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.ArtStore
             DENextRoomsDialogue leaveDialogue = InteractableDialogues.GetDialogueById("Leave");
             dialogueActions.Add(leaveDialogue, DismissInteractable);
 
-            DENextRoomsDialogue pickUpCanvasDialogue = InteractableDialogues.GetDialogueById("Ok");
-            dialogueActions.Add(pickUpCanvasDialogue, PickUpMagicKey);
+            DENextRoomsDialogue okDialogue = InteractableDialogues.GetDialogueById("Ok");
+            dialogueActions.Add(okDialogue, PickUpMagicKey);
         }
 
         private async void AttemptToPickUpMagicKey()
@@ -50,10 +50,10 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.ArtStore
             DismissInteractable(false);
             DENextRoomsDialogue getItemDialogue = InteractableDialogues.GetDialogueById(getItemDialogueId);
 
-            string code = await LocalizationUtils.GetLocalizedFileNamesString(magicKeyFileName);
+            string fileName = await LocalizationUtils.GetLocalizedFileNamesString(magicKeyFileName);
             List<(string dialogueId, IList<object> replacements)> replacements = new()
             {
-                ( getItemDialogueId, new object[] { code + ".img" } )
+                ( getItemDialogueId, new object[] { fileName + ".img" } )
             };
 
             magicKeyRef?.SetActive(false);

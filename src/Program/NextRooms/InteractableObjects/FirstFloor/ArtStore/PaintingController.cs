@@ -125,8 +125,8 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.ArtStore
                 }
             });
 
-            DENextRoomsDialogue pickUpCanvasDialogue = InteractableDialogues.GetDialogueById("Ok");
-            dialogueActions.Add(pickUpCanvasDialogue, ClaimObjectBehindWall);
+            DENextRoomsDialogue okDialogue = InteractableDialogues.GetDialogueById("Ok");
+            dialogueActions.Add(okDialogue, ClaimObjectBehindWall);
 
             DENextRoomsDialogue cleanOkDialogue = InteractableDialogues.GetDialogueById("CleanUp_OK");
             dialogueActions.Add(cleanOkDialogue, DismissInteractable);
@@ -185,10 +185,10 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.ArtStore
         {
             DENextRoomsDialogue getItemDialogue = InteractableDialogues.GetDialogueById(getItemDialogueId);
 
-            string code = await LocalizationUtils.GetLocalizedFileNamesString(rewardFilePathReplacement);
+            string fileName = await LocalizationUtils.GetLocalizedFileNamesString(rewardFilePathReplacement);
             List<(string dialogueId, IList<object> replacements)> replacements = new()
             {
-                ( getItemDialogueId, new object[] { code + ".img" } )
+                ( getItemDialogueId, new object[] { fileName + ".img" } )
             };
 
             isClaimingReward = false;
@@ -206,10 +206,10 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.ArtStore
         {
             DENextRoomsDialogue getItemDialogue = InteractableDialogues.GetDialogueById(getItemDialogueId);
 
-            string code = await LocalizationUtils.GetLocalizedFileNamesString(sketchyAddOnReplacement);
+            string fileName = await LocalizationUtils.GetLocalizedFileNamesString(sketchyAddOnReplacement);
             List<(string dialogueId, IList<object> replacements)> replacements = new()
             {
-                ( getItemDialogueId, new object[] { code + ".exe" } )
+                ( getItemDialogueId, new object[] { fileName + ".exe" } )
             };
 
             isClaimingReward = true;

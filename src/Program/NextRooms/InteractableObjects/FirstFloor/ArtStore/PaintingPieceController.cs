@@ -39,8 +39,8 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.ArtStore
             DENextRoomsDialogue leaveDialogue = InteractableDialogues.GetDialogueById("Leave");
             dialogueActions.Add(leaveDialogue, DismissInteractable);
 
-            DENextRoomsDialogue pickUpCanvasDialogue = InteractableDialogues.GetDialogueById("Ok");
-            dialogueActions.Add(pickUpCanvasDialogue, PickupPaintingPiece);
+            DENextRoomsDialogue okDialogue = InteractableDialogues.GetDialogueById("Ok");
+            dialogueActions.Add(okDialogue, PickupPaintingPiece);
         }
 
         public override void InteractAction()
@@ -68,10 +68,10 @@ namespace Program.NextRooms.InteractableObjects.FirstFloor.ArtStore
             DismissInteractable(false);
             DENextRoomsDialogue getItemDialogue = InteractableDialogues.GetDialogueById(getItemDialogueId);
 
-            string code = await LocalizationUtils.GetLocalizedFileNamesString(paintingPieceFilePath);
+            string fileName = await LocalizationUtils.GetLocalizedFileNamesString(paintingPieceFilePath);
             List<(string dialogueId, IList<object> replacements)> replacements = new()
             {
-                ( getItemDialogueId, new object[] { code + ".img" } )
+                ( getItemDialogueId, new object[] { fileName + ".img" } )
             };
 
             paintingRef.SetActive(false);

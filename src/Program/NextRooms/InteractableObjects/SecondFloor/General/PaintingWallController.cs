@@ -216,11 +216,11 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.General
             if (File.Exists(sketchyPath))
             {
                 byte[] imageData = File.ReadAllBytes(sketchyPath);
-                Vector2 spriteMaskDims = new Vector2(516, 516);
+                Vector2 textureDimensions = new Vector2(516, 516);
 
                 if (!cachedMuralTexture)
                 {
-                    cachedMuralTexture = new Texture2D((int)spriteMaskDims.x, (int)spriteMaskDims.y);
+                    cachedMuralTexture = new Texture2D((int)textureDimensions.x, (int)textureDimensions.y);
                     cachedMuralTexture.filterMode = FilterMode.Point;
                 }
 

@@ -61,7 +61,7 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.PhotoLab
 
         public Action<string> OnClothesChanged;
 
-        Vector2Int tieRefencePoint = new Vector2Int(250, 250);
+        Vector2Int tieReferencePoint = new Vector2Int(250, 250);
 
         Vector2Int shirtReferencePoint = new Vector2Int(150, 150);
 
@@ -316,17 +316,17 @@ namespace Program.NextRooms.InteractableObjects.SecondFloor.PhotoLab
                 $"{shirt.texturePath}.png");
             byte[] imageData = File.ReadAllBytes(filePath);
             Vector2Int textureDimensions = new(516, 516);
-            Texture2D whiteboardTexture = new Texture2D(textureDimensions.x, textureDimensions.y,
+            Texture2D shirtTexture = new Texture2D(textureDimensions.x, textureDimensions.y,
                 TextureFormat.RGBA32, false, false);
-            whiteboardTexture.filterMode = FilterMode.Point;
-            if (!whiteboardTexture.LoadImage(imageData))
+            shirtTexture.filterMode = FilterMode.Point;
+            if (!shirtTexture.LoadImage(imageData))
             {
                 Debug.LogError("Failed to load image data into texture.");
                 return;
             }
 
-            Color shirtPixel = whiteboardTexture.GetPixel(shirtReferencePoint.x, shirtReferencePoint.y);
-            Color tiePixel = whiteboardTexture.GetPixel(tieRefencePoint.x, tieRefencePoint.y);
+            Color shirtPixel = shirtTexture.GetPixel(shirtReferencePoint.x, shirtReferencePoint.y);
+            Color tiePixel = shirtTexture.GetPixel(tieReferencePoint.x, tieReferencePoint.y);
             MannequinClothingColor shirtMannequinClothingColor = GetMannequinColorFromColor(shirtPixel);
             MannequinClothingColor tieMannequinClothingColor = GetMannequinColorFromColor(tiePixel);
 
