@@ -18,7 +18,7 @@ namespace Progress
 
         public IEnumerator Execute()
         {
-            if ((bool)DEWindowManager.Instance.GetWindow(filepathToClose))
+            if (DEWindowManager.Instance.GetWindow(filepathToClose))
             {
                 DEWindowManager.Instance.GetAllWindowInstancesForFilepath(filepathToClose).ToList().ForEach(window => 
                 {

@@ -46,7 +46,7 @@ namespace Progress
         
         private void Awake()
         {
-            if ((bool)instance && instance != this)
+            if (instance && instance != this)
             {
                 Destroy(gameObject);
             }

@@ -38,7 +38,7 @@ namespace Progress
 		{
 			get
 			{
-				if ((bool)instance) return instance;
+				if (instance) return instance;
 				instance = FindObjectOfType<ProgressController>();
 				return instance;
 			}
@@ -48,7 +48,7 @@ namespace Progress
 		{
 			progressToken = this.GetCancellationTokenOnDestroy();
 
-			if ((bool)instance && instance != this)
+			if (instance && instance != this)
 			{
 				Destroy(gameObject);
 			}

@@ -637,7 +637,7 @@ namespace Progress
                 startedPuzzles = saveData.startedPuzzles.Select(puzzleType => puzzleType.ToString()),
                 puzzlesCleared = saveData.puzzlesCleared.Select(puzzleType => puzzleType.ToString()),
                 pausedPuzzles = saveData.pausedPuzzles.Select(puzzleType => puzzleType.ToString()),
-                softwareInstalled = saveData.softwareInstalled.Select(puzzleType => puzzleType.ToString()),
+                softwareInstalled = saveData.softwareInstalled.Select(softwareType => softwareType.ToString()),
                 currentPuzzleHintID = saveData.currentPuzzleHintID.ToString(),
                 lastLoginUser = saveData.lastLoginUser.ToString(),
                 permissionLevel = saveData.permissionLevel.ToString(),

@@ -48,8 +48,7 @@ namespace Progress.Migrations
         public async UniTask RunPendingMigrations()
         {
             // Fresh save files never need migrations.json or migration execution.
-            var isContinuing = IsContinuingSaveFile();
-            if (!isContinuing)
+            if (!IsContinuingSaveFile())
             {
                 Debug.Log("[MigrationRunner] Fresh save file — skipping all migrations.");
                 return;
@@ -183,8 +182,7 @@ namespace Progress.Migrations
         {
             Debug.Log($"[MigrationRunner] Starting migration: {migration.migrationId} (v{migration.gameVersion})");
 
-            var actions = migration.actionContainer.actions;
-            foreach (var action in actions)
+            foreach (var action in migration.actionContainer.actions)
             {
                 await action.Execute().ToUniTask();
             }

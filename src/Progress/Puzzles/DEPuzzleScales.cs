@@ -55,9 +55,7 @@ namespace Progress.Puzzles
 
             var leftDir = await FileIO.ReadDirectoryFromIDAsync(leftPlateFolderId);
             var rightDir = await FileIO.ReadDirectoryFromIDAsync(rightPlateFolderId);
-            var initState = await CalculateScaleState(leftDir, rightDir);
-
-            currentScaleState = initState;
+            currentScaleState = await CalculateScaleState(leftDir, rightDir);
         }
 
         // Update balance if file size of directory change

@@ -110,8 +110,8 @@ namespace Progress.SaveData {
         }
         
         public HashSet<DENextRoomSection> GetUnlockedUISections() {
-            HashSet<string> availableRoomies = ((IChapterPersistenceRepository)this).GetData<HashSet<string>>(DEMallPersistenceKeys.NextRoomsUIUnlockedSections.ToString());
-            return availableRoomies
+            HashSet<string> unlockedUISections = ((IChapterPersistenceRepository)this).GetData<HashSet<string>>(DEMallPersistenceKeys.NextRoomsUIUnlockedSections.ToString());
+            return unlockedUISections
                 .Select(System.Enum.Parse<DENextRoomSection>)
                 .ToHashSet();
         }

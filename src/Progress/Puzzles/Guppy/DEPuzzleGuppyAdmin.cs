@@ -276,8 +276,7 @@ namespace Progress.Puzzles.Guppy
         private async UniTask ValidateSolvedState()
         {
             // check 6 pieces in chessboard folder and unique
-            var boardFull = await IsBoardFull();
-            if (!boardFull)
+            if (!await IsBoardFull())
                 return;
             
             if (await CheckSolvedState())
@@ -379,8 +378,7 @@ namespace Progress.Puzzles.Guppy
         private async UniTask<List<DEFile>> GetAllWhitePieceFiles()
         {
             var dir = await FileIO.ReadDirectoryFromIDAsync(StringConstants.FileSysConstants.GAdmin.ChessboardFileDirectory);
-            var pieces = dir.fileList.Where(x => x.requiredFileId != null && whitePieces.Keys.Contains(x.requiredFileId));
-            return pieces.ToList();
+            return dir.fileList.Where(x => x.requiredFileId != null && whitePieces.Keys.Contains(x.requiredFileId)).ToList();
         }
 
         /**

@@ -54,11 +54,11 @@ namespace Progress.Puzzles.Guppy
 			SendPizarroStartPuzzle().Forget();
 
 			// close the existing windows that were open
-			var taskbarWindows = DEWindowManager.Instance.GetAllWindowInstancesForFilepath("desktop/desktopExplorer.folder");
-			var nextRoomsWindows =
+			var desktopExplorerWindows = DEWindowManager.Instance.GetAllWindowInstancesForFilepath("desktop/desktopExplorer.folder");
+			var maelstromWindows =
 				DEWindowManager.Instance.GetAllWindowInstancesForFilepath("desktopExplorer/maelstrom.stp");
 			
-			foreach (WindowController windowController in taskbarWindows.Union(nextRoomsWindows))
+			foreach (WindowController windowController in desktopExplorerWindows.Union(maelstromWindows))
 			{
 				windowController.CloseWindow(DEWindowCloseAnimation.CloseButtonAnimation, false, false);
 			}

@@ -74,8 +74,8 @@ namespace Progress.Puzzles.Guppy
             // We have to disable taskbar if desktop hasn't been corrupted
             else if (!GuppyPersistenceRepository.Instance.GetHasSeenFirstTimeCorruptedDesktop())
             {
-                TaskbarController t = GameObject.Find("Taskbar")?.GetComponent<TaskbarController>();
-                t?.SetTaskbarInteractable(false);
+                TaskbarController taskbarController = GameObject.Find("Taskbar")?.GetComponent<TaskbarController>();
+                taskbarController?.SetTaskbarInteractable(false);
             }
         }
 
@@ -185,8 +185,8 @@ namespace Progress.Puzzles.Guppy
                     DEOSObserver.Instance.SendMessage(new DEOSEvent(DEOSEventType.FileSystemReload));
                     SwitchWallpaper().Forget();
 
-                    TaskbarController t = GameObject.Find("Taskbar")?.GetComponent<TaskbarController>();
-                    t?.SetTaskbarInteractable(true);
+                    TaskbarController taskbarController = GameObject.Find("Taskbar")?.GetComponent<TaskbarController>();
+                    taskbarController?.SetTaskbarInteractable(true);
 
                     // Open Desktop Explorer with target file pre-selected
                     var desktop = await FileIO.ReadFileFromFilePath("desktop/desktopExplorer.folder");

@@ -188,8 +188,7 @@ namespace Progress.Puzzles.PAXRising
 
                 if (string.Equals(deEvent.CommandArgument, AlephArgument, StringComparison.OrdinalIgnoreCase))
                 {
-                    DEOSEvent osEvent = new DEOSEvent(DEOSEventType.FinishCountDown);
-                    DEOSObserver.Instance.SendMessage(osEvent);
+                    DEOSObserver.Instance.SendMessage(new DEOSEvent(DEOSEventType.FinishCountDown));
                     AudioController.PlayOneShot(FMODEvents.Instance.countdownEnd);
                     AudioController.Instance.StopAllSound();
 
@@ -217,8 +216,7 @@ namespace Progress.Puzzles.PAXRising
             {
                 base.InitializePuzzle();
 
-                var showcaseDemoPersistenceRepository = ShowcaseDemoPersistenceRepository.Instance;
-                showcaseDemoPersistenceRepository.AddCustomAvailableCommands(
+                ShowcaseDemoPersistenceRepository.Instance.AddCustomAvailableCommands(
                     new Dictionary<TerminalSO.TerminalCommandType, List<string>>
                     {
                         { TerminalSO.TerminalCommandType.Yell, yellCommandParameterIds },

@@ -286,23 +286,23 @@ namespace Progress.Puzzles.Admin.Tower
                 return;
             }
             
-            var b1 = (BannerInteractableController) roomNavController.GetInteractableFromId(LeftBannerIdentifier);
+            var leftBannerInteractable = (BannerInteractableController) roomNavController.GetInteractableFromId(LeftBannerIdentifier);
             middleBannerInteractable = (BannerInteractableController) roomNavController.GetInteractableFromId(MiddleBannerIdentifier);
-            var b3 = (BannerInteractableController) roomNavController.GetInteractableFromId(RightBannerIdentifier);
+            var rightBannerInteractable = (BannerInteractableController) roomNavController.GetInteractableFromId(RightBannerIdentifier);
             orbController = (OrbInteractableController) roomNavController.GetInteractableFromId(OrbIdentifier);
 
             var leftLeverState = Progress.SaveData.Tower.TowerPersistenceRepository.Instance.GetInteractableState(LeftRoomLeverIdentifier);
             leverController = (LeverInteractableController) roomNavController.GetInteractableFromId(LeftRoomLeverIdentifier);
 
-            if (b1) b1.SetIsInteractableEnabled(false);
+            if (leftBannerInteractable) leftBannerInteractable.SetIsInteractableEnabled(false);
             if (middleBannerInteractable) middleBannerInteractable.SetIsInteractableEnabled(false);
-            if (b3) b3.SetIsInteractableEnabled(false);
+            if (rightBannerInteractable) rightBannerInteractable.SetIsInteractableEnabled(false);
 
             if (leverController) leverController.SetIsInteractableEnabled(leftLeverState == "active");
             
-            if (b1)
+            if (leftBannerInteractable)
             {
-                interactableIDToInteractable.Add(LeftBannerIdentifier, b1);
+                interactableIDToInteractable.Add(LeftBannerIdentifier, leftBannerInteractable);
             }
 
             if (middleBannerInteractable)
@@ -310,9 +310,9 @@ namespace Progress.Puzzles.Admin.Tower
                 interactableIDToInteractable.Add(MiddleBannerIdentifier, middleBannerInteractable);
             }
 
-            if (b3)
+            if (rightBannerInteractable)
             {
-                interactableIDToInteractable.Add(RightBannerIdentifier, b3);
+                interactableIDToInteractable.Add(RightBannerIdentifier, rightBannerInteractable);
             }
 
             foreach (var kvp in interactableIDToInteractable)

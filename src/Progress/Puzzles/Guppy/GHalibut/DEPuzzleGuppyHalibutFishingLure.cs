@@ -56,8 +56,7 @@ namespace Progress.Puzzles.Guppy.GHalibut
                 user = DEUser.GMaximus,
             };
 
-            var enumerator = addAction.Execute();
-            await enumerator.ToUniTask();
+            await addAction.Execute().ToUniTask();
 
             // notification
             DESysNotificationEvent.Sender.SendSystemNotification(DESystemNotificationType.Default,

@@ -89,9 +89,8 @@ namespace Progress.Puzzles.Guppy.GHalibut
             for (int i = 0; i < 21; i++)
             {
                 string dots = typingDots[i % typingDots.Length];
-                string typingStatus =
+                typingStatusLabel.text =
                     await Utils.LocalizationUtils.GetLocalizedWebSurferString("NextSoc_Typing", new List<object>() { dots } );
-                typingStatusLabel.text = typingStatus;
                 await UniTask.Delay(TimeSpan.FromSeconds(.4));
             }
             typingStatusLabel.gameObject.SetActive(false);

@@ -35,10 +35,10 @@ namespace Progress.Puzzles.Maximus.Mall {
 
         public override IEnumerator CompletePuzzle(bool isDebug = false) {
             yield return base.CompletePuzzle(isDebug);
-            var myCoroutine = new DECleanupInventoryAction {
+            var cleanupInventoryAction = new DECleanupInventoryAction {
                 requireFileIds = usedItems
             };
-            yield return myCoroutine.Execute();
+            yield return cleanupInventoryAction.Execute();
         }
     }
 }

@@ -108,8 +108,8 @@ namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
         {
             try
             {
-                string GetCurrentBottomImageFilePath = imageColliderEvent.BottomImageFilePath;
-                string GetCurrentTopImageFilePath = imageColliderEvent.TopImageFilePath;
+                string bottomImageFilePath = imageColliderEvent.BottomImageFilePath;
+                string topImageFilePath = imageColliderEvent.TopImageFilePath;
                 var bottomColliderInstanceId = imageColliderEvent.BottomColliderRef ? imageColliderEvent.BottomColliderRef.GetInstanceID() : 0;
                 var topColliderInstanceId = imageColliderEvent.TopColliderRef ? imageColliderEvent.TopColliderRef.GetInstanceID() : 0;
 
@@ -119,14 +119,14 @@ namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
                 }
                 
                 // 1. Identify the Overlap Type
-                bool isLargeOnMedium = GetCurrentBottomImageFilePath == largeStoneFilePath && GetCurrentTopImageFilePath == mediumStoneFilePath;
-                bool isMediumOnSmall = GetCurrentBottomImageFilePath == mediumStoneFilePath && GetCurrentTopImageFilePath == smallStoneFilePath;
+                bool isLargeOnMedium = bottomImageFilePath == largeStoneFilePath && topImageFilePath == mediumStoneFilePath;
+                bool isMediumOnSmall = bottomImageFilePath == mediumStoneFilePath && topImageFilePath == smallStoneFilePath;
 
                 if (!isLargeOnMedium && !isMediumOnSmall)
                 {
                     // Check for reverse (Invalid) configurations
-                    bool isMediumOnLarge = GetCurrentBottomImageFilePath == mediumStoneFilePath && GetCurrentTopImageFilePath == largeStoneFilePath;
-                    bool isSmallOnMedium = GetCurrentBottomImageFilePath == smallStoneFilePath && GetCurrentTopImageFilePath == mediumStoneFilePath;
+                    bool isMediumOnLarge = bottomImageFilePath == mediumStoneFilePath && topImageFilePath == largeStoneFilePath;
+                    bool isSmallOnMedium = bottomImageFilePath == smallStoneFilePath && topImageFilePath == mediumStoneFilePath;
 
                     // If an invalid stack is formed (e.g., Medium underneath Large), invalidate the pair.
                     if (isMediumOnLarge || isSmallOnMedium)
@@ -148,8 +148,8 @@ namespace Progress.Puzzles.Halibut.Cave.DEPuzzleHanoi
                 {
                     activeOverlapInstances[overlapPairKey] = new OverlapInstanceState
                     {
-                        BottomFilePath = GetCurrentBottomImageFilePath,
-                        TopFilePath = GetCurrentTopImageFilePath,
+                        BottomFilePath = bottomImageFilePath,
+                        TopFilePath = topImageFilePath,
                         BottomInstanceId = bottomColliderInstanceId,
                         TopInstanceId = topColliderInstanceId,
                         IsActive = true
