@@ -46,27 +46,24 @@ namespace Event
         { 
             public static void SendSystemNotification(DESystemNotificationType notificationType, string notificationTextId, bool isPersistent = false, Action onClickAction = null)
             {
-                var eve = new DESysNotificationEvent(DESystemNotificationEventType.SendNotification, notificationType, notificationTextId, null, isPersistent, "", false, onClickAction);
-                DESystemNotificationObserver.Instance.SendMessage(eve);
+                DESystemNotificationObserver.Instance.SendMessage(new DESysNotificationEvent(DESystemNotificationEventType.SendNotification, notificationType, notificationTextId, null, isPersistent, "", false, onClickAction));
             }
     
             public static void SendSystemNotificationWithDescriptionPlaceholderArgs(DESystemNotificationType notificationType, string notificationTextId, IList<object> descriptionArgs, bool isAudioMuted = false, Action onClickAction = null)
             {
-                var eve = new DESysNotificationEvent(DESystemNotificationEventType.SendNotification, notificationType, notificationTextId, descriptionArgs, false, "", isAudioMuted, onClickAction);
-                DESystemNotificationObserver.Instance.SendMessage(eve);
+                DESystemNotificationObserver.Instance.SendMessage(new DESysNotificationEvent(DESystemNotificationEventType.SendNotification, notificationType, notificationTextId, descriptionArgs, false, "", isAudioMuted, onClickAction));
             }
 
             public static string SendPersistentSystemNotificationEvent(DESystemNotificationType notificationType,  string notificationTextId,  Action onClickAction = null)
             {
-                var eve = new DESysNotificationEvent(DESystemNotificationEventType.SendNotification, notificationType, notificationTextId, null, true, "", false, onClickAction);
-                DESystemNotificationObserver.Instance.SendMessage(eve);
-                return eve.NotificationId;
+                var notificationEvent = new DESysNotificationEvent(DESystemNotificationEventType.SendNotification, notificationType, notificationTextId, null, true, "", false, onClickAction);
+                DESystemNotificationObserver.Instance.SendMessage(notificationEvent);
+                return notificationEvent.NotificationId;
             }
 
             public static void SendDismissPersistentSystemNotificationEvent(string notificationId)
             {
-                var eve = new DESysNotificationEvent(DESystemNotificationEventType.DismissPersistentNotification, DESystemNotificationType.Default, null, null, false, notificationId);
-                DESystemNotificationObserver.Instance.SendMessage(eve);
+                DESystemNotificationObserver.Instance.SendMessage(new DESysNotificationEvent(DESystemNotificationEventType.DismissPersistentNotification, DESystemNotificationType.Default, null, null, false, notificationId));
             }
         }
     }

@@ -439,10 +439,10 @@ namespace OS
         {
             ResetTimeElapsedSinceInteraction();
 
-            var tempScreenSaver = selectedScreenSaverSetting.GetValue();
+            var previousScreenSaver = selectedScreenSaverSetting.GetValue();
 
             // If the screen saver is already set, no need to proceed
-            if (screenSaver == tempScreenSaver) 
+            if (screenSaver == previousScreenSaver) 
             {
                 return; 
             }
@@ -450,13 +450,13 @@ namespace OS
             IsFullScreenSequenceActive = DesktopExplorerUtils.CheckIfScreensaverIsCutscene(screenSaver);
 
             // Load Fullscreen SS seperately and cache
-            if (cachePreviousScreenSaver && !DesktopExplorerUtils.CheckIfScreensaverIsCutscene(tempScreenSaver)) 
+            if (cachePreviousScreenSaver && !DesktopExplorerUtils.CheckIfScreensaverIsCutscene(previousScreenSaver)) 
             {
-                await cachedScreenSaverSetting.SetNewValue(tempScreenSaver);
+                await cachedScreenSaverSetting.SetNewValue(previousScreenSaver);
             }
 
             // Unload non fullscreen ss
-            string sceneName = screenSaverToSceneNameDict[tempScreenSaver].sceneName;
+            string sceneName = screenSaverToSceneNameDict[previousScreenSaver].sceneName;
             
             var scene = SceneManager.GetSceneByName(sceneName);
             
@@ -522,9 +522,7 @@ namespace OS
         {
             if (cachePreviousWaitTime)
             {
-                var temp = selectedScreensaverWaitTime.GetValue();
-
-                await cachedScreensaverWaitTime.SetNewValue(temp);
+                await cachedScreensaverWaitTime.SetNewValue(selectedScreensaverWaitTime.GetValue());
             }
 
             await selectedScreensaverWaitTime.SetNewValue(waitTime);

@@ -106,9 +106,9 @@ namespace OS
             // Resolution detection
             var currentScreenResolution = screenResolutionSetting?.GetValue();
             var isCurrentResolutionSupported = Utils.DesktopExplorerUtils.IsCurrentResolutionSupported(currentScreenResolution);
-            var resolutionLocale = firstTimePlayingDeSetting != null && firstTimePlayingDeSetting.GetValue();
+            var isFirstTimePlaying = firstTimePlayingDeSetting != null && firstTimePlayingDeSetting.GetValue();
             // Force English if its the first time playing
-            if (resolutionLocale)
+            if (isFirstTimePlaying)
             {
                 LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.Locales
                     .Find(locale => locale.Identifier.Code == "en-US");
@@ -117,7 +117,7 @@ namespace OS
             }
 
             // Best fit resolution
-            if (!isCurrentResolutionSupported || resolutionLocale)
+            if (!isCurrentResolutionSupported || isFirstTimePlaying)
             {
                 // Have to wait a frame for the display to be positioned to primary
                 await MoveToPrimaryDisplay().ToUniTask();

@@ -17,12 +17,12 @@ namespace Cutscene.ContextMenu
         private string menuName;
         
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) {
-            var myBehaviourScript = ScriptPlayable<OpenContextMenuBehaviour>.Create(graph);
-            var behaviour = myBehaviourScript.GetBehaviour();
+            var playable = ScriptPlayable<OpenContextMenuBehaviour>.Create(graph);
+            var behaviour = playable.GetBehaviour();
             behaviour.softwareType = softwareType;
             behaviour.fileName = fileName;
             behaviour.menuName = menuName;
-            return myBehaviourScript;
+            return playable;
         }
     }
 

@@ -13,8 +13,8 @@ namespace Cutscene.ControlPanel
         [SerializeField] private float pixelsPerUnit = 1.25f;
         
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) {
-            var myBehaviourScript = ScriptPlayable<SetControlPanelSettingBehavior>.Create(graph);
-            var behaviour = myBehaviourScript.GetBehaviour();
+            var playable = ScriptPlayable<SetControlPanelSettingBehavior>.Create(graph);
+            var behaviour = playable.GetBehaviour();
             if (changeWallpaper)
             {
                 behaviour.WallpaperChange = wallpaperSprite;
@@ -22,7 +22,7 @@ namespace Cutscene.ControlPanel
                 behaviour.PixelsPerUnit = pixelsPerUnit;
             }
             
-            return myBehaviourScript;
+            return playable;
         }
     }
 

@@ -10,10 +10,10 @@ namespace Cutscene.CutsceneAssets
         private DeleteCutsceneAsset deleteCutsceneAsset;
         [SerializeField] private String assetId;
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) {
-            var myBehaviourScript = ScriptPlayable<DestroyCutsceneGameObjectBehavior>.Create(graph);
-            var behaviour = myBehaviourScript.GetBehaviour();
+            var playable = ScriptPlayable<DestroyCutsceneGameObjectBehavior>.Create(graph);
+            var behaviour = playable.GetBehaviour();
             behaviour.assetId = deleteCutsceneAsset == DeleteCutsceneAsset.All ? "" : assetId;
-            return myBehaviourScript;
+            return playable;
         }
     }
 

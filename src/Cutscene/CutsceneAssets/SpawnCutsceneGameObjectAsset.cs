@@ -19,8 +19,8 @@ namespace Cutscene.CutsceneAssets
         [SerializeField] [Range(0f, 1080f)][Header("Pixel offset from top to bottom")] 
         private float OffsetInY;
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) {
-            var myBehaviourScript = ScriptPlayable<SpawnCutsceneGameObjectBehavior>.Create(graph);
-            var behaviour = myBehaviourScript.GetBehaviour();
+            var playable = ScriptPlayable<SpawnCutsceneGameObjectBehavior>.Create(graph);
+            var behaviour = playable.GetBehaviour();
             behaviour.CutsceneAsset = cutsceneAsset;
             behaviour.assetId = assetId;
             behaviour.assetText = assetText;
@@ -29,7 +29,7 @@ namespace Cutscene.CutsceneAssets
             behaviour.assetImage = assetImage;
             behaviour.posX = OffsetInX;
             behaviour.posY = - OffsetInY;
-            return myBehaviourScript;
+            return playable;
         }
     }
 

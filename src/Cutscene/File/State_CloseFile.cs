@@ -52,10 +52,10 @@ namespace Cutscene.File
                 }
             }
             else {
-                var window = DEWindowManager.Instance.GetAllWindowInstancesForFilepath(FilepathToClose)
+                var windows = DEWindowManager.Instance.GetAllWindowInstancesForFilepath(FilepathToClose)
                     .Where(window => window.Filepath == FilepathToClose).ToList();
-                for (var i = window.Count - 1; i >= 0; i--) {
-                    window[i].CloseWindow(doCloseAnimation ? DEWindowCloseAnimation.Slide : DEWindowCloseAnimation.Default);
+                for (var i = windows.Count - 1; i >= 0; i--) {
+                    windows[i].CloseWindow(doCloseAnimation ? DEWindowCloseAnimation.Slide : DEWindowCloseAnimation.Default);
                 }
             }
         }

@@ -43,8 +43,8 @@ namespace Cutscene.File
             Vector2 dest = new Vector2(parentSize.x / 2, -parentSize.y / 2) -
                            new Vector2(rectTransform.rect.width / 2, -1 * (rectTransform.rect.height / 2));
 
-            var demoCurve = AnimationCurve.EaseInOut(0, 0, 1, 1f);
-            DECoroutineRunner.Run(ChunkyMoveToPositionWithEase(rectTransform, dest, AnimationDuration, 20f, demoCurve));
+            var easeInOutCurve = AnimationCurve.EaseInOut(0, 0, 1, 1f);
+            DECoroutineRunner.Run(ChunkyMoveToPositionWithEase(rectTransform, dest, AnimationDuration, 20f, easeInOutCurve));
         }
 
         // ReSharper disable Unity.PerformanceAnalysis

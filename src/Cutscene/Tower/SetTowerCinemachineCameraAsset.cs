@@ -11,8 +11,8 @@ namespace Cutscene.Tower
 		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
 		{
 			var playable = ScriptPlayable<SetTowerCinemachineCameraBehaviour>.Create(graph);
-			var pauseVFXBehaviour = playable.GetBehaviour();
-			pauseVFXBehaviour.additionalCameraId = additionalCameraId;
+			var behaviour = playable.GetBehaviour();
+			behaviour.additionalCameraId = additionalCameraId;
 			return playable;
 		}
 	}

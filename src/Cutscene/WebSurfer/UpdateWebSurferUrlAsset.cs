@@ -15,11 +15,11 @@ namespace Cutscene.WebSurfer
 		
 		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
 		{
-			var updateWebSurferUrlTimelineAsset = ScriptPlayable<UpdateWebSurferUrlBehaviour>.Create(graph);
-			var updateWebSurferUrlTimelineBehaviour = updateWebSurferUrlTimelineAsset.GetBehaviour();
+			var playable = ScriptPlayable<UpdateWebSurferUrlBehaviour>.Create(graph);
+			var updateWebSurferUrlTimelineBehaviour = playable.GetBehaviour();
 			updateWebSurferUrlTimelineBehaviour.newUrl = newUrl;
 			
-			return updateWebSurferUrlTimelineAsset;
+			return playable;
 		}
 	}
 
@@ -29,12 +29,12 @@ namespace Cutscene.WebSurfer
 
 		public override async void OnBehaviourPlay(Playable playable, FrameData info)
 		{
-			var webSurferController = GameObject.Find("Taskbar").GetComponent<TaskbarController>().GetAllOpenWindows()
+			var webSurferWindow = GameObject.Find("Taskbar").GetComponent<TaskbarController>().GetAllOpenWindows()
 				.Find(window => window.softwareType == DESoftwareType.Browser);
 
-			if (webSurferController)
+			if (webSurferWindow)
 			{
-				await webSurferController.GetComponent<WebSurferController>().DidNavigate(newUrl);
+				await webSurferWindow.GetComponent<WebSurferController>().DidNavigate(newUrl);
 				return;
 			}
 			

@@ -14,9 +14,9 @@ namespace Cutscene.Window
 		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
 		{
 			var playable = ScriptPlayable<EnableClosableWindowBehavior>.Create(graph);
-			var mouseFollow = playable.GetBehaviour();
-			mouseFollow.Filepath = filepath;
-			mouseFollow.DisableClosing = disableClosing;
+			var behaviour = playable.GetBehaviour();
+			behaviour.Filepath = filepath;
+			behaviour.DisableClosing = disableClosing;
 			return playable;
 		}
 	}

@@ -18,8 +18,8 @@ namespace Cutscene.Window
 
 		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
 		{
-			var newSoftwareWindowTimelineAsset = ScriptPlayable<SpawnDefaultWindowBehavior>.Create(graph);
-			var newSoftwareWindowBehavior = newSoftwareWindowTimelineAsset.GetBehaviour();
+			var playable = ScriptPlayable<SpawnDefaultWindowBehavior>.Create(graph);
+			var newSoftwareWindowBehavior = playable.GetBehaviour();
 			newSoftwareWindowBehavior.softwareType = softwareType;
 			if (windowTitle != "")
 			{
@@ -31,7 +31,7 @@ namespace Cutscene.Window
 			newSoftwareWindowBehavior.posY = screenPositionY;
 			newSoftwareWindowBehavior.RemoveCloseButtons = removeCloseButtons;
 
-			return newSoftwareWindowTimelineAsset;
+			return playable;
 		}
 	}
 }

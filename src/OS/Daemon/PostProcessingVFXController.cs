@@ -282,15 +282,15 @@ namespace OS.Daemon
 				instances?.First().SetScanlineStrengthEnabled(isEnabled);
 		}
 		
-		public void ToggleLensDistortion(bool b)
+		public void ToggleLensDistortion(bool isEnabled)
 		{
-			ssLensDistortionEnabled = b;
-			lensDistortionVolume.active = b;
-			crtFilterVolume.curvature.value = b ? 0.564f : 0.5f;
+			ssLensDistortionEnabled = isEnabled;
+			lensDistortionVolume.active = isEnabled;
+			crtFilterVolume.curvature.value = isEnabled ? 0.564f : 0.5f;
 			// apply this to the screensaver settings if there is one
 			var instances = Utils.DESceneUtils.FindAllObjectsOfTypeAcrossScenes<SS_PostProcessingVFXController>();
 			if(instances != null && instances.Count > 0)
-				instances?.First().ToggleLensDistortion(b);
+				instances?.First().ToggleLensDistortion(isEnabled);
 		}
 
 		public void ToggleFilmGrain(bool filmGrainEnabled)

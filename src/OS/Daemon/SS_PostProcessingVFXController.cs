@@ -60,10 +60,10 @@ namespace OS.Daemon
 			crtFilterVolume.scanlineContrast.value = isEnabled ? ScanlineEnabledValue : 0f;
 		}
 		
-		public void ToggleLensDistortion(bool b)
+		public void ToggleLensDistortion(bool isEnabled)
 		{
-			lensDistortionVolume.active = b;
-			crtFilterVolume.curvature.value = b ? 0.564f : 0.5f;
+			lensDistortionVolume.active = isEnabled;
+			crtFilterVolume.curvature.value = isEnabled ? 0.564f : 0.5f;
 		}
 
 		public void ToggleFilmGrain(bool filmGrainEnabled)

@@ -473,8 +473,7 @@ namespace OS.MusicManagement
                 return "";
             }
 
-            var stateCheck = playerState == MusicPlayerState.Stopped;
-            if (stateCheck)
+            if (playerState == MusicPlayerState.Stopped)
             {
                 return "";
             }

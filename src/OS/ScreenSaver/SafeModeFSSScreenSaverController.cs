@@ -27,14 +27,12 @@ namespace OS.ScreenSaver
         {
             GuppyPersistenceRepository.Instance.SetHasMaxRedactedCutsceneStarted(false);
 
-            var action = new DESetScreenSaverAction
+            await new DESetScreenSaverAction
             {
                 screenSaver = DEScreenSaver.Text,
                 setWaitTime = true,
                 screenSaverWaitTime = 30.0f,
-            }.Execute();
-
-            await action.ToUniTask();
+            }.Execute().ToUniTask();
 
             DeactivateScreenSaver();
         }

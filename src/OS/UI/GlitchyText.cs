@@ -67,12 +67,12 @@ namespace OS.UI
       await UniTask.Delay(TimeSpan.FromSeconds(.5f));
       if (forceReloadWebsurfer)
       {
-        var allWeb = DEWindowManager.Instance.GetAllWindowsOfSoftware(Program.DESoftwareType.Browser);
-        var allBrows = allWeb.Select(brow => brow.GetComponent<WebSurferController>());
+        var browserWindows = DEWindowManager.Instance.GetAllWindowsOfSoftware(Program.DESoftwareType.Browser);
+        var webSurfers = browserWindows.Select(window => window.GetComponent<WebSurferController>());
 
-        foreach (var brow in allBrows)
+        foreach (var webSurfer in webSurfers)
         {        
-          brow.BrowserRefresh();
+          webSurfer.BrowserRefresh();
         }
       }
     }

@@ -64,7 +64,7 @@ namespace OS.FullScreenSequence.Cutscene
         
         private void HandleFinishCutscene(PlayableDirector director)
         {
-            OnNextRoomCutsceneFinished();
+            OnFFSCutsceneFinished();
             StopCutscene();
             
             currentPlayingCutscene = DEFSSCutscene.None;
@@ -80,7 +80,7 @@ namespace OS.FullScreenSequence.Cutscene
                 currentPlayingCutscene));
         }
 
-        private void OnNextRoomCutsceneFinished()
+        private void OnFFSCutsceneFinished()
         {
             DEFFSCutsceneObserver.Instance.SendMessage(new DEFFSCutsceneEvent(FFSCutsceneEventType.CutsceneEnd,
                 currentPlayingCutscene));

@@ -106,7 +106,7 @@ namespace OS.FullScreenSequence.Interactable
             
             await UniTask.Delay(TimeSpan.FromSeconds(.5f));
             
-            var lockedDoorRecipe = new FSSFloatingTextRecipe(
+            var elevatorDialogueRecipe = new FSSFloatingTextRecipe(
                 FloatingTextSpawningType.Centered,
                 deDaemonHeaderId,
                 fullScreenElevatorDialogueId,
@@ -122,7 +122,7 @@ namespace OS.FullScreenSequence.Interactable
                 false,
                 DEFSSSpeaker.DE_Daemon
             );
-            FSSFloatingTextManager.Instance.SpawnFloatingText(lockedDoorRecipe);
+            FSSFloatingTextManager.Instance.SpawnFloatingText(elevatorDialogueRecipe);
             
             await UniTask.Delay(TimeSpan.FromSeconds(2f));
             

@@ -12,8 +12,8 @@ namespace OS.FullScreenSequence.Main {
         }
 
         public async UniTask RunBinding(string bindingId) {
-            if (bindings.TryGetValue(bindingId, out var vaultResultItem)) {
-                await vaultResultItem();
+            if (bindings.TryGetValue(bindingId, out var binding)) {
+                await binding();
             }
         }
     }

@@ -34,14 +34,14 @@ namespace OS.FullScreenSequence.MaxPostMall
         {
             if (sketchyPath.IsNullOrWhitespace() || isDirtyWindowSetupComplete)
             {
-                DESketchy mainScreenArtRendererSketchy = (DESketchy)(await FileIO.ReadFileFromFilePath(sketchyFilePath, DEUser.NotSet)).data;
+                DESketchy muralSketchy = (DESketchy)(await FileIO.ReadFileFromFilePath(sketchyFilePath, DEUser.NotSet)).data;
 
                 DEUser currentUser = SaveDataManager.Instance.GetCurrentUser();
 
                 sketchyPath = Path.Combine(
                     Application.persistentDataPath, StringConstants.FileSysConstants.GameDataFileSysPath,
                     currentUser.ToString(), StringConstants.FileSysConstants.SketchyDataPath,
-                    mainScreenArtRendererSketchy.texturePath + ".png");
+                    muralSketchy.texturePath + ".png");
             }
 
             if (File.Exists(sketchyPath))

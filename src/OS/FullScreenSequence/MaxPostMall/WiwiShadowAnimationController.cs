@@ -45,7 +45,7 @@ namespace OS.FullScreenSequence.MaxPostMall {
             // Toca o som imediatamente se necessário, mesmo antes de iniciar o movimento
             if (enableFootstepSFX) PlayFootstepSFX();
 
-            while (this && transform && Vector3.Distance(new Vector3(transform.position.x, transform.position.y, transform.position.z), location) > 0.2f) {
+            while (this && transform && Vector3.Distance(transform.position, location) > 0.2f) {
                 var directionToMove = (location - transform.position).normalized;
 
                 if (directionToMove != Vector3.zero) {
@@ -56,8 +56,7 @@ namespace OS.FullScreenSequence.MaxPostMall {
                 animator.SetFloat(WalkAnimation, 1f);
 
                 // Movimenta a sombra
-                var speed = movementSpeed;
-                transform.position = Vector3.MoveTowards(transform.position, location, speed * Time.deltaTime);
+                transform.position = Vector3.MoveTowards(transform.position, location, movementSpeed * Time.deltaTime);
 
                 // Tocar o som apenas se o tempo do intervalo tiver passado
                 if (enableFootstepSFX) {

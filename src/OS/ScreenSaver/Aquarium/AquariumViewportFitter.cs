@@ -159,13 +159,13 @@ namespace OS.ScreenSaver.Aquarium {
             // Use the larger axis so the shorter axis always overflows rather
             // than leaving a gap. Clamp to MinScale to prevent 0 or negative
             // values from hiding the sprite entirely.
-            float world = Mathf.Max(new[] { scaleX, scaleY, MinScale });
+            float coverScale = Mathf.Max(new[] { scaleX, scaleY, MinScale });
 
             // Write back in local space since t.localScale operates relative to
             // its parent.
             Vector3 ls = t.localScale;
-            ls.x = world;
-            ls.y = world;
+            ls.x = coverScale;
+            ls.y = coverScale;
             t.localScale = ls;
 
             // ── Bottom anchor ─────────────────────────────────────────────
