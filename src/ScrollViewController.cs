@@ -11,19 +11,19 @@ public static class  ScrollRectExtensions
     public static Vector2 CalculateFocusedScrollPosition(this ScrollRect scrollView, Vector2 focusPoint)
     {
         Canvas.ForceUpdateCanvases();
-        var viewportSize = scrollView.content.rect.size;
-        var contentSize = ((RectTransform)scrollView.content.parent).rect.size;
+        var contentSize = scrollView.content.rect.size;
+        var viewportSize = ((RectTransform)scrollView.content.parent).rect.size;
         var contentScale = scrollView.content.localScale;
 
-        viewportSize.Scale(contentScale);
+        contentSize.Scale(contentScale);
         focusPoint.Scale(contentScale);
 
         var normalizedPosition = scrollView.normalizedPosition;
-        if (scrollView.horizontal && viewportSize.x > contentSize.x)
-            normalizedPosition.x = Mathf.Clamp01((focusPoint.x - contentSize.x * 0.5f) / (viewportSize.x - contentSize.x));
+        if (scrollView.horizontal && contentSize.x > viewportSize.x)
+            normalizedPosition.x = Mathf.Clamp01((focusPoint.x - viewportSize.x * 0.5f) / (contentSize.x - viewportSize.x));
 
-        if (scrollView.vertical && viewportSize.y > contentSize.y)
-            normalizedPosition.y = Mathf.Clamp01((focusPoint.y - contentSize.y * 0.5f) / (viewportSize.y - contentSize.y));
+        if (scrollView.vertical && contentSize.y > viewportSize.y)
+            normalizedPosition.y = Mathf.Clamp01((focusPoint.y - viewportSize.y * 0.5f) / (contentSize.y - viewportSize.y));
 
         return normalizedPosition;
     }

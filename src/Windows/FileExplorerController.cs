@@ -126,9 +126,7 @@ namespace Windows
             {
                 ct.ThrowIfCancellationRequested();
                 
-                var newDirectory = await FileIO.PrepareDirectoryForRender(directoryID);
-                
-                CurrentDirectory = newDirectory;
+                CurrentDirectory = await FileIO.PrepareDirectoryForRender(directoryID);
                 var directoryFilepath = CurrentDirectory.GetFilepath();
 
                 try
@@ -185,10 +183,10 @@ namespace Windows
                 CurrentDirectory.fileList = currentFileList;
 
                 //Updating a regenerating file, due to this being open
-                foreach (var go in SelectableFiles.Where(file => file.GetSelectableFileDEFile().GetFilepath() == _regeneratingFileName &&
+                foreach (var selectableFile in SelectableFiles.Where(file => file.GetSelectableFileDEFile().GetFilepath() == _regeneratingFileName &&
                                                   _lastOSFileOperation == DEOSFileOperationType.FileRegenerated))
                 {
-                    go.SetSelectableFileState(DESelectableFileState.Regenerating);
+                    selectableFile.SetSelectableFileState(DESelectableFileState.Regenerating);
                     _regeneratingFileName = "";
                 }
 
@@ -301,9 +299,8 @@ namespace Windows
 
         private async UniTask SetWindowInfo(int itemCount, string windowName, string filepath)
         {
-            var itemCountString = await LocalizationUtils.GetLocalizedOSString(ItemCountLocKey, new List<object>
+            statusBarItemCounter.text = await LocalizationUtils.GetLocalizedOSString(ItemCountLocKey, new List<object>
                 { itemCount });
-            statusBarItemCounter.text = itemCountString;
             WindowController.UpdateWindowData(windowName, filepath);
         }
 
@@ -512,8 +509,8 @@ namespace Windows
             viewport.GetWorldCorners(viewportCorners);
 
             // In world corners: [0]=bottom-left, [1]=top-left, [2]=top-right, [3]=bottom-right
-            var viewportBottom = viewportCorners[1].y; // top-left corner in world space
-            var viewportTop = viewportCorners[0].y;    // bottom-left corner in world space
+            var viewportTop = viewportCorners[1].y;    // top-left corner in world space
+            var viewportBottom = viewportCorners[0].y; // bottom-left corner in world space
             var fileTop = fileCorners[1].y;             // top-left corner
             var fileBottom = fileCorners[0].y;          // bottom-left corner
 
@@ -529,7 +526,7 @@ namespace Windows
             }
 
             // Check if file is already fully visible
-            var isFullyVisible = fileBottom >= viewportTop && fileTop <= viewportBottom;
+            var isFullyVisible = fileBottom >= viewportBottom && fileTop <= viewportTop;
             if (isFullyVisible)
             {
                 return;
@@ -538,13 +535,13 @@ namespace Windows
             // Calculate how much we need to move
             float pixelOffset = 0f;
 
-            if (fileTop > viewportBottom)
+            if (fileTop > viewportTop)
             {
-                pixelOffset = fileTop - viewportBottom;
+                pixelOffset = fileTop - viewportTop;
             }
-            else if (fileBottom < viewportTop)
+            else if (fileBottom < viewportBottom)
             {
-                pixelOffset = fileBottom - viewportTop;
+                pixelOffset = fileBottom - viewportBottom;
             }
 
             // verticalNormalizedPosition: 1 = fully scrolled to top, 0 = fully scrolled to bottom
