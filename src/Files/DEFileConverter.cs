@@ -92,12 +92,11 @@ namespace Files
                         {
                             text = ((DENotepage)file.data).text
                         };
-                        DECrossTypeData newTypeData = new DECrossTypeData
+                        return new DECrossTypeData
                         {
                             type = DEFileType.stp,
                             data = storytellerData
                         };
-                        return newTypeData;
                     }
                     break;
                 case DEFileType.stp:
@@ -107,12 +106,11 @@ namespace Files
                         {
                             text = ((DEStoryteller)file.data).text
                         };
-                        DECrossTypeData newTypeData = new DECrossTypeData
+                        return new DECrossTypeData
                         {
                             type = DEFileType.npg,
                             data = notepageData
                         };
-                        return newTypeData;
                     }
                     break;
             }

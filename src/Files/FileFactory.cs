@@ -102,9 +102,7 @@ namespace Files
                 }
             }
 
-            DEDirectory newDirectory = new DEDirectory(directory, directoryFiles);
-
-            return newDirectory;
+            return new DEDirectory(directory, directoryFiles);
         }
 
         /// <summary>
@@ -135,8 +133,7 @@ namespace Files
                 }
             }
 
-            DEDirectory newDirectory = new DEDirectory(directory, directoryFiles);
-            return newDirectory;
+            return new DEDirectory(directory, directoryFiles);
         }
 
         /// <summary>
@@ -199,8 +196,7 @@ namespace Files
                 case DEFileType.wastebin:
                     return ((JObject) fileData).ToObject<DEWasteBin>();
                 case DEFileType.cmp:
-                    DEFileFlattener fileFlattener = ((JObject) fileData).ToObject<DEFileFlattener>();
-                    return fileFlattener;
+                    return ((JObject) fileData).ToObject<DEFileFlattener>();
                 case DEFileType.skt:
                     return JsonConvert.DeserializeObject<DESketchy>(fileData.ToString(), new DESketchyConverter());
                 case DEFileType.shortcut:
@@ -413,7 +409,6 @@ namespace Files
         {
             if (file.crossTypeData != null)
             {
-                List<DECrossTypeData> preparedCrossFileData;
                 var query = from crossTypeData in file.crossTypeData
                     select new DECrossTypeData
                     {
@@ -421,9 +416,7 @@ namespace Files
                         fileName = crossTypeData.fileName,
                         data = ReadFileData(crossTypeData.type, crossTypeData.data)
                     };
-                preparedCrossFileData = query.ToList();
-
-                return preparedCrossFileData;
+                return query.ToList();
             }
 
             return new List<DECrossTypeData>();
@@ -438,14 +431,12 @@ namespace Files
         {
             if (file.baseCrossTypeData != null)
             {
-                DECrossTypeData preparedCrossFileData = new DECrossTypeData
+                return new DECrossTypeData
                 {
                     type = file.baseCrossTypeData.type,
                     fileName = file.baseCrossTypeData.fileName,
                     data = ReadFileData(file.baseCrossTypeData.type, file.baseCrossTypeData.data)
                 };
-                
-                return preparedCrossFileData;
             }
 
             return null;
@@ -461,8 +452,7 @@ namespace Files
 
             if (actionName == "onopen")
             {
-                var action = GetFileActions(actionID);
-                directory.openActions = action;
+                directory.openActions = GetFileActions(actionID);
             }
         }
 
@@ -499,13 +489,13 @@ namespace Files
         /// <returns>The action ID parsed into (actionName, actionID)</returns>
         private (string, string) ExtractActionIDParts(string actionID, string filename)
         {
-            string[] actionIDs = actionID.Split('_');
-            if (actionIDs.Length != 3 || actionIDs[0] != "evt")
+            string[] actionIDParts = actionID.Split('_');
+            if (actionIDParts.Length != 3 || actionIDParts[0] != "evt")
             {
                 throw new Exception("actionID " + actionID + " for file " + filename + " does not follow the correct actionID formatting");
             }
 
-            return (actionIDs[1], actionIDs[2]);
+            return (actionIDParts[1], actionIDParts[2]);
         }
 
         /// <summary>

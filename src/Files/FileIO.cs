@@ -208,22 +208,20 @@ namespace Files
             DEOSFileOperationType operationType = DEOSFileOperationType.FileWritten,
             int customFolderPosition = -1, DEUser customUser = DEUser.NotSet, bool recentlyAdded = false)
         {
-            var dirContent = directory;
-
             file.filename = CalculateUniqueFileName(file.filename, file.type, directory);
             file.data.file = file;
             file.wasRecentlyAdded = recentlyAdded;
-            if (customFolderPosition > -1 && customFolderPosition < dirContent.fileList.Count)
+            if (customFolderPosition > -1 && customFolderPosition < directory.fileList.Count)
             {
-                dirContent.fileList.Insert(customFolderPosition, file);
+                directory.fileList.Insert(customFolderPosition, file);
                 directory.fileSortType = FileSortType.Default;
             }
             else
             {
-                dirContent.fileList.Add(file);
+                directory.fileList.Add(file);
             }
 
-            await WriteOnDirectoryAsync(dirContent, file.data, operationType, customUser);
+            await WriteOnDirectoryAsync(directory, file.data, operationType, customUser);
         }
 
         public static async UniTask<bool> IsFileOnDirectory(string directoryId, string filename, DEUser customUser = DEUser.NotSet)
@@ -314,8 +312,7 @@ namespace Files
         {
             try
             {
-                var saveData = (DESerializableSaveData)ReadJsonFileFromID<DESerializableSaveData>(FileSysConstants.SaveDataPath, FileSysConstants.SaveDataFileID);
-                return saveData;
+                return ReadJsonFileFromID<DESerializableSaveData>(FileSysConstants.SaveDataPath, FileSysConstants.SaveDataFileID);
             }
             catch (Exception) 
             {
@@ -328,7 +325,7 @@ namespace Files
         {
             try 
             {
-                var saveData = (DESerializableSaveData)ReadJsonFileFromID<DESerializableSaveData>(FileSysConstants.SaveDataPath, FileSysConstants.SaveDataFileID);
+                var saveData = ReadJsonFileFromID<DESerializableSaveData>(FileSysConstants.SaveDataPath, FileSysConstants.SaveDataFileID);
                 if (saveData == null) return false;
                 
                 return !IsDefaultSaveData(saveData);
@@ -384,9 +381,7 @@ namespace Files
         {
             try
             {
-                var configFile =
-                    (DEGlobalConfig)ReadJsonFileFromID<DEGlobalConfig>("", FileSysConstants.GlobalConfigFilename);
-                return configFile;
+                return ReadJsonFileFromID<DEGlobalConfig>("", FileSysConstants.GlobalConfigFilename);
             }
             catch (Exception)
             {
@@ -432,13 +427,12 @@ namespace Files
             {
                 if (oldFilePath != "" && directoryToSave.fileList.Count(file => file.GetFilepath() == fileToUpdate.GetFilepath()) > 0)
                 {
-                    var newFilename = await CalculateUniqueFileName(fileToUpdate.filename, fileToUpdate.type, fileToUpdate.parentDirectoryID);
-                    fileToUpdate.filename = newFilename;
+                    fileToUpdate.filename = await CalculateUniqueFileName(fileToUpdate.filename, fileToUpdate.type, fileToUpdate.parentDirectoryID);
                 }                
             }
 
-            var findFileLambda = oldFilePath == "" ? fileToUpdate.GetFilepath() : oldFilePath;
-            var fileIndex = directoryToSave.fileList.FindIndex(file => file.GetFilepath() == findFileLambda);
+            var filepathToFind = oldFilePath == "" ? fileToUpdate.GetFilepath() : oldFilePath;
+            var fileIndex = directoryToSave.fileList.FindIndex(file => file.GetFilepath() == filepathToFind);
             fileToUpdate.data.file = fileToUpdate;
 
             await UpdateFoundFile(fileIndex, directoryToSave, fileToUpdate, isTriggeredByAction, ignoreEventSend);
@@ -788,12 +782,11 @@ namespace Files
         private static async UniTask<string> CalculateUniqueFileName(string filename, DEFileType type, string directory, DEUser customUser = DEUser.NotSet)
         {
             var newFilename = filename;
-            var fileType = type;
 
             var suffix = 1;
             var directoryContent =
                 await ReadDirectoryFromIDAsync(directory, customUser);
-            while (directoryContent.fileList.Any(content => content.filename == newFilename && content.type == fileType))
+            while (directoryContent.fileList.Any(content => content.filename == newFilename && content.type == type))
             {
                 newFilename = $"{filename}({suffix})";
                 suffix += 1;
@@ -804,11 +797,10 @@ namespace Files
         private static string CalculateUniqueFileName(string filename, DEFileType type, DEDirectory directory)
         {
             var newFilename = filename;
-            var fileType = type;
 
             var suffix = 1;
 
-            while (directory.fileList.Any(content => content.filename == newFilename && content.type == fileType))
+            while (directory.fileList.Any(content => content.filename == newFilename && content.type == type))
             {
                 newFilename = $"{filename}({suffix})";
                 suffix += 1;
@@ -925,10 +917,9 @@ namespace Files
         public static DEDirectory ReadFlattenedDirectory(string filesLocation, DEUser customUser = DEUser.NotSet)
         {
             var currentUser = customUser == DEUser.NotSet ? SaveDataManager.Instance.GetCurrentUser() : customUser;
-            var directoryJsonModel = (DEDirectoryJsonModel)ReadJsonFileFromID<DEDirectoryJsonModel>(Path.Combine(FileSysConstants.GameDataFileSysPath, currentUser.ToString(), FileSysConstants.FileFlattenerPath),
+            var directoryJsonModel = ReadJsonFileFromID<DEDirectoryJsonModel>(Path.Combine(FileSysConstants.GameDataFileSysPath, currentUser.ToString(), FileSysConstants.FileFlattenerPath),
                 filesLocation);
-            var directory = fileFactory.GeneratePopulatedDirectory(directoryJsonModel);
-            return directory;
+            return fileFactory.GeneratePopulatedDirectory(directoryJsonModel);
         }
 
         public static void DeleteFlattenedDirectory(string filesLocation)
@@ -951,9 +942,8 @@ namespace Files
         {
             var user = SaveDataManager.Instance.GetCurrentUser();
 
-            var session = (DESession) ReadJsonFileFromID<DESession>(Path.Combine(FileSysConstants.GameDataFileSysPath, 
+            return ReadJsonFileFromID<DESession>(Path.Combine(FileSysConstants.GameDataFileSysPath, 
                 user.ToString(), FileSysConstants.UserSessionPath), FileSysConstants.UserSessionFileID);
-            return session;
         }
 
         /// <summary>
@@ -964,10 +954,8 @@ namespace Files
         public static DEChronologEntries ReadChronologEntriesForUser(ChronologUser user)
         {
             var entriesFilePath = System.IO.Path.Combine(FileSysConstants.GameDataFileSysPath, user.ToString());
-            var entries = (DEChronologEntries) ReadJsonFileFromID<DEChronologEntries>(entriesFilePath, 
+            return ReadJsonFileFromID<DEChronologEntries>(entriesFilePath, 
                 FileSysConstants.ChronologEntriesFileID);
-            
-            return entries;
         }
 
         public static async UniTask<DEChronologEntries> ReadChronologEntriesForUserAsync(ChronologUser user)
@@ -1011,10 +999,8 @@ namespace Files
 
         public static DEUserSettings ReadUserSettings(DEUser user)
         {
-            var settings =
-                (DEUserSettings) ReadJsonFileFromID<DEUserSettings>(Path.Combine(FileSysConstants.GameDataFileSysPath,
-                    user.ToString(), FileSysConstants.UserSettingsFilePath), FileSysConstants.UserSettingsFileID);
-            return settings;
+            return ReadJsonFileFromID<DEUserSettings>(Path.Combine(FileSysConstants.GameDataFileSysPath,
+                user.ToString(), FileSysConstants.UserSettingsFilePath), FileSysConstants.UserSettingsFileID);
         }
 
         /// <summary>
@@ -1023,18 +1009,14 @@ namespace Files
         /// <returns></returns>
         public static DEUserSettings ReadGeneralSettings()
         {
-            var settings =
-                (DEUserSettings) ReadJsonFileFromID<DEUserSettings>(FileSysConstants.SaveDataPath,
-                    FileSysConstants.GeneralSettingsDataFileId);
-            return settings;
+            return ReadJsonFileFromID<DEUserSettings>(FileSysConstants.SaveDataPath,
+                FileSysConstants.GeneralSettingsDataFileId);
         }
         
         public static DEUserSettings ReadDeviceSettings()
         {
-            var settings =
-                (DEUserSettings) ReadJsonFileFromID<DEUserSettings>(FileSysConstants.DeviceSettingsDataFilepath,
-                    FileSysConstants.DeviceSettingsDataFileId);
-            return settings;
+            return ReadJsonFileFromID<DEUserSettings>(FileSysConstants.DeviceSettingsDataFilepath,
+                FileSysConstants.DeviceSettingsDataFileId);
         }
 
         #endregion

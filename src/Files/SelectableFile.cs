@@ -158,8 +158,7 @@ namespace Files
 
         public async void SetIconTitle(DEFile iconFile)
         {
-            string localizedFileName = await DesktopExplorerUtils.ConstructLocalizedFileName(iconFile);
-            this.localizedFileName = localizedFileName;
+            localizedFileName = await DesktopExplorerUtils.ConstructLocalizedFileName(iconFile);
             Canvas.ForceUpdateCanvases();
             SetTruncatedFilename(this.localizedFileName, 2);
         }
@@ -391,8 +390,7 @@ namespace Files
 
             for (int i = filenameWithoutExtension.Length - 3 - 1; i >= 3; i -= 1)
             {
-                string newName = filenameWithoutExtension[..i] + "..." + fileEnding;
-                iconTitle.text = newName;
+                iconTitle.text = filenameWithoutExtension[..i] + "..." + fileEnding;
                 iconTitle.ForceMeshUpdate();
             
                 if (iconTitle.textInfo.lineCount <= maxLines)

@@ -31,10 +31,10 @@ namespace Files.Converter
                     string chapterKey = chapterPair.Key.ToString();
                     
                     // Write the dictionary using our custom converter
-                    var writer2 = new JTokenWriter();
-                    dictionaryConverter.WriteJson(writer2, chapterPair.Value, serializer);
+                    var chapterWriter = new JTokenWriter();
+                    dictionaryConverter.WriteJson(chapterWriter, chapterPair.Value, serializer);
                     
-                    var dictObject = (JObject)writer2.Token;
+                    var dictObject = (JObject)chapterWriter.Token;
                     userObject[chapterKey] = dictObject;
                 }
                 
@@ -65,9 +65,9 @@ namespace Files.Converter
                     {
                         if (Enum.TryParse<DEChapter>(chapterProperty.Name, out var chapterEnum))
                         {
-                            var reader2 = chapterProperty.Value.CreateReader();
+                            var chapterReader = chapterProperty.Value.CreateReader();
                             var dictValue = (Dictionary<string, object>)dictionaryConverter.ReadJson(
-                                reader2, 
+                                chapterReader, 
                                 typeof(Dictionary<string, object>), 
                                 null, 
                                 serializer);

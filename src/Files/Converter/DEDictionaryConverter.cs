@@ -40,8 +40,8 @@ public class DEDictionaryConverter : JsonConverter
         Dictionary<string, object> dictionary = (Dictionary<string, object>)value;
         JObject jsonObject = new JObject();
 
-        var temp = new List<KeyValuePair<string, object>>(dictionary);
-        foreach (var kvp in temp) {
+        var entriesSnapshot = new List<KeyValuePair<string, object>>(dictionary);
+        foreach (var kvp in entriesSnapshot) {
             var val = kvp.Value;
             if (val == null) {
                 continue;
