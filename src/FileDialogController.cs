@@ -124,8 +124,7 @@ public class FileDialogController : MonoBehaviour, IFileContainer, IThemeable, I
                 break;
         }
 
-        var validDir = await FileIO.PrepareDirectoryForRender(directoryToLoad);
-        currentDirectory = validDir;
+        currentDirectory = await FileIO.PrepareDirectoryForRender(directoryToLoad);
 
         directoryInputField.text = await LocalizationUtils.GetLocalizedFileNamesString(currentDirectory.folderLocKey);
         fileExtensionText.text = DEFileTypeExtensions.GetExtension(fileType);
@@ -143,10 +142,10 @@ public class FileDialogController : MonoBehaviour, IFileContainer, IThemeable, I
 
     private void SetUpNavigationButtonEnable()
     {
-        var config = currentDirectory.parentDirectoryID != FileSysConstants.RootDirectory;
-        upNavigationButton.interactable = config;
+        var canNavigateUp = currentDirectory.parentDirectoryID != FileSysConstants.RootDirectory;
+        upNavigationButton.interactable = canNavigateUp;
 
-        upNavigationButton.GetComponent<ToolbarButtonController>().OnButtonInteractable(config);
+        upNavigationButton.GetComponent<ToolbarButtonController>().OnButtonInteractable(canNavigateUp);
     }
 
     public void ConfigureSaveFileDialog(DEFileType fileType, string directoryToLoad,
@@ -333,7 +332,7 @@ public class FileDialogController : MonoBehaviour, IFileContainer, IThemeable, I
 
                 windowController.CloseWindow();
 
-                var originWindow =
+                var originSoftwareType =
                     DEWindowManager.Instance.IsCurrentWindowDependant(windowController);
 
                 var softwareType = file.type.GetSoftwareType();
@@ -341,7 +340,7 @@ public class FileDialogController : MonoBehaviour, IFileContainer, IThemeable, I
                 var filePath = file.GetFilepath();
 
                 var recipe = new WindowRecipe(softwareType, filePath, WindowSpawningType.HasOriginWindow,
-                    Vector2.zero, Vector2.zero, TaskbarTabType.User, false, originWindow);
+                    Vector2.zero, Vector2.zero, TaskbarTabType.User, false, originSoftwareType);
                 //spawns and populates our window with the data it needs to open the software as specified
                 await file.data.OpenFileAction(recipe);
 

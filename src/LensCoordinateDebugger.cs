@@ -17,12 +17,12 @@ public class LensCoordinateDebugger : MonoBehaviour
         Debug.Log($"[CoordDebug] Screen Resolution: {Screen.width}x{Screen.height}");
         Debug.Log($"[CoordDebug] Canvas Scale Factor: {GetComponent<Canvas>()?.scaleFactor}");
         
-        var imageMaterial = DEWindowManager.Instance
+        var lensImage = DEWindowManager.Instance
             .GetWindow(Program.DESoftwareType.ImageViewer)
             .GetComponent<ImageViewerController>()
             .GetColorLensImage(Program.ColorLensFilter.Blue);
         
-        lensMaterial = imageMaterial.material;
+        lensMaterial = lensImage.material;
     }
 
     private void Update()

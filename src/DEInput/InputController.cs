@@ -61,7 +61,7 @@ namespace DEInput
 
         bool isLeftClickHold;
         float lastClickTimestamp;
-        float timeHoldingClickInMillis;
+        float timeHoldingClickInSeconds;
 
         Vector2 lastFrameMouseMovement;
         Vector2 zMouseOffset;
@@ -264,7 +264,7 @@ namespace DEInput
 
             if (isLeftClickHold)
             {
-                timeHoldingClickInMillis += Time.deltaTime;
+                timeHoldingClickInSeconds += Time.deltaTime;
                 if (clickedObject)
                 {
                     HandleDrag(pointerData, mouseMovement);
@@ -450,7 +450,7 @@ namespace DEInput
 
             // Reset all interaction state
             isLeftClickHold = false;
-            timeHoldingClickInMillis = 0f;
+            timeHoldingClickInSeconds = 0f;
 
             if (clickedObject)
             {
@@ -665,7 +665,7 @@ namespace DEInput
 
         private bool IsCursorDragging(Vector2 mouseMovement)
         {
-            return mouseMovement != Vector2.zero && timeHoldingClickInMillis >= DraggingThreshold &&
+            return mouseMovement != Vector2.zero && timeHoldingClickInSeconds >= DraggingThreshold &&
                    IsDraggable(clickedObject) && !isDragging && isInputInteractable;
         }
 
@@ -1160,8 +1160,7 @@ namespace DEInput
             // Cache list menu game object
             if (hitMenuButton)
             {
-                var mb = hitMenuButton.GetComponent<MenuButtonController>();
-                currentSelectedMenuButton = mb;
+                currentSelectedMenuButton = hitMenuButton.GetComponent<MenuButtonController>();
                 currentListMenuGameObject = currentSelectedMenuButton.listMenuGameObject;
             }
 
@@ -1267,7 +1266,7 @@ namespace DEInput
             if (!isInputInteractable)
             {
                 isLeftClickHold = false;
-                timeHoldingClickInMillis = 0f;
+                timeHoldingClickInSeconds = 0f;
                 clickedObject = null;
                 return;
             }
@@ -1275,7 +1274,7 @@ namespace DEInput
             isLeftClickHold = false;
             selectedWindowController = null;
 
-            timeHoldingClickInMillis = 0f;
+            timeHoldingClickInSeconds = 0f;
 
             if (!virtualCursor) return;
             var pointerData = GetCurrentVirtualPointerData();

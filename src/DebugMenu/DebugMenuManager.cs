@@ -77,9 +77,9 @@ namespace DebugMenu
             debugMenu = null;
         }
 
-        private static float ResolutionX => (bool)Camera.main ? Camera.main.pixelWidth : 0;
+        private static float ResolutionX => Camera.main ? Camera.main.pixelWidth : 0;
         
-        private static float ResolutionY => (bool)Camera.main ? Camera.main.pixelHeight : 0;
+        private static float ResolutionY => Camera.main ? Camera.main.pixelHeight : 0;
 
         private void SpawnDebugMenu()
         {

@@ -104,8 +104,7 @@ namespace Desktop
             var operation = Addressables.LoadAssetAsync<GameObject>(sysNotificationRef);
 
             GameObject windowPrefab = await operation.Task;
-            GameObject window = Instantiate(windowPrefab, systemNotificationTransform);
-            return window;
+            return Instantiate(windowPrefab, systemNotificationTransform);
         }
 
         public async void ReceiveMessage(DENotificationEvent notificationEvent)
@@ -146,13 +145,13 @@ namespace Desktop
                 case DENotificationEventType.Warning:
                 case DENotificationEventType.Info:
                     //non blocking alert panel with default ok button
-                    int softwareType = notificationEvent.IsSingleInstance
-                        ? (int) DESoftwareType.WarningDialogSingleton
-                        : (int) DESoftwareType.WarningDialog;
+                    DESoftwareType softwareType = notificationEvent.IsSingleInstance
+                        ? DESoftwareType.WarningDialogSingleton
+                        : DESoftwareType.WarningDialog;
 
                     WindowSpawningType customSpawningType = notificationEvent.CustomSpawningType;
                     Vector2 customSpawningOffset = notificationEvent.CustomSpawningOffset;
-                    window = await WindowSpawnerController.SpawnWindow(new WindowRecipe((DESoftwareType)softwareType, notificationEvent.AlertTitleStringId, 
+                    window = await WindowSpawnerController.SpawnWindow(new WindowRecipe(softwareType, notificationEvent.AlertTitleStringId, 
                         customSpawningType, customSpawningOffset, Vector2.zero, TaskbarTabType.User));
                     warningController = window.GetComponent<WarningDialogController>();
                     warningController.SetupWarningDialog(alertTitle, alertDescription, warningSprite);
@@ -168,8 +167,8 @@ namespace Desktop
                     break;
                 case DENotificationEventType.BlockingWarning:
                     //spawn the blocking alert panel. this is used for when the user loses access to all other buttons apart from an ok button
-                    softwareType = (int) DESoftwareType.BlockingWarningDialog;
-                    window = await WindowSpawnerController.SpawnWindow(new WindowRecipe((DESoftwareType) softwareType,  "",
+                    softwareType = DESoftwareType.BlockingWarningDialog;
+                    window = await WindowSpawnerController.SpawnWindow(new WindowRecipe(softwareType,  "",
                         WindowSpawningType.Centered, Vector2.zero, Vector2.zero, TaskbarTabType.User, true));
                     warningController = window.GetComponent<WarningDialogController>();
                     warningController.SetupWarningDialog(alertTitle, alertDescription, warningSprite);
@@ -185,24 +184,24 @@ namespace Desktop
                     break;
                 case DENotificationEventType.BlockingInput:
                     //spawn the blocking input panel. prompts user to input a username when creating a new user
-                    softwareType = (int) DESoftwareType.InputDialog;
-                    window = await WindowSpawnerController.SpawnWindow(new WindowRecipe((DESoftwareType) softwareType,  "",
+                    softwareType = DESoftwareType.InputDialog;
+                    window = await WindowSpawnerController.SpawnWindow(new WindowRecipe(softwareType,  "",
                         WindowSpawningType.Centered, Vector2.zero, Vector2.zero, TaskbarTabType.User, true));
-                    var inputController = window.GetComponent<InputDialogController>();
-                    inputController.InitializeAsUsernameDialog(notificationEvent.InputDialogListener, alertDescription);
+                    var inputDialogController = window.GetComponent<InputDialogController>();
+                    inputDialogController.InitializeAsUsernameDialog(notificationEvent.InputDialogListener, alertDescription);
                     window.SetupAndFocusWindow(alertTitle, DESoftwareType.InputDialog);
                     if (notificationEvent.IsSingleInstance)
                     {
                         singleInstanceNotifications[notificationInstanceKey] = window;
-                        inputController.SetSingleInstanceKey(notificationInstanceKey);
-                        inputController.OnDismiss.AddListener(OnNotificationDismissed);
+                        inputDialogController.SetSingleInstanceKey(notificationInstanceKey);
+                        inputDialogController.OnDismiss.AddListener(OnNotificationDismissed);
                     }
 
                     break;
                 case DENotificationEventType.ConfirmAction:
                     //spawn the 2 option alert panel. prompt user with a yes or no
-                    softwareType = (int) DESoftwareType.TwoButtonDialog;
-                    var window_c = await WindowSpawnerController.SpawnWindow(new WindowRecipe((DESoftwareType) softwareType, "",
+                    softwareType = DESoftwareType.TwoButtonDialog;
+                    var confirmWindow = await WindowSpawnerController.SpawnWindow(new WindowRecipe(softwareType, "",
                         WindowSpawningType.Centered, Vector2.zero, Vector2.zero, TaskbarTabType.User, true));
 
                     Action confirmAction = null;
@@ -238,12 +237,12 @@ namespace Desktop
                         _ => warningSprite
                     };
                     
-                    var twoButtonDialogController = window_c.GetComponent<Windows.Notifications.TwoButtonDialogController>();
+                    var twoButtonDialogController = confirmWindow.GetComponent<Windows.Notifications.TwoButtonDialogController>();
                     twoButtonDialogController.SetupTwoButtonDialog(alertTitle, alertDescription,
                         confirmButtonText, declineButtonText, chosenSprite, confirmAction, declineAction);
                     if (notificationEvent.IsSingleInstance)
                     {
-                        singleInstanceNotifications[notificationInstanceKey] = window_c;
+                        singleInstanceNotifications[notificationInstanceKey] = confirmWindow;
                         twoButtonDialogController.SetSingleInstanceKey(notificationInstanceKey);
                         twoButtonDialogController.OnDismiss.AddListener(OnNotificationDismissed);
                     }
@@ -349,8 +348,7 @@ namespace Desktop
 
         public void SpawnNotification(DENotificationEventType notificationEventType, bool isSingleInstance)
         {
-            DENotificationEvent temp = new DENotificationEvent(notificationEventType, "", "test description", null,null, isSingleInstance);
-            ReceiveMessage(temp);
+            ReceiveMessage(new DENotificationEvent(notificationEventType, "", "test description", null,null, isSingleInstance));
         }
     }
 }

@@ -67,60 +67,55 @@ namespace Localization
         {
             if (image != null && texture != null)
             {
-                Sprite sprite = Sprite.Create(
+                image.sprite = Sprite.Create(
                     (Texture2D)texture,
                     new Rect(0, 0, texture.width, texture.height),
                     new Vector2(0.5f, 0.5f),
                     100f);
-                image.sprite = sprite;
             }
         }
 
         private void OnHighlightedSpriteChanged(Texture texture)
         {
             if (texture == null) return;
-            Sprite sprite = Sprite.Create(
+            cachedHighlighted = Sprite.Create(
                 (Texture2D)texture,
                 new Rect(0, 0, texture.width, texture.height),
                 new Vector2(0.5f, 0.5f),
                 100f);
-            cachedHighlighted = sprite;
             ApplySpriteState();
         }
 
         private void OnPressedSpriteChanged(Texture texture)
         {
             if (texture == null) return;
-            Sprite sprite = Sprite.Create(
+            cachedPressed = Sprite.Create(
                 (Texture2D)texture,
                 new Rect(0, 0, texture.width, texture.height),
                 new Vector2(0.5f, 0.5f),
                 100f);
-            cachedPressed = sprite;
             ApplySpriteState();
         }
 
         private void OnSelectedSpriteChanged(Texture texture)
         {
             if (texture == null) return;
-            Sprite sprite = Sprite.Create(
+            cachedSelected = Sprite.Create(
                 (Texture2D)texture,
                 new Rect(0, 0, texture.width, texture.height),
                 new Vector2(0.5f, 0.5f),
                 100f);
-            cachedSelected = sprite;
             ApplySpriteState();
         }
 
         private void OnDisabledSpriteChanged(Texture texture)
         {
             if (texture == null) return;
-            Sprite sprite = Sprite.Create(
+            cachedDisabled = Sprite.Create(
                 (Texture2D)texture,
                 new Rect(0, 0, texture.width, texture.height),
                 new Vector2(0.5f, 0.5f),
                 100f);
-            cachedDisabled = sprite;
             ApplySpriteState();
         }
 

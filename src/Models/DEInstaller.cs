@@ -30,10 +30,10 @@ namespace Models {
                     ? await LocalizationUtils.GetLocalizedSoftwareString("DesktopExplorer_Title")
                     : await LocalizationUtils.GetLocalizedSoftwareName(softwareInstallType);
 
-                var desk = await FileIO.FileExists("desktop/desktopExplorer.folder", DEUser.NotSet);
-                if (softwareInstallType == DESoftwareType.HalibutDesktopExplorer && !desk) {
+                var hasDesktopExplorerFolder = await FileIO.FileExists("desktop/desktopExplorer.folder", DEUser.NotSet);
+                if (softwareInstallType == DESoftwareType.HalibutDesktopExplorer && !hasDesktopExplorerFolder) {
                     var desktopExplorerFolder = new DEFolder("Desktop Explorer", "filename_core_desktopExplorer");
-                    var idFileContentDesktopExplorer = SaveDataManager.Instance.GetCurrentDateTime().GetAsFormattedString();
+                    var desktopExplorerCreatedDate = SaveDataManager.Instance.GetCurrentDateTime().GetAsFormattedString();
                     var desktopExplorerFolderFile = new DEFile {
                         type = DEFileType.folder,
                         filename = "desktopExplorer",
@@ -41,7 +41,7 @@ namespace Models {
                         data = desktopExplorerFolder,
                         parentDirectoryID = StringConstants.FileSysConstants.DesktopDirectory,
                         author = "DesktopExplorer",
-                        createdDate = idFileContentDesktopExplorer
+                        createdDate = desktopExplorerCreatedDate
                     };
                     
                     await FileIO.WriteFileOnDirectoryByIDAsync(

@@ -45,14 +45,12 @@ namespace Models {
         }
 
         public async UniTask<DELocalizedPizarroDialogue> GetLocalizedPizarroDialogue() {
-            var conversation = new DELocalizedPizarroDialogue() {
+            return new DELocalizedPizarroDialogue() {
                 locId = dialogueId,
                 dialogueText = await GetDialogueText(),
                 firstOption = await LoadPizarroDialogueLocalizedText(option1TextLocKey),
                 secondOption = await LoadPizarroDialogueLocalizedText(option2TextLocKey),
             };
-
-            return conversation;
         }
 
         public static async UniTask<string> LoadPizarroDialogueLocalizedText(string dialogueLocKey) {
@@ -60,12 +58,12 @@ namespace Models {
                 return null;
             }
 
-            var localizedKey = await LocalizationUtils.GetSoftwareLocalizedString(PizzaroLocalizationTable, dialogueLocKey);
-            if (localizedKey.IsNullOrWhitespace()) {
+            var localizedText = await LocalizationUtils.GetSoftwareLocalizedString(PizzaroLocalizationTable, dialogueLocKey);
+            if (localizedText.IsNullOrWhitespace()) {
                 Debug.LogWarning($"LocKey: {dialogueLocKey} not found in Table: {PizzaroLocalizationTable}");
             }
             
-            return localizedKey;
+            return localizedText;
         }
     }
 }

@@ -72,8 +72,8 @@ namespace Models
             try
             {
                 InputController.Instance.SetVirtualCursorImage(DECursor.Loading);
-                DEDirectory listResponse = await FileIO.ReadDirectoryFromIDAsync(file.parentDirectoryID);
-                if (listResponse.fileList.Count >= StringConstants.FileSysConstants.MaxFilesInDirectory)
+                DEDirectory parentDirectory = await FileIO.ReadDirectoryFromIDAsync(file.parentDirectoryID);
+                if (parentDirectory.fileList.Count >= StringConstants.FileSysConstants.MaxFilesInDirectory)
                 {
                     DENotificationEvent.Sender.SendWarning("MaxNumberOfFilesInDirectoryTitle", "MaxNumberOfFilesInDirectoryBody");
                     return;
@@ -87,9 +87,9 @@ namespace Models
                 sketchyData.backgroundImageLocalizedKey = backgroundImageLocalizedKey;
                 sketchyFile.data = sketchyData;
                 DEUser user = SaveDataManager.Instance.GetCurrentUser();
-                string sourcePathPrev = Path.Combine(Application.persistentDataPath, StringConstants.FileSysConstants.GameDataFileSysPath, user.ToString(), StringConstants.FileSysConstants.SketchyDataPath, prevTexturePath + ".png");
-                string sourcePath = Path.Combine(Application.persistentDataPath, StringConstants.FileSysConstants.GameDataFileSysPath, user.ToString(), StringConstants.FileSysConstants.SketchyDataPath, sketchyData.texturePath + ".png");
-                DuplicateSketchyFile(sourcePathPrev, sourcePath);
+                string sourceFilePath = Path.Combine(Application.persistentDataPath, StringConstants.FileSysConstants.GameDataFileSysPath, user.ToString(), StringConstants.FileSysConstants.SketchyDataPath, prevTexturePath + ".png");
+                string destinationFilePath = Path.Combine(Application.persistentDataPath, StringConstants.FileSysConstants.GameDataFileSysPath, user.ToString(), StringConstants.FileSysConstants.SketchyDataPath, sketchyData.texturePath + ".png");
+                DuplicateSketchyFile(sourceFilePath, destinationFilePath);
                 await FileIO.WriteFileOnDirectoryByIDAsync(file.parentDirectoryID, sketchyFile, DEOSFileOperationType.FileWritten);
                 DaemonSystemDataController.CaptureIncrementData(DEDaemonMetric.DeleteFile);
             }

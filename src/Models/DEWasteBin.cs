@@ -21,8 +21,7 @@ namespace Models
         // Delete action is disabled for the waste bin
         public override UniTask DeleteAction()
         {
-            string body = "WasteBinDeleteFileExceptionBody";
-            DENotificationEvent.Sender.SendWarningWithDescriptionPlaceholderArgs("InvalidOperationAlertTitle", body, new object[] { file.filename });
+            DENotificationEvent.Sender.SendWarningWithDescriptionPlaceholderArgs("InvalidOperationAlertTitle", "WasteBinDeleteFileExceptionBody", new object[] { file.filename });
             return UniTask.CompletedTask;
         }
 

@@ -60,9 +60,9 @@ namespace Settings
             initialCursorTrail = trailEnabledToggle.isOn;
 
             var unlockedCursors = SaveDataManager.Instance.GetUnlockedCursors().ToHashSet();
-            foreach (var cursorName in allVirtualMouseCursors)
+            foreach (var cursor in allVirtualMouseCursors)
             {
-                var cursorConfig = DEInput.InputController.Instance.GetVirtualCursorConfig(cursorName);
+                var cursorConfig = DEInput.InputController.Instance.GetVirtualCursorConfig(cursor);
 
                 var entryRef = Instantiate(cursorEntryPrefab, entryListRef.transform).GetComponent<CursorSettingsItemController>();
 

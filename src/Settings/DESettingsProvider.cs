@@ -160,7 +160,7 @@ namespace Settings
 
         private static readonly FloatDESetting HALIBUT_SCREENSAVER_WAIT_TIME = new(DESettingKey.ScreenSaverWaitTime, DESettingType.Value, "Halibut Screen Saver Wait Time", 1, 300f, (screenSaverWaitTime) => { }, DEUser.Halibut, 0, 0);
 
-        private static readonly EnumDESetting<DEDesktopWallpaper> HALIBUT_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "Halibut Desktop Wallpaper", 1, DEDesktopWallpaper.Shells, deScreenSaver => { },
+        private static readonly EnumDESetting<DEDesktopWallpaper> HALIBUT_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "Halibut Desktop Wallpaper", 1, DEDesktopWallpaper.Shells, deDesktopWallpaper => { },
             DEUser.Halibut);
 
         private static readonly BoolDESetting HALIBUT_NPGWORDWRAP = new(DESettingKey.NpgWordWrapEnabled, DESettingType.Toggle, "Halibut Notepage Word Wrap Enabled", 1, false, npgWordWrapEnabledValue => { },
@@ -176,7 +176,7 @@ namespace Settings
 
         public static FloatDESetting MAX_SCREENSAVER_WAIT_TIME = new(DESettingKey.ScreenSaverWaitTime, DESettingType.Value, "Max Screen Saver Wait Time", 1, 300f, (screenSaverWaitTime) => { }, DEUser.Maximus, 0, 0);
 
-        public static EnumDESetting<DEDesktopWallpaper> MAX_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "Max Desktop Wallpaper", 1, DEDesktopWallpaper.TheSweaters, deScreenSaver => { },
+        public static EnumDESetting<DEDesktopWallpaper> MAX_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "Max Desktop Wallpaper", 1, DEDesktopWallpaper.TheSweaters, deDesktopWallpaper => { },
             DEUser.Maximus);
 
         public static BoolDESetting MAX_NPGWORDWRAP = new(DESettingKey.NpgWordWrapEnabled, DESettingType.Toggle, "Max Notepage Word Wrap Enabled", 1, false, npgWordWrapEnabledValue => { },
@@ -191,7 +191,7 @@ namespace Settings
 
         public static FloatDESetting ADMIN_SCREENSAVER_WAIT_TIME = new(DESettingKey.ScreenSaverWaitTime, DESettingType.Value, "Admin Screen Saver Wait Time", 1, 300f, (screenSaverWaitTime) => { }, DEUser.Admin, 0, 0);
 
-        public static EnumDESetting<DEDesktopWallpaper> ADMIN_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "Admin Desktop Wallpaper", 1, DEDesktopWallpaper.AdminSpiral, deScreenSaver => { },
+        public static EnumDESetting<DEDesktopWallpaper> ADMIN_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "Admin Desktop Wallpaper", 1, DEDesktopWallpaper.AdminSpiral, deDesktopWallpaper => { },
             DEUser.Admin);
 
         public static BoolDESetting ADMIN_NPGWORDWRAP = new(DESettingKey.NpgWordWrapEnabled, DESettingType.Toggle, "Admin Notepage Word Wrap Enabled", 1, true, npgWordWrapEnabledValue => { },
@@ -204,13 +204,13 @@ namespace Settings
         public static EnumDESetting<DEScreenSaver> PROMOUSER_SCREENSAVER = new(DESettingKey.CurrentScreenSaver, DESettingType.List, "PROMOUSER Screen Saver", 1, DEScreenSaver.Text, deScreenSaver => { },
             DEUser.PromoUser);
 
-        public static EnumDESetting<DEDesktopWallpaper> PROMOUSER_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "PROMOUSER Desktop Wallpaper", 1, DEDesktopWallpaper.Shells, deScreenSaver => { },
+        public static EnumDESetting<DEDesktopWallpaper> PROMOUSER_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "PROMOUSER Desktop Wallpaper", 1, DEDesktopWallpaper.Shells, deDesktopWallpaper => { },
             DEUser.PromoUser);
 
         //Showcase Settings
         public static EnumDESetting<DEThemeId> SHOWCASE_THEME =  new (DESettingKey.CurrentDETheme, DESettingType.List, "Showcase Theme", 1, DEThemeId.Halibut, dEThemeId => { }, DEUser.ShowcaseDemoUser);
         public static EnumDESetting<DEScreenSaver> SHOWCASE_SCREENSAVER = new (DESettingKey.CurrentScreenSaver, DESettingType.List, "Showcase Screensaver", 1, DEScreenSaver.Text, deScreenSaver => { }, DEUser.ShowcaseDemoUser);
-        public static EnumDESetting<DEDesktopWallpaper> SHOWCASE_WALLPAPER = new (DESettingKey.DesktopWallpaper, DESettingType.List, "Showcase Desktop Wallpaper", 1, DEDesktopWallpaper.HalibutSolidPurple, deScreenSaver => { }, DEUser.ShowcaseDemoUser);
+        public static EnumDESetting<DEDesktopWallpaper> SHOWCASE_WALLPAPER = new (DESettingKey.DesktopWallpaper, DESettingType.List, "Showcase Desktop Wallpaper", 1, DEDesktopWallpaper.HalibutSolidPurple, deDesktopWallpaper => { }, DEUser.ShowcaseDemoUser);
 
         //SAFEMODE Settings
         private static readonly EnumDESetting<DEThemeId> SAFEMODE_THEME = new(DESettingKey.CurrentDETheme, DESettingType.List, "SAFEMODE Theme", 1, DEThemeId.Halibut, dEThemeId => { },
@@ -221,7 +221,7 @@ namespace Settings
 
         private static readonly FloatDESetting SAFEMODE_SCREENSAVER_WAIT_TIME = new(DESettingKey.ScreenSaverWaitTime, DESettingType.Value, "SAFEMODE Screen Saver Wait Time", 1, 1e+17f, (screenSaverWaitTime) => { }, DEUser.SafeMode, 0, 0);
 
-        private static readonly EnumDESetting<DEDesktopWallpaper> SAFEMODE_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "SAFEMODE Desktop Wallpaper", 1, DEDesktopWallpaper.nOSSafeMode, deScreenSaver => { },
+        private static readonly EnumDESetting<DEDesktopWallpaper> SAFEMODE_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "SAFEMODE Desktop Wallpaper", 1, DEDesktopWallpaper.nOSSafeMode, deDesktopWallpaper => { },
             DEUser.SafeMode);
 
         private static readonly BoolDESetting SAFEMODE_NPGWORDWRAP = new(DESettingKey.NpgWordWrapEnabled, DESettingType.Toggle, "SAFEMODE Notepage Word Wrap Enabled", 1, false, npgWordWrapEnabledValue => { },
@@ -236,7 +236,7 @@ namespace Settings
 
         private static readonly FloatDESetting GUPPY_SCREENSAVER_WAIT_TIME = new(DESettingKey.ScreenSaverWaitTime, DESettingType.Value, "Guppy Screen Saver Wait Time", 1, 300f, (screenSaverWaitTime) => { }, DEUser.Guppy, 0, 0);
 
-        private static readonly EnumDESetting<DEDesktopWallpaper> GUPPY_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "Guppy Desktop Wallpaper", 1, DEDesktopWallpaper.Fishes, deScreenSaver => { },
+        private static readonly EnumDESetting<DEDesktopWallpaper> GUPPY_WALLPAPER = new(DESettingKey.DesktopWallpaper, DESettingType.List, "Guppy Desktop Wallpaper", 1, DEDesktopWallpaper.Fishes, deDesktopWallpaper => { },
             DEUser.Guppy);
 
         private static readonly BoolDESetting GUPPY_NPGWORDWRAP = new(DESettingKey.NpgWordWrapEnabled, DESettingType.Toggle, "Guppy Notepage Word Wrap Enabled", 1, false, npgWordWrapEnabledValue => { },

@@ -7,9 +7,9 @@ namespace Settings
 {
     public static class DEDesktopWallpaperExtensions
     {
-        public static async UniTask<string> ToWallpaperNameString(this DEDesktopWallpaper theme)
+        public static async UniTask<string> ToWallpaperNameString(this DEDesktopWallpaper wallpaper)
         {
-            var localizedKey = theme switch
+            var localizedKey = wallpaper switch
             {
                 //Halibut
                 DEDesktopWallpaper.Shells => "Wallpaper_Shells",
@@ -30,15 +30,15 @@ namespace Settings
                 DEDesktopWallpaper.Agave => "Wallpaper_Agave",
                 DEDesktopWallpaper.StartPhaser => "Wallpaper_StartPhaser",
                 DEDesktopWallpaper.Stegosaurus => "Wallpaper_Stegosaurus",
-                _ => theme.ToString()
+                _ => wallpaper.ToString()
             };
 
             return await LocalizationUtils.GetLocalizedOSString(localizedKey);
         }
 
-        public static bool ValidateForUser(this DEDesktopWallpaper theme, DEUser user)
+        public static bool ValidateForUser(this DEDesktopWallpaper wallpaper, DEUser user)
         {
-            return theme switch
+            return wallpaper switch
             {
                 //halibut
                 DEDesktopWallpaper.Shells => user == DEUser.Halibut,
@@ -61,7 +61,7 @@ namespace Settings
                 DEDesktopWallpaper.TPattern => false,
                 DEDesktopWallpaper.TempleCeiling => false,
                 DEDesktopWallpaper.TemplePathChosen => false,
-                _ => throw new ArgumentOutOfRangeException(nameof(theme), theme, null)
+                _ => throw new ArgumentOutOfRangeException(nameof(wallpaper), wallpaper, null)
             };
         }
     }

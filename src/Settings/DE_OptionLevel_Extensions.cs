@@ -5,9 +5,9 @@ namespace Settings
 {
     public static class DEOptionLevelExtensions
     {
-        public static async UniTask<string> GetLocalizedOptionLevel(this DEOptionLevel optionLevelTheme)
+        public static async UniTask<string> GetLocalizedOptionLevel(this DEOptionLevel optionLevel)
         {
-            string localizedKey = optionLevelTheme switch
+            string localizedKey = optionLevel switch
             {
                 DEOptionLevel.Off => "OptionLevel_Off",
                 DEOptionLevel.Low => "OptionLevel_Low",

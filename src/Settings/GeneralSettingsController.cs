@@ -48,7 +48,7 @@ namespace Settings
         /// Screen resolution currently selected by the users
         /// Not returning the cached screen resolution in the settings
         /// </summary>
-        private string currentSelectedScreenScreenResolution;
+        private string currentSelectedScreenResolution;
 
         /// <summary>
         /// Stores the user selected display mode. We do not use the cached version from the settings directly
@@ -89,7 +89,7 @@ namespace Settings
         /// <summary>
         /// Default screen resolution
         /// </summary>
-        private string initialSelectedScreenScreenResolution;
+        private string initialSelectedScreenResolution;
 
         /// <summary>
         /// Default Display mode
@@ -197,9 +197,9 @@ namespace Settings
             themeDropdown.SetOnValueChangedListener(OnThemeChanged);
 
             screenResolutionOptions = Utils.DesktopExplorerUtils.GetSupportedResolutionOptions();
-            currentSelectedScreenScreenResolution = screenResolutionSetting.GetValue();
-            initialSelectedScreenScreenResolution = currentSelectedScreenScreenResolution;
-            int screenResolutionIndex = screenResolutionOptions.IndexOf(currentSelectedScreenScreenResolution);
+            currentSelectedScreenResolution = screenResolutionSetting.GetValue();
+            initialSelectedScreenResolution = currentSelectedScreenResolution;
+            int screenResolutionIndex = screenResolutionOptions.IndexOf(currentSelectedScreenResolution);
             screenResolutionDropdown.InitializeDropdown(screenResolutionOptions, screenResolutionIndex);
             screenResolutionDropdown.SetOnValueChangedListener(OnScreenResolutionChanged);
 
@@ -303,7 +303,7 @@ namespace Settings
 
         private void OnScreenResolutionChanged(int index, string stringValue)
         {
-            currentSelectedScreenScreenResolution = screenResolutionOptions[index];
+            currentSelectedScreenResolution = screenResolutionOptions[index];
         }
 
         private void OnDisplayModeChanged(int index, string stringValue)
@@ -341,7 +341,7 @@ namespace Settings
             controlPanelRef.SetDesktopWallpaper(currentSelectedWallpaper);
 
             await selectedDisplayModeSetting.SetNewValue(currentSelectedDisplayMode);
-            await controlPanelRef.SetScreenResolution(currentSelectedScreenScreenResolution);
+            await controlPanelRef.SetScreenResolution(currentSelectedScreenResolution);
             await ControlPanelController.Instance.SetAntiAliasingMode(currentSelectedAA);
 
             await ControlPanelController.Instance.SetCRTFilterEnabled(crtFilterToggle.isOn);
@@ -357,7 +357,7 @@ namespace Settings
         {
             initialSelectedTheme = currentSelectedTheme;
             initialSelectedWallpaper = currentSelectedWallpaper;
-            initialSelectedScreenScreenResolution = currentSelectedScreenScreenResolution;
+            initialSelectedScreenResolution = currentSelectedScreenResolution;
             initialCRTFilter = crtFilterToggle.isOn;
             initialScanlines = scanlinesToggle.isOn;
             initialLensDistortion = lensDistortionToggle.isOn;
@@ -370,7 +370,7 @@ namespace Settings
             controlPanelRef.SetTheme(initialSelectedTheme);
             controlPanelRef.SetDesktopWallpaper(initialSelectedWallpaper);
 
-            await screenResolutionSetting.SetNewValue(initialSelectedScreenScreenResolution);
+            await screenResolutionSetting.SetNewValue(initialSelectedScreenResolution);
             await backgroundImageSetting.SetNewValue(initialSelectedWallpaper);
 
             await fullCRTSetting.SetNewValue(initialCRTFilter);

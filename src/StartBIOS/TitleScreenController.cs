@@ -83,7 +83,7 @@ namespace StartBIOS
             elapsedTime = 0;
             areGlitchEffectsActive = false;
             random = new System.Random();
-            glitchInterval = (float)random.Next((int)minGlitchInterval,
+            glitchInterval = random.Next((int)minGlitchInterval,
                 (int)maxGlitchInterval);
         }
 
@@ -102,11 +102,11 @@ namespace StartBIOS
             DesktopExplorerUtils.SetLanguageFromLocaleCode(
                 DESettingsProvider.SELECTED_LANGUAGE.GetValue() ?? "en-US");
 
-            (string, EventInstance) test = Audio.AudioController.Instance.GetTempPlayingOneShotEvent();
-            if (test.Item1 == BIOS_BOLERO_ID)
+            (string, EventInstance) playingOneShotEvent = Audio.AudioController.Instance.GetTempPlayingOneShotEvent();
+            if (playingOneShotEvent.Item1 == BIOS_BOLERO_ID)
             {
                 isPlayingBiosBolero = true;
-                biosBoleroInstance = test.Item2;
+                biosBoleroInstance = playingOneShotEvent.Item2;
             }
 
             if (!isPlayingBiosBolero)
@@ -126,8 +126,7 @@ namespace StartBIOS
 
             if (BuildType.IsDemo)
             {
-                var localizedNewGameString = await LocalizationUtils.GetLocalizedOSString("OS_TitleScreen_StartDemo");
-                newGameLabel.text = localizedNewGameString;
+                newGameLabel.text = await LocalizationUtils.GetLocalizedOSString("OS_TitleScreen_StartDemo");
                 demoLabel.gameObject.SetActive(true);
                 wishlistButton.gameObject.SetActive(true);
                 wishlistButton.button.onClick.AddListener(WishlistRedirect);
@@ -251,7 +250,7 @@ namespace StartBIOS
                     PostProcessingVFXController.Instance.DisableAllLimitlessGlitchEffects();
                     areGlitchEffectsActive = false;
                     elapsedTime = 0;
-                    glitchInterval = (float)random.Next((int)minGlitchInterval,
+                    glitchInterval = random.Next((int)minGlitchInterval,
                         (int)maxGlitchInterval);
                 }
             }

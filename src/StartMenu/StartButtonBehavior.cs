@@ -62,9 +62,9 @@ namespace StartMenu
 
         private async Cysharp.Threading.Tasks.UniTask PreloadStartMenuLocIds()
         {
-            var staticLocIdKeyString = await Utils.LocalizationUtils.GetLocalizedSoftwareString("VerticalBar_Title");
-            staticLocIdKeyString += Progress.SaveDataManager.Instance.GetCurrentUserString();
-            startMenu.PreConfigUserText(staticLocIdKeyString);
+            var verticalBarTitle = await Utils.LocalizationUtils.GetLocalizedSoftwareString("VerticalBar_Title");
+            verticalBarTitle += Progress.SaveDataManager.Instance.GetCurrentUserString();
+            startMenu.PreConfigUserText(verticalBarTitle);
         }
 
         void OnDestroy()
@@ -144,8 +144,7 @@ namespace StartMenu
 
         public void ApplyTheme(SODefinitions.Themes.DETheme deTheme)
         {
-            var bgImage = startButton.image;
-            bgImage.color = deTheme.DefaultBg;
+            startButton.image.color = deTheme.DefaultBg;
         }
         
         public void ReceiveMessage(DEThemeEvent deEvent)

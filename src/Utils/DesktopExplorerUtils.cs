@@ -415,7 +415,7 @@ namespace Utils
         public static int DEPRECATED_ConvertUsernameToSeed()
         {
             const string username = "DEPRECATED";
-            return (username.Aggregate(0, (current, c) => current + (int)c) % 3) + 1;
+            return (username.Aggregate(0, (current, c) => current + c) % 3) + 1;
         }
 
         public static DEUser GetCurrentUserForActiveScene()
@@ -1112,8 +1112,7 @@ namespace Utils
             {
                 return "...";
             }
-            var result = string.Join(", ", puzzleList);
-            return result;
+            return string.Join(", ", puzzleList);
         }
         
         public static async UniTask ResetProgressToPuzzle(DEPuzzleId puzzleId)
@@ -1354,7 +1353,7 @@ namespace Utils
         public static TimeSpan CalculateInitialDateTimeOffset()
         {
             var parsedDate = DateTime.ParseExact(StringConstants.FileSysConstants.CanonicalComputerStartDate, "MM/dd/yyyy", CultureInfo.InvariantCulture);
-            return TimeSpanUtility.Round(new DateTime(parsedDate.Year, parsedDate.Month, parsedDate.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second) - DateTime.Now, 600000000L); // Round to 60 seconds
+            return TimeSpanUtility.Round(new DateTime(parsedDate.Year, parsedDate.Month, parsedDate.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second) - DateTime.Now, TimeSpan.TicksPerMinute); // Round to 60 seconds
         }
         
         public static TimeSpan CalculateSixMonthsLaterDateTimeOffset()

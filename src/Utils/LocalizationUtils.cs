@@ -299,11 +299,8 @@ namespace Utils
         public static async UniTask<string> GetCommandAliasLocalizedString(
             TerminalSO.TerminalParameterSO terminalParameter)
         {
-            string commandAlias =
-                await GetLocalizedStringNoArgs(TerminalCommandOutputTableReference,
-                    terminalParameter.commandSO.cmdAliasLocId);
-
-            return commandAlias;
+            return await GetLocalizedStringNoArgs(TerminalCommandOutputTableReference,
+                terminalParameter.commandSO.cmdAliasLocId);
         }
 
         public static async UniTask<string> GetFormattedTerminalCommandAliasString(
@@ -318,14 +315,12 @@ namespace Utils
                     "LocalizationUtils.GetLocalizedTerminalCommandAliasString - Fetching command alias string from parameter without a configured CommandSO");
 
             string parameterAliasesLabel = commandAliasLocalizedArg.FormatCommandAliases();
-            string output = await GetLocalizedStringWithArgs(TerminalHelpCommandOutputTableReference,
+            return await GetLocalizedStringWithArgs(TerminalHelpCommandOutputTableReference,
                 "CMD_Base_Aliases",
                 new object[]
                 {
                     parameterAliasesLabel
                 });
-
-            return output;
         }
 
         public static async UniTask<string> GetLocalizedTerminalCommandString(
@@ -370,14 +365,14 @@ namespace Utils
                 return TerminalTowerCommandOutputTableReference;
             }
 
-            Program.Tower.DETowerSection lastWord = GetTowerSection(split[1]);
+            Program.Tower.DETowerSection towerSection = GetTowerSection(split[1]);
             // Exception for the weird ANY_PrintToTerminal case.
             if (split[1] == "Any")
             {
-                lastWord = Program.Tower.DETowerSection.Outside;
+                towerSection = Program.Tower.DETowerSection.Outside;
             }
 
-            switch (lastWord)
+            switch (towerSection)
             {
                 case Program.Tower.DETowerSection.MainMenu:
                     return TowerMainMenuTableReference;

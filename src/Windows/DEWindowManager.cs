@@ -338,8 +338,8 @@ namespace Windows
 		/// </summary>
 		public int GetStayOnTopWindowCount()
 		{
-			var windows = GetAllWindows().Select(x => x.localWindowCanvas.sortingOrder).ToArray();
-			return windows.Length <= 0 ? 0 : windows.Max();
+			var sortingOrders = GetAllWindows().Select(x => x.localWindowCanvas.sortingOrder).ToArray();
+			return sortingOrders.Length <= 0 ? 0 : sortingOrders.Max();
 		}
 
 		public void CloseAllBlockingAndStayOnTopWindows()

@@ -233,8 +233,8 @@ namespace Windows
                 var windowController = DEWindowManager.Instance.GetWindow(DESoftwareType.ColorLens);
                 if (windowController)
                 {
-                    var imageViewerController = windowController.GetComponent<ColorLensController>();
-                    imageViewerController.SyncImageMaterials();
+                    var colorLensController = windowController.GetComponent<ColorLensController>();
+                    colorLensController.SyncImageMaterials();
                 }
             }
 
@@ -326,11 +326,11 @@ namespace Windows
             }
 
             
-            var colorLensController = DEWindowManager.Instance.GetWindow(DESoftwareType.ColorLens);
-            if (colorLensController)
+            var colorLensWindow = DEWindowManager.Instance.GetWindow(DESoftwareType.ColorLens);
+            if (colorLensWindow)
             {
-                var clController = colorLensController.GetComponent<ColorLensController>();
-                clController.SyncImageMaterials();
+                var colorLensController = colorLensWindow.GetComponent<ColorLensController>();
+                colorLensController.SyncImageMaterials();
             }
         }
 
@@ -505,13 +505,13 @@ namespace Windows
                 controller.Setup3DCollisions(path, theImage.GetComponent<RectTransform>());
                 return;
             }
-            var controller2 = gameObject.AddComponent<ImageViewer3DColliderController>();
+            var colliderController = gameObject.AddComponent<ImageViewer3DColliderController>();
             if (!SoftwareFile.HasValue)
             {
                 Debug.LogError($"ImageViewerController - could not find component `ImageViewer3DColliderController`");
                 return;
             }
-            controller2.Setup3DCollisions(path, theImage.GetComponent<RectTransform>());
+            colliderController.Setup3DCollisions(path, theImage.GetComponent<RectTransform>());
         }
 
         public void HideSubtitleContainer()

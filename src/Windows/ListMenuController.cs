@@ -108,22 +108,22 @@ namespace Windows
 			largestMenuItemWidth = minListMenuWidth;
 
 			// Pass 1: Measure the largest natural (preferred) width
-			foreach (var tempObj in listMenuItems)
+			foreach (var menuItem in listMenuItems)
 			{
-				var temp = tempObj.GetComponent<LayoutElement>();
-				if (temp && temp.preferredWidth > largestMenuItemWidth)
+				var layoutElement = menuItem.GetComponent<LayoutElement>();
+				if (layoutElement && layoutElement.preferredWidth > largestMenuItemWidth)
 				{
-					largestMenuItemWidth = temp.preferredWidth;
+					largestMenuItemWidth = layoutElement.preferredWidth;
 				}
 			}
 
 			// Pass 2: Update ALL items to match the max width
-			foreach (var tempObj in listMenuItems)
+			foreach (var menuItem in listMenuItems)
 			{
-				var temp = tempObj.GetComponent<LayoutElement>();
-				if (temp)
+				var layoutElement = menuItem.GetComponent<LayoutElement>();
+				if (layoutElement)
 				{
-					temp.preferredWidth = largestMenuItemWidth;
+					layoutElement.preferredWidth = largestMenuItemWidth;
 				}
 			}
 

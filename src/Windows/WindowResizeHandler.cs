@@ -94,10 +94,10 @@ namespace Windows
 
             RectTransformUtility.ScreenPointToLocalPointInRectangle(windowRectTransform, eventData.position, canvasRenderCamera, out localPosition);
             
-            Vector2 taskBarScreenPos = new Vector2(eventData.position.x, 48f * windowCanvas.scaleFactor);
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(windowRectTransform, taskBarScreenPos, canvasRenderCamera, out Vector2 taskBarativePos);
+            Vector2 taskBarScreenPos = new Vector2(eventData.position.x, DesktopExplorerUtils.TaskbarHeight * windowCanvas.scaleFactor);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(windowRectTransform, taskBarScreenPos, canvasRenderCamera, out Vector2 taskBarLocalPos);
 
-            float taskBarLocalPosY = -taskBarativePos.y;
+            float taskBarLocalPosY = -taskBarLocalPos.y;
             
             float newWidth = Math.Max(localPosition.x, minWindowWidth);
             float newHeight = Mathf.Clamp(localPosition.y * -1, minWindowHeight, taskBarLocalPosY);

@@ -34,8 +34,7 @@ namespace SODefinitions.TerminalSO
 
         public async UniTask<string> GetCommandTopBarPrefix()
         {
-            var localizedPrefix = await LocalizationUtils.GetLocalizedTerminalString(topBarPrefixLocID);
-            return localizedPrefix;
+            return await LocalizationUtils.GetLocalizedTerminalString(topBarPrefixLocID);
         }
 
         public async UniTask<string> GetLocalizedCommandType()

@@ -52,8 +52,8 @@ namespace SODefinitions.Tower
             
             if (isTerminalParameterRoomNodeDependant)
             {
-                var currentRoomId = Program.Tower.Navigation.TowerRoomNavigationController.Instance.GetCurrentNavigationState().currentNodeId;
-                var nodeParameterToUse = GetNodeParameter(currentRoomId);
+                var currentNodeId = Program.Tower.Navigation.TowerRoomNavigationController.Instance.GetCurrentNavigationState().currentNodeId;
+                var nodeParameterToUse = GetNodeParameter(currentNodeId);
                 if (nodeParameterToUse && nodeParameterToUse != fallBackStateParameter) return nodeParameterToUse;
             }
     
