@@ -1,14 +1,24 @@
-using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Program.Tower.Navigation
 {
-    [Serializable]
-    public class TowerNodeTransform
+    public class TowerNodeTransformRegistry : MonoBehaviour
     {
-        public string nodeId;
-        public DETowerDirection nodeDirection;
-        public Transform transform;
-        public float cameraVerticalFOV = 60f;
+        [SerializeField] private List<TowerNodeTransform> nodeTransforms = new List<TowerNodeTransform>();
+        private Dictionary<(string nodeId, DETowerDirection direction), TowerNodeTransform> nodeLookup;
+
+        private void Awake()
+        {
+            nodeLookup = nodeTransforms.ToDictionary(
+                nt => (nodeId: nt.nodeId, direction: nt.nodeDirection), 
+                nt => nt);
+        }
+
+        public TowerNodeTransform GetTowerNodeTransformForNode(string nodeId, DETowerDirection direction)
+        {
+            return nodeLookup.GetValueOrDefault((nodeId, direction));
+        }
     }
 }
