@@ -13,8 +13,8 @@ namespace Progress.Migrations
     /// Drives the game migration pipeline.
     ///
     /// Fresh save files (no save data on disk) skip migrations entirely. For existing
-    /// saves, migrations.json is loaded, the creation version is stamped if missing,
-    /// and every pending migration from the <see cref="MigrationRegistry"/> runs in list order.
+    /// saves, migrations.json is loaded, every pending migration from the
+    /// <see cref="MigrationRegistry"/> runs in list order, and the creation version is stamped if missing.
     /// 
     /// CRITICAL SAFEGUARD:
     ///   The save data version (game version when the save was created) is stored
@@ -57,7 +57,6 @@ namespace Progress.Migrations
             // Load migrations.json. If no file exists (legacy save that predates this system),
             // a default MigrationData with empty createdAtVersion / lastMigratedVersion is returned.
             MigrationDataManager.Load();
-            MigrationDataManager.StampSaveDataCreatedAtVersion(Application.version);
             
             var createdAtVersion = MigrationDataManager.GetSaveDataCreatedAtVersion();
             var lastMigratedVersion = MigrationDataManager.GetGameVersion();
@@ -89,6 +88,7 @@ namespace Progress.Migrations
             }
 
             // Stamp the current game version so migrations are not re-evaluated on next boot.
+            MigrationDataManager.StampSaveDataCreatedAtVersion(Application.version);
             MigrationDataManager.SetGameVersion(Application.version);
             Debug.Log($"[MigrationRunner] All migrations complete. Save version stamped to '{Application.version}'.");
         }
