@@ -205,6 +205,8 @@ namespace Login
             yield return new WaitForSeconds(0.3f);
 
             yield return new WaitForSeconds(0.4f);
+
+            DESceneUtils.LoadScene(sceneToTransitionTo);
         }
 
         IEnumerator FadeInSteps(Image logo)
