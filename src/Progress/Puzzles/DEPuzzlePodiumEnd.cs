@@ -132,7 +132,6 @@ namespace Progress.Puzzles
                         case "outside/01-24-1998.res":
                             if (didTriggerCutscene) return;
                             if (deEvent.SelectedEntryFilepath != chronoEntryFilepath) return;
-                            didTriggerCutscene = true;
                             CavePersistenceRepository.Instance.SetHasOpenedLastHalibutChronologEntry(true);
                             var allChronologWindows = DEWindowManager.Instance.GetAllWindowsOfSoftware(DESoftwareType.Chronolog);
                             var chronoRef = allChronologWindows.FirstOrDefault(win => win.Filepath == "soft_Chronolog");
@@ -141,6 +140,7 @@ namespace Progress.Puzzles
                                 Debug.LogWarning("Attempting halibut chapter end cutscene trigger without an open Chronolog instance");
                                 return;
                             }
+                            didTriggerCutscene = true;
                             if (deEvent.ChronoUser == ChronologUser.Halibut && !hasHighlightedHalibutEntry)
                             {
                                 hasHighlightedHalibutEntry = true;
