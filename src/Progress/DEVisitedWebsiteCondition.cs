@@ -41,7 +41,7 @@ namespace Progress
             }
 
             return UniTask.FromResult(
-                webHistory.ContainsKey(websiteUrl)
+                webHistory.TryGetValue(websiteUrl, out var metadata) && metadata.hasBeenVisited
             );
         }
 

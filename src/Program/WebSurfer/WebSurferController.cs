@@ -470,10 +470,10 @@ namespace Program.WebSurfer
         {
             var allVisitedWebsites = new HashSet<string>();
 
-            allVisitedWebsites.UnionWith(CavePersistenceRepository.Instance.GetWebSurferHistory().Keys);
-            allVisitedWebsites.UnionWith(NextRoomsPersistenceRepository.Instance.GetWebSurferHistory().Keys);
-            allVisitedWebsites.UnionWith(TowerPersistenceRepository.Instance.GetWebSurferHistory().Keys);
-            allVisitedWebsites.UnionWith(GuppyPersistenceRepository.Instance.GetWebSurferHistory().Keys);
+            allVisitedWebsites.UnionWith(CavePersistenceRepository.Instance.GetWebSurferHistory().Where(e => e.Value.hasBeenVisited).Select(e => e.Key));
+            allVisitedWebsites.UnionWith(NextRoomsPersistenceRepository.Instance.GetWebSurferHistory().Where(e => e.Value.hasBeenVisited).Select(e => e.Key));
+            allVisitedWebsites.UnionWith(TowerPersistenceRepository.Instance.GetWebSurferHistory().Where(e => e.Value.hasBeenVisited).Select(e => e.Key));
+            allVisitedWebsites.UnionWith(GuppyPersistenceRepository.Instance.GetWebSurferHistory().Where(e => e.Value.hasBeenVisited).Select(e => e.Key));
 
             return WebSurferAddresses.AllWebsiteAddresses.All(websiteAddress =>
                 allVisitedWebsites.Contains(websiteAddress));
