@@ -42,6 +42,14 @@ namespace Program.Tower.Interactables.ChessRoom
                 target.GetPropertyBlock(glitchTargetPropertyBlock);
                 glitchTargetPropertyBlocks.Add(glitchTargetPropertyBlock);
             }
+
+            if (TowerPersistenceRepository.Instance.GetInteractableState(towerInteractableSO.interactableID) ==
+                towerInteractableSO.interactableID + transformStateSuffix)
+            {
+                firstObjectReference.SetActive(false);
+                secondObjectReference.SetActive(true);
+                StartCoroutine(GlitchLoop());
+            }
         }
 
         internal IEnumerator TransitionToObject()
