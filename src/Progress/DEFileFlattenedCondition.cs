@@ -10,7 +10,7 @@ namespace Progress
     {
         [SerializeField] private string flattenedFilepath;
 
-        public DEConditionId ConditionId { get; }
+        public DEConditionId ConditionId => DEConditionId.FileFlattened;
 
         public async UniTask<bool> Completed()
         {
