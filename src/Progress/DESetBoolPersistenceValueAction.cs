@@ -146,7 +146,7 @@ namespace Progress {
                         case DEGuppyPersistenceKeys.SM_HasSeenMaxNote:
                             GuppyPersistenceRepository.Instance.SetSM_HasReadMaxNote(value);
                             break;
-                        case DEGuppyPersistenceKeys.HasFinishedGuppyEighthEntryCutscene:
+                        case DEGuppyPersistenceKeys.SM_HasReadHalStory1:
                             GuppyPersistenceRepository.Instance.SetSM_HasReadHalStory1(value);
                             break;
                         case DEGuppyPersistenceKeys.SM_HasReadHalStory2:

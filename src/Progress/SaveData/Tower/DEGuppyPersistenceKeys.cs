@@ -23,7 +23,7 @@ namespace Progress.SaveData.Tower
         HasMaxRedactedCutsceneStarted,
         HasSeenFishingLureNotification,
         SM_HasSeenMaxNote,
-        HasFinishedGuppyEighthEntryCutscene,
+        SM_HasReadHalStory1,
         SM_HasReadHalStory2,
         SM_HasReadHalStory3,
         IsEpilogueChapterActive,
