@@ -92,6 +92,16 @@ public class DEDictionaryConverter : JsonConverter
     {
         return type.IsPrimitive || type == typeof(string) || type == typeof(decimal);
     }
+
+    // Only the kinds of value WriteJson tags are read back: enums, the game's own types,
+    // and the HashSet, List and Dictionary of those or of primitives and strings
+    private bool IsStoredType(Type type) 
+    {
+        if (type.IsGenericType) {
+            return type.GetGenericArguments().All(argument => IsPrimitiveOrString(argument) || IsStoredType(argument));
+        }
+        return type.IsEnum || type.Assembly == typeof(DEDictionaryConverter).Assembly;
+    }
     
     // Read method for Dictionary<string, object>
     public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) 
@@ -112,6 +122,9 @@ public class DEDictionaryConverter : JsonConverter
             if (!string.IsNullOrEmpty(propertyType)) 
             {
                 convertedType = FindType(propertyType);
+                if (convertedType != null && !IsStoredType(convertedType)) {
+                    convertedType = null;
+                }
             }
 
             if (convertedType != null) 
