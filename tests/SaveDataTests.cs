@@ -197,6 +197,22 @@ public class SaveDataTests : IDisposable
     }
 
     [Fact]
+    public void ASaveFromBeforeMigrationsRunsTheShippedOnesAndRetriesAFailedOne()
+    {
+        EngineLoop.Reset();
+        var step = new MigrationStep { Fails = true };
+        DataKit.LogIn(DEUser.Halibut);
+        var os = OSWithMigrations(Migration(Application.version, step));
+
+        DataKit.Run(os.RunPendingMigrations());
+        step.Fails = false;
+        MigrationDataManager.ClearCache();
+        DataKit.Run(os.RunPendingMigrations());
+
+        Assert.Equal((1, Application.version), (step.Runs, SavedMigrations().saveDataCreatedAtVersion));
+    }
+
+    [Fact]
     public void NewGameForgetsTheSaveButKeepsGeneralSettingsAndRestoresTheShippedFiles()
     {
         EngineLoop.Reset();
