@@ -7,6 +7,7 @@ using Cysharp.Threading.Tasks;
 using DEInput;
 using Desktop;
 using Event;
+using Event.Chronolog;
 using Event.NextRooms;
 using Event.Tower;
 using Event.WebSurfer;
@@ -18,6 +19,7 @@ using OS._3D.Player;
 using OS.MusicManagement;
 using OS.Themes;
 using Program;
+using Program.Chronolog;
 using Program.Mall;
 using Program.Mall.UI;
 using Program.NextRooms.CameraZones;
@@ -237,6 +239,30 @@ public class EventMeetingTests
 
             DEWebSurferEvent.Sender.SendDidNavigateToUrlEvent("helpusfind.com/021299mfs");
             Assert.True(CavePersistenceRepository.Instance.GetHasVisitedHelpUsFind());
+        }
+        finally
+        {
+            puzzle.OnDestroy();
+        }
+    }
+
+    [Fact]
+    public void SelectingTheLastEntryInTheMainChronologAfterAnotherWindowStillPlaysTheChapterEnd()
+    {
+        EngineLoop.Reset();
+        NewObject<FileFactory>("FileFactory");
+        WriteDirectory(DEUser.NotSet, "outside", "{\"filename\":\"01-24-1998\",\"type\":\".res\",\"parentDirectoryID\":\"outside\",\"data\":{}}");
+        var puzzle = StartPuzzle<DEPuzzlePodiumEnd>(DEPuzzleId.PXPodiumEnd);
+        NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
+        NewObject<CutsceneController>("CutsceneController", c => Set(c, "playableDirector", c.gameObject.AddComponent<PlayableDirector>()));
+        try
+        {
+            DEChronologEvent.Sender.SendEntrySelectedEvent("outside/01-24-1998.res", ChronologUser.Halibut);
+            var chronolog = WindowSpawnerController.SpawnWindow(new WindowRecipe(DESoftwareType.Chronolog, "soft_Chronolog")).GetAwaiter().GetResult();
+            EngineLoop.Step();
+
+            DEChronologEvent.Sender.SendEntrySelectedEvent("outside/01-24-1998.res", ChronologUser.Halibut);
+            Assert.Same(chronolog.gameObject, CutsceneController.LastSpawnedCutsceneGameObject);
         }
         finally
         {
