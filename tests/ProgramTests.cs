@@ -469,6 +469,9 @@ public class ProgramTests : IDisposable
         using var webEvents = new DataKit.Recorder<DEWebSurferEvent>(DEWebSurferObserver.Instance);
         using var osEvents = new DataKit.Recorder<DEOSEvent>(DEOSObserver.Instance);
         var webSurfer = OpenWebSurfer();
+        static bool Visited(string url) { var condition = new DEVisitedWebsiteCondition(); Set(condition, "websiteUrl", url); return Result(condition.Completed()); }
+        Assert.False(Visited("http://thefiddler.com"));
+        Assert.False(Visited("http://helpusfind.com/021299mfs"));
 
         Run(webSurfer.DidNavigate("www.HelpUsFind.com/021299mfs/"));
         EngineLoop.Step();
@@ -476,6 +479,7 @@ public class ProgramTests : IDisposable
         Assert.Equal("helpUsFindWebpage", ShownPage(webSurfer));
         Assert.Equal("http://helpusfind.com/021299mfs", AddressBar(webSurfer));
         Assert.True(CavePersistenceRepository.Instance.GetWebSurferHistory()["http://helpusfind.com/021299mfs"].hasBeenVisited);
+        Assert.True(Visited("http://helpusfind.com/021299mfs"));
         Assert.Contains(osEvents.Received, e => e.OSEventType == DEOSEventType.WebsiteVisited);
         var navigated = Assert.Single(webEvents.Received);
         Assert.Equal(DEWebSurferEventType.DidNavigateToUrl, navigated.Type);
