@@ -10,6 +10,7 @@ using Program.Terminal.InputPrompt;
 using Program.Terminal.Tower;
 using Program.Tower;
 using Program.Tower.Interactables;
+using Program.Tower.Interactables.ChessRoom;
 using Program.Tower.Interactables.Outside;
 using Program.Tower.Navigation;
 using Program.Tower.UI;
@@ -313,5 +314,34 @@ public class TowerTests
         Assert.True(EngineLoop.RunUntil(() => leverAnimator.GetBool("LeverLower"), 120));
         Assert.True(TowerPersistenceRepository.Instance.HasCommandBeenRunOnInteractable(leverSO.interactableID, TerminalCommandType.Use));
         Assert.False(tower.Controller.IsTowerCommandModeOn());
+    }
+
+    [Fact]
+    public void AGlitchObjectTransformedBeforeShowsItsSecondObjectWhenTheSectionLoads()
+    {
+        var look = Command(TerminalCommandType.Look, "look");
+        var statueSO = Interactable("int_f7_left_object", Parameter("statue", new() { [TerminalCommandType.Look] = "Look_Tower_Statue" }));
+        var chessRoom = Room(DETowerRoomName.F1MainHall, new List<TerminalCommandSO> { look }, Node("board", Position(DETowerDirection.North)),
+            new List<TowerInteractableSO> { statueSO });
+        GameObject statue = null, gems = null;
+        OpenTower(new[] { chessRoom },
+            _ => TowerPersistenceRepository.Instance.SetInteractableState(statueSO.interactableID, statueSO.interactableID + "_transformed"),
+            (t, section) =>
+            {
+                var glitch = Part<F7LeftObjectInteractableController>(section, "LeftObject");
+                glitch.gameObject.AddComponent<BoxCollider>();
+                statue = Child(glitch.gameObject, "Statue");
+                gems = Child(glitch.gameObject, "Gems");
+                gems.SetActive(false);
+                Set(glitch, "towerInteractableSO", statueSO);
+                Set(glitch, "firstObjectReference", statue);
+                Set(glitch, "secondObjectReference", gems);
+                Set(glitch, "firstObjectRenderer", statue.AddComponent<MeshRenderer>());
+                Set(glitch, "glitchTargetRenderers", new List<Renderer> { gems.AddComponent<MeshRenderer>() });
+                t.Interactables[DETowerRoomName.F1MainHall].Add(glitch);
+            });
+
+        Assert.False(statue.activeSelf);
+        Assert.True(gems.activeSelf);
     }
 }
