@@ -81,6 +81,15 @@ public class EventMeetingTests
         return puzzle;
     }
 
+    // The temple's end, with the last Halibut entry in the outside folder.
+    private static DEPuzzlePodiumEnd StartPodiumEnd()
+    {
+        EngineLoop.Reset();
+        NewObject<FileFactory>("FileFactory");
+        WriteDirectory(DEUser.NotSet, "outside", "{\"filename\":\"01-24-1998\",\"type\":\".res\",\"parentDirectoryID\":\"outside\",\"data\":{}}");
+        return StartPuzzle<DEPuzzlePodiumEnd>(DEPuzzleId.PXPodiumEnd);
+    }
+
     // A directory of the user's file system on disk, as the game keeps it.
     private static void WriteDirectory(DEUser user, string id, string files)
     {
@@ -228,10 +237,7 @@ public class EventMeetingTests
     [Fact]
     public void NavigatingToTheHelpUsFindPageCountsAsVisitingIt()
     {
-        EngineLoop.Reset();
-        NewObject<FileFactory>("FileFactory");
-        WriteDirectory(DEUser.NotSet, "outside", "{\"filename\":\"01-24-1998\",\"type\":\".res\",\"parentDirectoryID\":\"outside\",\"data\":{}}");
-        var puzzle = StartPuzzle<DEPuzzlePodiumEnd>(DEPuzzleId.PXPodiumEnd);
+        var puzzle = StartPodiumEnd();
         try
         {
             DEWebSurferEvent.Sender.SendDidNavigateToUrlEvent("nextsocial.com");
@@ -249,10 +255,7 @@ public class EventMeetingTests
     [Fact]
     public void SelectingTheLastEntryInTheMainChronologAfterAnotherWindowStillPlaysTheChapterEnd()
     {
-        EngineLoop.Reset();
-        NewObject<FileFactory>("FileFactory");
-        WriteDirectory(DEUser.NotSet, "outside", "{\"filename\":\"01-24-1998\",\"type\":\".res\",\"parentDirectoryID\":\"outside\",\"data\":{}}");
-        var puzzle = StartPuzzle<DEPuzzlePodiumEnd>(DEPuzzleId.PXPodiumEnd);
+        var puzzle = StartPodiumEnd();
         NewObject<WindowSpawnerController>("WindowSpawnerController", WindowPrefabs.Fill);
         NewObject<CutsceneController>("CutsceneController", c => Set(c, "playableDirector", c.gameObject.AddComponent<PlayableDirector>()));
         try
